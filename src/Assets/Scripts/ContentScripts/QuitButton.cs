@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class QuitButton : UnityEngine.UI.Button
+{
+	public GameObject window;
+	public override void OnPointerClick(PointerEventData eventData)
+	{
+		window.GetComponent<Mimenia.SDK.GUI.WindowBase>().Open();
+	}
+
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Bubble = Mimenia.SDK.UI.Bubbles.Bubble;
+
+public class ProgressBubble : Bubble
+{
+    [SerializeField]
+    private Image progress;
+
+    public void Set(float progress, Sprite icon)
+    {
+        this.progress.fillAmount = progress;
+    }
+
+    public float curPorgress
+    {
+        get
+        {
+            return progress.fillAmount;
+        }
+        set
+        {
+            progress.fillAmount = value;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Mimenia.SDK.Entities;
+
+public class InStorageHousesButton : HousesButton
+{
+    public override void PointerUp(EntityBase entity)
+    {
+        UIMoveBuildingsInStorage.Show(entity);
+        base.PointerUp(entity);
+    }
+}

@@ -1,0 +1,10 @@
+using Mimenia.SDK.Entities;
+
+public class SaleHousesButton : HousesButton
+{
+    public override void PointerUp(EntityBase entity)
+    {
+        UISaleBuilding.Show(entity);
+        base.PointerUp(entity);
+    }
+}

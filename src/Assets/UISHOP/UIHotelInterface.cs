@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Mimenia.SDK;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Quests;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.Networking;
+using Mimenia.SDK.Synchronize;
+using Mimenia.SDK.Tools;
+
+public class UIHotelInterface : WindowBase
+{
+    [SerializeField] private Button closeButton;
+    [SerializeField] private Button upgradeButton;
+
+    protected override void Awake()
+    {
+        closeButton.onClick.AddListener(CloseWindow);
+        upgradeButton.onClick.AddListener(UpgradeHotel);
+
+        base.Awake();
+    }
+
+    private void CloseWindow()
+    {
+        Close();
+    }
+
+    private void UpgradeHotel()
+    {
+    }
+
+
+}

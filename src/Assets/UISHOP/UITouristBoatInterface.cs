@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Mimenia.SDK;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Quests;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.Networking;
+using Mimenia.SDK.Synchronize;
+
+public class UITouristBoatInterface : WindowBase
+{
+}

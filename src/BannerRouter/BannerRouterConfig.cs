@@ -1,0 +1,8 @@
+namespace Mimenia.SDK.BannerRouter
+{
+    public static class BannerRouterConfig
+    {
+        public static readonly string serverURL = "http://cdn.example/content/";
+        public static readonly string folderName = "twist";
+    }
+}

@@ -1,0 +1,6 @@
+using Mimenia.SDK.Entities;
+
+public class ComponentFilterData: ComponentDataBase<ComponentFilter, ComponentFilterSettings>
+{
+
+}

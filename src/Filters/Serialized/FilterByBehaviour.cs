@@ -1,0 +1,7 @@
+using Mimenia.SDK.Entities;
+using UnityEngine;
+
+public class FilterByBehaviour : FilterClass<EntityBase>
+{
+
+}

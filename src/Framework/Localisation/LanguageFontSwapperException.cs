@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LanguageFontSwapperException : MonoBehaviour
+{
+    public bool ThisObjectOnly;
+}

@@ -1,0 +1,12 @@
+using System;
+using Mimenia.SDK.Tutorial;
+
+public class TutorialActionExecute : TutorialAction
+{
+    public Action Action;
+    protected override void Begin()
+    {
+        Action.Execute();
+        Complete();
+    }
+}

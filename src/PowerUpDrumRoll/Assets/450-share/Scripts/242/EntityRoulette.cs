@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class EntityRoulette : MonoBehaviour
+{
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,23 @@
+using Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Sessions;
+using Mimenia.SDK.Utils;
+using PoolSystem;
+using UnityEngine;
+
+
+public class Bank : MonoBehaviour
+{
+    public static void Buy(VirtualGood bundle)
+    {
+        if (bundle == null)
+        {
+            Debug.LogError("Bundle do not exists");
+            return;
+        }
+
+        IAPWrapper.Purchase(bundle.tag);
+    }
+}

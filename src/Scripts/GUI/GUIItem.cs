@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GUIItem : MonoBehaviour {
+    [HideInInspector] public int index;
+    
+
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using Mimenia.SDK.GUI;
+
+public class SpriteToggle : MonoBehaviour {
+	
+	[SerializeField]
+	private Sprite activeSprite;
+	[SerializeField]
+	private Sprite passiveSprite;
+	[SerializeField]
+	private SpriteRenderer image;
+	
+	private bool _isCheced = true;
+	public bool Active
+	{
+		get { return _isCheced; }
+		set {
+			_isCheced = value;
+			image.sprite = value ? activeSprite : passiveSprite;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class TempObject : MonoBehaviour
+{
+	void OnEnable()
+	{
+        if(transform.parent == null) DestroyImmediate(this);
+	}
+}

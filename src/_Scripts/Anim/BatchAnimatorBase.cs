@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class BatchAnimatorBase : MonoBehaviour
+{
+	public abstract Coroutine Show();
+	public virtual GameObject[] GetTargets() { return null; }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using TouchScript.Gestures;
+
+public class SpawnableUI : MonoBehaviour
+{
+    protected SpawnPool pool;
+
+    protected virtual void OnSpawned(SpawnPool pool)
+    {
+        this.pool = pool;
+    }
+
+    protected virtual void OnDespawned()
+    {
+    }
+
+    public virtual void Despawn()
+    {
+        pool.Despawn(transform, pool.transform);
+    }
+}
