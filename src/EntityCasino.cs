@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.NodeSystem;
 
 public class EntityCasino : Mimenia.SDK.Entities.EntityBase
 {

@@ -8,7 +8,6 @@ using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using JetBrains.Annotations;
 using UnityEngine;
-using BehaviourAttribute = Mimenia.SDK.Entities.BehaviourAttribute;
 using EntityState = Mimenia.SDK.Entities.EntityState;
 using Random = UnityEngine.Random;
 

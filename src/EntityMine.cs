@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.Actions;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.UI;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -562,7 +560,7 @@ public class EntityMine : EntityRepairable
 			{
 				exp += item.Data.ExpOnUse * item.Count;
 			}
-			Player.Items.AddItem(ItemDatabase.instance.expId, Mathf.RoundToInt(exp));
+			Player.Items.AddItem(ItemDatabase.instance.expId, Mathf.RoundToInt(exp), ViewGameObject, StatisticTag.DROP);
 			Ores.Remove(_ore);
 
 			if (OnOreGathered != null)

@@ -3,7 +3,6 @@ using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
-using Mimenia.SDK.Exceptions;
 using Mimenia.SDK.SocialPlatforms;
 
 public class HeartPanel : WindowBase

@@ -6,7 +6,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Storage;
 using Mimenia.SDK.Tutorial;
 
 public class TutorialPrefabJobStart : TutorialPrefabJobAction

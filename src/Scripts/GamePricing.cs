@@ -114,7 +114,7 @@ public class GamePricing : MonoBehaviour
 
     public static int SpeedUpPrice(long _endTime)
     {
-        var price = FindValue(instance.TimeToGems, _endTime - Tools.Clocks.time);
+        var price = FindValue(instance.TimeToGems, _endTime - Mimenia.SDK.Tools.Clocks.time);
         if (timePriceCalculate != null)
         {
             timePriceCalculate(ref price);

@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Net.API.Data.Enum;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -28,7 +27,7 @@ public class UIItemHInt : UIDecorHint, IPointerClickHandler
         titleText.text = myItem.Name.CapitalLocalize();
 
         string resultText;Sprite resultImage;
-        myItem.Data.GetDecription(ItemDescription.Type.Main, out resultText, out resultImage);
+        myItem.Data.GetDecription(ItemDescription.Type.info, out resultText, out resultImage);
         descriptionText.text = resultText;
         descriptionText.enabled = true;
         bg.enabled = true;

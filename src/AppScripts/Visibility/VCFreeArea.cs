@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Collections.Generic;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Road;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Mimenia;
+using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
 using Mimenia.SDK.Networking;
-using Mimenia.SDK.Serialization;
 using Mimenia.SDK.Entities;
 
 public class FestivalManager : MonoBehaviour {

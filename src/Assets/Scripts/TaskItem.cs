@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using UnityEngine.Events;
 using Mimenia.SDK;
-using Mimenia.SDK.Net;
-using Mimenia.SDK.Net.Analytics;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 

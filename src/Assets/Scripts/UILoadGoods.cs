@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -4,6 +4,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
 using UnityEngine;
+using Input = Mimenia.SDK.Input;
 
 public class PromoFarmBarnAnimatorsController : MonoBehaviour
 {

@@ -4,11 +4,8 @@ using Mimenia.SDK.GUI;
 using System.Collections.Generic;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK;
-using Mimenia.SDK.Events;
 using Mimenia.SDK.Items;
-using Message = Mimenia.SDK.Tools.Messages.Message;
 using Mimenia.SDK.Networking;
-using Mimenia.SDK.Synchronize;
 using Mimenia.SDK.Tools;
 
 public class UIGiftInterface : WindowBase

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
+using Entities = Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
 using Mimenia.SDK.Plugins;
 

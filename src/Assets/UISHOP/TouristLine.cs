@@ -3,10 +3,8 @@ using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Units;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Resources;
 using UnityEngine.UI;
 
 public class TouristLine : MonoBehaviour

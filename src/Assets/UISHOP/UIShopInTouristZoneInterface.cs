@@ -177,7 +177,7 @@ public class UIShopInTouristZoneInterface : WindowBase
             yield return new WaitForSeconds(animDelay);
 
 
-            string nextState = Random.Range(0, 2) == 0 ? "Hello" : "Wait";
+            string nextState = UnityEngine.Random.Range(0, 2) == 0 ? "Hello" : "Wait";
 
             myAnimator.CrossFade(nextState, 0);
             arrowAnimator.CrossFade("Start", 0);

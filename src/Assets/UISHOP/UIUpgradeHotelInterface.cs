@@ -7,7 +7,6 @@ using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Networking;
-using Mimenia.SDK.Synchronize;
 
 public class UIUpgradeHotelInterface : WindowBase
 {

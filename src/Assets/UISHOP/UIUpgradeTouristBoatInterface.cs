@@ -9,7 +9,6 @@ using System;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Networking;
-using Mimenia.SDK.Synchronize;
 using Mimenia.SDK.Tools;
 
 public class UIUpgradeTouristBoatInterface : WindowBase

@@ -173,7 +173,7 @@ public class Population : PlayerStored {
         
         if (infos == null) {
             infos = new Dictionary<int, PopulationInfo>(EntityDatabase.instance.maxID + 1);
-            foreach (var data in EntityDatabase.instance.entries) {
+            foreach (EntityData data in EntityDatabase.instance.entries) {
 
                 var tmp = new PopulationInfo(data);
                 if (tmp.IsFilled) {

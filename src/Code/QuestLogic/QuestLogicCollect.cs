@@ -3,7 +3,6 @@ using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
-using perfanalytics;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 

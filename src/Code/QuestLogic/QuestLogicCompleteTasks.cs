@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using perfanalytics;
 using Mimenia.SDK.Quests;
 
 public class QuestLogicCompleteTasks : QuestLogic

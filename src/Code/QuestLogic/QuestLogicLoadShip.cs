@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using perfanalytics;
 
 public class QuestLogicLoadShip : QuestLogic
 {

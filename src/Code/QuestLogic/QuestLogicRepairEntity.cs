@@ -1,7 +1,6 @@
 using Mimenia.SDK.Entities;
 using Mimenia.SDK;
 using UnityEngine;
-using perfanalytics;
 using Mimenia.SDK.Plugins;
 
 public class QuestLogicRepairEntity : QuestLogic
@@ -20,7 +19,7 @@ public class QuestLogicRepairEntity : QuestLogic
 	public override void InitObjectives(bool _forced = false)
 	{
 		base.InitObjectives(_forced);
-		Entities.EntityBase ent = Player.Current.Entities.GetEntity(Target);
+		EntityBase ent = Player.Current.Entities.GetEntity(Target);
 		ExistingTarget = ent as EntityDatabase.IUnlockable;
 		if (ExistingTarget == null)
 		{
@@ -72,6 +71,6 @@ public class QuestLogicRepairEntity : QuestLogic
 
 	public override void Show()
 	{
-		ShowObject(ExistingTarget as Entities.EntityBase, false);
+		ShowObject(ExistingTarget as EntityBase, false);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK;
+using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Map;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using UnityEngine;
@@ -92,7 +91,7 @@ public class Steamship : Vehicle, IEventSystemHandler, IEntityView, IClickable {
             return;
         }
         
-        Port.OnSelect();
+        Port.OnSelect(Mimenia.SDK.Player.Current.IsCurrent());
     }
 
     protected override void PathBegin() {

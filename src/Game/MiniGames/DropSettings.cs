@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Json;
 using JetBrains.Annotations;
 using JsonFx.Json;
 using UnityEngine;

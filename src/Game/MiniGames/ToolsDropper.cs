@@ -7,6 +7,7 @@ using Mimenia.SDK.Quests;
 using JetBrains.Annotations;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using ClickerMode = ClickerManager.ClickerObjectInfo.Mode;
 
 [ExecuteInEditMode]
 public class ToolsDropper : MonoBehaviour
@@ -247,7 +248,7 @@ public class ToolsDropper : MonoBehaviour
                     Drop(Player.Current, Instance.ClickerDrops, key, _go, false);
                 }
             }
-            Player.Current.Items.AddItem(Player.Current.Items.Experience.id, ClickerExperienceGain, _go, process: ProcessMethod.NoCheck);
+            Player.Current.Items.AddItem(Player.Current.Items.Experience.id, ClickerExperienceGain, _go, Mimenia.SDK.Plugins.StatisticTag.Clicker, ProcessMethod.NoCheck);
             return true;
         };
     }
@@ -312,7 +313,7 @@ public class ToolsDropper : MonoBehaviour
                 if (!_player.Items.CanAddItems(items, _forced ? ProcessMethod.NoCheck : ProcessMethod.Reject))
                     return false;
             }
-            return _player.Items.AddItems(items, _object, process: _forced ? ProcessMethod.NoCheck : ProcessMethod.Reject);
+            return _player.Items.AddItems(items, _object, Mimenia.SDK.Plugins.StatisticTag.DROP, _forced ? ProcessMethod.NoCheck : ProcessMethod.Reject);
         }
         return true;
     }

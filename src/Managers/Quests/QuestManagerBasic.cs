@@ -2,8 +2,6 @@ using System;
 using Mimenia.SDK;
 using System.Collections.Generic;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.EventArgs;
-using Mimenia.SDK.Items.PlayerItems;
 
 namespace Mimenia.SDK.Quests
 {
@@ -445,7 +443,7 @@ namespace Mimenia.SDK.Quests
 			this.onQuestNew.Execute(_info);
 		}
 
-		public QuestInfo FindQuest(Mimenia.SDK.Items.ItemData _item)
+		public QuestInfo FindQuest(ItemData _item)
 		{
 			foreach(QuestInfo info in ActiveQuests)
 			{

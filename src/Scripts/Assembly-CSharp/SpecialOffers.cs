@@ -188,7 +188,7 @@ namespace Mimenia.SDK.IAP
                 if (Offer != null)
                 {
                     if (!active)
-                        Utility.Extensions.CallTimeout(this, () => GUIManager.Instance.CallInQueue(ShowOffer, false), 7);
+                        Extensions.CallTimeout(this, () => GUIManager.Instance.CallInQueue(ShowOffer, false), 7);
 
                     StartOffer(Offer);
                 }

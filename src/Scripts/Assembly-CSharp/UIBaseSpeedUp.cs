@@ -2,7 +2,6 @@ using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.Config;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Utility;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

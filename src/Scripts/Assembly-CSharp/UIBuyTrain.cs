@@ -1,7 +1,6 @@
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Utility;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,9 +1,6 @@
-using Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Sessions;
-using Mimenia.SDK.Utils;
 using PoolSystem;
 using UnityEngine;
 

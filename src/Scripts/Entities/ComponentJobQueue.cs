@@ -8,7 +8,8 @@ namespace Mimenia.SDK.Entities {
 		public enum UpgradeType : byte {
 			Price,
 			Experience,
-			Time
+			Time,
+			GREEDINESS
 		}
 
 		public static string[] UpgradeTypeNames = Enum.GetNames(typeof(ComponentJobQueue.UpgradeType));

@@ -88,7 +88,7 @@ namespace Mimenia.SDK.Entities {
 				EntityJob tmpJob = new EntityJob(jobID, _count, jobs.Count == 0 ? Clocks.time + jobDuration : lastAddedJob.endingTime + jobDuration);
 				jobs.Enqueue(tmpJob);
 				lastAddedJob = tmpJob;
-				Entity.StateChange(this, EntityState.Producing);
+				Entity.StateChange(this, EntityState.PRODUCE);
 				return tmpJob;
 			} else {
 				Debug.LogFormat("Jobs queue for {0} is full!", Owner.name);

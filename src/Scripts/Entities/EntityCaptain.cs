@@ -122,7 +122,7 @@ public class EntityCaptain : EntityCitizen
             if (AreaManager.FindArea(ViewObjectTransform.position) != AreaManager.FindArea(portEntity.ViewObjectPosition))
             {
                 var distantArea = portEntity.GetClosestArea(portEntity.AreasGroup, true);
-                var nextArea = distantArea.Unlocked ? portEntity.GetClosestArea(distantArea.Neighbours) : distantArea;
+                var nextArea = distantArea.Unlocked ? portEntity.GetClosestArea(distantArea.Neighbours, false) : distantArea;
                 if (nextArea != currentArea)
                 {
                     if (currentArea != null && CurrentEntityState == EntityState.BROKEN)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Utils;
 using PoolSystem;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Texts;
-using Mimenia.SDK.Utils;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.SDK.Networking;
 using Mimenia.SDK.Networking;
 using UnityEngine;
 using System.Collections;

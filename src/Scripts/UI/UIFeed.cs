@@ -1,6 +1,5 @@
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.ScriptableObjects;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,10 +67,10 @@ public class UIGarbageInterface : UIFeedBase
                 ?? (r.Components.Count > 0 ? r.Components[0].Data.icon : r.Item.Data.icon);
             var id = r.Components.Count > 0 ? r.Components[0].id : r.Item.id;
             cii.InitGarbage(
-                icon: icon,
+                basket: icon,
                 category: target.EntityData.Category,
-                count: Mimenia.SDK.Player.Current.Items.ItemCount(id),
-                id: id);
+                itemCount: Mimenia.SDK.Player.Current.Items.ItemCount(id),
+                itemId: id);
             if (i < p.Length)
                 cii.transform.localPosition = p[i];
         }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Player;
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK.Items;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Mimenia.SDK;
-using Mimenia.SDK.DataBase;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.SocialPlatforms;
-using Mimenia.SDK.Tasks;
 using Mimenia.SDK.Entities;
 using System;
 using System.Linq;
@@ -303,7 +301,7 @@ public class FireBaseSettings : PlayerStored
     {
         trainGiftAccepted = true;
 
-        List<EntityTrain> entities = Mimenia.SDK.Player.Entities.GetEntities<EntityTrain>();
+        List<EntityTrain> entities = Player.Entities.GetEntities<EntityTrain>();
         foreach (var entity in entities)
         {
             foreach (Carriage carriage in entity.Train.Carriages)
@@ -323,7 +321,7 @@ public class FireBaseSettings : PlayerStored
 
         askingRequestNumbers.Remove(Requests.IndexOf(request));
         Mimenia.SDK.Player.Current.TrainQuests.complete(request.BaseQuest);
-        List<EntityTrain> entities = Mimenia.SDK.Player.Entities.GetEntities<EntityTrain>();
+        List<EntityTrain> entities = Player.Entities.GetEntities<EntityTrain>();
         foreach (var entity in entities)
         {
             if (entity.Train != null)
@@ -555,7 +553,7 @@ public class FireBaseSettings : PlayerStored
 
         if (HelpedCarriageIDs != null && HelpedCarriageIDs.Count > 0)
         {
-            List<EntityTrain> entities = Mimenia.SDK.Player.Entities.GetEntities<EntityTrain>();
+            List<EntityTrain> entities = Player.Entities.GetEntities<EntityTrain>();
             foreach (var entity in entities)
             {
                 foreach (Carriage carriage in entity.Train.Carriages)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Mimenia.SDK.Plugins.FAnalytics;
 using Mimenia.SDK.Items;
 
 namespace Mimenia.SDK.Quests

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
@@ -11,8 +10,6 @@ using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Networking;
 
 using UnityEngine;
-using ItemData = Mimenia.SDK.Data.Sheets.ItemData;
-using ShopCategoryData = Mimenia.SDK.Data.Sheets.ShopCategoryData;
 
 public static class Payment
 {

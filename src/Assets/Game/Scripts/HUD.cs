@@ -178,7 +178,7 @@ public class HUD : MonoBehaviour
     public Transform SetupResourceParticles(int id, Vector3 position, int addedAmount, int currentAmount)
     {
         ResourceIndicator targetIndicator = GetIndicator(id);
-        Mimenia.SDK.Items.ItemData itemData = DataManager.items[id];
+        ItemData itemData = DataManager.items[id];
         if (itemData == null)
             return null;
         AttractedParticles particle = SpawnResourceParticle(position, itemData);
@@ -219,7 +219,7 @@ public class HUD : MonoBehaviour
         if (removedAmount == 0)
             return null;
 
-        Mimenia.SDK.Items.ItemData itemData = DataManager.items[id];
+        ItemData itemData = DataManager.items[id];
         bool isCoin = id == ItemDatabase.instance.basicCurrencyId;
         if (isCoin)
         {

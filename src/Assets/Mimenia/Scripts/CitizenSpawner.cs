@@ -3,6 +3,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Road;
 using JetBrains.Annotations;
 using Pathfinding;
+using Path = Mimenia.SDK.Road.Path;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,8 +3,10 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Road;
 using JetBrains.Annotations;
 using Pathfinding;
+using Path = Mimenia.SDK.Road.Path;
 using UnityEngine;
 using System.Collections;
+using System.Linq;
 using Mimenia.SDK.Tools;
 
 public class GirlSpawner : MonoBehaviour {

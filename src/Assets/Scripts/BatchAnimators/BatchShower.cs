@@ -1,4 +1,3 @@
-using Mimenia.SDK.Utils;
 using System;
 using System.Collections;
 using UnityEngine;

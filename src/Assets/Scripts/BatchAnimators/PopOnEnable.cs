@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mimenia.SDK.Utils;
 
 public class PopOnEnable : MonoBehaviour {
 

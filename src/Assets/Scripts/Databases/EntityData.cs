@@ -360,7 +360,7 @@ public class EntityBuildData
 		{
 			if (_itemType == null)
 			{
-				var currencies = ItemDatabase.instance.GetByCategory(ItemCategory.Currency);
+				var currencies = ItemDatabase.instance.getByCategory(ItemCategory.Currency);
 				if (currencies.Count > 0)
 					_itemType = (ItemData)currencies[0];
 			}

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Mimenia.BRIRETIX;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;

@@ -111,7 +111,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
             mobParent.SetActive(false);
             place.SetActive(false);
             prevState = speakerMob.CurrentEntityState;
-            speakerMob.StateChange(EntityState.Idle);
+            speakerMob.StateChange(EntityState.IDLE);
             var anim = speakerMob.ViewGameObject.GetComponentInChildren<Animator>();
             if (anim != null) { anim.Play("Hello"); }
 

@@ -7,7 +7,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Player;
+using Mimenia.SDK;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Tools;
@@ -123,7 +123,7 @@ public class UINeedResourcesInterface : UINeedItem
     {
         closeButton.onClick.AddListener(() => Close());
 
-        onThisClosed += OnThisClosedMethod;
+        OnThisClosed += OnThisClosedMethod;
     }
 
     private void OnThisClosedMethod()

@@ -1,6 +1,5 @@
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Player;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using Candlelight;
-using Mimenia.SDK.UI.Bubbles;
 using JetBrains.Annotations;
 using UnityEngine;
-using Bubble = Mimenia.SDK.UI.Bubbles.Bubble;
 using Debug = UnityEngine.Debug;
 using Gizmos = Candlelight.Gizmos;
 

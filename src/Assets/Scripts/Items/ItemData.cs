@@ -220,7 +220,7 @@ public class ItemData : DatabaseEntry
             bool contain = false;
             foreach (var questlist in pPlayer.Quests.AllQuests)
             {
-                if (questlist.IsComplete(QuestRequired) || questlist.GetActive(QuestRequired))
+                if (questlist.IsComplete(QuestRequired) || questlist.GetActive(QuestRequired) != null)
                 {
                     contain = true;
                     break;

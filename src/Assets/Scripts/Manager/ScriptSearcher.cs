@@ -7,7 +7,7 @@ public class ScriptInfo
 {
 	private static Dictionary<Type, ScriptInfo> scriptSearchIndexer = new Dictionary<Type, ScriptInfo>();
 
-	public static ScriptInfo Get(Type _baseClass, bool includeBase)
+	public static ScriptInfo Get(Type _baseClass, bool includeBase = false)
 	{
 		if (scriptSearchIndexer.ContainsKey(_baseClass)) return scriptSearchIndexer[_baseClass];
 		ScriptInfo info = new ScriptInfo(_baseClass, includeBase, true);

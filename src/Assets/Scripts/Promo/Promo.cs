@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Mimenia.SDK.Utils;
 using CinemaDirector;
 using System;
 using Mimenia.SDK.GUI;

@@ -348,7 +348,7 @@ namespace Mimenia.SDK.Quests
                 {
                     IconBubble icon = iconPrefab != null
                         ? (IconBubble)Bubbles.BPrefab(iconPrefab.gameObject)
-                        : (IconBubble)Bubbles.BCustom();
+                        : (IconBubble)Bubbles.BCustom((Sprite)null);
                     icon.Set(achievementsIcons[bestAchievementLevel], () => GUIManager.Instance.OpenWindow<UIAchievementInterface>(), false);
                     Bubbles.ShowCustom(AchievementBuildingView.BubbleNode, 1f, icon);
                 }

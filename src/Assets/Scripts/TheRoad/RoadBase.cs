@@ -4,8 +4,6 @@ using System.Linq;
 using Mimenia.SDK.Fences;
 using Mimenia.SDK.GUI;
 using Pathfinding;
-using UITools;
-using UITools.SDK;
 using UnityEngine;
 
 namespace Mimenia.SDK.Road

@@ -1,7 +1,6 @@
 using Mimenia.SDK.Fences;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Road;
-using UITools;
 using UnityEngine;
 
 public class RoadFlag : RoadFlagBase

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Road;
-using UITools;
-using UITools.Scripts.Utilites;
 using UnityEngine;
 
 public class RoadHighlight : MonoBehaviour

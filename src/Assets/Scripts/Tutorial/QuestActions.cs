@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Remote;
 using Mimenia.SDK.Tutorial;
 
 [ExecuteInEditMode]

@@ -7,6 +7,7 @@ using Mimenia.SDK.Tools;
 using Mimenia.SDK.Items;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
+using Input = Mimenia.SDK.Input;
 
 public class UIReceipeHint : WindowBase, IPointerClickHandler
 {

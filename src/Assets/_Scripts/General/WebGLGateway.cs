@@ -42,7 +42,7 @@ public class WebGLGateway : MonoBehaviour
                 if (Clocks.time - lastRun > 180)
                 {
                     lastRun = Clocks.time;
-                    QuitWindow.Show();
+                    QuitWindow.Show(false);
                 }
             }
         } else if (pMsg == "unpause")

@@ -15,7 +15,7 @@ public class BlackoutScreenTransition: ScreenTransition
 		canvasGroup = GetComponent<CanvasGroup>();
 
 		alphaTweener = gameObject.AddComponent<FloatLinearTweener>();
-		alphaTweener.Set(from: 0, to: 0, 1, 2.5f, 1.5f, value =>
+		alphaTweener.Set(0, 0, 1, 2.5f, 1.5f, value =>
 		{
 			canvasGroup.alpha = value;
 		});

@@ -99,43 +99,6 @@ public class FilterValuesGlobalData : FilterGlobalData
 	public List<ValueSetting> ValueNames = new List<ValueSetting>();
 }
 
-public class FilterValuesLocalData : FilterLocalData
-{
-	#region Accessing values
-	public T GetValue<T>(string _key, T _default = default(T))
-	{
-	    var global = Globals as FilterValuesGlobalData;
-        if (global == null)
-            return _default;
-
-        var names = global.ValueNames.Select(t => t.Name).ToList();
-        
-        int index = names.IndexOf(_key);
-		if (index < 0)
-			return _default;
-
-		return (T)GetValue(index);
-	} 
-
-	[CanBeNull]
-	public object GetValue(int _valueIndex)
-	{
-		if (_valueIndex >= values.Count || _valueIndex < 0)
-			return null;
-		return values [_valueIndex];
-	}
-	#endregion
-
-	[Serializable]
-	public class InternalValue
-	{			
-		public object value = null;
-	}
-
-	[SerializeField]
-	public List<InternalValue> values = new List<InternalValue>();
-}
-
 namespace Mimenia.SDK
 {
 

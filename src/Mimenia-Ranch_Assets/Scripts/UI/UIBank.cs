@@ -1,11 +1,8 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Facebook;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.IAP.ScriptableObjects;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Pathfinding.Util;
 using SimplexNoise;
-using UITools.SDK;
 
 namespace Pathfinding
 {

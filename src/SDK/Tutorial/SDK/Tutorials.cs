@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
-using Mimenia.SDK.Components;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Utils;
 using UnityEngine;
 
 public class EntityAviary : EntityYard

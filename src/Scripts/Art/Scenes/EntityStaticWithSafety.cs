@@ -1,6 +1,5 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Input;
 using Mimenia.SDK.Items;
 using System;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tutorial;
-using Mimenia.SDK.Utils.MessagesRouting;
 using UnityEngine;
 
 public class EntityTrain_ForceTask : TutorialAction

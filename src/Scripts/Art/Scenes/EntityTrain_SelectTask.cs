@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Networking;
-using Mimenia.SDK.Serialization;
 using Mimenia.SDK.Tutorial;
 using System;
 using System.Linq;
@@ -73,7 +72,7 @@ public class EntityTrain_SelectTask : TutorialAction
 
             if (randomRequestItem != null)
             {
-                Player.Current.Items.AddItem(randomRequestItem.id, Player.Current.Items.NotEnought(randomRequestItem.id, (int)randomRequestItem.Count));
+                Player.Current.Items.AddItem(randomRequestItem.id, Player.Current.Items.NotEnought(randomRequestItem.id, (int)randomRequestItem.Count), null, Mimenia.SDK.Plugins.StatisticTag.TUTORIAL);
             }
             else
             {

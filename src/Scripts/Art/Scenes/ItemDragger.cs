@@ -20,7 +20,7 @@ public class ItemDragger : MonoBehaviour
 
     public void Init(int itemId, PointerEventData pointerEventData)
     {
-        Item = new Item(itemId);
+        Item = new Item(itemId, 1);
         gameObject.SetActive(Item.Data != null);
         if (Item.Data == null)
         {

@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Serialization;
 using System.Linq;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Facebook.Unity;
 using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.Config;
-using Mimenia.SDK.EventSystem;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Database;
 using Mimenia.SDK;
 
 namespace Mimenia.SDK.Entities

@@ -813,7 +813,7 @@ public class ClickerManager : MonoBehaviour, ISerializationCallbackReceiver
 			var spawnPools = FindObjectsOfType<SpawnPool>();
 		    foreach (var t in spawnPools)
 		    {
-		        if (t.poolName == "clicker")
+		        if (t.poolName == "clickers")
 		        {
 		            spawnPool = t;
 		            break;

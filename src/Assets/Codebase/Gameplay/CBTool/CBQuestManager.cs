@@ -404,7 +404,7 @@ public partial class CBQuestManager : PlayerStored
                                       StatisticTag.REPAIR)
             && !_forced)
         {              
-            Payment.Pay(FestivalRepairItems, PaymentPurpose.Construction, () => TryRepairFestival(true), null, Festival.Instance.gameObject);
+            Payment.Pay(FestivalRepairItems, StatisticTag.REPAIR, () => TryRepairFestival(true), null, Festival.Instance.gameObject);
             return false;
         }
 
@@ -702,7 +702,7 @@ public partial class CBQuestManager : PlayerStored
         {
             if (task.State == OtherQuestTask.TaskState.Incomplete)
             {
-                Player.Items.AddItem(task.Item);
+                Player.Items.AddItem(task.Item, null, StatisticTag.QUEST);
             }
         }
 

@@ -3,6 +3,7 @@ using Mimenia.SDK.Entities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Input = Mimenia.SDK.Input;
 
 public class DragItemPrefab : ClickableItemPrefab, IBeginDragHandler, IEventSystemHandler, IDragHandler, IEndDragHandler
 {

@@ -75,7 +75,7 @@ public class LoadItemPrefab : BuyItemPrefab
 			{
 				BuyItemClick();
 				refresh.Execute();
-			});
+			}, null, gameObject);
 		});
 		loadItemButton.onClick.AddListener(delegate
 		{
@@ -83,7 +83,7 @@ public class LoadItemPrefab : BuyItemPrefab
 			{
 				LoadItemClick();
 				refresh.Execute();
-			});
+			}, null, gameObject);
 		});
 	}
 }

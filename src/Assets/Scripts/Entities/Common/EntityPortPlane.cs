@@ -121,7 +121,7 @@ public class EntityPortPlane : EntityBase, ISender {
 		RefreshArriveTime();
 
 		Airplane.Send();
-		StartWaitTimer(ArriveTime, () => Airplane.Summon(OnReturn, Airplane.SummonMode.NONE));
+		StartWaitTimer(ArriveTime, () => Airplane.Summon(OnReturn));
 	}
 
 	public static event Action<EntityPortPlane> OnRewardTaken;
@@ -148,7 +148,7 @@ public class EntityPortPlane : EntityBase, ISender {
 		if (SecondsTillArrival <= 0) { return; }
 
 		ArriveTime = 0;
-		if (Airplane != null) { Airplane.Summon(OnReturn, Airplane.SummonMode.FAST); }
+		if (Airplane != null) { Airplane.Summon(OnReturn, int.MaxValue); }
 		StopWaitTimer();
 	}
 
@@ -215,10 +215,10 @@ public class EntityPortPlane : EntityBase, ISender {
 			}
 		} else if (ArriveTime < Clocks.time) {
 			DepartureTime = 0;
-			Airplane.Summon(OnReturn, Airplane.SummonMode.NONE);
+			Airplane.Summon(OnReturn);
 		} else {
 			StartWaitTimer(ArriveTime, () => {
-				Airplane.Summon(OnReturn, Airplane.SummonMode.NONE);
+				Airplane.Summon(OnReturn);
 			});
 		}
 	}

@@ -5,7 +5,6 @@ using Mimenia.SDK;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
@@ -343,7 +342,7 @@ public class ShopItem : GUIItem, IPointerClickHandler, IPointerUpHandler, IDragH
 
         var buyableInfo = _info.Buyable;
 
-        if (buyableInfo == EntityData.CanBuyResult.CanBuy)
+        if (buyableInfo == EntityData.CanBuyResult.Success)
         {
             // описание на товаре
             SetItemDescription(_info.Data);
@@ -491,7 +490,7 @@ public class ShopItem : GUIItem, IPointerClickHandler, IPointerUpHandler, IDragH
         if (openShop)
             return;
         var canbuy = EntityHelper.Buyable(_entity);
-        if (canbuy == EntityData.CanBuyResult.CanBuy)
+        if (canbuy == EntityData.CanBuyResult.Success)
         {
             openShop = true;
             ShopWindow.Show(_entity);

@@ -1,6 +1,5 @@
 using System;
 using Mimenia.SDK;
-using Mimenia.SDK.Debug;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Networking;

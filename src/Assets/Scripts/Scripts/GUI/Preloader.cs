@@ -1,4 +1,3 @@
-using Mimenia.SDK.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
-using Mimenia.SDK.Extensions;
 using System;
 
 using Mimenia.SDK.Items;

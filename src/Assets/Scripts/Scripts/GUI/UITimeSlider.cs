@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.Tools;
 
 public class UITimeSlider : UIValueSlider

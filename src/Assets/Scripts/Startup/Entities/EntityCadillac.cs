@@ -117,7 +117,7 @@ public class EntityCadillac : EntityCitizen
 	protected override EntityState OnStateChanged(EntityState _newState)
 	{
 		var oldType = map.ObjectType;
-		map.ObjectType = _newState == EntityState.MOVE ? MapObject.Type.Road : MapObject.Type.WorkObject;
+		map.ObjectType = _newState == EntityState.MOVE ? MapObject.Type.FreeWalker : MapObject.Type.Normal;
 
 		if(oldType != map.ObjectType && ViewObject != null)
 		{

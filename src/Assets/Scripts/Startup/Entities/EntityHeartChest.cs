@@ -9,7 +9,6 @@ using Mimenia.SDK.Networking;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
 using UnityEngine;
-using Payment = Mimenia.SDK.Payment;
 
 
 public class EntityHeartChest : EntityBase

@@ -51,13 +51,13 @@ public class EntityRailway : EntityRepairable
                         new Expression.Arg("L", Player.level)
                     );
 
-            return Mathf.RoundToInt(baseTime * Job.Settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.TimeReduction));
+            return Mathf.RoundToInt(baseTime * Job.Settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.Time));
         }
     }
 
     public float ExpKoef
     {
-        get { return Job.Settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.TrainXP); }
+        get { return Job.Settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.Experience); }
     }
 
     public bool IsAvailible

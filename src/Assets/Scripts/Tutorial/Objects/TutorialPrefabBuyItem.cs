@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
-using Mimenia.SDK.Core;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
@@ -138,7 +137,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
         Map.BeforeDragCancel += OnMissplaced;
 
        
-        state = Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.YES
+        state = Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success
             ? State.Shopping
             : State.WaitForAvailable;
         path = ShopWindow.instance.GetItemPath(Entity);
@@ -217,7 +216,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
             return false;
         }
 
-        if (QuitIsUnbuyable && Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.YES)
+        if (QuitIsUnbuyable && Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Success)
         {
             return false;
         }
@@ -231,7 +230,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
             return;
         }
 
-        if (Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.YES)
+        if (Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success)
         {
             state = State.Shopping;
             UpdateStage();

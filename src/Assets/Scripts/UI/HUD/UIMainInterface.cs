@@ -9,7 +9,6 @@ using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Tutorials;
 using UnityEngine;
 using UnityEngine.UI;
 

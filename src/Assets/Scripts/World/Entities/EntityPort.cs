@@ -66,7 +66,7 @@ public class EntityPort : EntityRepairable, ISender
 		get
 		{
 			float num = (float)cooldown.Evaluate(new Expression.Arg("C", SendCount), new Expression.Arg("c", SendCountToday));
-			float upgradeKoef = Job.Settings.GetUpgradeKoef(UpgradeType.USE);
+			float upgradeKoef = Job.Settings.GetUpgradeKoef(UpgradeType.Time);
 			return Mathf.RoundToInt(num * upgradeKoef);
 		}
 	}

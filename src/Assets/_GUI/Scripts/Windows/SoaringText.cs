@@ -24,7 +24,7 @@ public class SoaringText : MonoBehaviour
 
     private float duration = 1f;
 
-    public void Init(int level, float duration)
+    public void Init(int level, float duration = 1f)
     {
         if (text.gameObject.activeSelf)
             return;

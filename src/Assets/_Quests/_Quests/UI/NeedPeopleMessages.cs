@@ -33,7 +33,7 @@ public class NeedPeopleMessages : WindowBase {
 	public void InitWork()
 	{
 		EntityBuildData packLast = null;
-		List<EntityData> entityList = EntityDatabase.instance.entries.FindAll((DatabaseEntry t) => ((EntityData)t).Category == EntityCategory.House);
+		List<DatabaseEntry> entityList = EntityDatabase.instance.entries.FindAll((DatabaseEntry t) => ((EntityData)t).Category == EntityCategory.House);
 		foreach (EntityData entity in entityList)
 		{
 			packLast = entity.GetPackLast(null);
@@ -57,7 +57,7 @@ public class NeedPeopleMessages : WindowBase {
 	public void InitMax()
 	{
 		EntityBuildData packLast = null;
-		List<EntityData> entityList = EntityDatabase.instance.entries.FindAll((DatabaseEntry t) => ((EntityData)t).Category == EntityCategory.Administration);
+		List<DatabaseEntry> entityList = EntityDatabase.instance.entries.FindAll((DatabaseEntry t) => ((EntityData)t).Category == EntityCategory.Administration);
 		foreach (EntityData entity in entityList)
 		{
 			packLast = entity.GetPackLast(null);

@@ -1,5 +1,4 @@
 using Mimenia.SDK.Tutorial;
-using Mimenia.SDK.Windows;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 
@@ -12,7 +11,7 @@ public class TutorialActionMainUI : TutorialAction {
         if (UIEventManager.needShowMainUI != null)
             UIEventManager.needShowMainUI.Invoke(Show);
         if (!Show) {
-        	GUIManager.Instance.GetWindow<StoragePanel>().Close(false);
+        	GUIManager.Instance.GetWindow<UINewStorage>().Close(false);
         }
         Complete();
     }

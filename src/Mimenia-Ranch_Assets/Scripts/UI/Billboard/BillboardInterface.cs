@@ -1,5 +1,5 @@
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Player;
+using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;

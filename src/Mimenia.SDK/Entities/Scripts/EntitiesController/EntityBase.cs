@@ -719,8 +719,6 @@ namespace Mimenia.SDK.Entities
 
 		private ushort _ID;
 		
-		protected EntityType entityType;
-
 		private EntityData _mEntityData;
 
 		private EntityState m_currentEntityState;

@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.SocialPlatforms;
 using UnityEngine;
 using UnityEngine.UI;

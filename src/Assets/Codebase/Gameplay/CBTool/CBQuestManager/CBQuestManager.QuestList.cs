@@ -258,7 +258,7 @@ public partial class CBQuestManager
             {
                 if (!executing.IsComplete)
                 {
-                    Player.Current.Items.AddItems(executing.Active != null ? (IList<Item>) executing.Active.GetReward() : _currentQuest.Reward, null, StatisticTag.QUEST, order:ProcessMethod.NoCheck);
+                    Player.Current.Items.AddItems(executing.Active != null ? (IList<Item>) executing.Active.GetReward() : _currentQuest.Reward, null, StatisticTag.QUEST, pMethod: ProcessMethod.NoCheck);
                 }
 
                 OnQuestComplete?.Invoke(executing);

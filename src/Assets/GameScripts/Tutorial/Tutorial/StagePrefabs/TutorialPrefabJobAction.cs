@@ -7,7 +7,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Storage;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Quavivan;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Settings;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;

@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Quavivan;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.BannerRouter;
-using Mimenia.SDK.Settings;
 
 public class UIDailyBonus : WindowWithMob {
 

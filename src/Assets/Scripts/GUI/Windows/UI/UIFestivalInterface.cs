@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Quavivan;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;

@@ -1,4 +1,3 @@
-using General.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

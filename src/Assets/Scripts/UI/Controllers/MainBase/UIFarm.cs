@@ -5,7 +5,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using System.Collections.Generic;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Game.Tutorial;
 using UnityEngine.UI;
 
 public class UIFarm : UIProduceInterface

@@ -32,7 +32,7 @@ namespace Mimenia.SDK.Entities
             }
             
             var _json = new JsonObject();
-            _json.Add("eID", ID);
+            _json.Add("eId", ID);
             _json.Add("lv", Lives);
 
             return _json;

@@ -1,7 +1,5 @@
 using System;
-using Mimenia.SDK.Entities.Delegates;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Keys;
 using UnityEngine;
 
 namespace Mimenia.SDK.Entities {

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
+using Mimenia.SDK;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;

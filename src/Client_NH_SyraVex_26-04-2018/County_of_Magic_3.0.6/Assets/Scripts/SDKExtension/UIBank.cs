@@ -5,11 +5,8 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using UnityEngine.Purchasing;
 using UnityEngine.Events;
-using Mimenia.SDK.Player;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Outer;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.Items;
 
 [Serializable]

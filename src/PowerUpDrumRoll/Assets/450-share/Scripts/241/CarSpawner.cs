@@ -3,6 +3,7 @@ using Mimenia.SDK;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Road;
 

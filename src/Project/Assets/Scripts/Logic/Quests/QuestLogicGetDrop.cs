@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -46,7 +47,7 @@ public class QuestLogicGetDrop_Objective : Objective
 
 		foreach(ToolsDropper.KeyInfo key in dropperInfo.Info)
 		{
-			if(key.Entity.Price().id != basicItemId)
+			if(key.Entity.GetPrice().id != basicItemId)
 				continue;
 
 			int count = 0;

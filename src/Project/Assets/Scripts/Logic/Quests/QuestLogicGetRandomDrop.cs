@@ -42,7 +42,7 @@ public class QuestLogicGetRandomDrop : QuestLogic
 		if(prog >= (int)ItemToGet.Count || Random.value > DropChance)
 			return;
 
-		Player.Current.Items.AddItem(ItemToGet.id);
+		Player.Current.Items.AddItem(ItemToGet.id, 1, null, StatisticTag.QUEST);
 
 		++prog;
 

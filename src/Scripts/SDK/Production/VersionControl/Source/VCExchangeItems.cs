@@ -16,7 +16,7 @@ public class VCExchangeItems : VCReactor<VCExchangeItems.ExchangePack> {
             if (amount <= 0) {
                 continue;
             }
-            _player.Items.RemoveItem(item.SourceType, amount);
+            _player.Items.RemoveItem(item.SourceType, amount, null, StatisticTag.NONE);
 
             Item[] gotItems = new Item[item.DestTypes.Length];
             for (int i = gotItems.Length - 1; i >= 0; i--) {
@@ -31,7 +31,7 @@ public class VCExchangeItems : VCReactor<VCExchangeItems.ExchangePack> {
                     MessageDescription.GetText(item.SourceType.name.CapitalLocalize()),
                     gotItems, new UIDialog.ButtonInfo(MessageConfirm,
                         () => {
-                            _player.Items.AddItems(gotItems, null);
+                            _player.Items.AddItems(gotItems, null, StatisticTag.NONE);
                         }, UIDialog.ButtonType.Default, true));
             } else {
                 _player.Items.AddItems(gotItems, null, StatisticTag.NONE, ProcessMethod.NoCheck, DisplayType.Hidden);

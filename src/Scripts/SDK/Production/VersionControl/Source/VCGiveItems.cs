@@ -22,7 +22,7 @@ public class VCGiveItems : VCReactor<VCGiveItems.ItemPack> {
             UIDialog.ShowQueued(MessageTitle, MessageDescription,
                 gotItems, new UIDialog.ButtonInfo(MessageConfirm,
                     () => {
-                        _player.Items.AddItems(gotItems, null);
+                        _player.Items.AddItems(gotItems, null, StatisticTag.NONE);
                     }, UIDialog.ButtonType.Default, true));
         } else {
             _player.Items.AddItems(gotItems, null, StatisticTag.NONE, ProcessMethod.NoCheck, DisplayType.Hidden);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Displayers;
 using Mimenia.SDK;
 
 public class UIRouletteSector : MonoBehaviour

@@ -1,4 +1,3 @@
-using Mimenia.SDK.PlayerData;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
-using Mimenia.SDK.Extensions.Debug;
 using Mimenia.SDK.Items;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Bubble = Mimenia.SDK.UI.Bubbles.Bubble;
 
 public class IconBubble : BubbleButton
 {

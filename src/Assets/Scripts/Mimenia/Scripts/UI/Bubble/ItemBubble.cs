@@ -38,7 +38,7 @@ public class ItemBubble : TextBubble
         var obj = transform.parent != null ? transform.parent.parent : null;
         if (obj != null)
         {
-            Mimenia.SDK.UI.Bubbles.Bubbles.Hide(obj, transform.parent.name, 0f);
+            Bubbles.Hide(obj, transform.parent.name, 0f);
         }
     }
 
@@ -56,7 +56,7 @@ public class ItemBubble : TextBubble
         UIEventManager.onReciepeDragEnd -= OnReciepeDragEnd;
         if (this != null && transform.parent != null)
         {
-            Mimenia.SDK.UI.Bubbles.Bubbles.Hide(transform.parent.GetComponent<Mimenia.SDK.UI.Bubbles.BubbleGroup>(), 0f);
+            Bubbles.Hide(transform.parent.GetComponent<BubbleGroup>(), 0f);
         }
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Bubble = Mimenia.SDK.UI.Bubbles.Bubble;
 
 public class ProgressBubble : Bubble
 {

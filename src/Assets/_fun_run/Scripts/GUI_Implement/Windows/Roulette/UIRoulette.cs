@@ -7,10 +7,8 @@ using System;
 using System.Collections;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Displayers;
 using Mimenia.SDK.Quests;
-using UI;
-using Mimenia.SDK.Analytics;
+using Serialization = UnityEngine.Serialization;
 
 public class UIRoulette : WindowWithMob
 {

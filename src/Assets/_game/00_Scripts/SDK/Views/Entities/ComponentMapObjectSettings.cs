@@ -1,5 +1,4 @@
 using System;
-using Mimenia.SDK.Database;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 

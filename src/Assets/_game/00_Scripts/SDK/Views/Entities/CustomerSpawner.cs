@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mimenia.SDK.Database;
 using Mimenia.SDK.Entities;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Mimenia.SDK.Database;
-using Mimenia.SDK.Keys;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.SceneManagement;
-using Mimenia.SDK.Serialization;
-using Mimenia.SDK.Serialization.Json;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

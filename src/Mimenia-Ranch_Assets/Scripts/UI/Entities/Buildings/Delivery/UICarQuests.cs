@@ -1,10 +1,8 @@
 using Mimenia.SDK;
 
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.Tools;
 using Mimenia.SDK.Quests;
-using Mimenia.SDK.ScriptableObjects;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.GUI;
 using System;

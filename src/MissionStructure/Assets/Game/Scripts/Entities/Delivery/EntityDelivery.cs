@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -237,7 +238,7 @@ public class EntityDelivery : EntityBase
 
         foreach (var carQuest in CarQuests)
         {
-            var isReady = carQuest.IsReady() && !DeletedCarQuestsManager.Keys.ToList().Contains(x => x.Number == carQuest.Number);
+            var isReady = carQuest.IsReady() && !DeletedCarQuestsManager.Keys.Any(x => x.Number == carQuest.Number);
 
             if (isReady)
             {

@@ -5,6 +5,7 @@ using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;
+using Config = Mimenia.SDK.Config;
 
 public class UIVoteInterface : WindowBase
 {

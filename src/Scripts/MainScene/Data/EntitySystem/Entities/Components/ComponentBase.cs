@@ -416,7 +416,7 @@ namespace Mimenia.SDK.Entities
             if (_data != null)
             {
                 var defs = GetDefaults(_categoryKey);
-                GUI.changed = true;
+                UnityEngine.GUI.changed = true;
                 defs.OnGUIChanged();
             }
             return result;

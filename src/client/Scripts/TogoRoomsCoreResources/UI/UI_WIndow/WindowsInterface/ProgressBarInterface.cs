@@ -6,15 +6,12 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Language;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
-using Wizardo.Units;
 #endregion
 
 
@@ -182,7 +179,7 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
         if (_instant)
             slider.value = (float) (max - _seconds) / max;
         else
-            slider.SetAnimated((float) (max - _seconds) / max);
+            slider.SetAnimated((float) (max - _seconds) / max, 1f);
 
         priceText.gameObject.SetActive(speedUpPrice != null);
 

@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Services;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Mimenia.Extensions;
 using Mimenia.SDK;
-using Mimenia.SDK.BubblesCore;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
@@ -13,7 +11,6 @@ using Mimenia.SDK.SocialPlatforms;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions = Mimenia.SDK.Extensions;
 using Input = Mimenia.SDK.Input;
 
 public abstract class UIFeedBase : WindowBase, ITargetedWindow {

@@ -1,5 +1,4 @@
 using Mimenia.SDK;
-using Mimenia.SDK.Editor.Forever;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;

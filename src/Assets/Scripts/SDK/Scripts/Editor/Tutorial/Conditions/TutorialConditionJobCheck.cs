@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Mimenia.SDK.Editor.Forever;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tutorial;
 

@@ -444,7 +444,7 @@ public class TentGenerator : MonoBehaviour
             ent.GetData<Mimenia.SDK.Entities.ComponentMapObjectData>()
                 .mapObject.isClickable = false;
         }
-		Map.instance.DeselectCurrentMapObject ();
+		Map.instance.DeselectCurrentMapObject (null);
 
 
         while ( !waitAnimationFinished )

@@ -1,5 +1,4 @@
 using Mimenia.SDK;
-using Mimenia.SDK.Construction;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using Pathfinding;
 using System;
-using Core.Geography;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Fences;
-using Game.Gardens;
 public partial class Map : MonoBehaviour
 {
     public static Map instance;
@@ -1063,7 +1061,7 @@ public partial class Map : MonoBehaviour
             maskgg = mo.GroupMask;
         }
 
-        if (area == null || !area.Unlocked || area.Mode != Area.OperationMode.All || (area.GroupMask & maskgg) == 0)
+        if (area == null || !area.Unlocked || area.Mode != Area.AreaMode.Normal || (area.GroupMask & maskgg) == 0)
         {
             return false;
         }

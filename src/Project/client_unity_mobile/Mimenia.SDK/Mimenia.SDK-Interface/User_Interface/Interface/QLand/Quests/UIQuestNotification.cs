@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
 using UnityEngine.UI.Extensions;
-using Mimenia.SDK.Net.API.Data;
-using Mimenia.SDK.Icons;
 using System.Collections;
 
 public class UIQuestNotification : MonoBehaviour, IPointerClickHandler

@@ -1,0 +1,6 @@
+namespace Mimenia.SDK.Tutorial
+{
+    public interface ITutorialStage
+    {
+    }
+}

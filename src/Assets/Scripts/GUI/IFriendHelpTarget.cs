@@ -1,0 +1,5 @@
+public interface IFriendHelpTarget
+{
+    string GetID();
+    void UpdateState();
+}

@@ -1,0 +1,4 @@
+public interface IClickChargeable
+{
+    void OnLongPress();
+}

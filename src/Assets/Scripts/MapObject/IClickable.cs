@@ -1,0 +1,4 @@
+public interface IClickable
+{
+    void OnTap();
+}

@@ -1,0 +1,4 @@
+public enum QuestCategory : byte
+{
+    Generic, Story, Character, Special
+}

@@ -1,0 +1,9 @@
+using Mimenia.SDK.Entities;
+
+namespace Mimenia.SDK.GUI
+{
+    public interface ITargetedWindow
+    {
+        EntityBase[] GetTargets();
+    }
+}

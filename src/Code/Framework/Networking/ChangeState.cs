@@ -1,0 +1,11 @@
+namespace Mimenia.SDK.Networking
+{
+    public enum ChangeState
+    {
+        None,
+        Add,
+        Change,
+        Remove,
+        NewGift
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mimenia.SDK.Networking
+{
+    public enum RequestState
+    {
+        None,
+        Request,
+        Sent
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Mimenia.SDK.Entities
+{
+    [Serializable]
+    public struct AnimState
+    {
+        public byte Index;
+        public string Name;
+    }
+}

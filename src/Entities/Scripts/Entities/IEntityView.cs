@@ -1,0 +1,6 @@
+using Mimenia.SDK.Entities;
+
+public interface IEntityView
+{
+    void Init(EntityBase _base, EntityData _data);
+}

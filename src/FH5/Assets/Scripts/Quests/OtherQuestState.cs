@@ -1,0 +1,4 @@
+public enum OtherQuestState
+{
+    active, done, sbLoad
+}

@@ -1,0 +1,8 @@
+namespace Pathfinding {
+    public enum Direction : byte {
+        UP,
+        DOWN,
+        LEFT,
+        RIGHT
+    }
+}

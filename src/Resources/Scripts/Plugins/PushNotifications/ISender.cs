@@ -1,0 +1,7 @@
+namespace Mimenia.SDK.Plugins.PushNotifications
+{
+    public interface ISender
+    {
+        Message[] PushMessage();
+    }
+}

@@ -1,0 +1,36 @@
+using Mimenia.SDK.Tools;
+using NativePlugin;
+using UnityEngine;
+
+namespace Mimenia.SDK.Plugins.PushNotifications
+{
+    // on pause, schedules the local notifications of every entity that sends them; on resume, clears them
+    public class PushScheduler : MonoBehaviour
+    {
+        [RuntimeInitializeOnLoadMethod]
+        private static void Create()
+        {
+            var go = new GameObject("PushScheduler");
+            DontDestroyOnLoad(go);
+            go.AddComponent<PushScheduler>();
+        }
+
+        void OnApplicationPause(bool _paused)
+        {
+            LocalNotifications.CancelAll();
+            if (!_paused || Player.Current == null) return;
+
+            foreach (var entity in Player.Current.Entities.GetEntities())
+            {
+                var sender = entity as ISender;
+                var messages = sender == null ? null : sender.PushMessage();
+                if (messages == null) continue;
+                foreach (var message in messages)
+                {
+                    if (message.time > Clocks.time)
+                        LocalNotifications.Schedule(message.id, message.time, Language.Get(message.textKey, message.args));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public enum FarmBarmAnimState
+{
+    idle,
+    grow,
+    harvest,
+    ready
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Mimenia.SDK.Networking
+{
+    public class MessageArgs : Dictionary<StoreParamName, string>
+    {
+    }
+}

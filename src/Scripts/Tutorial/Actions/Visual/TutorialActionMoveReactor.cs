@@ -1,0 +1,5 @@
+public interface TutorialActionMoveReactor
+{
+    void TutorialMoveBegin();
+    void TutorialMoveEnd();
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Bubble : MonoBehaviour
+{
+    [HideInInspector]
+    public BubbleGroup Owner;
+
+    public virtual void SetRotation(float _angleDegrees)
+    {
+    }
+}

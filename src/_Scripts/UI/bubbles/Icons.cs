@@ -1,0 +1,12 @@
+public enum Icons
+{
+    noone,
+    wip,
+    area,
+    hand,
+    handPoint,
+    citizen,
+    people,
+    basket,
+    CancelButton
+}

@@ -1,0 +1,34 @@
+// The start: does Unity's part for the game's scripts. It registers the scenes, opens the first one and runs the frame loop.
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    public static class Game
+    {
+        public const string MainScene = "main";
+        public const string AdditiveScene = "main_additive";
+
+        /// <summary>Opens the game as Unity does: a fresh engine, the scenes registered by name, the first scene loaded.</summary>
+        public static void Boot()
+        {
+            EngineLoop.Reset();
+            SceneManager.Register(MainScene, MainSceneBuilder.Build);
+            SceneManager.Register(AdditiveScene, () => { });
+            SceneManager.LoadScene(MainScene);
+        }
+
+        public static int Main(string[] args)
+        {
+            var seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
+            Boot();
+            EngineLoop.Run(seconds);
+            Application.Quit();
+            EngineLoop.Frame();
+            Console.WriteLine("Stopped after " + Time.frameCount + " frames, " + EngineLoop.Exceptions.Count + " exception(s).");
+            return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
+        }
+    }
+}
