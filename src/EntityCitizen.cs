@@ -6,6 +6,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
+using Mimenia.SDK.Tools;
 using JetBrains.Annotations;
 using UnityEngine;
 using EntityState = Mimenia.SDK.Entities.EntityState;

@@ -1,6 +1,7 @@
 // The start: does Unity's part for the game's scripts. It registers the scenes, opens the first one and runs the frame loop.
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -15,9 +16,20 @@ namespace Start
         public static void Boot()
         {
             EngineLoop.Reset();
+            AddResourceFolders();
             SceneManager.Register(MainScene, MainSceneBuilder.Build);
             SceneManager.Register(AdditiveScene, () => { });
             SceneManager.LoadScene(MainScene);
+        }
+
+        /// <summary>The game's Resources folders under src/, whose files Resources.Load reads as Unity would.</summary>
+        static void AddResourceFolders()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "src"))) dir = dir.Parent;
+            if (dir == null) return;
+            foreach (var folder in Directory.GetDirectories(Path.Combine(dir.FullName, "src"), "Resources", SearchOption.AllDirectories))
+                if (!Resources.Folders.Contains(folder)) Resources.Folders.Add(folder);
         }
 
         public static int Main(string[] args)

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Networking;

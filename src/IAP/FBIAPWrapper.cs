@@ -13,7 +13,6 @@ namespace Mimenia.SDK.IAP
         }
         public override void Buy(string pBundle)
         {
-            string orderInfo = AccessToken.CurrentAccessToken.UserId + ":" + pBundle + ":" + Time.time.ToString();
             FB.Canvas.PayWithProductId(pBundle, "purchaseiap", null, null, HandleResult);
         }
         private void HandleResult(IResult result)

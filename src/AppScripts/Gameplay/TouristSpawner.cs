@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using UnityEngine;
-using Expression = Mimenia.SDK.Tools.Expression;
 
 public class TouristSpawner : MonoBehaviour
 {

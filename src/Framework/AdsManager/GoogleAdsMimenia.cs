@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using GoogleMobileAds.Api;
 using Mimenia.SDK.Config;
+using Mimenia.SDK.Tools;
 
 namespace Mimenia.SDK.Plugins
 {

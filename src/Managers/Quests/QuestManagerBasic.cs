@@ -2,6 +2,7 @@ using System;
 using Mimenia.SDK;
 using System.Collections.Generic;
 using Mimenia.SDK.Entities;
+using static Mimenia.SDK.Items.PlayerItems;
 
 namespace Mimenia.SDK.Quests
 {

@@ -6,7 +6,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
 using UnityEngine;
-using Expression = Mimenia.SDK.Tools.Expression;
 using Random = UnityEngine.Random;
 
 public class EntityTourist : EntityCitizen

@@ -103,7 +103,7 @@ public class UINeedQuestItem : UINeedBuyItem
         foreach (OtherQuestTask task in tasks)
         {
             (itemsList.getElement(k++) as LoadItemPrefab).Init(task, () => { SetItems(questInfo); });
-            items.Add(task.State == OtherQuestTask.ItemLoadState.Loaded ? new Item(task.Item.id, 0) : task.Item);
+            items.Add(task.State != OtherQuestState.active ? new Item(task.Item.id, 0) : task.Item);
         }
 
         CheckButtonActive(items);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
-using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
 using UnityEngine;

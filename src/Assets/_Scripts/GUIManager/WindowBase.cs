@@ -80,10 +80,7 @@ namespace Mimenia.SDK.GUI
         public bool Open()
         {
             if (IsOpened)
-            {
-                OnOpen();
-                return true;
-            }
+                return Opening();
             if (CanOpenGlobal != null)
             {
                 foreach (Func<WindowBase, bool> canOpen in CanOpenGlobal.GetInvocationList())
@@ -117,10 +114,13 @@ namespace Mimenia.SDK.GUI
             WindowBackground.Show((Settings & WindowSettings.HideDarkBack) == 0, this);
             if ((Settings & WindowSettings.HideMainUI) != 0 && UIEventManager.needShowMainUI != null)
                 UIEventManager.needShowMainUI(false);
-
-            OnOpen();
             PlayShowAnimation();
+            return Opening();
+        }
 
+        bool Opening()
+        {
+            OnOpen();
             CallOpened();
             if (OnThisOpened != null)
                 OnThisOpened();

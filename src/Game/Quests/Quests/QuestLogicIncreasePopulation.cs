@@ -3,7 +3,7 @@
 using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using QuestActions;
+using Objective = QuestActions.Objective;
 #endregion
 
 public class QuestLogicIncreasePopulation : QuestLogic<QuestLogicIncreasePopulation_Objective>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Mimenia.SDK;
-using QuestActions;
+using Objective = QuestActions.Objective;
 
 public class QuestLogicNameCity : QuestLogic
 {

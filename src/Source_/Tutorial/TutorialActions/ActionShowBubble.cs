@@ -52,7 +52,7 @@ public class TutorialActionShowBubble : Mimenia.SDK.Tutorial.TutorialAction
 			if( Time > 0.0f )
 				Bubbles.ShowIcon( Bubbles.GetBubbleNode( target ), Icon, Time );
 			else
-				Bubbles.ShowIcon( Bubbles.GetBubbleNode( target ), Icon );
+				Bubbles.ShowIcon( Bubbles.GetBubbleNode( target ), Icon, (System.Action)null );
 		}
 		else
 		{

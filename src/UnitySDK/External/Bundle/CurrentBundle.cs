@@ -69,7 +69,7 @@ namespace Mimenia.SDK.Config
                 if (_platform == PlatformType.Undefined)
                 {
                     var module = StandardPurchasingModule.Instance();
-                    _platform = module.appStore;
+                    _platform = (PlatformType)module.appStore;
                 }
                 return _platform;
             }

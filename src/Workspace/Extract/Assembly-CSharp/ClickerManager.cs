@@ -6,7 +6,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
 using UnityEngine;
-using Language = Mimenia.SDK.Language;
 using Random = UnityEngine.Random;
 
 [ExecuteInEditMode]

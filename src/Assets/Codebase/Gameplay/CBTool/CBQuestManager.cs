@@ -700,7 +700,7 @@ public partial class CBQuestManager : PlayerStored
         _festivalQuest.Deserialize(_data.Get<JsonObject>("fqst"), null);
         foreach (var task in _festivalQuest.tasks)
         {
-            if (task.State == OtherQuestTask.TaskState.Incomplete)
+            if (task.State == OtherQuestState.active)
             {
                 Player.Items.AddItem(task.Item, null, StatisticTag.QUEST);
             }

@@ -277,7 +277,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
             }
             else
             {
-                BubbleDialog.Show(target, Root, (string) _str);
+                BubbleDialog.Show(target, Root, (string) _str, false, false, null);
             }
         }
     }
@@ -310,7 +310,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
                 {
                     ShowPosition(false);
                     ShowMessage(TextClickShop, 
-                        ShowTextInScene ? UITutorialInterface.TutorialPosition.InScene : UITutorialInterface.TutorialPosition.Left);
+                        ShowTextInScene ? UITutorialInterface.TutorialPosition.OverHead : UITutorialInterface.TutorialPosition.TopLeft);
                     FloatingGUI.ArrowShow(Root, UIMainInterface.MainInterface.shopButton.transform, Vector3.right, -90);
 
                     GameCamera.Allow(this,

@@ -5,6 +5,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
+using EntityBusiness = Mimenia.SDK.Entities.EntityProducer;
 
 public class UIFactory : UIFarm
 {
@@ -37,7 +38,7 @@ public class UIFactory : UIFarm
             return;
         }
 
-        if (_factory != null && _factory.IsIdle() && !_factory.DropIsFull())
+        if (_factory != null && _factory.IsIdle() && !_factory.IsReady())
         {
             _factory.StartJob(producing);
             TaskPanel.Refresh();
@@ -91,7 +92,7 @@ public class UIFactory : UIFarm
             _factory = target as EntityBusiness;
 
             TaskPanel.Init(_jobData);
-			attentionText.enabled = _factory != null && _factory.DropIsFull();
+			attentionText.enabled = _factory != null && _factory.IsReady();
         }
     }
 
@@ -105,7 +106,7 @@ public class UIFactory : UIFarm
         if (_factory == null)
             return;
 
-        attentionText.enabled = _factory.DropIsFull();
+        attentionText.enabled = _factory.IsReady();
     }
 
     private void JobOnOnProduceBegin(ComponentJobQueueData componentJobQueueData, EntityJob entityJob)

@@ -123,7 +123,7 @@ public abstract class TutorialPrefabJobAction : TutorialPrefab, ISerializationCa
                 GameCamera.Allow(this, GameCamera.Restrictions.Everything);
             };
         }
-        AddDialog(TextTap, !UnblockOpenPart, position: UITutorialInterface.TutorialPosition.Top, isProgressive: true, speaker: SpeakerObject);
+        AddDialog(TextTap, !UnblockOpenPart, _position: UITutorialInterface.TutorialPosition.Top, _speaker: SpeakerObject);
         AddStage<TutorialActionCameraZoom>().Zoom = GameCamera.ZoomLevel.Close;
         AddStage<TutorialActionExecute>().Action = FollowAll;
         ShowTapArrow();
@@ -137,7 +137,7 @@ public abstract class TutorialPrefabJobAction : TutorialPrefab, ISerializationCa
             };
         }
 
-        AddDialog(TextAction, true, position: UITutorialInterface.TutorialPosition.TopRight, isProgressive: true, speaker: SpeakerObject);
+        AddDialog(TextAction, true, _position: UITutorialInterface.TutorialPosition.TopRight, _speaker: SpeakerObject);
         repeatStageLater = LastStage();
         AddStage<TutorialActionSelectReceipe>().Data = Item;
         AddStage<TutorialActionArrow>().ArrowMode = TutorialActionArrow.Mode.UI2Entity;
@@ -175,7 +175,7 @@ public abstract class TutorialPrefabJobAction : TutorialPrefab, ISerializationCa
                 }
             };
         }
-        AddDialog(TextFail, true, position: UITutorialInterface.TutorialPosition.Top, isProgressive: true, speaker: SpeakerObject);
+        AddDialog(TextFail, true, _position: UITutorialInterface.TutorialPosition.Top, _speaker: SpeakerObject);
         AddStage<TutorialActionExecute>().Action = () =>
         {
             FilterTargets();

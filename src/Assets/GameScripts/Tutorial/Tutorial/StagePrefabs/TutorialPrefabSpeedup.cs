@@ -148,7 +148,7 @@ public class TutorialPrefabSpeedup : TutorialPrefab
                 if (TextTap.IsAssigned())
                 {
                     EntityBase target = BubbleDialog.GetTarget(Owner.Targets.First(), SpeakerObject);
-                    UITutorialInterface.Show(TextTap, isFromBottom: UITutorialInterface.TutorialPosition.TopLeft, entityBase: target);
+                    UITutorialInterface.Show(TextTap, null, UITutorialInterface.TutorialPosition.TopLeft, TriLogic.Any, target);
                 }
                 GameCamera.instance.Show(job.Entity.ViewObjectWorldPosition);
                 break;
@@ -160,7 +160,7 @@ public class TutorialPrefabSpeedup : TutorialPrefab
                 if (TextSpeedup.IsAssigned())
                 {
                     UnityEngine.Object target = (UnityEngine.Object)BubbleDialog.GetTarget(Owner.Targets.First(), SpeakerObject) ?? SpeakerObject;
-                    UITutorialInterface.Show(TextSpeedup, isFromBottom: UITutorialInterface.TutorialPosition.TopRight, gameObject: target);
+                    UITutorialInterface.Show(TextSpeedup, null, UITutorialInterface.TutorialPosition.TopRight, TriLogic.Any, target);
                 }
                 break;
             case StageType.OpenUp:
@@ -169,7 +169,7 @@ public class TutorialPrefabSpeedup : TutorialPrefab
                 {
                     if (TextNoJobs.IsAssigned())
                     {
-                        UITutorialInterface.Show(TextNoJobs, isFromBottom: UITutorialInterface.TutorialPosition.TopLeft, gameObject: SpeakerObject);
+                        UITutorialInterface.Show(TextNoJobs, null, UITutorialInterface.TutorialPosition.TopLeft, TriLogic.Any, SpeakerObject);
                     }
                     GUIManager.Instance.CloseAllWindows(false);
                     FloatingGUI.ArrowShow(Root, job.Entity.ViewObjectTransform, Vector3.up);

@@ -12,7 +12,7 @@ public class TutorialActionBlockWindow : TutorialAction
 
 	static TutorialActionBlockWindow()
     {
-        Mimenia.SDK.Tutorial.Tutorials.OnEnd += TutorialsOnOnEnd;
+        Tutorials.OnEnd += TutorialsOnOnEnd;
     }
 
     private static WindowBase[] wnds;

@@ -145,7 +145,7 @@ namespace Mimenia.SDK.Quests
 
 			if (quest is PremadeQuest)
 			{
-				completePremades.Add((int)((PremadeQuest)quest).ID);
+				completePremades.Add(((PremadeQuest)quest).ComplexID);
 			}
 
 			forceReject(quest);

@@ -7,7 +7,6 @@ using Mimenia.SDK.Quests;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 
-using Language = Mimenia.SDK.Language;
 
 public class AchievementLine : GUIItem, IPooledScrollPanelItem
 {

@@ -6,7 +6,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 
-using Language = Mimenia.SDK.Language;
 
 public class UIAcademyInterface : Mimenia.SDK.GUI.WindowBase
 {

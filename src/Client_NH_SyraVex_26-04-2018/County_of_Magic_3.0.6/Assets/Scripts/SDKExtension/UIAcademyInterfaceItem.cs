@@ -7,7 +7,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.GUI;
 
-using Language = Mimenia.SDK.Language;
 
 public class UIAcademyInterfaceItem : PooledScrollPanelItem
 {

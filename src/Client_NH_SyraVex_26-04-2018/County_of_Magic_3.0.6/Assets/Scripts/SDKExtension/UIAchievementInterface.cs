@@ -9,7 +9,6 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK;
 
-using Language = Mimenia.SDK.Language;
 
 public class UIAchievementInterface : WindowBase
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Language = Mimenia.SDK.Language;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using UnityEngine.Purchasing;

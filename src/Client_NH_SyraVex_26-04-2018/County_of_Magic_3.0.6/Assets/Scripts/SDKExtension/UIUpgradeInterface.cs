@@ -5,7 +5,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 
-using Language = Mimenia.SDK.Language;
 
 public class UIUpgradeInterface : WindowBase
 {

@@ -5,7 +5,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.GUI;
 
-using Language = Mimenia.SDK.Language;
 
 public class UIUpgradeInterfaceButton : UIUpgradeInterfaceItem
 {

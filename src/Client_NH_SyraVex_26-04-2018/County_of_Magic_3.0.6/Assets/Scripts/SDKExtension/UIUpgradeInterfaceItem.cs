@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 
-using Language = Mimenia.SDK.Language;
 using Mimenia.SDK.GUI;
 
 public class UIUpgradeInterfaceItem : GUIItem

@@ -56,7 +56,7 @@ public class TutorialActionGiveQuest : TutorialAction
             quests.Add(questInfo);
         }
 
-        if (quests.Count > 0 && QuestType == typeof(QuestManagerCitizen))
+        if (quests.Count > 0 && QuestType.Type == typeof(QuestManagerCitizen))
         {
             var citizens = Player.Current.Entities.GetEntities<EntityCitizen>();
             for (var i = citizens.Count - 1; i >= 0; i--)

@@ -1,9 +1,10 @@
 using System;
-using System.Linq.Expressions;
 using System.Reflection;
 
 namespace Mimenia.SDK
 {
+    using System.Linq.Expressions;
+
     public static class Delegates
     {
         // a handler of the event's own type that ignores its arguments and calls _action

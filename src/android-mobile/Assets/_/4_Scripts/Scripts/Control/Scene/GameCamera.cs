@@ -83,6 +83,7 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     Transform draggedObject;
     bool grabbed;
     bool panning;
+    bool dragging;
     Vector3 lastCell;
     Vector3 shakeOffset;
 
@@ -219,6 +220,7 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     public void OnPointerDown(PointerEventData eventData)
     {
         longPressDone = false;
+        dragging = false;
         pressTime = Time.time;
         pressTarget = MapTarget(GetScreenPointObject(eventData.position), true);
         longPressCharging = pressTarget != null && pressTarget.GetComponentInParent<IClickChargeable>() != null
@@ -231,11 +233,13 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     {
         BreakLongPress();
         pressTime = -1f;
+        if (draggedObject != null && !grabbed)
+            EndObjectDrag();
     }
 
     public void OnPointerClick(PointerEventData eventData)
     {
-        if (longPressDone || panning || draggedObject != null)
+        if (longPressDone || dragging)
             return;
         if (preClick != null)
             preClick();
@@ -260,6 +264,7 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
 
     public void OnBeginDrag(PointerEventData eventData)
     {
+        dragging = true;
         if (!longPressDone)
             BreakLongPress();
         if (draggedObject == null && ((current & Restrictions.Drag) == 0 || IsAllowedTarget(pressTarget)) && onTryObjectDrag != null)

@@ -1,0 +1,9 @@
+namespace Mimenia.SDK.BannerRouter
+{
+    public enum RouterEvent
+    {
+        GOT_LEVEL,
+        SEX,
+        BDATE
+    }
+}
