@@ -6,64 +6,64 @@ namespace Facebook.Unity.Canvas { internal static class __Namespace { } }
 
 namespace Facebook.Unity
 {
-	public delegate void InitDelegate();
-	public delegate void FacebookDelegate<T>(T result) where T : IResult;
-	public enum HttpMethod { GET, POST }
+    public delegate void InitDelegate();
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+    public enum HttpMethod { GET, POST }
 
-	public interface IResult
-	{
-		string Error { get; }
-		string RawResult { get; }
-		IDictionary<string, object> ResultDictionary { get; }
-	}
-	public interface IGraphResult : IResult { }
-	public interface ILoginResult : IResult { }
-	public interface IShareResult : IResult { }
-	public interface IPayResult : IResult { }
-	public interface IAppRequestResult : IResult { }
+    public interface IResult
+    {
+        string Error { get; }
+        string RawResult { get; }
+        IDictionary<string, object> ResultDictionary { get; }
+    }
+    public interface IGraphResult : IResult { }
+    public interface ILoginResult : IResult { }
+    public interface IShareResult : IResult { }
+    public interface IPayResult : IResult { }
+    public interface IAppRequestResult : IResult { }
 
-	class Result : IGraphResult, ILoginResult, IShareResult, IPayResult, IAppRequestResult
-	{
-		public string Error { get; set; }
-		public string RawResult { get; set; } = "";
-		public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
-	}
+    class Result : IGraphResult, ILoginResult, IShareResult, IPayResult, IAppRequestResult
+    {
+        public string Error { get; set; }
+        public string RawResult { get; set; } = "";
+        public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
+    }
 
-	public class AccessToken
-	{
-		public static AccessToken CurrentAccessToken { get; set; }
-		public string UserId { get; }
-		public string TokenString { get; }
-		public AccessToken(string userId, string tokenString) { UserId = userId; TokenString = tokenString; }
-	}
+    public class AccessToken
+    {
+        public static AccessToken CurrentAccessToken { get; set; }
+        public string UserId { get; }
+        public string TokenString { get; }
+        public AccessToken(string userId, string tokenString) { UserId = userId; TokenString = tokenString; }
+    }
 
-	public static class FB
-	{
-		const string Offline = "Facebook is not reachable";
+    public static class FB
+    {
+        const string Offline = "Facebook is not reachable";
 
-		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
-		public static void Init(InitDelegate onInitComplete) { onInitComplete?.Invoke(); }
-		public static void LogOut() { AccessToken.CurrentAccessToken = null; }
-		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) { Login(callback); }
-		public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) { Login(callback); }
-		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null) { Fail(callback); }
+        public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
+        public static void Init(InitDelegate onInitComplete) { onInitComplete?.Invoke(); }
+        public static void LogOut() { AccessToken.CurrentAccessToken = null; }
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) { Login(callback); }
+        public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) { Login(callback); }
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null) { Fail(callback); }
 
-		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
-			int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null) { Fail(callback); }
+        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
+            int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null) { Fail(callback); }
 
-		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null,
-			FacebookDelegate<IShareResult> callback = null) { Fail(callback); }
+        public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null,
+            FacebookDelegate<IShareResult> callback = null) { Fail(callback); }
 
-		public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
-			Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null) { Fail(callback); }
+        public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
+            Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null) { Fail(callback); }
 
-		public static class Canvas
-		{
-			// no payment is ever made: the answer has an error and no purchase_token
-			public static void PayWithProductId(string productId, string action, int? quantity, string requestId, FacebookDelegate<IPayResult> callback) { Fail(callback); }
-		}
+        public static class Canvas
+        {
+            // no payment is ever made: the answer has an error and no purchase_token
+            public static void PayWithProductId(string productId, string action, int? quantity, string requestId, FacebookDelegate<IPayResult> callback) { Fail(callback); }
+        }
 
-		static void Login(FacebookDelegate<ILoginResult> callback) { callback?.Invoke(new Result { Error = IsLoggedIn ? null : Offline }); }
-		static void Fail<T>(FacebookDelegate<T> callback) where T : IResult { callback?.Invoke((T)(IResult)new Result { Error = Offline }); }
-	}
+        static void Login(FacebookDelegate<ILoginResult> callback) { callback?.Invoke(new Result { Error = IsLoggedIn ? null : Offline }); }
+        static void Fail<T>(FacebookDelegate<T> callback) where T : IResult { callback?.Invoke((T)(IResult)new Result { Error = Offline }); }
+    }
 }

@@ -46,6 +46,7 @@ public abstract class UITweener : MonoBehaviour
     }
 
     public void SetOnFinished(EventDelegate del) { onFinished = new List<EventDelegate> { del }; }
+    public void SetOnFinished(EventDelegate.Callback del) { SetOnFinished(new EventDelegate(del)); }
 
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }

@@ -27,7 +27,7 @@ namespace Pathfinding
             z = Mathf.RoundToInt(_position.z * Precision);
         }
 
-        public static explicit operator Vector3(Int3 _i)
+        public static implicit operator Vector3(Int3 _i)
         {
             return new Vector3(_i.x, _i.y, _i.z) / Precision;
         }

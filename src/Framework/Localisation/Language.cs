@@ -7,24 +7,18 @@ public static class Language
 {
     private const string PrefsKey = "language";
     private static readonly Dictionary<LanguageCode, Dictionary<string, string>> tables = new Dictionary<LanguageCode, Dictionary<string, string>>();
-    private static LanguageCode? current;
 
     public static LanguageCode CurrentLanguage
     {
         get
         {
-            if (current == null)
-            {
-                LanguageCode _saved;
-                current = Enum.TryParse(PlayerPrefs.GetString(PrefsKey, string.Empty), out _saved) ? _saved : LanguageCode.EN;
-            }
-            return current.Value;
+            LanguageCode _saved;
+            return Enum.TryParse(PlayerPrefs.GetString(PrefsKey, string.Empty), out _saved) ? _saved : LanguageCode.EN;
         }
     }
 
     public static void SwitchLanguage(LanguageCode _code)
     {
-        current = _code;
         PlayerPrefs.SetString(PrefsKey, _code.ToString());
         LanguageReciever.OnChangedLanguage(_code);
     }

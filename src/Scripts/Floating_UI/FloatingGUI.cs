@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using PoolSystem;
@@ -110,7 +111,7 @@ public sealed class FloatingGUI : MonoBehaviour
     {
         if (_entity == null)
         {
-            HandAppend(_owner, null, null, default(Vector3));
+            HandAppend(_owner, (Transform)null, null, default(Vector3));
             return;
         }
 
@@ -142,7 +143,7 @@ public sealed class FloatingGUI : MonoBehaviour
     {
         if (_entity == null)
         {
-            ArrowShow(_owner, null, default(Vector3), 0);
+            ArrowShow(_owner, (Transform)null, default(Vector3), 0);
             return;
         }
 

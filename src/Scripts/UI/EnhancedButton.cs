@@ -1,3 +1,4 @@
+using System.Linq;
 using Mimenia.SDK.GUI;
 using UnityEngine;
 using UnityEngine.EventSystems;

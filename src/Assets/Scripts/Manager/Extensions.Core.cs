@@ -104,7 +104,7 @@ public static partial class Extensions
 
 	#region Coroutines
 
-	public static Coroutine CallTimeout(this MonoBehaviour _owner, Action _action, float _seconds)
+	public static Coroutine CallTimeout(this MonoBehaviour _owner, Action _action, float _seconds = 0f)
 	{
 		return _owner.StartCoroutine(CallTimeoutRoutine(_action, _seconds));
 	}
@@ -279,7 +279,7 @@ public static partial class Extensions
 		return Vector3.Lerp(_keys[_index], _keys[_index + 1], _position - _index);
 	}
 
-	public static Vector3 Sign(Vector3 _vector)
+	public static Vector3 Sign(this Vector3 _vector)
 	{
 		return new Vector3(Mathf.Sign(_vector.x), Mathf.Sign(_vector.y), Mathf.Sign(_vector.z));
 	}
@@ -287,6 +287,12 @@ public static partial class Extensions
 	public static Vector3 RandomXZ(this Vector3 _scale, float _min, float _max)
 	{
 		return new Vector3(_scale.x * Random.Range(_min, _max), 0f, _scale.z * Random.Range(_min, _max));
+	}
+
+	// a size given as x and z
+	public static Vector3 RandomXZ(this Vector2 _scale, float _min, float _max)
+	{
+		return new Vector3(_scale.x * Random.Range(_min, _max), 0f, _scale.y * Random.Range(_min, _max));
 	}
 
 	public static Vector2 RandomXY(this Vector2 _scale, float _min, float _max)
@@ -413,6 +419,12 @@ public static partial class Extensions
 	#endregion
 
 	#region Types
+
+	// Any passes everything, Yes only true, No only false
+	public static bool Check(this TriLogic _logic, bool _value)
+	{
+		return _logic == TriLogic.Any || _value == (_logic == TriLogic.Yes);
+	}
 
 	// the value as T (numbers and strings are converted), or the default when it can't be
 	public static T Cast<T>(this object _value, T _default = default(T))

@@ -12,10 +12,10 @@ public class UnitPathPosition
     public int StateChance;
     public int[] Links = new int[0];
 
-    public Vector3 GetRandomPoint(bool _local = false, Transform _parent = null)
+    public Vector3 GetRandomPoint(bool local = false, Transform parent = null)
     {
         var point = Center + new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f) * Size.x, 0f, UnityEngine.Random.Range(-0.5f, 0.5f) * Size.z);
-        return _local && _parent != null ? _parent.InverseTransformPoint(point) : point;
+        return local && parent != null ? parent.InverseTransformPoint(point) : point;
     }
 
     public bool Contains(Vector3 _point)

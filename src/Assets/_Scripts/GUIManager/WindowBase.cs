@@ -17,6 +17,7 @@ namespace Mimenia.SDK.GUI
         public float AnimationTime = 0.3f;
 
         public static event Func<WindowBase, bool> CanOpenGlobal;
+        public event Func<bool> CanOpen;
         public event Action OnThisOpened;
         public event Action OnThisClosed;
 
@@ -86,6 +87,14 @@ namespace Mimenia.SDK.GUI
                 foreach (Func<WindowBase, bool> canOpen in CanOpenGlobal.GetInvocationList())
                 {
                     if (!canOpen(this))
+                        return false;
+                }
+            }
+            if (CanOpen != null)
+            {
+                foreach (Func<bool> canOpen in CanOpen.GetInvocationList())
+                {
+                    if (!canOpen())
                         return false;
                 }
             }

@@ -3,13 +3,19 @@ using UnityEngine;
 
 namespace Mimenia.SDK.Tools {
 	public static class Clocks {
-		private static readonly long startTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - (long)Time.realtimeSinceStartup;
+		private static long startTime;
+		private static float lastRealtime = float.MaxValue;
 		private static long totalTimeSaved;
 		private static float totalTimeSince;
 
-		// the device clock at start, advanced by the engine's real time since then
+		// the device clock when the engine started, advanced by the engine's real time since then
 		public static long UnixTime {
-			get { return startTime + (long)Time.realtimeSinceStartup; }
+			get {
+				float _realtime = Time.realtimeSinceStartup;
+				if (_realtime < lastRealtime) startTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - (long)_realtime;
+				lastRealtime = _realtime;
+				return startTime + (long)_realtime;
+			}
 		}
 
 		public static long time {

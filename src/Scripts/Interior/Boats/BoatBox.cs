@@ -52,7 +52,7 @@ public class BoatBox : MonoBehaviour, IClickable
         if (!TargetRequest.IsComplete)
         {
             _imClose = false;
-            bubble.Set(_request.Item);
+            bubble.Set(_request.Item, null);
             spriteToggle.Active = false;
             bubble.gameObject.SetActive(true);
         }

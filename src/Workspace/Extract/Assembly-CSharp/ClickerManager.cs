@@ -5,6 +5,7 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
+using Candlelight;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

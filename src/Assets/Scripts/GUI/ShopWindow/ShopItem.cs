@@ -79,6 +79,14 @@ public class ShopItem : GUIItem, IPointerClickHandler, IPointerUpHandler, IDragH
         shopHint.Init(entity);
     }
 
+    void ShowInfo(System.Action _onHide)
+    {
+        if (shopHint.gameObject.activeSelf)
+            _onHide();
+        else
+            SetDiscriptionInfoList();
+    }
+
     void SetItemDescription(EntityData ent)
     {
         Active = true;

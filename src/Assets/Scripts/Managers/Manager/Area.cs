@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
+using static Mimenia.SDK.Items.PlayerItems;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.SocialPlatforms;

@@ -78,7 +78,7 @@ public class NeedPeopleMessages : WindowBase {
 		peopleImage.sprite = ShopWindow.GetPriceSprite(SpritesEnum.MaxPeople);
 	}
 
-	public void Show(bool max)
+	public void Show(bool max = false)
 	{
 		WindowBase.Close<ShopWindow>();
 		HUD.instance.ShowPeoplePanel();

@@ -6,7 +6,7 @@ public class ProgressBubble : Bubble
     [SerializeField]
     private Image progress;
 
-    public void Set(float progress, Sprite icon)
+    public void Set(float progress, Sprite icon = null)
     {
         this.progress.fillAmount = progress;
     }

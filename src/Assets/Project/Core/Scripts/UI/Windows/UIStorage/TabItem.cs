@@ -10,6 +10,8 @@ public class TabItem : MonoBehaviour
     private Image icon;
     [SerializeField]
     private GameObject selectedImage;
+    [SerializeField]
+    private Text nameText;
 
     private int id;
     private Action<int> onClick;
@@ -17,6 +19,13 @@ public class TabItem : MonoBehaviour
     void Awake()
     {
         button.onClick.AddListener(() => { if (onClick != null) onClick(id); });
+    }
+
+    public void Init(Sprite _icon, string _name, bool _selected, int _id, Action<int> _onClick)
+    {
+        if (nameText != null)
+            nameText.text = _name.Localize();
+        Init(_icon, 0, _selected, _id, _onClick);
     }
 
     public void Init(Sprite _icon, int _index, bool _selected, int _id, Action<int> _onClick)
