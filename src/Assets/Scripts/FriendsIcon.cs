@@ -52,7 +52,7 @@ public class FriendsIcon : GUIItem
 			{
 				myFriend.OnServerResponse -= CheckResponse;
 				myFriend.OnServerResponse += CheckResponse;
-				if (myFriend.Status == SocialManager.SocialData.SaveStatus.Initial ||
+				if (myFriend.Status == SocialManager.SocialData.SaveStatus.Unknown ||
 				    myFriend.Status == SocialManager.SocialData.SaveStatus.Unavailable)
 				{
 					SocialManager.DownLoadProfile(myFriend);

@@ -37,7 +37,7 @@ public class Replay : ISerializable<JsonObject>
         DeviceDPI           = Screen.dpi;
         Time                = DateTime.Now;
         RandomSeed          = Random.seed;
-        Revision            = Config.CurrentBundle.revision;
+        Revision            = Mimenia.SDK.Config.CurrentBundle.revision;
         Savedata            = PlayerPrefs.GetString("data_0");
         PlayTime            = Clocks.totalTimeInGame;
     }

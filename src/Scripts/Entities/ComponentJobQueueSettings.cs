@@ -49,6 +49,10 @@ namespace Mimenia.SDK.Entities {
 			return GetRecipe(_itemId) != null;
 		}
 
+		public bool GotRecipe(ItemData _item) {
+			return GetRecipe(_item) != null;
+		}
+
 		private bool IsUpgradeable(ComponentJobQueue.UpgradeType _type) {
 			return (int)_type < UpgradeSettings.Length && UpgradeSettings[(int)_type] != 0f;
 		}

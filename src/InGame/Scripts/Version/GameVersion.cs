@@ -22,7 +22,7 @@ public struct GameVersion {
 	public static GameVersion Current{
 		get{
 			if (!_current.IsDefined())
-				_current = new GameVersion(Config.CurrentBundle.version);
+				_current = new GameVersion(Mimenia.SDK.Config.CurrentBundle.version);
 			return _current;
 		}
 	}

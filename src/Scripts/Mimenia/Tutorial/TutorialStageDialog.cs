@@ -88,7 +88,7 @@ namespace Mimenia.SDK.Tutorial
 				{
 					if (speaker != null)
 					{
-						BubbleDialog wnd = BubbleDialog.Show(speaker, Root, Text, CloseOnAnyClick, !HideNextButton, DoNotWait ? null : OnNext);
+						BubbleDialog wnd = BubbleDialog.Show(speaker, Root, Text, CloseOnAnyClick, !HideNextButton, DoNotWait ? null : (Action)OnNext);
 
 						GameCamera.Allow(this, GameCamera.Restrictions.None, null, wnd.gameObject);
 

@@ -56,7 +56,7 @@ public class PooledScrollPanel : MonoBehaviour
     private void Awake()
     {
         contentRectTransform = Scroller.content;
-        viewTransform = Scroller.viewport != null ? Scroller.viewport.transform : Scroller.transform;
+        viewTransform = (RectTransform)(Scroller.viewport != null ? Scroller.viewport.transform : Scroller.transform);
 
         var elementRectTransform = (RectTransform) ElementPrefab.transform;
         elementHeight = elementRectTransform.rect.height;
