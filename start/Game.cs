@@ -16,10 +16,25 @@ namespace Start
         public static void Boot()
         {
             EngineLoop.Reset();
+            Mimenia.Server.ProfileServer.Stop();
+            Mimenia.Server.ProfileServer.Start(Mimenia.SDK.Networking.ServerConfig.uServer);
             AddResourceFolders();
             SceneManager.Register(MainScene, MainSceneBuilder.Build);
             SceneManager.Register(AdditiveScene, () => { });
-            SceneManager.LoadScene(MainScene);
+            Prefabs.Make<global::Preloader>("Preloader", setup: p => p.RoomName = MainScene);
+            RunInitializeHooks();
+        }
+
+        static bool hooksRun;
+
+        /// <summary>Calls the [RuntimeInitializeOnLoadMethod] hooks once a run, as Unity does.</summary>
+        static void RunInitializeHooks()
+        {
+            if (hooksRun) return;
+            hooksRun = true;
+            foreach (var type in typeof(global::Preloader).Assembly.GetTypes())
+                foreach (var m in type.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    if (m.GetCustomAttributes(typeof(RuntimeInitializeOnLoadMethodAttribute), false).Length > 0) m.Invoke(null, null);
         }
 
         /// <summary>The game's Resources folders under src/, whose files Resources.Load reads as Unity would.</summary>

@@ -1,5 +1,14 @@
 // The main scene as the editor would hold it: its root objects, built from the game's classes in the scene's order.
 using System;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Config;
+using Mimenia.SDK.Fences;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Quests;
+using Mimenia.SDK.Road;
 using Pathfinding;
 using UnityEngine;
 
@@ -11,23 +20,40 @@ namespace Start
 
         public static void Build()
         {
-            Root<AstarPath>("AstarPath", a => a.astarData.graphs = new NavGraph[] { new GridGraph { Width = GridSize, Depth = GridSize } });
+            var data = GameData.Make();
+            Prefabs.Make<DataManager>("DataManager", setup: d => data.Assign(d));
+            Prefabs.Make<AstarPath>("AstarPath", setup: a => a.astarData.graphs = new NavGraph[] { new GridGraph { Width = GridSize, Depth = GridSize } });
+            Prefabs.Make<GameCamera>("Main Camera", setup: c => { c.tag = "MainCamera"; c.gameObject.AddComponent<Camera>().orthographic = true; c.transform.rotation = Quaternion.Euler(30, 45, 0); });
+            Prefabs.Make<GUIManager>("GUIManager", setup: g =>
+            {
+                Prefabs.Make<WindowBackground>("WindowBackground", g.transform);
+                foreach (var window in typeof(WindowBase).Assembly.GetTypes().Where(t => typeof(WindowBase).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).OrderBy(t => t.FullName))
+                    Prefabs.Make(window, window.Name, g.transform, false);
+                data.Setup(g);
+            });
             foreach (var pool in new[] { "particles", "gui", "clickers", "Mobs" })
-                Root<SpawnPool>("Pool " + pool, p => p.poolName = pool);
-            Root<AudioController>("AudioController", null);
-            Root<LanguageFontSwapperSettings>("LanguageFontSwapperSettings", null);
-            Root<SceneAddLoader>("SceneAddLoader", null);
-        }
-
-        /// <summary>A root object holding one component whose fields are set before its Awake, as the scene file would have them.</summary>
-        public static T Root<T>(string name, Action<T> setup) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            setup?.Invoke(component);
-            go.SetActive(true);
-            return component;
+                Prefabs.Make<SpawnPool>("Pool " + pool, setup: p => { p.poolName = pool; data.Setup(p); });
+            Prefabs.Make<AudioController>("AudioController", setup: a => data.Setup(a));
+            var players = new GameObject("Players");
+            Prefabs.Make<Player>("Player", players.transform, setup: p => { data.SetupPlayer(p); data.SetupQuests(p); data.SetupEntities(p); });
+            players.AddComponent<Players>();
+            Prefabs.Make<Canvas>("HUD", setup: hud =>
+            {
+                foreach (var t in new[] { typeof(HUD), typeof(UIMainInterface), typeof(SoaringText), typeof(FloatingGUI), typeof(UIActiveQuest), typeof(UIQuestNotification), typeof(ResourceDropController), typeof(ScreenMessage), typeof(Bubbles), typeof(GraphicRaycasterEx) })
+                    Prefabs.Make(t, t.Name, hud.transform, true);
+                data.Setup(hud); GameData.SetupFeeds(GUIManager.Instance);
+            });
+            foreach (var t in new[] { typeof(Map), typeof(MapSimple), typeof(SelectionHighlight), typeof(CollisionHighlight), typeof(AreaHighlight), typeof(RoadHighlight), typeof(TheRoad), typeof(Mimenia.SDK.Road.Path), typeof(HouseFenceBuilder) })
+                GameData.SetupMap(Prefabs.Make(t, t.Name, null, false)).gameObject.SetActive(true);
+            Prefabs.Make<AreaManager>("AreaManager", setup: a => { a.CustomController = a.gameObject.AddComponent<AreaInfoByOrder>(); data.SetupAreas(a); });
+            foreach (var t in new[] { typeof(GamePricing), typeof(ClickerManager), typeof(ToolsDropper), typeof(FestivalManager), typeof(AchievementManager), typeof(SoundManager), typeof(SpecialOffers), typeof(ProfileLoader), typeof(CitizenSpawner), typeof(CarSpawner), typeof(GirlSpawner), typeof(TouristSpawner), typeof(CustomerSpawner) })
+                data.SetupEconomy(data.SetupQuests(data.Setup(Prefabs.Make(t, t.Name, null, false)))).gameObject.SetActive(true);
+            foreach (var t in new[] { typeof(BundleManager), typeof(BankBundles), typeof(IAPFBWrapper), typeof(GoogleAdsMimenia), typeof(TapjoyMimenia), typeof(Statistics), typeof(WebGLGateway), typeof(LanguageFontSwapperSettings) })
+                Prefabs.Make(t, t.Name, null, true);
+            GameData.SetupServices(data);
+            Windows.Setup(GUIManager.Instance, HUD.instance.transform.parent);
+            Prefabs.Make<SceneAddLoader>("SceneAddLoader");
+            data.AddQuestRoots();
         }
     }
 }

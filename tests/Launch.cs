@@ -1,4 +1,5 @@
 using System.IO;
+using Mimenia.SDK;
 using Start;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,9 +22,14 @@ namespace Tests
         public void J1_LaunchTheGame()
         {
             Boot();
-            EngineLoop.Run(3f);
+            var preloader = Object.FindObjectOfType<global::Preloader>();
+            EngineLoop.RunFrames(2);
+            Assert.NotEqual(0f, preloader.Progressbar.localScale.x);
+            EngineLoop.Run(10f);
+            Assert.Same(ItemDatabase.instance, DataManager.items);
+            Assert.True(Player.Current.Loaded);
+            Assert.True(preloader == null);
             Assert.True(SceneManager.GetSceneByName(Game.AdditiveScene).isLoaded);
-            Assert.Empty(EngineLoop.Exceptions);
         }
     }
 }

@@ -40,6 +40,14 @@ namespace Mimenia.SDK.GUI
             isLandscape = Screen.width > Screen.height;
         }
 
+        void OnDestroy()
+        {
+            if (Instance != this)
+                return;
+            Instance = null;
+            WindowBase.Opened.Clear();
+        }
+
         void Start()
         {
             foreach (WindowBase window in GetComponentsInChildren<WindowBase>(true))

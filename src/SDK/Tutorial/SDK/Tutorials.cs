@@ -43,6 +43,7 @@ public class Tutorials : PlayerStored {
 
 	private void Awake() {
 		if (Player.Active.IsCurrent()) {
+			current = this;
 			Player.OnBeforeLoad += CancelingPlaying;
 		} else {
 			gameObject.SetActive(false);

@@ -655,7 +655,7 @@ namespace Mimenia.SDK.Entities
 		protected virtual void ViewObjectDestructor()
 		{
 			// Уничтожаем текущий обьект
-			Destroy(ViewObject.gameObject);
+			Object.Destroy(ViewObject.gameObject);
 		}
 
 		protected virtual void OnViewDisable() { }

@@ -4,17 +4,9 @@ using UnityEngine;
 
 namespace Mimenia.SDK.Plugins.PushNotifications
 {
-    // on pause, schedules the local notifications of every entity that sends them; on resume, clears them
+    // a service object of the scene: on pause, schedules the local notifications of every entity that sends them; on resume, clears them
     public class PushScheduler : MonoBehaviour
     {
-        [RuntimeInitializeOnLoadMethod]
-        private static void Create()
-        {
-            var go = new GameObject("PushScheduler");
-            DontDestroyOnLoad(go);
-            go.AddComponent<PushScheduler>();
-        }
-
         void OnApplicationPause(bool _paused)
         {
             LocalNotifications.CancelAll();

@@ -103,8 +103,12 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
     void OnDestroy()
     {
         GraphicRaycasterEx.OnRaycast -= FilterUI;
-        if (instance == this)
-            instance = null;
+        if (instance != this)
+            return;
+        instance = null;
+        blocks.Clear();
+        allows.Clear();
+        UpdateRestrictions();
     }
 
     #region Restrictions

@@ -1,0 +1,229 @@
+// The town's entities: the entity database's entries with their category settings and component settings, their view prefabs, the scene's pre-placed entities and areas.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.GUI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Start
+{
+    public sealed partial class GameData
+    {
+        static Transform prefabRoot;
+
+        public readonly List<EntitiesController.EntityDefault> EntityDefaults = new List<EntitiesController.EntityDefault>();
+
+        partial void AddEntities()
+        {
+            var db = Entities;
+            db.DefaultBehaviour = typeof(EntityStatic);
+            Category(db, EntityCategory.House, typeof(EntityHouse));
+            Category(db, EntityCategory.Factory, typeof(EntityFarm));
+            Category(db, EntityCategory.Farm, typeof(EntityFarmField));
+            Category(db, EntityCategory.Decoration, typeof(EntityDecoration));
+            Category(db, EntityCategory.Fence, typeof(EntityDecoration));
+            Category(db, EntityCategory.Administration, typeof(EntityStatic));
+            var map = (ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject));
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.House, Window = typeof(UIProduceInterface) });
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Factory, Window = typeof(UIFactory) });
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Farm, Window = typeof(SowOrHarwestInterface) });
+            var coins = Items.basicCurrency;
+            var builder = Entity(db, "builder", EntityCategory.Unknown, typeof(MapObject), typeof(TentGenerator));
+            builder.IndividualBehaviour = typeof(EntityBuilder);
+            typeof(EntityBuilder).GetField("databaseEntry", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, builder);
+            var tent = builder.prefab.GetComponent<TentGenerator>();
+            tent.BalloonsPrfab.AddComponent<UnityEngine.Rendering.SortingGroup>();
+            tent.ShadowBox.AddComponent<MeshRenderer>();
+            builder.shopPacks = new EntityBuildData[0];
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(builder).Size = new Vector3(1, 1, 1);
+            Settings<ComponentJobQueue, ComponentJobQueueSettings>(builder);
+            var house = Building("house", EntityCategory.House, 2, coins, 100, 10);
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(house).ObjectType = MapObject.Type.NormalWithSafety;
+            Recipe(house, coins, 20, 60);
+            var bakery = Building("bakery", EntityCategory.Factory, 3, coins, 200, 20);
+            Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
+            var bakeryJobs = Settings<ComponentJobQueue, ComponentJobQueueSettings>(bakery);
+            bakeryJobs.AllowUpgrades = true;
+            bakeryJobs.UpgradeSettings = new[] { 0f, 0f, -0.2f, 0f };
+            bakeryJobs.Upgrades.Add(new ComponentJobQueueSettings.UpgradeLevel { Prices = new[] { new ComponentJobQueueSettings.UpgradeLevel.Price { Items = new[] { new Item(coins, 50) } } } });
+            var field = Building("field", EntityCategory.Farm, 2, coins, 10, 0);
+            Recipe(field, Items.GetByName("wheat"), 2, 20, new Item(Items.GetByName("wheat"), 1));
+            FilterValues(Building("flowers", EntityCategory.Decoration, 1, coins, 50, 0), "coins", (short)10);
+            var fence = Entity(db, "fence_wood", EntityCategory.Fence, typeof(Mimenia.SDK.Fences.FenceView), typeof(SpriteRenderer), typeof(Animator));
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(fence).Size = Vector3.one;
+            fence.shopPacks = new[] { new EntityBuildData { itemType = coins, price = 20, FinalizePrice = new List<Item>() } };
+            FilterValues(fence, "coins", (short)5);
+            foreach (var road in new[] { "Highway", "Path" })
+            {
+                var entry = Building(road, EntityCategory.Road, 1, coins, 5, 0);
+                entry.IndividualBehaviour = typeof(EntityRoadBuilder);
+                Settings<ComponentMapObject, ComponentMapObjectSettings>(entry).ObjectType = MapObject.Type.FreeWalker;
+                Settings<ComponentJobQueue, ComponentJobQueueSettings>(entry);
+            }
+            var mill = Building("mill", EntityCategory.Administration, 2, coins, 0, 0);
+            mill.IndividualBehaviour = typeof(EntityRepairable);
+            mill.shopPacks = new EntityBuildData[0];
+            Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
+            Place(mill, new Vector3(-12, 0, -12));
+            Place(house, new Vector3(-4, 0, -4));
+            Place(bakery, new Vector3(4, 0, -4));
+            Place(field, new Vector3(0, 0, 4));
+        }
+
+        /// <summary>A building of the shop: a map object of the given size with its first shop pack (price, build time in seconds).</summary>
+        EntityData Building(string name, EntityCategory category, int size, ItemData currency, int price, int time)
+        {
+            var entry = Entity(Entities, name, category, typeof(MapObject));
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(entry).Size = new Vector3(size, 1, size);
+            entry.shopPacks = new[] { new EntityBuildData { itemType = currency, price = price, time = time, expOnBuild = 5, FinalizePrice = new List<Item>() } };
+            return entry;
+        }
+
+        /// <summary>The entry's filter values (FilterValues), given as name, value pairs.</summary>
+        static FilterValuesLocalData FilterValues(EntityData entry, params object[] values)
+        {
+            var settings = Settings<ComponentFilter, ComponentFilterSettings>(entry);
+            var list = (List<FilterLocalData>)typeof(ComponentFilterSettings).GetField("FilterDataLocal", AnyField).GetValue(settings);
+            var local = list.Find(l => l is FilterValuesLocalData) as FilterValuesLocalData;
+            if (local == null) list.Add(local = ScriptableObject.CreateInstance<FilterValuesLocalData>());
+            for (int i = 0; i < values.Length; i += 2) local.SetValue((string)values[i], values[i + 1]);
+            return local;
+        }
+
+        ItemCraftData Recipe(EntityData entry, ItemData item, int count, int time, params Item[] components)
+        {
+            var recipe = new ItemCraftData(item) { Count = count, Time = time, Level = 1, Components = new List<Item>(components) };
+            Settings<ComponentJobQueue, ComponentJobQueueSettings>(entry).RecipeList.Add(recipe);
+            return recipe;
+        }
+
+        EntitiesController.EntityDefault Place(EntityData entry, Vector3 position)
+        {
+            var def = new EntitiesController.EntityDefault { ID = EntityID.GetValue((ushort)(EntitiesController.START_ID + EntityDefaults.Count), true), Entity = entry, Position = position, SerializedInfo = "", Owns = new ushort[0] };
+            EntityDefaults.Add(def);
+            return def;
+        }
+
+        /// <summary>The map's territories under AreaManager: the home area, open from the start, and a locked area to the east; the unlock order's price, reward and time.</summary>
+        public void SetupAreas(AreaManager manager)
+        {
+            var home = Area(manager, 0, 0, 48, true);
+            var east = Area(manager, 1, 48, 16, false);
+            east.Neighbours.Add(home);
+            home.Neighbours.Add(east);
+            Set(manager, "maxID", 1);
+            Set(manager, "allAreas", new List<Area> { home, east });
+            Set(manager, "areas", new List<Area> { home, east });
+            Set(manager, "areasOrdered", new[] { home, east });
+            ((AreaInfoByOrder)manager.CustomController).OrderedInfo = new[] { new AreaInfoByOrder.UnlockInfo { Level = 1, UnlockTime = 30, Price = new List<Item> { new Item(Items.basicCurrency, 100) }, Rewards = new List<Item> { new Item(Items.bankCurrency, 5) } } };
+        }
+
+        static Area Area(AreaManager manager, int index, int fromX, int width, bool open)
+        {
+            const int size = MainSceneBuilder.GridSize;
+            return Prefabs.Make<Area>("Area " + index, manager.transform, setup: a =>
+            {
+                a.transform.position = new Vector3(fromX + width * 0.5f - size * 0.5f, 0, 0);
+                a.Size = new Vector3(width, 1, size);
+                a.UnlockedByDefault = open;
+                Set(a, "index", index);
+                Set(a, "hideMower", true);
+                Set(a, "hideFence", true);
+                var nodes = new List<int>();
+                for (int z = 0; z < size; z++)
+                    for (int x = fromX; x < fromX + width; x++) nodes.Add(x + z * size);
+                Set(a, "nodesSerialized", nodes.ToArray());
+            });
+        }
+
+        /// <summary>The map's roots as a freshly loaded scene holds them: no map object waiting for its colliders from an unloaded scene; the road and path tiles with a sprite for each joint type.</summary>
+        public static Component SetupMap(Component c)
+        {
+            if (c is Map)
+            {
+                typeof(MapObject).GetField("routine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                ((List<MapObject>)typeof(MapObject).GetField("ActivationQueue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            }
+            var road = c as Mimenia.SDK.Road.RoadBase;
+            if (road == null) return c;
+            road.CellWidth = road.CellHeight = 1;
+            var tiles = new List<Mimenia.SDK.Road.RoadPointSettings>();
+            foreach (Mimenia.SDK.Road.RoadPointType type in Enum.GetValues(typeof(Mimenia.SDK.Road.RoadPointType)))
+                tiles.Add(new Mimenia.SDK.Road.RoadPointSettings { Type = type, sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
+            road.Settings = tiles.ToArray();
+            return c;
+        }
+
+        /// <summary>The scene's pre-placed entities on the Player's Entities part.</summary>
+        public void SetupEntities(Player player)
+        {
+            Set(player.GetComponentInChildren<EntitiesController>(true), "defaults", EntityDefaults.ToArray());
+        }
+
+        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template.</summary>
+        public static void SetupFeeds(GUIManager gui)
+        {
+            foreach (var feed in gui.GetComponentsInChildren<UIFeedBase>(true))
+            {
+                var list = feed.getRecieptItems;
+                list.gameObject.AddComponent<GridLayoutGroup>();
+                var prefab = (Transform)typeof(GroupLayoutPool).GetField("prefab", AnyField).GetValue(list);
+                if (prefab.GetComponent<SowItemPrefab>() != null) continue;
+                prefab.gameObject.SetActive(false);
+                Prefabs.Fill(prefab.gameObject.AddComponent<SowItemPrefab>(), prefab);
+            }
+        }
+
+        /// <summary>An entry of the entity database; its view prefab is an inactive template holding the given components (their fields filled as Prefabs.Make does).
+        /// The game adds an EntityView when the prefab has none; give an EntityView subclass when the entity code reads one.</summary>
+        public static EntityData Entity(EntityDatabase db, string name, EntityCategory category, params Type[] viewComponents)
+        {
+            var entry = ScriptableObject.CreateInstance<EntityData>();
+            entry.name = name;
+            entry.id = db.entries.Count;
+            entry.Owner = db;
+            Set(entry, "category", category);
+            db.entries.Add(entry);
+            Category(db, category);
+            if (prefabRoot == null)
+            {
+                prefabRoot = new GameObject("Prefabs").transform;
+                prefabRoot.gameObject.SetActive(false);
+            }
+            var view = Prefabs.Make<Transform>(name, prefabRoot);
+            foreach (var t in viewComponents)
+                Prefabs.Fill(view.gameObject.GetComponent(t) ?? view.gameObject.AddComponent(t), view.transform);
+            foreach (var node in view.GetComponentsInChildren<Transform>(true)) node.gameObject.SetActive(true);
+            entry.prefab = view.gameObject;
+            return entry;
+        }
+
+        /// <summary>The settings of a category (made when absent); a behaviour given replaces its CustomBehaviour.</summary>
+        public static EntityDatabase.CategorySettings Category(EntityDatabase db, EntityCategory category, Type behaviour = null)
+        {
+            var settings = db.GetSettings(category);
+            if (settings == null) db.categorySettings.Add(settings = new EntityDatabase.CategorySettings { category = category });
+            if (behaviour == null) return settings;
+            settings.CustomBehaviour = behaviour;
+            foreach (RequireComponent req in behaviour.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (t != null && typeof(iComponent).IsAssignableFrom(t) && !settings.Components.Contains((ScriptableObject)db.Components.RequestComponent(t)))
+                        settings.Components.Add((ScriptableObject)db.Components.RequestComponent(t));
+            return settings;
+        }
+
+        /// <summary>The entry's own settings of a component (the component is added to the database and to the entry's category).</summary>
+        public static TSettings Settings<TComponent, TSettings>(EntityData entry) where TComponent : ScriptableObject, iComponent where TSettings : class, iComponentSettings
+        {
+            var db = (EntityDatabase)entry.Owner;
+            var component = db.Components.RequestComponent(typeof(TComponent));
+            var list = Category(db, entry.Category).Components;
+            if (!list.Contains((ScriptableObject)component)) list.Add((ScriptableObject)component);
+            return (TSettings)component.GetSettings().Find(s => ReferenceEquals(s.Data, entry)) ?? (TSettings)component.MakeSettings(entry, db, entry.GetCategoryKey());
+        }
+    }
+}

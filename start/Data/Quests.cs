@@ -1,0 +1,189 @@
+// The data of quests, achievements, tutorials and the festival: order generators, storyline quests with their stage prefabs, achievements, the tutorial root, the festival's settings.
+using System.Collections.Generic;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Quests;
+using Mimenia.SDK.Tutorial;
+using UnityEngine;
+
+namespace Start
+{
+    public sealed partial class GameData
+    {
+        public ItemData QuestGood, QuestGoodRare;
+        public QuestData FirstQuest, SecondQuest;
+        Transform questPrefabs;
+        const System.Reflection.BindingFlags QuestFields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+
+        partial void AddQuests()
+        {
+            foreach (var currency in Items.entries.OfType<ItemData>().Where(i => i.Category == ItemCategory.Currency)) currency.Weightless = true;
+            QuestGood = Named("wheat", ItemCategory.Product, 5, 1);
+            QuestGoodRare = Named("milk", ItemCategory.Resource, 5, 1);
+            foreach (var type in new[] { QuestType.Citizen, QuestType.Railway, QuestType.Helicopter, QuestType.Boat })
+            {
+                Tasks.Settings.Add(new TaskDatabase.CategorySettings
+                {
+                    Category = type,
+                    CurrencyRewards = new List<TaskDatabase.CurrencyReward> { new TaskDatabase.CurrencyReward(Items.basicCurrency, "P * C"), new TaskDatabase.CurrencyReward(Items.exp, "E * C + 1") },
+                });
+                var task = ScriptableObject.CreateInstance<TaskData>();
+                task.name = type.ToString().ToLower() + "_orders";
+                task.id = Tasks.entries.Count;
+                task.Owner = Tasks;
+                task.Category = type;
+                task.RequestList.SourceList.Add(new TaskData.WeightedItems { Items = { new TaskData.TagItem { Item = QuestGood } }, Weight = 3, MaxCount = 1 });
+                task.RequestList.SourceList.Add(new TaskData.WeightedItems { Items = { new TaskData.TagItem { Item = QuestGoodRare } }, Weight = 1, MaxCount = 1 });
+                task.RewardList.SourceList.Add(new TaskData.WeightedItems { Items = { new TaskData.TagItem { Item = Items.bankCurrency } } });
+                Tasks.entries.Add(task);
+            }
+            var premade = new PremadeQuest { ID = 0, OwnerID = 0, levelNeeded = 1, type = QuestType.Citizen };
+            premade.tasks.Add(new QuestTask { itemID = QuestGood.id, itemCount = 2, type = QuestTaskType.Items_Get });
+            premade.rewards.Add(new QuestReward { itemID = Items.basicCurrency.id, itemCount = 30, type = QuestRewardType.Items });
+            ((TaskData)Tasks.entries[0]).PremadeQuests.Add(premade);
+            ((TaskData)Tasks.entries[0]).PremadeQuestMaxID = 0;
+
+            questPrefabs = new GameObject("Quest Prefabs").transform;
+            FirstQuest = Quest("quest_first_harvest", QuestCategory.Story, null, Collect(QuestLogicCollect.Kind.Collect, QuestGood, 3));
+            SecondQuest = Quest("quest_bring_milk", QuestCategory.Story, FirstQuest, Collect(QuestLogicCollect.Kind.Bring, QuestGoodRare, 2), (go, logic) =>
+            {
+                var orders = go.AddComponent<QuestLogicCompleteTasks>();
+                orders.Target = (TaskData)Tasks.entries[0];
+                logic.Add(orders);
+            });
+        }
+
+        ItemData Named(string name, ItemCategory category, int price, int level)
+        {
+            var item = Items.GetByName(name);
+            if (item != null) return item;
+            item = Item(Items, name, category);
+            item.SourceBasicPrice = price;
+            item.SourceExpOnUse = 1f;
+            item.Level = level;
+            return item;
+        }
+
+        static System.Action<GameObject, List<QuestLogic>> Collect(QuestLogicCollect.Kind kind, ItemData item, int count)
+        {
+            return (go, logic) =>
+            {
+                var collect = go.AddComponent<QuestLogicCollect>();
+                collect.QuestKind = kind;
+                collect.Item = new Item(item, count);
+                logic.Add(collect);
+            };
+        }
+
+        /// <summary>A storyline quest and its QuestActionsOrder prefab: one stage with the objectives, then the reward put out for claiming.</summary>
+        QuestData Quest(string name, QuestCategory category, QuestData required, params System.Action<GameObject, List<QuestLogic>>[] objectives)
+        {
+            var quest = ScriptableObject.CreateInstance<QuestData>();
+            quest.name = name;
+            quest.id = Quests.entries.Count;
+            quest.Owner = Quests;
+            quest.Category = category;
+            quest.Title = new StringLocale(name);
+            quest.Description = new StringLocale(name + "_info");
+            quest.Reward = new[] { new Item(Items.basicCurrency, 50), new Item(Items.exp, 10) };
+            if (required != null) quest.RequiredQuests = new[] { required };
+            Quests.entries.Add(quest);
+
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(questPrefabs, false);
+            var order = go.AddComponent<QuestActionsOrder>();
+            var actions = go.AddComponent<QuestActions>();
+            var logic = new List<QuestLogic>();
+            foreach (var objective in objectives) objective(go, logic);
+            var reward = go.AddComponent<QuestActionPutReward>();
+            actions.OwnerQuest = quest;
+            actions.Stages.AddRange(logic);
+            actions.Stages.Add(reward);
+            Set(actions, "logic", logic.ToArray());
+            order.OwnerQuest = quest;
+            order.Acts.Add(actions);
+            Set(quest, "order", order);
+            Set(quest, "holder", go);
+            Prefabs.Fill(quest, go.transform);
+            go.SetActive(true);
+            return quest;
+        }
+
+        /// <summary>The scene's settings of the quest manager, the achievements and the festival, as the scene file holds them.</summary>
+        public Component SetupQuests(Component c)
+        {
+            var player = c as Player;
+            if (player)
+            {
+                var quests = player.GetComponentInChildren<CBQuestManager>(true);
+                Set(quests, "isEnabled", true);
+                quests.QuestsStory.quests = new[] { FirstQuest, SecondQuest };
+                quests.FestivalRepairItems = new[] { new Item(QuestGood, 2) };
+                quests.FirstFestivalItems = new[] { new Item(QuestGood, 1) };
+                quests.festivalMultiplier = 2f;
+            }
+            var achievements = c as AchievementManager;
+            if (achievements)
+            {
+                var building = ScriptableObject.CreateInstance<EntityData>();
+                building.name = "achievements_hall";
+                building.id = -1;
+                Set(achievements, "achievementBuildingData", Entities.entries.OfType<EntityData>().FirstOrDefault(e => e.name == building.name) ?? building);
+                Set(achievements, "notificationClip", new AnimationClip { name = "notify" });
+                Set(achievements, "achievementsIcons", Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
+                achievements.Achivements = new List<Achievement>
+                {
+                    new Achievement { name = "harvester", actionType = AchievementType.Collect, itemIds = new List<int> { QuestGood.id }, EntityCategory = new EntityCategory[0],
+                        levels = { new AchievementLevel { goal = 5, reward = new Item(Items.bankCurrency, 5), ExpReward = 10 }, new AchievementLevel { goal = 20, reward = new Item(Items.bankCurrency, 10), ExpReward = 20 } } },
+                    new Achievement { name = "orders", actionType = AchievementType.Fulfill, questTypeNeeded = QuestType.Citizen, itemIds = new List<int>(), EntityCategory = new EntityCategory[0],
+                        levels = { new AchievementLevel { goal = 3, reward = new Item(Items.basicCurrency, 100), ExpReward = 10 } } },
+                };
+            }
+            var festival = c as FestivalManager;
+            if (festival)
+            {
+                festival.FirstGenerationItems = new[] { new Item(QuestGood, 5), new Item(QuestGoodRare, 2) };
+                festival.RestockHours = new[] { 0, 8, 16 };
+            }
+            return c;
+        }
+
+        /// <summary>The scene's quest roots: the quest givers' character prefabs and the tutorial roots (a first-day tutorial that starts once on profile load).</summary>
+        public void AddQuestRoots()
+        {
+            var giver = new GameObject("Default");
+            giver.SetActive(false);
+            Prefabs.Make<CharacterPrefabs>("CharacterPrefabs", setup: c => { giver.transform.SetParent(c.transform, false); Set(c, "prefabs", new[] { giver }); });
+            var list = (GUIList)typeof(UIActiveQuest).GetField("questGuiList", QuestFields).GetValue(UIActiveQuest.instance);
+            var template = ((Transform)typeof(GUIList).GetField("prefab", QuestFields).GetValue(list)).gameObject;
+            template.SetActive(false);
+            Prefabs.Fill(template.AddComponent<UiActiveQuestButton>(), template.transform);
+            var go = new GameObject("Tutorial First Day");
+            go.SetActive(false);
+            var tutorial = go.AddComponent<Mimenia.SDK.Tutorial.Tutorial>();
+            tutorial.SavegameKey = "first_day";
+            var autoStart = typeof(Mimenia.SDK.Tutorial.Tutorial).GetField("AutoStart", QuestFields);
+            autoStart.SetValue(tutorial, System.Enum.ToObject(autoStart.FieldType, 2));
+            var welcome = go.AddComponent<Mimenia.SDK.Tutorial.TutorialStageDialog>();
+            welcome.Text = new StringLocale("tut_welcome");
+            welcome.ForceUISpeaker = true;
+            welcome.Position = UITutorialInterface.TutorialPosition.TopLeft;
+            var gift = go.AddComponent<TutorialActionGiveItem>();
+            gift.Items = new[] { new Item(QuestGood, 2) };
+            var exp = go.AddComponent<TutorialActionGiveExp>();
+            exp.GiveType = TutorialActionGiveExp.Type.ExactValue;
+            exp.GiveExp = 10;
+            exp.WaitForAnim = false;
+            var wait = go.AddComponent<TutorialConditionsOnItemCollected>();
+            wait.ItemData = QuestGood;
+            wait.Count = 10;
+            var prize = go.AddComponent<TutorialActionGiveItem>();
+            prize.Items = new[] { new Item(Items.bankCurrency, 3) };
+            tutorial.Stages.AddRange(new TutorialStage[] { welcome, gift, exp, wait, prize });
+            go.SetActive(true);
+        }
+    }
+}

@@ -1,0 +1,72 @@
+// The services' settings as the scene and the player prefab hold them: the store bundles, the bank's goods, the friends' gifts and the bot's help.
+using System.Collections.Generic;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Config;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins.PushNotifications;
+using UnityEngine;
+
+namespace Start
+{
+    public sealed partial class GameData
+    {
+        public static readonly string[] BankTags = { "gems_small", "gems_big" };
+
+        partial void AddServices()
+        {
+        }
+
+        /// <summary>Fills the scene's service objects and the player's social parts; called once the scene's roots exist, before the profile loads.</summary>
+        public static void SetupServices(GameData data)
+        {
+            Object.FindObjectOfType<BundleManager>().bundleList.Add(new BundleManager.BundleDataSpecs
+            {
+                bundle = Application.identifier, platform = PlatformType.GOOGLE, publicMarketKey = "MIIBIjANBgkq", MarketAppID = "1000000000",
+                GoogleAdsID = "ca-app-pub-0000000000000000~0000000000", GoogleAdUnitId = "ca-app-pub-0000000000000000/0000000000", AdsKeywords = "farm city",
+                ForumLink = "https://www.facebook.com/groups/mimenia.city", Email = "support@mimenia.com", PostImage = "https://mimenia.com/post.png",
+            });
+            new GameObject("PushScheduler").AddComponent<PushScheduler>();
+            var bank = Object.FindObjectOfType<BankBundles>().savedList;
+            for (int i = 0; i < BankTags.Length; i++)
+                bank.Add(new VirtualGood { _tag = BankTags[i], _price = 0.99f + 4 * i, id = data.Items.bankCurrency.id, amountExpression = new Expression((50 + 250 * i).ToString()), page = "gems" });
+
+            var friends = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+            var icon = ((Transform)ServiceGet(ServiceGet(friends, "friendsList"), "prefab")).gameObject;
+            var friendIcon = icon.GetComponent<FriendsIcon>() ?? icon.AddComponent<FriendsIcon>();
+            Prefabs.Fill(friendIcon, icon.transform);
+            foreach (var child in icon.GetComponentsInChildren<Transform>(true)) if (child != icon.transform) child.gameObject.SetActive(true);
+            ((EntityModeSwitcher)ServiceGet(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
+            ((Component)ServiceGet(friends, "facebookButton")).transform.SetParent(Prefabs.Make<RectTransform>("Facebook Panel", friends.transform), false);
+            var like = GUIManager.Instance.GetWindow<UILikeInterface>();
+            ((Component)ServiceGet(like, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", like.transform), false);
+
+            var root = new GameObject("Service Prefabs").transform;
+            root.gameObject.SetActive(false);
+            var player = Player.Current;
+            player.PlayerPrefab = Prefabs.Make<Player>("Player", root, setup: p =>
+            {
+                data.SetupPlayer(p);
+                data.SetupQuests(p);
+                data.SetupEntities(p);
+                foreach (var part in p.GetComponentsInChildren<PlayerStored>(true))
+                    if (part.GetType().IsDefined(typeof(PlayerStoredMainOnlyAttribute), true)) Object.DestroyImmediate(part.gameObject);
+            }).gameObject;
+            var reward = player.GetComponent<FriendReward>();
+            reward.Prefab = Prefabs.Make<ClickerObject>("Friend Gift", root);
+            Set(reward, "giftPrefab", Prefabs.Make<ClickerObject>("Gift Box", root));
+            reward.Packs = new List<FriendReward.ItemPack> { new FriendReward.ItemPack { Rewards = { new Item(data.Items.basicCurrency, 20) } } };
+            reward.PictureLinks = new[] { "https://mimenia.com/gift.png" };
+            var settings = player.GetComponent<FireBaseSettings>();
+            settings.TrainReward = new List<FriendReward.ItemPack> { new FriendReward.ItemPack { Rewards = { new Item(data.Items.basicCurrency, 10) } } };
+            Set(settings, "daysBeforeNotification", new[] { 2, 5 });
+        }
+
+        static object ServiceGet(object target, string field)
+        {
+            return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+        }
+    }
+}

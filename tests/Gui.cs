@@ -1,0 +1,245 @@
+using System.Linq;
+using BindingFlags = System.Reflection.BindingFlags;
+using Mimenia.SDK;
+using Mimenia.SDK.Config;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class Gui
+    {
+        static void Loaded()
+        {
+            Launch.Boot();
+            EngineLoop.Run(10f);
+        }
+
+        /// <summary>The first day's welcome: the player reads it and taps "next".</summary>
+        static void CloseWelcome()
+        {
+            if (UITutorialInterface.IsOpen()) Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
+        }
+
+        /// <summary>What the player sees on screen: a serialized part of a window or panel.</summary>
+        static T Part<T>(object owner, string name)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(owner);
+            }
+            throw new System.MissingFieldException(owner.GetType().Name, name);
+        }
+
+        static void Click(object owner, string button)
+        {
+            Pointer.Click(Part<Component>(owner, button).gameObject);
+            EngineLoop.Frame();
+        }
+
+        static T Window<T>() where T : WindowBase { return GUIManager.Instance.GetWindow<T>(); }
+
+        [Fact]
+        public void J54_Settings()
+        {
+            Loaded();
+            Click(UIMainInterface.MainInterface, "settingsButton");
+            var settings = Window<UISettingsInterface>();
+            Assert.True(settings.IsOpened);
+            var sound = SoundManager.sfx;
+            Click(settings, "soundButton");
+            Assert.NotEqual(sound, SoundManager.sfx);
+            Assert.Equal(SoundManager.sfx, Part<ImageToggle>(settings, "soundButton").Active);
+            Click(settings, "soundButton");
+            Assert.Equal(sound, SoundManager.sfx);
+            try
+            {
+                Click(settings, "rusButton");
+                Assert.Equal(LanguageCode.RU, Language.CurrentLanguage);
+                Assert.True(Part<GameObject>(Part<Button>(settings, "rusButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
+                Assert.False(Part<GameObject>(Part<Button>(settings, "engButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
+            }
+            finally { Language.SwitchLanguage(LanguageCode.EN); }
+            Application.OpenedURLs.Clear();
+            Click(settings, "helpButton");
+            Assert.StartsWith("mailto:", Application.OpenedURLs.Single());
+            Click(settings, "infoButton");
+            Assert.False(settings.IsOpened);
+            Assert.True(Window<UISystemInfo>().IsOpened);
+            Assert.Equal(CurrentBundle.fullInfo, Part<Text>(Window<UISystemInfo>(), "infoText").text);
+        }
+
+        [Fact]
+        public void J7_PauseAndQuit()
+        {
+            Loaded();
+            var gateway = Object.FindObjectOfType<WebGLGateway>();
+            Screen.fullScreen = false;
+            try
+            {
+                EngineLoop.Run(240f);
+                gateway.SendMessage("ExtMessage", "pause");
+            }
+            finally { Screen.fullScreen = true; }
+            Assert.True(Window<QuitWindow>().IsOpened);
+            Assert.False(Window<QuitWindow>().QuitButton.gameObject.activeSelf);
+            Click(Window<QuitWindow>(), "closeButton");
+            Assert.False(Window<QuitWindow>().IsOpened);
+        }
+
+        [Fact]
+        public void QuitButtonAsksThenQuits()
+        {
+            Loaded();
+            Pointer.Click(Object.FindObjectOfType<QuitButton>().gameObject);
+            Assert.True(Window<QuitWindow>().IsOpened);
+            Click(Window<QuitWindow>(), "QuitButton");
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void J6_NameTheTown()
+        {
+            Loaded();
+            var billboard = Player.Current.Entities.GetEntity<EntityCityBillboard>();
+            string shown = null;
+            billboard.OnNameChanged += n => shown = n;
+            Click(UIMainInterface.MainInterface, "renameCityButton");
+            var window = Window<BillboardInterface>();
+            Assert.True(window.IsOpened);
+            Part<InputField>(window, "inputField").text = "Springfield";
+            Click(window, "okButton");
+            Assert.False(window.IsOpened);
+            Assert.Equal("Springfield", billboard.CityName);
+            Assert.Equal("Springfield", shown);
+            Assert.Equal("Springfield", (string)billboard.Serialize()["cityname"]);
+        }
+
+        [Fact]
+        public void J14_DailyBonus()
+        {
+            Loaded();
+            CloseWelcome();
+            var coins = (long)Player.Current.Items.Coins.Count;
+            GUIManager.Instance.OpenWindowQueued<UIDailyBonus>(false);
+            EngineLoop.Run(3f);
+            var daily = Window<UIDailyBonus>();
+            Assert.True(daily.IsOpened);
+            Assert.Equal(daily.DailyBonus.Length, Part<GUIList>(daily, "daysList").entries.Count(e => e.gameObject.activeSelf));
+            var bonus = daily.DailyBonusFind(daily.CurrentDailyBonus).Coins;
+            Assert.True(bonus >= 100 + Player.Current.level * 5);
+            Assert.Equal(bonus.ToString(), Part<Text>(Part<GUIList>(daily, "rewardList")[0], "countText").text);
+            Click(daily, "takeButton");
+            Assert.False(daily.IsOpened);
+            Assert.True(daily.IsCollected);
+            Assert.Equal(coins + bonus, (long)Player.Current.Items.Coins.Count);
+            daily.Open();
+            daily.Close();
+            Assert.Equal(coins + bonus, (long)Player.Current.Items.Coins.Count);
+        }
+
+        [Fact]
+        public void J17_BankIsUnpaid()
+        {
+            Loaded();
+            var gems = (long)Player.Current.Items.Gems.Count;
+            Click(UIMainInterface.MainInterface, "addCrystalButton");
+            var bank = Window<UIBank>();
+            Assert.True(bank.IsOpened);
+            EngineLoop.Run(2f);
+            var cards = Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ToList();
+            var bundles = BankBundles.list.FindAll(b => b.id == Player.Current.Items.Gems.id);
+            Assert.Equal(bundles.Count, cards.Count);
+            Assert.Equal(bundles[0].price, Part<Text>(cards[0], "priceText").text);
+            Pointer.Click(cards[0].gameObject);
+            EngineLoop.Run(1f);
+            Assert.Equal(gems, (long)Player.Current.Items.Gems.Count);
+        }
+
+        [Fact]
+        public void J25_LookAroundAndTapThings()
+        {
+            Loaded();
+            var camera = GameCamera.instance;
+            var start = camera.transform.position;
+            if (UITutorialInterface.IsOpen())
+            {
+                Pointer.Drag(camera.gameObject, new Vector2(400, 300), new Vector2(300, 300));
+                Assert.Equal(start, camera.transform.position);
+            }
+            CloseWelcome();
+            Assert.Equal(GameCamera.Restrictions.None, GameCamera.GetRestrictions());
+            Pointer.Drag(camera.gameObject, new Vector2(400, 300), new Vector2(300, 300));
+            Assert.NotEqual(start, camera.transform.position);
+            var zoom = camera.zoom;
+            Pointer.Scroll(camera.gameObject, new Vector2(0, 2));
+            Assert.NotEqual(zoom, camera.zoom);
+            var empty = false;
+            System.Action onEmpty = () => empty = true;
+            GameCamera.OnEmptyClick += onEmpty;
+            try
+            {
+                Pointer.Click(camera.gameObject);
+                Assert.True(empty);
+            }
+            finally { GameCamera.OnEmptyClick -= onEmpty; }
+        }
+
+        [Fact]
+        public void J13_TopBarShowsResources()
+        {
+            Loaded();
+            var items = Player.Current.Items;
+            var main = UIMainInterface.MainInterface;
+            Assert.Equal(items.Coins.Count.ToString(), Part<Text>(main, "coinsCountText").text);
+            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            items.AddItem(items.Gems.id, -3, null, StatisticTag.ADMIN, ProcessMethod.Force);
+            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+        }
+
+        [Fact]
+        public void J24_StatusBubbles()
+        {
+            Loaded();
+            var house = Player.Current.Entities.GetEntities(EntityDatabase.instance.entries.OfType<EntityData>().First(e => e.name == "house"))[0];
+            var root = house.ViewObject.transform;
+            var confirmed = 0;
+            var group = Bubbles.ShowIcon(root, Bubbles.GetSprite(Icons.wip), () => confirmed++);
+            Assert.NotNull(group);
+            var bubble = group.GetComponentInChildren<IconBubble>();
+            Pointer.Click(bubble.gameObject);
+            Assert.Equal(1, confirmed);
+            Assert.Same(Bubbles.GetSprite(Icons.wip), Part<SpriteRenderer>(bubble, "icon").sprite);
+        }
+
+        [Fact]
+        public void J15_BuyABuildingFromTheShop()
+        {
+            Loaded();
+            CloseWelcome();
+            Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Window<ShopWindow>();
+            Assert.True(shop.IsOpened);
+            var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == "house");
+            Assert.Equal("100", Part<Text>(card, "priceText").text);
+            var closed = 0;
+            System.Action<WindowBase> onClosed = w => closed += w == shop ? 1 : 0;
+            GUIManager.OnWindowClosed += onClosed;
+            try { Pointer.Drag(card.gameObject, new Vector2(100, 300), new Vector2(900, 300)); }
+            finally { GUIManager.OnWindowClosed -= onClosed; }
+            Assert.Same(card.entity, ShopItem.lastBought);
+            Assert.Equal(1, closed);
+            Assert.NotNull(Map.instance.CurrenltyDragged);
+            Assert.Single(Player.Current.Entities.GetEntities<EntityBuilder>());
+        }
+    }
+}

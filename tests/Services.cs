@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BindingFlags = System.Reflection.BindingFlags;
+using Facebook.Unity;
+using Mimenia.SDK;
+using Firebase.Analytics;
+using Mimenia.SDK.Config;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Networking;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.SocialPlatforms;
+using Mimenia.SDK.Tools;
+using Mimenia.SDK.Tutorial;
+using NativePlugin;
+using Mimenia.Server;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class Services : IDisposable
+    {
+        /// <summary>As a fresh process: the statics that outlive a boot (handlers of destroyed objects, camera blocks, running tutorials, the Facebook login) start empty.</summary>
+        public Services()
+        {
+            typeof(Player).GetField("OnActiveChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(MapObject).GetField("routine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            foreach (var name in new[] { "blocks", "allows" }) ((System.Collections.IDictionary)typeof(GameCamera).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            GameCamera.UpdateRestrictions();
+            TutorialBase.Active.Clear();
+            SocialManager.player = null;
+            SocialManager.friends.Clear();
+            AccessToken.CurrentAccessToken = null;
+            FB.Graph.Clear();
+            FB.Sent.Clear();
+        }
+
+        public void Dispose()
+        {
+            if (GUIManager.Instance) GUIManager.Instance.CloseAllWindows(true);
+            SocialManager.player = null;
+            SocialManager.friends.Clear();
+            AccessToken.CurrentAccessToken = null;
+            FB.Graph.Clear();
+            FB.Canvas.Approved = null;
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        /// <summary>Boots, loads the profile, closes the first tutorial's window and logs in to Facebook as "100" with the friends given (id, name).</summary>
+        static void BootLoggedIn(params string[] friends)
+        {
+            Launch.Boot();
+            EngineLoop.Run(5f);
+            FB.Graph["/me"] = "{\"id\":\"100\",\"name\":\"Ann\",\"gender\":\"female\"}";
+            FB.Graph["/me/friends"] = "{\"data\":[" + string.Join(",", Enumerable.Range(0, friends.Length / 2).Select(i => "{\"id\":\"" + friends[2 * i] + "\",\"name\":\"" + friends[2 * i + 1] + "\",\"installed\":true}")) + "]}";
+            AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
+            GUIManager.Instance.CloseAllWindows(true);
+        }
+
+        /// <summary>The friend's game has registered the friend (level 5) and saved a town (here, a copy of this one) on the server.</summary>
+        static void UploadTown(string id)
+        {
+            ProfileServer.Users[id] = new System.Text.Json.Nodes.JsonObject { ["req"] = new System.Text.Json.Nodes.JsonObject(), ["likes"] = "", ["level"] = 5 };
+            Player.Current.Save(true);
+            ServerDataTransfer.getDataFromPref(Player.Sole, "data_0");
+            Player.Current.StartCoroutine(ServerDataTransfer.SaveDataOnServer(id, new Dictionary<string, string>(ServerDataTransfer.lastLoadedData), new MessageArgs { { StoreParamName.USER, id } }));
+        }
+
+        static void Visit(string id)
+        {
+            UIFriendsInterface.Show();
+            Pointer.Click(Field<Button>(GUIManager.Instance.GetWindow<UIFriendsInterface>().GetFriend(id), "inviteButton").gameObject);
+            EngineLoop.Run(2f);
+        }
+
+        [Fact]
+        public void J51_FacebookFriends()
+        {
+            Launch.Boot();
+            EngineLoop.Run(5f);
+            Assert.Contains(SocialManager.friends, f => f.isBot);
+            bool? login = null;
+            Action<bool> onLogin = ok => login = ok;
+            SocialManager.OnLogin += onLogin;
+            UIFriendsInterface.Show();
+            var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+            Pointer.Click(Field<Button>(window, "facebookButton").gameObject);
+            SocialManager.OnLogin -= onLogin;
+            Assert.False(login);
+            Pointer.Click(Field<Button>(window, "closeButton").gameObject);
+
+            BootLoggedIn("200", "Bob", "201", "Cid");
+            UIFriendsInterface.Show();
+            window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+            Pointer.Click(Field<Button>(window, "facebookButton").gameObject);
+            EngineLoop.RunFrames(5);
+            Assert.Equal("Ann", SocialManager.player.name);
+            Assert.Equal(new[] { "200", "201", "James" }, SocialManager.friends.Select(f => f.FaceBookID).OrderBy(s => s));
+            Assert.Equal(3, Field<GUIList>(window, "friendsList").entries.Count(e => e.gameObject.activeSelf));
+            Assert.Equal("Cid", Field<Text>(window.GetFriend("201"), "name").text);
+            Pointer.Click(Field<Button>(window, "addButton").gameObject);
+            Assert.Contains("AppRequest Please Help!", FB.Sent);
+            SocialManager.FacebookPostLevelUp(3);
+            Assert.Contains(FB.Sent, s => s.StartsWith("ShareLink"));
+            SocialManager.FacebookLogout();
+            Assert.False(FB.IsLoggedIn);
+        }
+
+        [Fact]
+        public void J52_VisitAFriendsTown()
+        {
+            BootLoggedIn("200", "Bob", "300", "Dan");
+            UploadTown("300");
+            SocialManager.FacebookLogin();
+            EngineLoop.RunFrames(5);
+            UIFriendsInterface.Show();
+            var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+
+            Pointer.Click(Field<Button>(window.GetFriend("200"), "inviteButton").gameObject);
+            EngineLoop.Run(2f);
+            Pointer.Click(Field<Button>(window, "closeButton").gameObject);
+            EngineLoop.Run(1f);
+            var dialog = GUIManager.Instance.GetWindow<UIDialog>();
+            Assert.True(dialog.IsOpened);
+            Assert.Equal("friend_missing".Localize(), dialog.DialogText.text);
+            Assert.Same(Player.Current, Player.Active);
+            dialog.Close();
+
+            Assert.Equal(5, SocialManager.friends.Find(f => f.FaceBookID == "300").level);
+            Visit("300");
+            Assert.Equal("300", Player.Active.UserId);
+            Assert.True(Player.Active.Loaded);
+            var like = GUIManager.Instance.GetWindow<UILikeInterface>();
+            Assert.True(like.IsOpened);
+            Pointer.Click(Field<Button>(like, "likeButton").gameObject);
+            EngineLoop.RunFrames(3);
+            Assert.Equal("100", (string)ProfileServer.Users["300"]["likes"]);
+
+            Players.ReturnHome();
+            EngineLoop.RunFrames(3);
+            Assert.Same(Player.Current, Player.Active);
+            Assert.False(like.IsOpened);
+        }
+
+        [Fact]
+        public void J57_AdsAndPromotion()
+        {
+            Launch.Boot();
+            EngineLoop.Run(7f);
+            Assert.False(AdsMimenia.RewardVideoReady());
+            TapjoyMimenia.ShowOffers();
+            Assert.False(TapjoyMimenia.OffersCached);
+
+            Application.OpenedURLs.Clear();
+            var voted = false;
+            UIVoteInterface.Show(() => voted = true);
+            var vote = GUIManager.Instance.GetWindow<UIVoteInterface>();
+            Assert.True(vote.IsOpened);
+            Pointer.Click(Field<Button>(vote, "reportButton").gameObject);
+            Assert.StartsWith("mailto:support@mimenia.com?subject=", Application.OpenedURLs.Last());
+            Pointer.Click(Field<Button>(vote, "voteButton").gameObject);
+            Assert.True(voted);
+            Assert.Equal("market://details?id=" + Application.identifier, Application.OpenedURLs.Last());
+            Assert.False(vote.IsOpened);
+        }
+
+        [Fact]
+        public void J58_PurchasesBackendStoreConfigLicence()
+        {
+            Launch.Boot();
+            EngineLoop.Run(5f);
+            Assert.Equal("MIIBIjANBgkq", BundleManager.publicMarketKey);
+            Assert.False(NativeTools.isLegal);
+            int gems = Player.Current.Items.Gems.Count;
+            var good = BankBundles.getByTag("gems_small");
+            UIBank.Buy(good);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(gems, (int)Player.Current.Items.Gems.Count);
+            Assert.Equal(0, BankBundles.BuyCount);
+
+            AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
+            FB.Canvas.Approved = "purchase-1";
+            UIBank.Buy(good);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(gems + 50, (int)Player.Current.Items.Gems.Count);
+            Assert.Equal(good.tag, BankBundles.Buyed());
+            Assert.Equal(1, BankBundles.BuySum);
+            Assert.Contains("POST /purchase-1/consume?access_token=token-100", FB.Sent);
+            Assert.Equal("gems_small." + Application.identifier, FB.Sent.First(s => s.StartsWith("Pay")).Substring(4));
+        }
+
+        [Fact]
+        public void J59_Analytics()
+        {
+            Launch.Boot();
+            EngineLoop.Run(5f);
+            FirebaseAnalytics.Events.Clear();
+            Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId, 5, null, StatisticTag.ADMIN, ProcessMethod.NoCheck);
+            Statistics.VoteRequest();
+            Statistics.CityRenamed();
+            Assert.Empty(FirebaseAnalytics.Events);
+            Statistics.UserStuck("wheat");
+            Assert.Equal("user_stuck_wheat", FirebaseAnalytics.Events.Single().Key);
+        }
+
+        [Fact]
+        public void J60_LocalPushReminders()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            EntityBuilder.CreateDraggable(EntityDatabase.instance["house"], true);
+            EngineLoop.RunFrames(2);
+            GameCamera.instance.onEmptySpaceClick();
+            EngineLoop.RunFrames(2);
+            EngineLoop.Pause(true);
+            var reminder = LocalNotifications.Scheduled.Single();
+            Assert.Equal("build", reminder.Id);
+            Assert.True(reminder.FireTime > Clocks.time);
+            EngineLoop.Pause(false);
+            Assert.Empty(LocalNotifications.Scheduled);
+        }
+
+        [Fact]
+        public void J53_GiftsLettersAndFriendHelp()
+        {
+            BootLoggedIn("300", "Dan");
+            UploadTown("300");
+            ProfileServer.Users["100"] = new System.Text.Json.Nodes.JsonObject { ["likes"] = "", ["req"] = new System.Text.Json.Nodes.JsonObject
+            {
+                ["post_300"] = new System.Text.Json.Nodes.JsonObject { ["entity"] = "post_300", ["sender"] = "300", ["date"] = Clocks.UnixTime, ["state"] = "2" },
+            } };
+            SocialManager.FacebookLogin();
+            EngineLoop.RunFrames(5);
+            var coins = (int)Player.Current.Items.Coins.Count;
+            var box = FriendReward.Instance.GetGift("300");
+            Assert.NotNull(box);
+            box.GetComponent<ClickerObject>().OnTap();
+            EngineLoop.RunFrames(3);
+            Assert.Equal(coins + 20, (int)Player.Current.Items.Coins.Count);
+            Assert.False(((System.Text.Json.Nodes.JsonObject)ProfileServer.Users["100"]["req"]).ContainsKey("post_300"));
+
+            Visit("300");
+            Assert.True(FriendReward.Instance.CanCollectReward("300"));
+            var visitGift = ClickerObject.Existing.Single(c => c.ClickableForOtherPlayer);
+            visitGift.OnTap();
+            EngineLoop.Run(3f);
+            Assert.Equal(coins + 40, (int)Player.Current.Items.Coins.Count);
+            Assert.False(FriendReward.Instance.CanCollectReward("300"));
+            Assert.Contains("FeedShare 300", FB.Sent);
+            Players.ReturnHome();
+        }
+    }
+}

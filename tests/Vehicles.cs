@@ -1,0 +1,178 @@
+using Mimenia.SDK;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Tools;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class Vehicles
+    {
+        static void Loaded()
+        {
+            Launch.Boot();
+            EngineLoop.Run(5f);
+            Assert.True(Player.Current.Loaded);
+        }
+
+        [Fact]
+        public void J56_SoundAndMusic()
+        {
+            Loaded();
+            AudioController.Played.Clear();
+            Player.Current.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Assert.Contains("coins_get", AudioController.Played);
+            SoundManager.ToggleMusic(false);
+            EngineLoop.Run(2f);
+            Assert.Equal(0f, AudioController.GetCategory("Music").Volume);
+            SoundManager.ToggleSound(false);
+            AudioController.Played.Clear();
+            Player.Current.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Assert.Empty(AudioController.Played);
+            Assert.Equal(0f, AudioController.GetCategory("SFX").Volume);
+            SoundManager.ToggleMusic(true);
+            SoundManager.ToggleSound(true);
+            Assert.Equal(1, PlayerPrefs.GetInt("Music"));
+        }
+
+        [Fact]
+        public void J48_Clickers()
+        {
+            Loaded();
+            EngineLoop.Run(8f);
+            var clicker = ClickerObject.Existing.Find(c => c.IsClickable);
+            Assert.NotNull(clicker);
+            var exp = Player.Current.Items.ItemCount(ItemDatabase.instance.expId);
+            clicker.OnTap();
+            Assert.True(Player.Current.Items.ItemCount(ItemDatabase.instance.expId) > exp);
+            Assert.Equal(1, Player.Current.Clickers.GetClicks(ClickerManager.Instance.temps[0]));
+            EngineLoop.Run(2f);
+            Assert.DoesNotContain(clicker, ClickerObject.Existing);
+        }
+
+        [Fact]
+        public void J50_PrizeRoulette()
+        {
+            Loaded();
+            var items = Player.Current.Items;
+            items.AddItem(ItemDatabase.instance.casinoCurrencyId, 3, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var roulette = WindowBase.Open<UIRoulette>();
+            EngineLoop.Run(1f);
+            var roll = roulette.transform.Find("rollButton").gameObject;
+            Pointer.Click(roll);
+            EngineLoop.Frame();
+            Assert.True(UIRoulette.rolling);
+            roulette.Close();
+            Assert.True(roulette.IsOpened);
+            EngineLoop.Run(15f);
+            Assert.False(UIRoulette.rolling);
+            var prize = UIRouletteSector.CurrentlySelected.myItem;
+            var before = items.ItemCount(prize.id);
+            Pointer.Click(roll);
+            Assert.Equal(2, items.ItemCount(ItemDatabase.instance.casinoCurrencyId));
+            Assert.Equal(before + prize.Count, items.ItemCount(prize.id));
+        }
+
+        [Fact]
+        public void J32_KeepAnimalsInYards()
+        {
+            Loaded();
+            var yard = (EntityYard)Player.Current.Entities.GetEntities(typeof(EntityYard))[0];
+            Assert.Equal(yard.MinUnits, yard.Units.Count);
+            Assert.True(yard.MinUnits > 0);
+            var cow = yard.Units[0];
+            Assert.Same(yard, cow.Yard);
+            Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("wheat").id, 1, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            cow.Feed();
+            Assert.True(cow.GetData<ComponentJobQueueData>().GotJob());
+            AudioController.Played.Clear();
+            EngineLoop.Run(12f);
+            Assert.Contains("cow_moo", AudioController.Played);
+        }
+
+        [Fact]
+        public void J30_WalkersAndCars()
+        {
+            Loaded();
+            EngineLoop.Run(3f);
+            var car = CarSpawner.Instance.Existing[0];
+            Assert.True(car.IsMoving);
+            var from = car.transform.position;
+            EngineLoop.Run(1f);
+            Assert.NotEqual(from, car.transform.position);
+            EngineLoop.Run(4f);
+            Assert.NotEmpty(Player.Current.Entities.GetEntities<EntityCitizen>());
+        }
+
+        [Fact]
+        public void J31_ServeCitizensAndCustomers()
+        {
+            Loaded();
+            EngineLoop.Run(12f);
+            var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Find(c => c.Quest != null);
+            Assert.NotNull(citizen);
+            var items = Player.Current.Items;
+            foreach (var task in citizen.Quest.tasks)
+                items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId);
+            Assert.True(citizen.TryCompleteQuest());
+            Assert.Null(citizen.Quest);
+            Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
+        }
+
+        [Fact]
+        public void J49_ClearGarbage()
+        {
+            Loaded();
+            var garbage = (EntityGarbage)Player.Current.Entities.GetEntities(typeof(EntityGarbage))[0];
+            var items = Player.Current.Items;
+            var shovel = ItemDatabase.instance.GetByName("shovel");
+            Assert.False(garbage.CanCollect());
+            Assert.False(garbage.Collect());
+            items.AddItem(shovel.id, 3, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Assert.True(garbage.Collect());
+            Assert.Equal(1, garbage.Lives);
+            Assert.True(garbage.Collect());
+            EngineLoop.Run(1f);
+            Assert.Equal(1, items.ItemCount(shovel.id));
+            Assert.Empty(Player.Current.Entities.GetEntities(typeof(EntityGarbage)));
+        }
+
+        [Fact]
+        public void J36_HelicopterDeliveryOrders()
+        {
+            Loaded();
+            var pad = (EntityDelivery)Player.Current.Entities.GetEntities(typeof(EntityDelivery))[0];
+            Assert.NotNull(pad.Vehicle);
+            var order = pad.CarQuests[0];
+            var items = Player.Current.Items;
+            foreach (var need in order.NeededItemQuest())
+                items.AddItem(need.id, (int)need.Count, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Payment.Pay(order.NeededItemQuest(), StatisticTag.GUIDelivery, () => { pad.ActiveCarQuest = order; pad.StartQuest(); }, null, null);
+            Assert.True(pad.NextArriveTime > 0);
+            var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId);
+            EngineLoop.Run(pad.NextArriveTime - Clocks.time + 30);
+            Assert.True(pad.CanTakeReward);
+            pad.TakeCarReward();
+            Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
+        }
+
+        [Fact]
+        public void RouletteRefusesASpinWithoutChips()
+        {
+            Loaded();
+            var items = Player.Current.Items;
+            items.RemoveItem(ItemDatabase.instance.casinoCurrencyId, items.ItemCount(ItemDatabase.instance.casinoCurrencyId), null, StatisticTag.DROP);
+            var roulette = WindowBase.Open<UIRoulette>();
+            EngineLoop.Run(1f);
+            Pointer.Click(roulette.transform.Find("rollButton").gameObject);
+            EngineLoop.Frame();
+            Assert.False(UIRoulette.rolling);
+            Assert.False(roulette.IsOpened);
+        }
+    }
+}
