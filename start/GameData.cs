@@ -36,6 +36,11 @@ namespace Start
             data.AddVehicles();
             data.AddQuests();
             data.AddServices();
+            data.AddProfile();
+            data.AddWarehouse();
+            data.AddMine();
+            data.AddFestival();
+            data.AddTransport();
             return data;
         }
 
@@ -45,6 +50,11 @@ namespace Start
         partial void AddVehicles();
         partial void AddQuests();
         partial void AddServices();
+        partial void AddProfile();
+        partial void AddWarehouse();
+        partial void AddMine();
+        partial void AddFestival();
+        partial void AddTransport();
 
         public static ItemData Item(ItemDatabase db, string name, ItemCategory category)
         {

@@ -51,6 +51,10 @@ namespace Start
             foreach (var t in new[] { typeof(BundleManager), typeof(BankBundles), typeof(IAPFBWrapper), typeof(GoogleAdsMimenia), typeof(TapjoyMimenia), typeof(Statistics), typeof(WebGLGateway), typeof(LanguageFontSwapperSettings) })
                 Prefabs.Make(t, t.Name, null, true);
             GameData.SetupServices(data);
+            GameData.SetupMine(GUIManager.Instance);
+            GameData.SetupWarehouse(GUIManager.Instance, HUD.instance.GetComponentInParent<Canvas>().GetComponentInChildren<UIMainInterface>(true));
+            GameData.SetupFestival(GUIManager.Instance);
+            data.SetupTransport(GUIManager.Instance);
             Windows.Setup(GUIManager.Instance, HUD.instance.transform.parent);
             Prefabs.Make<SceneAddLoader>("SceneAddLoader");
             data.AddQuestRoots();

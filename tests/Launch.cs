@@ -11,10 +11,11 @@ namespace Tests
 {
     public class Launch
     {
-        /// <summary>Starts the game as the start does, with a profile folder of its own.</summary>
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached from an earlier boot.</summary>
         public static void Boot()
         {
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+            Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();
         }
 

@@ -18,7 +18,7 @@ public class UISpeedUpPort : UIBaseSpeedUp
         while (enabled)
         {
             timeText.text = Clocks.SecToTime(entityPort.SecondsTillArrival);
-            int price = GamePricing.SpeedUpPrice(entityPort.SecondsTillArrival);
+            int price = GamePricing.SpeedUpPrice(entityPort.NextArriveTime);
             speedUpPriceText.text = price.ToString();
 
             if (entityPort.SecondsTillArrival <= 0)
@@ -47,7 +47,7 @@ public class UISpeedUpPort : UIBaseSpeedUp
 
         couseNowButton.onClick.AddListener(delegate
         {
-            Payment.Pay(new Item(Player.Current.Items.Gems.id, GamePricing.SpeedUpPrice(entityPort.SecondsTillArrival)), StatisticTag.EarlyShipArrive, CouseBoatNow, null, Steamship.instance.gameObject);
+            Payment.Pay(new Item(Player.Current.Items.Gems.id, GamePricing.SpeedUpPrice(entityPort.NextArriveTime)), StatisticTag.EarlyShipArrive, CouseBoatNow, null, Steamship.instance.gameObject);
         });
         
         return true;

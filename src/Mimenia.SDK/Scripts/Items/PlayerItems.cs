@@ -714,6 +714,7 @@ namespace Mimenia.SDK.Items
 					return MaxCapacity - StorageItemsCount() > 0 || MaxCapacity == 0;
 				}
 				case ProcessMethod.Reject:
+				case ProcessMethod.Cancel:
 				{
 					var item = GetItemForced(pId);
 					if (item.Data == null || item.IsWeightless)

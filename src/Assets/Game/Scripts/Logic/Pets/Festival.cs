@@ -99,6 +99,7 @@ public class Festival : MonoBehaviour
     
     private void Festival_OnProduceBegin(ComponentJobQueueData arg1 = null, EntityJob arg2 = null)
     {
+        Player.Current.Quests.StartFestival();
         StartFestAnimation();
     }
 

@@ -1,0 +1,42 @@
+// The warehouse's data: storeable buildings, the storage window's tabs and list templates, and the HUD's "to storage" and "sell" drop buttons.
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Start
+{
+    public sealed partial class GameData
+    {
+        partial void AddWarehouse()
+        {
+            foreach (var name in new[] { "house", "bakery", "flowers" })
+                Settings<ComponentMapObject, ComponentMapObjectSettings>(Entities[name]).Storeable = true;
+        }
+
+        /// <summary>The storage window's tabs (goods, buildings) with its tab and card templates, and the HUD's drop buttons under the house button panel.</summary>
+        public static void SetupWarehouse(GUIManager gui, UIMainInterface main)
+        {
+            var storage = gui.GetWindow<UINewStorage>();
+            var icon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            Set(storage, "Categories", new[]
+            {
+                new StorageCategories { name = "goods", icon = icon, EntityCategory = new EntityCategory[0], ItemCategory = new[] { ItemCategory.Resource, ItemCategory.Product, ItemCategory.Seed, ItemCategory.Tool } },
+                new StorageCategories { name = "buildings", icon = icon, EntityCategory = new[] { EntityCategory.House, EntityCategory.Factory, EntityCategory.Decoration }, ItemCategory = new ItemCategory[0] },
+            });
+            StorageTemplate<StorageItem>(typeof(GUIList), typeof(UINewStorage).GetField("items", AnyField).GetValue(storage));
+            StorageTemplate<TabItem>(typeof(GroupLayoutPool), typeof(UINewStorage).GetField("tabs", AnyField).GetValue(storage));
+            var panel = ((GameObject)typeof(UIMainInterface).GetField("houseButtonPanel", AnyField).GetValue(main)).transform;
+            Prefabs.Make<InStorageHousesButton>("toStorageButton", panel).gameObject.AddComponent<Image>();
+            Prefabs.Make<SaleHousesButton>("sellButton", panel).gameObject.AddComponent<Image>();
+        }
+
+        static void StorageTemplate<T>(System.Type listType, object list) where T : Component
+        {
+            var prefab = (Transform)listType.GetField("prefab", AnyField).GetValue(list);
+            Prefabs.Fill(prefab.gameObject.AddComponent<T>(), prefab);
+        }
+    }
+}

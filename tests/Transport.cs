@@ -1,0 +1,126 @@
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Tools;
+using Mimenia.SDK.Plugins;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using BindingFlags = System.Reflection.BindingFlags;
+using Xunit;
+
+namespace Tests
+{
+    public class Transport
+    {
+        static int Count(ItemData item) { return Player.Current.Items.ItemCount(item.id); }
+
+        static void Give(ItemData item, int count) { Player.Current.Items.AddItem(item.id, count, null, StatisticTag.NONE, ProcessMethod.NoCheck); }
+
+        [Fact]
+        public void J34_Trains()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            var items = ItemDatabase.instance;
+            var railway = Player.Current.Entities.GetEntity<EntityRailway>();
+            var train = railway.Trains.Single();
+            Give(items.basicCurrency, 500);
+            railway.TryRepair();
+            Assert.True(railway.IsRepaired);
+            train.Unlock();
+            Assert.True(train.IsBought);
+            EngineLoop.Run(3f);
+            Assert.True(train.IsAvailable);
+            var gems = Count(items.bankCurrency);
+            Assert.True(train.TakeRewards());
+            Assert.Equal(gems + 3, Count(items.bankCurrency));
+            EngineLoop.Run(8f);
+            Assert.True(train.IsAvailable);
+            Assert.Equal(2, train.Requests.Length);
+            Assert.All(train.Requests, r => Assert.False(r.IsComplete));
+            foreach (var r in train.Requests) Give(items[r.Item.id], r.Item.Count);
+            foreach (var carriage in train.Train.Carriages.ToList()) ((IClickable)carriage).OnTap();
+            EngineLoop.Run(1f);
+            Assert.True(train.NextArriveTime > Clocks.time);
+            Assert.Equal(1, railway.SendCount);
+            Assert.NotNull(train.PushMessage());
+            Assert.True(railway.OnSelect(true));
+            var window = GUIManager.Instance.GetWindow<UISpeedUpTrain>();
+            Assert.True(window.IsOpened);
+            gems = Count(items.bankCurrency);
+            var coins = Count(items.basicCurrency);
+            Pointer.Click(((Button)typeof(UIBaseSpeedUp).GetField("couseNowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).gameObject);
+            Assert.True(Count(items.bankCurrency) < gems);
+            Assert.False(window.IsOpened);
+            EngineLoop.Run(3f);
+            Assert.True(train.IsAvailable);
+            ((IClickable)train.Train.Carriages[0]).OnTap();
+            Assert.True(Count(items.basicCurrency) > coins);
+            Assert.All(train.Requests, Assert.Null);
+        }
+
+        [Fact]
+        public void J35_Ship()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            var items = ItemDatabase.instance;
+            var port = Player.Current.Entities.GetEntity<EntityPort>();
+            Give(items.basicCurrency, 500);
+            port.TryRepair();
+            Assert.True(port.IsRepaired);
+            EngineLoop.Run(3f);
+            Assert.True(port.Ship.available);
+            var gems = Count(items.bankCurrency);
+            port.Ship.OnTap();
+            Assert.Equal(gems + 3, Count(items.bankCurrency));
+            EngineLoop.Run(3f);
+            Assert.Equal(3, port.Requests.Length);
+            foreach (var r in port.Requests) Give(items[r.Item.id], r.Item.Count);
+            foreach (var box in DeskShipController.Instance.BoatBox) ((IClickable)box).OnTap();
+            Assert.True(port.IsAllCompleted());
+            Assert.True(port.NextArriveTime > Clocks.time);
+            Assert.NotNull(port.PushMessage());
+            EngineLoop.Run(3f);
+            Assert.False(port.Ship.available);
+            Assert.True(port.OnSelect(true));
+            var window = GUIManager.Instance.GetWindow<UISpeedUpPort>();
+            Assert.True(window.IsOpened);
+            gems = Count(items.bankCurrency);
+            Pointer.Click(((Button)typeof(UIBaseSpeedUp).GetField("couseNowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).gameObject);
+            Assert.True(Count(items.bankCurrency) < gems);
+            EngineLoop.Run(3f);
+            Assert.True(port.Ship.available);
+            var coins = Count(items.basicCurrency);
+            port.Ship.OnTap();
+            Assert.True(Count(items.basicCurrency) > coins);
+        }
+
+        [Fact]
+        public void J33_TouristsByHydroplane()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
+            Assert.False(pier.Airplane.available);
+            pier.Unlocked = true;
+            pier.Airplane.Summon(pier.OnReturn);
+            EngineLoop.Run(3f);
+            Assert.True(pier.Airplane.available);
+            Assert.True(pier.DepartureTime > Clocks.time);
+            pier.Airplane.OnTap();
+            var window = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
+            Assert.True(window.IsOpened);
+            window.Close(false);
+            EngineLoop.Run(6f);
+            Assert.True(pier.ArriveTime > Clocks.time);
+            Assert.Contains(pier.PushMessage(), m => m.id == "hydroplane_0");
+            pier.SpeedUp();
+            EngineLoop.Run(3f);
+            Assert.True(pier.Airplane.available);
+            Assert.Equal(0, pier.ArriveTime);
+        }
+    }
+}

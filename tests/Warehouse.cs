@@ -1,0 +1,107 @@
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using Start;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class Warehouse
+    {
+        static T Field<T>(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            return default(T);
+        }
+
+        static int Count(string item)
+        {
+            return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id);
+        }
+
+        static void Start()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            Player.Current.Items.AddItem(ItemDatabase.instance.exp.id, 1500, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
+            EngineLoop.Run(1f);
+        }
+
+        static void DropOn<T>(EntityBase entity) where T : HousesButton
+        {
+            var button = UIMainInterface.MainInterface.GetComponentInChildren<T>(true);
+            button.transform.position = new Vector3(100, 100, 0);
+            GameCamera.instance.GrabMapObject(entity.GetViewComponent<MapObject>());
+            Pointer.Press(entity.ViewObject.gameObject, new Vector2(50, 50));
+            Pointer.Move(new Vector2(100, 100), button.gameObject);
+            Pointer.Release();
+            EngineLoop.RunFrames(3);
+        }
+
+        static void Ok(UIMoveBuildingsInStorage window)
+        {
+            Assert.True(window.IsOpened);
+            Pointer.Click(Field<Button>(window, "okButton").gameObject);
+            EngineLoop.RunFrames(3);
+        }
+
+        static string[] Cards(UINewStorage storage)
+        {
+            return Field<GUIList>(storage, "items").entries.Where(e => e.gameObject.activeSelf).Select(c => Field<Text>(c, "countText").text).ToArray();
+        }
+
+        [Fact]
+        public void J11_StoreAndSellGoodsAndBuildings()
+        {
+            Start();
+            DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("house"));
+            Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
+            Assert.Null(Player.Current.Entities.GetEntity("house"));
+            UINewStorage.Show();
+            EngineLoop.Run(1f);
+            var storage = GUIManager.Instance.GetWindow<UINewStorage>();
+            Assert.Contains("5", Cards(storage));
+            Assert.Equal(Player.Current.Items.totalCount(), (int)Field<UIValueSlider>(storage, "progressBar").Value);
+            Pointer.Click(Field<GroupLayoutPool>(storage, "tabs").GetComponentsInChildren<TabItem>().Last().GetComponentInChildren<Button>().gameObject);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(new[] { "1" }, Cards(storage));
+            var sale = GUIManager.Instance.GetWindow<UISaleItem>();
+            var coins = Count("coins");
+            sale.Open();
+            sale.Init(EntityDatabase.instance["house"]);
+            Pointer.Click(Field<Button>(sale, "saleButton").gameObject);
+            Assert.Empty(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.House));
+            Assert.Equal(coins + 75, Count("coins"));
+            sale.Open();
+            sale.Init(new Item(ItemDatabase.instance.GetByName("wheat"), 5));
+            Pointer.Click(Field<Button>(sale, "upButton").gameObject);
+            Pointer.Click(Field<Button>(sale, "saleButton").gameObject);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(2, Count("wheat"));
+            Assert.Equal(coins + 75 + 3 * ItemDatabase.instance.GetByName("wheat").BasicPrice, Count("coins"));
+            Assert.True(storage.IsOpened);
+            Pointer.Click(Field<Button>(storage, "extendButton").gameObject);
+            Assert.True(GUIManager.Instance.GetWindow<UIExtendStorageInterface>().IsOpened);
+        }
+
+        [Fact]
+        public void DroppedOnSellABuildingGivesThreeQuartersOfItsPrice()
+        {
+            Start();
+            var coins = Count("coins");
+            DropOn<SaleHousesButton>(Player.Current.Entities.GetEntity("bakery"));
+            Ok(GUIManager.Instance.GetWindow<UISaleBuilding>());
+            Assert.Null(Player.Current.Entities.GetEntity("bakery"));
+            Assert.Equal(coins + 150, Count("coins"));
+        }
+    }
+}
