@@ -35,8 +35,7 @@ namespace Tests
             var path = Application.persistentDataPath;
             Items.AddItem(Items.Coins.id, 77, null, StatisticTag.NONE);
             var coins = Items.ItemCount(Items.Coins.id);
-            var running = (List<Mimenia.SDK.Tutorial.Tutorial>)typeof(Tutorials).GetField("Active", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            foreach (var tutorial in running.ToArray()) tutorial.Break();
+            Launch.BreakTutorials();
             EngineLoop.Pause(true);
             Assert.True(PlayerPrefs.HasKey("data_0"));
             Application.persistentDataPath = path;

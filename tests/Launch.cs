@@ -19,6 +19,13 @@ namespace Tests
             Game.Boot();
         }
 
+        /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>
+        public static void BreakTutorials()
+        {
+            var running = (System.Collections.Generic.List<Mimenia.SDK.Tutorial.Tutorial>)typeof(Tutorials).GetField("Active", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            foreach (var tutorial in running.ToArray()) tutorial.Break();
+        }
+
         [Fact]
         public void J1_LaunchTheGame()
         {

@@ -28,7 +28,7 @@ namespace Tests
         static void Start()
         {
             EngineLoop.Run(5f);
-            foreach (var tutorial in ((List<Mimenia.SDK.Tutorial.Tutorial>)typeof(Tutorials).GetField("Active", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).ToArray()) tutorial.Break();
+            Launch.BreakTutorials();
             if (UITutorialInterface.IsOpen()) Pointer.Click(UITutorialInterface.NextButton.gameObject);
             EngineLoop.Run(1f);
         }
