@@ -56,6 +56,8 @@ namespace Start
             GameData.SetupFestival(GUIManager.Instance);
             data.SetupTransport(GUIManager.Instance);
             Windows.Setup(GUIManager.Instance, HUD.instance.transform.parent);
+            GameData.SetupDialogItems();
+            GameData.SetupProfile(data);
             Prefabs.Make<SceneAddLoader>("SceneAddLoader");
             data.AddQuestRoots();
         }

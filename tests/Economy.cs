@@ -46,6 +46,26 @@ namespace Tests
         }
 
         [Fact]
+        public void J4_MigrateOldSaves()
+        {
+            Start();
+            var path = Application.persistentDataPath;
+            Launch.BreakTutorials();
+            Application.version = "0.9";
+            try { Player.Current.Save(true); }
+            finally { Application.version = "1.0"; }
+            Application.persistentDataPath = path;
+            Game.Boot();
+            EngineLoop.Run(5f);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
+            var coins = Items.ItemCount(Items.Coins.id);
+            var take = Window<UIDialog>().Buttons.GetComponentsInChildren<UIDialogButton>().First(b => b.Text.text == "Take");
+            Pointer.Click(take.Button.gameObject);
+            Assert.Equal(coins + 50, Items.ItemCount(Items.Coins.id));
+        }
+
+        [Fact]
         public void J5_LevelUp()
         {
             Start();
