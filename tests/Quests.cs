@@ -1,5 +1,6 @@
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -164,6 +165,45 @@ namespace Tests
             Assert.Equal(1, Player.Current.GetComponent<Tutorials>().Serialize().Get("first_day", 0));
             tutorial.TryBegin();
             Assert.False(tutorial.IsPlaying());
+        }
+
+        [Fact]
+        public void J43_GuidedLessons()
+        {
+            Loaded();
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            Player.Current.Items.AddItem(Wheat.id, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            EngineLoop.Run(1f);
+            var lessons = Object.FindObjectsOfType<Mimenia.SDK.Tutorial.Tutorial>().First(t => t.SavegameKey == "lessons");
+            var shop = GUIManager.Instance.GetWindow<ShopWindow>();
+            Assert.True(shop.IsOpened);
+            Player.Current.Items.RemoveItem(Wheat.id, Count(Wheat), null, StatisticTag.NONE);
+            Pointer.Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == "field").gameObject, new Vector2(100, 300), new Vector2(900, 300));
+            GameCamera.instance.onEmptySpaceClick();
+            EngineLoop.Run(1f);
+            Assert.IsType<TutorialPrefabJobStart>(lessons.Stage);
+            Assert.Equal(2, Count(Wheat));
+
+            var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
+            bakery.GetViewComponent<MapObject>().OnTap();
+            EngineLoop.RunFrames(2);
+            bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
+            UIFeedBase.CurrentFeedWindow.Close();
+            EngineLoop.Run(1f);
+            Assert.IsType<TutorialPrefabSpeedup>(lessons.Stage);
+
+            int gems = Count(ItemDatabase.instance.bankCurrency), bread = Count(ItemDatabase.instance.GetByName("bread"));
+            bakery.GetViewComponent<MapObject>().OnTap();
+            EngineLoop.RunFrames(2);
+            Pointer.Click(UISpeedUpButton.Current.gameObject);
+            EngineLoop.Run(1f);
+            Assert.True(bakery.IsReady());
+            Assert.Equal(gems, Count(ItemDatabase.instance.bankCurrency));
+            Assert.IsType<TutorialPrefabJobCollect>(lessons.Stage);
+            Assert.True(bakery.TryCollect());
+            EngineLoop.Run(1f);
+            Assert.Equal(bread + 1, Count(ItemDatabase.instance.GetByName("bread")));
+            Assert.False(lessons.IsPlaying());
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tutorial;
@@ -183,6 +184,40 @@ namespace Start
             var prize = go.AddComponent<TutorialActionGiveItem>();
             prize.Items = new[] { new Item(Items.bankCurrency, 3) };
             tutorial.Stages.AddRange(new TutorialStage[] { welcome, gift, exp, wait, prize });
+            go.SetActive(true);
+            AddLessons(autoStart);
+        }
+
+        /// <summary>The guided lessons, run once the first-day tutorial is done: buy and place a field, bake bread (the wheat granted), speed it up for free, collect it.</summary>
+        void AddLessons(System.Reflection.FieldInfo autoStart)
+        {
+            GUIManager.Instance.GetWindow<UIFactory>().TaskPanel.SpeedUpButton.gameObject.AddComponent<UISpeedUpButton>();
+            var go = new GameObject("Tutorial Lessons");
+            go.SetActive(false);
+            var lessons = go.AddComponent<Mimenia.SDK.Tutorial.Tutorial>();
+            lessons.SavegameKey = "lessons";
+            autoStart.SetValue(lessons, System.Enum.ToObject(autoStart.FieldType, 2));
+            var waiting = go.AddComponent<TutorialActionSetWeak>();
+            var firstDay = go.AddComponent<TutorialConditionPlayCount>();
+            Set(firstDay, "tutorialTag", "first_day");
+            firstDay.Type = TutorialConditionPlayCount.ConditionType.Played;
+            var strong = go.AddComponent<TutorialActionSetWeak>();
+            strong.IsWeak = false;
+            var buy = go.AddComponent<TutorialPrefabBuyItem>();
+            buy.Entity = Entities.entries.OfType<EntityData>().First(e => e.name == "field");
+            buy.AutoOpen = TutorialPrefabBuyItem.OpenType.OpenShop;
+            buy.AutoTarget = false;
+            var bakeries = go.AddComponent<TutorialActionFindTargets>();
+            bakeries.Item = Items.GetByName("bread");
+            var bake = go.AddComponent<TutorialPrefabJobStart>();
+            bake.Item = bakeries.Item;
+            bake.AddLacking = true;
+            bake.RequiredActions = 1;
+            var speedup = go.AddComponent<TutorialPrefabSpeedup>();
+            speedup.FreeSpeedup = true;
+            var collect = go.AddComponent<TutorialPrefabJobCollect>();
+            collect.RequiredActions = 1;
+            lessons.Stages.AddRange(new TutorialStage[] { waiting, firstDay, strong, buy, bakeries, bake, speedup, collect });
             go.SetActive(true);
         }
     }

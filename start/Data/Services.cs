@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Config;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
@@ -15,8 +16,12 @@ namespace Start
     {
         public static readonly string[] BankTags = { "gems_small", "gems_big" };
 
+        EntityData postOffice;
+
         partial void AddServices()
         {
+            postOffice = Building("post_office", EntityCategory.Administration, 2, Items.basicCurrency, 0, 0);
+            postOffice.shopPacks = new EntityBuildData[0];
         }
 
         /// <summary>Fills the scene's service objects and the player's social parts; called once the scene's roots exist, before the profile loads.</summary>
@@ -62,6 +67,7 @@ namespace Start
             var settings = player.GetComponent<FireBaseSettings>();
             settings.TrainReward = new List<FriendReward.ItemPack> { new FriendReward.ItemPack { Rewards = { new Item(data.Items.basicCurrency, 10) } } };
             Set(settings, "daysBeforeNotification", new[] { 2, 5 });
+            Set(settings, "postEntityData", data.postOffice);
         }
 
         static object ServiceGet(object target, string field)

@@ -84,6 +84,13 @@ namespace Start
                     pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ParticleSystem>(name).transform));
             if (pool && pool.poolName == "clickers")
                 pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ItemObject>("ItemObject", typeof(SpriteRenderer)).transform));
+            if (pool && pool.poolName == "gui")
+            {
+                var arrow = Template<TutorialArrow>("TutorialArrow", typeof(TweenAlpha));
+                Prefabs.Make<UnityEngine.UI.Image>("Arrow", arrow.transform);
+                pool.perPrefabPoolOptions.Add(new PrefabPool(arrow.transform));
+                pool.perPrefabPoolOptions.Add(new PrefabPool(Template<TutorialHand>("FT2Arrow", typeof(TweenAlpha), typeof(UnityEngine.UI.Image)).transform) { preloadAmount = 0 });
+            }
             var bubbles = c is Canvas ? c.GetComponentInChildren<Bubbles>(true) : null;
             if (bubbles)
             {
