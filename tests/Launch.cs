@@ -11,9 +11,10 @@ namespace Tests
 {
     public class Launch
     {
-        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached from an earlier boot.</summary>
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached and no tutorial running from an earlier boot.</summary>
         public static void Boot()
         {
+            BreakTutorials();
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();
