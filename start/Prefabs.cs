@@ -81,7 +81,7 @@ namespace Start
 
         static Component Singleton(Type type)
         {
-            return Resources.FindObjectsOfTypeAll<Component>().FirstOrDefault(c => c.GetType() == type && IsSingleton(type));
+            return IsSingleton(type) ? Resources.FindObjectsOfTypeAll<Component>().FirstOrDefault(c => c.GetType() == type) : null;
         }
 
         /// <summary>A class that keeps its one scene instance in a static field: references to it point at the scene's object.</summary>
