@@ -187,6 +187,7 @@ namespace Tests
             var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
             bakery.GetViewComponent<MapObject>().OnTap();
             EngineLoop.RunFrames(2);
+            Assert.Contains(UIFeedBase.GetItemObject(ItemDatabase.instance.GetByName("bread")), lessons.UITargets);
             bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
             UIFeedBase.CurrentFeedWindow.Close();
             EngineLoop.Run(1f);

@@ -174,7 +174,7 @@ public class UIFarm : UIProduceInterface
             if (_reciept.Count <= itemOnPagesCount || (_reciept.Count==itemOnPagesCount+1 && _reciept.Last().Level>Player.Current.level)) {
 
                 SetAxis(_reciept.Count > 2);
-                int i = 1;
+                int i = 0;
                 foreach (ItemCraftData reciepe in _reciept) {
 
                     bool active = reciepe.Level <= Player.Current.level;
