@@ -41,6 +41,7 @@ namespace Start
             data.AddMine();
             data.AddFestival();
             data.AddTransport();
+            data.AddVisitors();
             return data;
         }
 
@@ -55,6 +56,7 @@ namespace Start
         partial void AddMine();
         partial void AddFestival();
         partial void AddTransport();
+        partial void AddVisitors();
 
         public static ItemData Item(ItemDatabase db, string name, ItemCategory category)
         {

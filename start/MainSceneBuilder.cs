@@ -41,7 +41,7 @@ namespace Start
             {
                 foreach (var t in new[] { typeof(HUD), typeof(UIMainInterface), typeof(SoaringText), typeof(FloatingGUI), typeof(UIActiveQuest), typeof(UIQuestNotification), typeof(ResourceDropController), typeof(ScreenMessage), typeof(Bubbles), typeof(GraphicRaycasterEx) })
                     Prefabs.Make(t, t.Name, hud.transform, true);
-                data.Setup(hud); GameData.SetupFeeds(GUIManager.Instance);
+                data.Setup(hud); GameData.SetupFeeds(GUIManager.Instance); Windows.Indicators(hud.transform);
             });
             foreach (var t in new[] { typeof(Map), typeof(MapSimple), typeof(SelectionHighlight), typeof(CollisionHighlight), typeof(AreaHighlight), typeof(RoadHighlight), typeof(TheRoad), typeof(Mimenia.SDK.Road.Path), typeof(HouseFenceBuilder) })
                 GameData.SetupMap(Prefabs.Make(t, t.Name, null, false)).gameObject.SetActive(true);

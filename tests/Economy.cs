@@ -69,10 +69,29 @@ namespace Tests
         public void J5_LevelUp()
         {
             Start();
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
             var level = Player.Current.level;
+            var exp = Items.ItemCount(ItemDatabase.instance.expId);
             Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
             Assert.Equal(level + 1, Player.Current.level);
-            Assert.Equal(0, Items.ItemCount(ItemDatabase.instance.expId));
+            Assert.Equal(exp, Items.ItemCount(ItemDatabase.instance.expId));
+            UIMainInterface.MainInterface.expSlider.Value = 0;
+            EngineLoop.Run(2f);
+            var window = Window<UILevelUpInterface>();
+            Assert.True(window.IsOpened);
+            Assert.Equal((level + 1).ToString(), LevelUpPart<Text>(window, "levelText").text);
+            Assert.Equal(2, window.GetComponentsInChildren<NewItemsPrefab>().Length);
+            Assert.True(Player.Current.IsNewBuilding(EntityDatabase.instance["dairy"].id));
+            var coins = Items.ItemCount(Items.Coins.id);
+            Pointer.Click(LevelUpPart<Button>(window, "takeRewardButton").gameObject);
+            Assert.False(window.IsOpened);
+            Assert.Equal(coins + PlayerExperience.BasicReward(level + 1)[0].Count, Items.ItemCount(Items.Coins.id));
+        }
+
+        static T LevelUpPart<T>(UILevelUpInterface window, string name)
+        {
+            return (T)typeof(UILevelUpInterface).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
         }
 
         [Fact]

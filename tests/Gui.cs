@@ -151,18 +151,57 @@ namespace Tests
         public void J17_BankIsUnpaid()
         {
             Loaded();
+            CloseWelcome();
             var gems = (long)Player.Current.Items.Gems.Count;
             Click(UIMainInterface.MainInterface, "addCrystalButton");
             var bank = Window<UIBank>();
             Assert.True(bank.IsOpened);
             EngineLoop.Run(2f);
             var cards = Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ToList();
-            var bundles = BankBundles.list.FindAll(b => b.id == Player.Current.Items.Gems.id);
+            var bundles = BankBundles.list.FindAll(b => b.page == "gems");
             Assert.Equal(bundles.Count, cards.Count);
             Assert.Equal(bundles[0].price, Part<Text>(cards[0], "priceText").text);
             Pointer.Click(cards[0].gameObject);
             EngineLoop.Run(1f);
             Assert.Equal(gems, (long)Player.Current.Items.Gems.Count);
+
+            bank.Close(true);
+            typeof(BankBundles).GetField("_buysum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+            var button = Part<Button>(UIMainInterface.MainInterface, "specialOfferButton").gameObject;
+            var offer = Window<UISuperOfferInterface>();
+            Assert.False(button.activeSelf);
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
+            Assert.True(button.activeSelf);
+            EngineLoop.Run(1f);
+            GUIManager.Instance.CloseAllWindows(true);
+            EngineLoop.Run(5f);
+            Assert.False(offer.IsOpened);
+            EngineLoop.Run(1.5f);
+            Assert.True(offer.IsOpened);
+            Assert.Equal("-80%", Part<Text>(offer, "salePercent").text);
+            gems = (long)Player.Current.Items.Gems.Count;
+            Click(offer, "buyNowButton");
+            Assert.False(offer.IsOpened);
+            Assert.Equal(gems, (long)Player.Current.Items.Gems.Count);
+            Pointer.Click(button);
+            Assert.True(offer.IsOpened);
+            ClockForward(3600);
+            EngineLoop.Run(1f);
+            Assert.False(offer.IsOpened);
+            Assert.False(button.activeSelf);
+            ClockForward(12 * 3600 - 60);
+            EngineLoop.Run(3f);
+            Assert.False(button.activeSelf);
+            ClockForward(12 * 3600 + 120);
+            EngineLoop.Run(3f);
+            Assert.True(button.activeSelf);
+        }
+
+        /// <summary>The device's clock moves on while the game runs.</summary>
+        static void ClockForward(long seconds)
+        {
+            var start = typeof(Mimenia.SDK.Tools.Clocks).GetField("startTime", BindingFlags.Static | BindingFlags.NonPublic);
+            start.SetValue(null, (long)start.GetValue(null) + seconds);
         }
 
         [Fact]
@@ -192,6 +231,18 @@ namespace Tests
                 Assert.True(empty);
             }
             finally { GameCamera.OnEmptyClick -= onEmpty; }
+            var bakery = Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"])[0].ViewObject.transform;
+            var screen = camera.camera.WorldToScreenPoint(bakery.position);
+            Pointer.Press(camera.gameObject, screen);
+            Pointer.Release();
+            Assert.True(Window<UIFactory>().IsOpened);
+            Window<UIFactory>().Close();
+            Pointer.Press(camera.gameObject, screen);
+            EngineLoop.Run(1.5f);
+            Pointer.Move(camera.camera.WorldToScreenPoint(new Vector3(10.5f, 0, 10.5f)));
+            Pointer.Release();
+            Pointer.Click(camera.gameObject);
+            Assert.Equal(new Vector3(10.5f, 0, 10.5f), bakery.position);
         }
 
         [Fact]
@@ -204,6 +255,42 @@ namespace Tests
             Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
             items.AddItem(items.Gems.id, -3, null, StatisticTag.ADMIN, ProcessMethod.Force);
             Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            CloseWelcome();
+            items.AddItem(items.Coins.id, 30, null, StatisticTag.NONE);
+            HUD.instance.ShowResourceDrop(Player.Current.transform, new System.Collections.Generic.List<Item> { new Item(items.Coins.Data, 30) });
+            EngineLoop.Run(3f);
+            Assert.Equal(items.Coins.Count.ToString(), Part<Text>(main, "coinsCountText").text);
+            items.AddItem(items.Gems.id, 4, null, StatisticTag.NONE);
+            ItemDropInterface.instance.Show(items.Gems.id, 4);
+            Assert.True(Window<ItemDropInterface>().IsOpened);
+            Assert.Same(items.Gems.Data.icon, Part<Image>(Window<ItemDropInterface>(), "itemImage").sprite);
+            Pointer.Click(Window<ItemDropInterface>().gameObject);
+            EngineLoop.Run(2f);
+            Assert.False(Window<ItemDropInterface>().IsOpened);
+            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            SoaringText.instance.Init("+4");
+            Assert.True(SoaringText.instance.IsActive());
+            Assert.Equal("+4", Part<Text>(SoaringText.instance, "text").text);
+            var bread = ItemDatabase.instance.GetByName("bread");
+            Payment.Pay(new System.Collections.Generic.List<Item> { new Item(bread, 3) }, StatisticTag.NONE, null, null, null);
+            Pointer.Press(Window<UINeedResourcesInterface>().GetComponentsInChildren<ClickableItemPrefab>().First(c => c.ItemId == bread.id).gameObject);
+            Pointer.Release();
+            var hint = Window<UIItemHInt>();
+            Assert.True(hint.IsOpened);
+            Assert.NotEmpty(Part<Text>(hint, "titleText").text);
+            var camera = GameCamera.instance.transform.position;
+            Click(hint, "ShowButton");
+            EngineLoop.Run(2f);
+            Assert.NotEqual(camera, GameCamera.instance.transform.position);
+            Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"])[0].GetViewComponent<MapObject>().OnTap();
+            EngineLoop.RunFrames(2);
+            Pointer.Press(Window<UIFactory>().GetComponentsInChildren<SowItemPrefab>().First(s => s.receipeCraftData != null).gameObject);
+            Pointer.Release();
+            var recipe = Window<UIReceipeHint>();
+            Assert.True(recipe.IsOpened);
+            Assert.NotEmpty(Part<Text>(recipe, "timeText").text);
+            Assert.Equal(items.ItemCount(bread.id).ToString(), Part<Text>(recipe, "countText").text);
+            Assert.Single(recipe.GetComponentsInChildren<ItemPrefab>());
         }
 
         [Fact]

@@ -11,10 +11,16 @@ namespace Tests
 {
     public class Launch
     {
-        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached and no tutorial running from an earlier boot.</summary>
+        const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, no tutorial running and no scene object listening from an earlier boot.</summary>
         public static void Boot()
         {
             BreakTutorials();
+            PlayerExperience.LevelUpEvent = null;
+            typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
+            ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
+            typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();

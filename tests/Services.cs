@@ -263,6 +263,37 @@ namespace Tests
             Assert.False(FriendReward.Instance.CanCollectReward("300"));
             Assert.Contains("FeedShare 300", FB.Sent);
             Players.ReturnHome();
+            EngineLoop.RunFrames(3);
+
+            var post = Player.Current.Entities.GetEntity<EntityPost>();
+            Assert.True(FireBaseSettings.Instance.PostIsBuilt);
+            post.GetViewComponent<MapObject>().OnTap();
+            EngineLoop.RunFrames(3);
+            var window = GUIManager.Instance.GetWindow<UIPostInterface>();
+            Assert.True(window.IsOpened);
+            Assert.Equal("3", Field<Text>(window, "lettersCount").text);
+            var friends = window.GetComponentsInChildren<UIFriend>().ToDictionary(f => Field<Text>(f, "name").text);
+            Pointer.Click(Field<Button>(friends["Dan"], "sendButton").gameObject);
+            EngineLoop.RunFrames(5);
+            Assert.Equal("2", Field<Text>(window, "lettersCount").text);
+            Assert.True(Field<GameObject>(friends["Dan"], "leterSentIcon").activeSelf);
+            Assert.Equal("100", (string)ProfileServer.Users["300"]["req"]["post_100"]["sender"]);
+            window.Close();
+            post.GetViewComponent<MapObject>().OnTap();
+            EngineLoop.RunFrames(3);
+            Assert.Equal("2", Field<Text>(window, "lettersCount").text);
+            window.Close();
+            while (Player.Current.level < Player.FBLevel) Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
+            EngineLoop.RunFrames(3);
+            GUIManager.Instance.CloseAllWindows(true);
+            Visit("300");
+            Players.ReturnHome();
+            EngineLoop.RunFrames(3);
+            var bot = FriendReward.Instance.GetGift("James");
+            coins = (int)Player.Current.Items.Coins.Count;
+            bot.GetComponent<ClickerObject>().OnTap();
+            EngineLoop.RunFrames(3);
+            Assert.Equal(coins + 20, (int)Player.Current.Items.Coins.Count);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
@@ -103,6 +104,11 @@ namespace Tests
         {
             Launch.Boot();
             EngineLoop.Run(3f);
+            foreach (var e in new[] { "OnTouristCreate", "OnTouristDestroy" })
+            {
+                var field = typeof(EntityTourist).GetField(e, BindingFlags.Static | BindingFlags.NonPublic);
+                field.SetValue(null, System.Delegate.Combine(((System.Delegate)field.GetValue(null)).GetInvocationList().Where(d => d.Target == (object)TouristSpawner.Instance).ToArray()));
+            }
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Assert.False(pier.Airplane.available);
             pier.Unlocked = true;
@@ -115,6 +121,15 @@ namespace Tests
             Assert.True(window.IsOpened);
             window.Close(false);
             EngineLoop.Run(6f);
+            var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
+            Assert.NotNull(tourist.Quest);
+            Give(ItemDatabase.instance.GetByName("wheat"), 1);
+            foreach (var task in tourist.Quest.tasks) Give(ItemDatabase.instance[task.itemID], task.itemCount);
+            Assert.True(tourist.TryCompleteQuest());
+            Assert.Equal(1, pier.QuestsCompleted);
+            Assert.True(Player.Current.Entities.GetEntity<EntityAviary>().Units[0].GetData<ComponentJobQueueData>().GotJob());
+            EngineLoop.Run(pier.DepartureTime - Clocks.time + 8);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityTourist>());
             Assert.True(pier.ArriveTime > Clocks.time);
             Assert.Contains(pier.PushMessage(), m => m.id == "hydroplane_0");
             pier.SpeedUp();

@@ -52,6 +52,18 @@ namespace Tests
             Assert.Equal(1, Player.Current.Clickers.GetClicks(ClickerManager.Instance.temps[0]));
             EngineLoop.Run(2f);
             Assert.DoesNotContain(clicker, ClickerObject.Existing);
+            var bushes = Player.Current.Entities.GetEntities<EntityClicker>();
+            Assert.True(bushes.Count == 2 && bushes.TrueForAll(b => b.IsActive));
+            foreach (var bush in bushes) bush.GetViewComponent<MapObject>().OnTap();
+            var group = ClickerManager.Instance.FindGroup(bushes[0].EntityData);
+            Assert.Equal(2, Player.Current.Clickers.GetClicks(group));
+            Assert.False(bushes.Exists(b => b.IsActive));
+            Player.Current.Save(true);
+            Start.Game.Boot();
+            EngineLoop.Run(5f);
+            bushes = Player.Current.Entities.GetEntities<EntityClicker>();
+            Assert.Equal(1, Player.Current.Clickers.GetClicks(ClickerManager.Instance.FindGroup(bushes[0].EntityData)));
+            Assert.Single(bushes.FindAll(b => b.IsActive));
         }
 
         [Fact]
@@ -112,23 +124,58 @@ namespace Tests
         public void J31_ServeCitizensAndCustomers()
         {
             Loaded();
+            Launch.BreakTutorials();
             EngineLoop.Run(12f);
             var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Find(c => c.Quest != null);
             Assert.NotNull(citizen);
             var items = Player.Current.Items;
-            foreach (var task in citizen.Quest.tasks)
-                items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var mobs = GUIManager.Instance.GetWindow<UIMobsInterface>();
+            citizen.GetViewComponentInChildren<MapObject>().OnTap();
+            Assert.True(mobs.IsOpened);
+            EngineLoop.Run(1f);
+            var camera = GameCamera.instance.transform.position;
+            Pointer.Click(mobs.showItemButton.gameObject);
+            EngineLoop.Run(1f);
+            Assert.False(mobs.IsOpened);
+            Assert.NotEqual(camera, GameCamera.instance.transform.position);
             var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId);
-            Assert.True(citizen.TryCompleteQuest());
+            Serve(citizen.Quest, mobs, () => citizen.GetViewComponentInChildren<MapObject>().OnTap());
             Assert.Null(citizen.Quest);
             Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
+            var girl = Player.Current.Entities.GetEntity<EntityGirl>();
+            girl.CurrentEntityState = EntityState.BROKEN;
+            Serve(girl.Quest, mobs, () => girl.GetViewComponentInChildren<MapObject>().OnTap());
+            Assert.Equal(EntityState.UPGRADE, girl.CurrentEntityState);
+            Assert.Equal(EntityState.IDLE, Player.Current.Entities.GetEntity<EntityCat>().CurrentEntityState);
+            var customers = Player.Current.Entities.GetEntities<EntityCustomer>();
+            Assert.Equal(2, customers.FindAll(c => c.IsWaitingForQuest).Count);
+            var customer = customers.Find(c => c.IsWaitingForQuest);
+            Serve(customer.Quest, GUIManager.Instance.GetWindow<UIShopInTouristZoneInterface>(), () => UIShopInTouristZoneInterface.Show(customer));
+            Assert.Null(customer.Quest);
+            Assert.Single(customers.FindAll(c => c.IsWaitingForQuest));
+            EngineLoop.Run(8f);
+            Assert.Equal(2, customers.FindAll(c => c.IsWaitingForQuest).Count);
+        }
+
+        /// <summary>Gives the quest's items, opens the window and drags the first needed item in.</summary>
+        static void Serve(Mimenia.SDK.Quests.QuestInfo quest, WindowBase window, System.Action open)
+        {
+            foreach (var task in quest.tasks)
+                Player.Current.Items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            open();
+            EngineLoop.Run(1f);
+            Pointer.Press(window.GetComponentInChildren<DragItemPrefab>().gameObject, new Vector2(100, 300));
+            Pointer.Move(new Vector2(110, 300));
+            Pointer.Move(new Vector2(500, 300));
+            Pointer.Release();
+            Assert.False(window.IsOpened);
         }
 
         [Fact]
         public void J49_ClearGarbage()
         {
             Loaded();
-            var garbage = (EntityGarbage)Player.Current.Entities.GetEntities(typeof(EntityGarbage))[0];
+            var garbage = (EntityGarbage)Player.Current.Entities.GetEntity("stones");
             var items = Player.Current.Items;
             var shovel = ItemDatabase.instance.GetByName("shovel");
             Assert.False(garbage.CanCollect());
@@ -139,7 +186,26 @@ namespace Tests
             Assert.True(garbage.Collect());
             EngineLoop.Run(1f);
             Assert.Equal(1, items.ItemCount(shovel.id));
-            Assert.Empty(Player.Current.Entities.GetEntities(typeof(EntityGarbage)));
+            Assert.DoesNotContain(garbage, Player.Current.Entities.GetEntities(typeof(EntityGarbage)));
+            var chest = (EntityHeartChest)Player.Current.Entities.GetEntities(typeof(EntityHeartChest))[0];
+            items.AddItem(ItemDatabase.instance.heart.id, 5, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId) + items.ItemCount(ItemDatabase.instance.bankCurrency.id);
+            chest.GetViewComponent<MapObject>().OnTap();
+            Pointer.Click(GUIManager.Instance.GetWindow<UIChestWindow>().transform.Find("okButton").gameObject);
+            Assert.Equal(4, items.ItemCount(ItemDatabase.instance.heart.id));
+            Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) + items.ItemCount(ItemDatabase.instance.bankCurrency.id) > coins);
+            Assert.False(chest.IsAvailable);
+            Assert.Equal(3, (int)chest.Price.Count);
+            EngineLoop.Run(2f);
+            Assert.NotNull(chest.GetViewComponent<TentGenerator>());
+            chest.GetViewComponent<MapObject>().OnTap();
+            Pointer.Click(GUIManager.Instance.GetWindow<UIProgressInterface>().transform.Find("speedUpButton").gameObject);
+            EngineLoop.Run(3f);
+            Assert.NotNull(chest.GetViewComponent<ClickerObject>());
+            var platform = (EntityPlatform)Player.Current.Entities.GetEntities(typeof(EntityPlatform))[0];
+            platform.CollectDrop();
+            EngineLoop.Run(4f);
+            Assert.False(System.Array.Exists(platform.Presents, p => p.gameObject.activeSelf));
         }
 
         [Fact]

@@ -74,11 +74,12 @@ namespace Start
             Place(field, new Vector3(0, 0, 4));
         }
 
-        /// <summary>A building of the shop: a map object of the given size with its first shop pack (price, build time in seconds).</summary>
+        /// <summary>A building of the shop: a map object of the given size, with a collider over its ground, and its first shop pack (price, build time in seconds).</summary>
         EntityData Building(string name, EntityCategory category, int size, ItemData currency, int price, int time)
         {
             var entry = Entity(Entities, name, category, typeof(MapObject));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(entry).Size = new Vector3(size, 1, size);
+            entry.prefab.AddComponent<BoxCollider>().size = new Vector3(size, 1, size);
             entry.shopPacks = new[] { new EntityBuildData { itemType = currency, price = price, time = time, expOnBuild = 5, FinalizePrice = new List<Item>() } };
             return entry;
         }
@@ -140,7 +141,7 @@ namespace Start
             });
         }
 
-        /// <summary>The map's roots as a freshly loaded scene holds them: no map object waiting for its colliders from an unloaded scene; the road and path tiles with a sprite for each joint type.</summary>
+        /// <summary>The map's roots as a freshly loaded scene holds them: no map object waiting for its colliders from an unloaded scene; the road and path tiles with a sprite for each joint type and their delete bubble.</summary>
         public static Component SetupMap(Component c)
         {
             if (c is Map)
@@ -150,6 +151,8 @@ namespace Start
             }
             var road = c as Mimenia.SDK.Road.RoadBase;
             if (road == null) return c;
+            var delete = road is Mimenia.SDK.Road.TheRoad ? ((Mimenia.SDK.Road.TheRoad)road).DeleteButton : ((Mimenia.SDK.Road.Path)road).DeleteButton;
+            delete.bubbles = new Bubble[] { Prefabs.Make<BubbleButton>("Delete", delete.transform) };
             road.CellWidth = road.CellHeight = 1;
             var tiles = new List<Mimenia.SDK.Road.RoadPointSettings>();
             foreach (Mimenia.SDK.Road.RoadPointType type in Enum.GetValues(typeof(Mimenia.SDK.Road.RoadPointType)))

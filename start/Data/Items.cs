@@ -63,7 +63,9 @@ namespace Start
                 pricing.CategoryMassDiscount = new Expression[pricing.CategoryFormula.Length];
                 var need = typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(Mimenia.SDK.GUI.GUIManager.Instance.GetWindow<UINeedResourcesInterface>());
                 var template = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(need);
-                Prefabs.Fill(template.GetComponent<ClickableItemPrefab>() ?? template.gameObject.AddComponent<ClickableItemPrefab>(), template);
+                var card = template.GetComponent<ClickableItemPrefab>() ?? template.gameObject.AddComponent<ClickableItemPrefab>();
+                Prefabs.Fill(card, template);
+                typeof(ClickableItemPrefab).GetField("showHint", AnyField).SetValue(card, true);
             }
             var dropper = c as ToolsDropper;
             if (dropper)

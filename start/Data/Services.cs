@@ -1,4 +1,4 @@
-// The services' settings as the scene and the player prefab hold them: the store bundles, the bank's goods, the friends' gifts and the bot's help.
+// The services' settings as the scene and the player prefab hold them: the store bundles, the bank's goods and timed offers, the friends' gifts, the post office and the bot's help.
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
@@ -22,6 +22,9 @@ namespace Start
         {
             postOffice = Building("post_office", EntityCategory.Administration, 2, Items.basicCurrency, 0, 0);
             postOffice.shopPacks = new EntityBuildData[0];
+            postOffice.IndividualBehaviour = typeof(EntityPost);
+            ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Administration, Window = typeof(UIPostInterface) });
+            Place(postOffice, new Vector3(-2, 0, -20));
         }
 
         /// <summary>Fills the scene's service objects and the player's social parts; called once the scene's roots exist, before the profile loads.</summary>
@@ -37,6 +40,13 @@ namespace Start
             var bank = Object.FindObjectOfType<BankBundles>().savedList;
             for (int i = 0; i < BankTags.Length; i++)
                 bank.Add(new VirtualGood { _tag = BankTags[i], _price = 0.99f + 4 * i, id = data.Items.bankCurrency.id, amountExpression = new Expression((50 + 250 * i).ToString()), page = "gems" });
+            bank.Add(new VirtualGood { _tag = "gems_offer", _price = 0.99f, id = data.Items.bankCurrency.id, amountExpression = new Expression("300"), page = "offer" });
+            bank.Add(new VirtualGood { _tag = "gems_offer_big", _price = 2.99f, id = data.Items.bankCurrency.id, amountExpression = new Expression("1000"), page = "offer" });
+            Object.FindObjectOfType<SpecialOffers>().offers.AddRange(new[]
+            {
+                new OfferType { _tag = "gems_offer", _baseTag = "gems_big", LevelStart = 2, CheckPays = true },
+                new OfferType { _tag = "gems_offer_big", _baseTag = "gems_big", LevelStart = 3, CheckPays = true, minPays = 1, maxPays = 100 },
+            });
 
             var friends = GUIManager.Instance.GetWindow<UIFriendsInterface>();
             var icon = ((Transform)ServiceGet(ServiceGet(friends, "friendsList"), "prefab")).gameObject;
@@ -45,6 +55,14 @@ namespace Start
             foreach (var child in icon.GetComponentsInChildren<Transform>(true)) if (child != icon.transform) child.gameObject.SetActive(true);
             ((EntityModeSwitcher)ServiceGet(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
             ((Component)ServiceGet(friends, "facebookButton")).transform.SetParent(Prefabs.Make<RectTransform>("Facebook Panel", friends.transform), false);
+            var pool = (PooledScrollPanel)ServiceGet(GUIManager.Instance.GetWindow<UIPostInterface>(), "friendsPool");
+            pool.Scroller.content = Prefabs.Make<RectTransform>("Content", pool.Scroller.transform);
+            pool.ElementPrefab.transform.SetParent(pool.Scroller.content, false);
+            ((RectTransform)pool.ElementPrefab.transform).sizeDelta = new Vector2(600, 100);
+            var pair = pool.ElementPrefab.AddComponent<UIPairFriend>();
+            var items = new[] { Prefabs.Make<UIFriend>("Friend 0", pair.transform), Prefabs.Make<UIFriend>("Friend 1", pair.transform) };
+            foreach (var item in items) ((Component)ServiceGet(item, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", item.transform), false);
+            Set(pair, "friendItems", items);
             var like = GUIManager.Instance.GetWindow<UILikeInterface>();
             ((Component)ServiceGet(like, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", like.transform), false);
 

@@ -68,12 +68,13 @@ namespace Start
             });
             Set(plane, "path", Route("path", Hydroplane.prefab.transform, 4, new Vector3(4, 0, 0)));
             Set(plane, "reversePath", null);
-            Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":5,\"arrivalCooldown\":60}";
+            Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
         /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template.</summary>
         public void SetupTransport(GUIManager gui)
         {
+            SetupVisitors(gui);
             foreach (var window in gui.GetComponentsInChildren<UIBaseSpeedUp>(true))
             {
                 Set(window, "mobEntityData", Citizen);

@@ -1,4 +1,4 @@
-// The data of town life and mini-games: walkers, cars, animals and garbage, clickers and the roulette, the spawners' and pools' settings, the audio items.
+// The data of town life and mini-games: walkers, cars, animals and garbage, clickers, the heart chest, the gift platform and the roulette, the spawners' and pools' settings, the audio items.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -17,7 +17,8 @@ namespace Start
     {
         const BindingFlags AnyField = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public EntityData Cow, CowYard, Citizen, Stones, Helipad;
+        public EntityData Cow, CowYard, Citizen, Stones, Helipad, Bush;
+        EntitiesController.EntityDefault chestPlace;
         public ItemData Shovel;
 
         partial void AddVehicles()
@@ -41,6 +42,24 @@ namespace Start
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Stones);
             FilterValues(Stones, "Lives", (byte)2, "Required", Shovel);
             Place(Stones, new Vector3(6, 0, 14));
+            Category(db, EntityCategory.Clicker, typeof(EntityClicker));
+            Bush = Entity(db, "berry bush", EntityCategory.Clicker, typeof(MapObject), typeof(BoxCollider));
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(Bush).Size = Vector3.one;
+            Settings<ComponentAnimator, ComponentAnimatorSettings>(Bush);
+            FilterValues(Bush, "Lives", (byte)1);
+            Place(Bush, new Vector3(-8, 0, -16));
+            Place(Bush, new Vector3(-6, 0, -16));
+            var chest = Entity(db, "heart chest", EntityCategory.Administration, typeof(MapObject), typeof(ClickerObject));
+            chest.IndividualBehaviour = typeof(EntityHeartChest);
+            chest.shopPacks = new EntityBuildData[0];
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(chest).Size = new Vector3(2, 1, 2);
+            chestPlace = Place(chest, new Vector3(8, 0, -14));
+            var platform = Entity(db, "platform", EntityCategory.Administration, typeof(MapObject));
+            platform.IndividualBehaviour = typeof(EntityPlatform);
+            platform.shopPacks = new EntityBuildData[0];
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(platform).Size = new Vector3(2, 1, 2);
+            for (int i = 0; i < 2; i++) Prefabs.Make<Present>("Present " + i, platform.prefab.transform, setup: p => { p.TransformTarget = p.transform; p.Top.gameObject.SetActive(true); });
+            Place(platform, new Vector3(12, 0, -14));
             Helipad = Entity(db, "helipad", EntityCategory.Administration, typeof(MapObject), typeof(EntityDeliveryView));
             Helipad.IndividualBehaviour = typeof(EntityDelivery);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Helipad).Size = new Vector3(3, 1, 3);
@@ -100,7 +119,10 @@ namespace Start
             }
             var gui = c as GUIManager;
             if (gui)
+            {
                 Roulette(gui.GetComponentInChildren<UIRoulette>(true));
+                ChestRewards();
+            }
             var cars = c as CarSpawner;
             if (cars)
                 Cars(cars);
@@ -113,7 +135,7 @@ namespace Start
             return c;
         }
 
-        /// <summary>A group of mushrooms that grow in one clicker area.</summary>
+        /// <summary>A group of mushrooms that grow in one clicker area; the berry bushes, two picks per level, one back each minute.</summary>
         void Clickers(ClickerManager manager)
         {
             var mushroom = Template<ClickerObject>("Mushroom");
@@ -123,7 +145,14 @@ namespace Start
             group.RestoreSpeed.Refresh(group.UnlockLevel);
             manager.temps.Add(group);
             manager.DefaultObject = mushroom;
-            Set(manager, "maxGroup", 1);
+            var bushes = new ClickerManager.EntityGroup { Owner = manager, index = 2, MaxCount = 2, CollectCount = new ClickerManager.ClickerGroup.ExpressionCache("2"), RestoreSpeed = new ClickerManager.ClickerGroup.ExpressionCache("1") };
+            bushes.Clickers.Add(Bush);
+            bushes.CollectCount.Refresh(1);
+            bushes.RestoreSpeed.Refresh(1);
+            manager.groups.Add(bushes);
+            Set(manager, "_groupLinks_keys", new System.Collections.Generic.List<EntityData> { Bush });
+            Set(manager, "_groupLinks_values", new System.Collections.Generic.List<int> { 0 });
+            Set(manager, "maxGroup", 2);
             var area = Prefabs.Make<ClickerArea>("Clicker area", manager.transform, setup: a =>
             {
                 Set(a, "owner", manager);
@@ -165,6 +194,19 @@ namespace Start
             prizes.RequestList.SourceList.Add(new TaskData.WeightedItems { Items = { new TaskData.TagItem { Item = Items.basicCurrency }, new TaskData.TagItem { Item = Items.bankCurrency } }, MaxCount = 2 });
             Set(roulette, "rewardGenerator", prizes);
             roulette.Price = new Item(Items.casinoCurrency, 1);
+        }
+
+        /// <summary>The heart chest's rewards, a generator of the task database; the chest's scene data names it and the price item.</summary>
+        void ChestRewards()
+        {
+            var rewards = ScriptableObject.CreateInstance<TaskData>();
+            rewards.name = "chest_rewards";
+            rewards.id = Tasks.entries.Count;
+            rewards.Owner = Tasks;
+            rewards.RequestList.CheckItemLevels = false;
+            rewards.RequestList.SourceList.Add(new TaskData.WeightedItems { Items = { new TaskData.TagItem { Item = Items.basicCurrency }, new TaskData.TagItem { Item = Items.bankCurrency } }, MaxCount = 1 });
+            Tasks.entries.Add(rewards);
+            chestPlace.SerializedInfo = "{\"LevelRequired\":1,\"RewardGenerator\":" + rewards.id + ",\"PriceItem\":" + Items.heart.id + "}";
         }
 
         /// <summary>One car that drives from the road to a house and out of town; a straight road along the town's south side.</summary>

@@ -98,10 +98,7 @@ namespace Mimenia.SDK.GUI
         public T OpenWindow<T>(EntityBase _entity = null) where T : WindowBase
         {
             T window = GetWindow<T>();
-            if (_entity != null)
-                window.Open(_entity);
-            else
-                window.Open();
+            window.Open(_entity);
             return window;
         }
 

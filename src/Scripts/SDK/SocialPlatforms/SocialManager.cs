@@ -576,6 +576,7 @@ namespace Mimenia.SDK.SocialPlatforms {
             #endregion
 
             public string FaceBookID;
+            public string id { get { return FaceBookID; } }
             public string FireBaseID;
             public string name;
             public string photo;

@@ -297,7 +297,7 @@ public class EntityCustomer : EntityBase
             }
         }
         
-        ViewObject.GetComponent<MapObject>().Draggable = false;
+        ViewObject.GetComponentInChildren<MapObject>().Draggable = false;
     }
     protected override void OnViewDisable()
     {
