@@ -39,8 +39,9 @@ namespace Start
             players.AddComponent<Players>();
             Prefabs.Make<Canvas>("HUD", setup: hud =>
             {
-                foreach (var t in new[] { typeof(HUD), typeof(UIMainInterface), typeof(SoaringText), typeof(FloatingGUI), typeof(UIActiveQuest), typeof(UIQuestNotification), typeof(ResourceDropController), typeof(ScreenMessage), typeof(Bubbles), typeof(GraphicRaycasterEx) })
+                foreach (var t in new[] { typeof(HUD), typeof(UIMainInterface), typeof(SoaringText), typeof(FloatingGUI), typeof(UIActiveQuest), typeof(UIQuestNotification), typeof(ResourceDropController), typeof(ScreenMessage), typeof(Bubbles) })
                     Prefabs.Make(t, t.Name, hud.transform, true);
+                hud.gameObject.AddComponent<GraphicRaycasterEx>();
                 data.Setup(hud); GameData.SetupFeeds(GUIManager.Instance); Windows.Indicators(hud.transform);
             });
             foreach (var t in new[] { typeof(Map), typeof(MapSimple), typeof(SelectionHighlight), typeof(CollisionHighlight), typeof(AreaHighlight), typeof(RoadHighlight), typeof(TheRoad), typeof(Mimenia.SDK.Road.Path), typeof(HouseFenceBuilder) })

@@ -52,6 +52,7 @@ namespace Tests
         public void J54_Settings()
         {
             Loaded();
+            CloseWelcome();
             Click(UIMainInterface.MainInterface, "settingsButton");
             var settings = Window<UISettingsInterface>();
             Assert.True(settings.IsOpened);
@@ -100,6 +101,7 @@ namespace Tests
         public void QuitButtonAsksThenQuits()
         {
             Loaded();
+            CloseWelcome();
             Pointer.Click(Object.FindObjectOfType<QuitButton>().gameObject);
             Assert.True(Window<QuitWindow>().IsOpened);
             Click(Window<QuitWindow>(), "QuitButton");
@@ -110,6 +112,7 @@ namespace Tests
         public void J6_NameTheTown()
         {
             Loaded();
+            CloseWelcome();
             var billboard = Player.Current.Entities.GetEntity<EntityCityBillboard>();
             string shown = null;
             billboard.OnNameChanged += n => shown = n;
@@ -214,6 +217,8 @@ namespace Tests
             {
                 Pointer.Drag(camera.gameObject, new Vector2(400, 300), new Vector2(300, 300));
                 Assert.Equal(start, camera.transform.position);
+                Click(UIMainInterface.MainInterface, "shopButton");
+                Assert.False(Window<ShopWindow>().IsOpened);
             }
             CloseWelcome();
             Assert.Equal(GameCamera.Restrictions.None, GameCamera.GetRestrictions());

@@ -71,6 +71,7 @@ namespace Tests
 
         static QuestActionsOrder BeginPending(QuestData quest)
         {
+            Launch.BreakTutorials();
             Assert.Same(quest, Player.Current.Quests.QuestPending);
             Assert.Same(quest, UIQuestNotification.Instance.Quest);
             Pointer.Click(UIQuestNotification.Instance.gameObject);

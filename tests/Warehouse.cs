@@ -32,6 +32,7 @@ namespace Tests
         {
             Launch.Boot();
             EngineLoop.Run(3f);
+            Launch.BreakTutorials();
             Player.Current.Items.AddItem(ItemDatabase.instance.exp.id, 1500, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
             EngineLoop.Run(1f);
         }
