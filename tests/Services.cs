@@ -295,5 +295,56 @@ namespace Tests
             EngineLoop.RunFrames(3);
             Assert.Equal(coins + 20, (int)Player.Current.Items.Coins.Count);
         }
+
+        [Fact]
+        public void J53_FriendHelpWithAWagon()
+        {
+            BootLoggedIn("300", "Dan");
+            SocialManager.FacebookLogin();
+            EngineLoop.RunFrames(5);
+            var items = Player.Current.Items;
+            var railway = Player.Current.Entities.GetEntity<EntityRailway>();
+            var train = railway.Trains.Single();
+            railway.TryRepair();
+            train.Unlock();
+            EngineLoop.Run(3f);
+            train.TakeRewards();
+            EngineLoop.Run(8f);
+            var carriage = train.Train.Carriages[0];
+            var id = carriage.GetID();
+            var wanted = train.Requests[0].Item;
+            items.AddItem(items.Letters.id, 1, null, StatisticTag.NONE, ProcessMethod.NoCheck);
+            ((IClickable)carriage).OnTap();
+            var need = GUIManager.Instance.GetWindow<UINeedResourcesInterface>();
+            Assert.True(need.IsOpened && need.helpButton.gameObject.activeSelf);
+            Pointer.Click(need.helpButton.gameObject);
+            EngineLoop.RunFrames(3);
+            Assert.False(need.IsOpened);
+            Assert.Equal(0, (int)items.Letters.Count);
+            Assert.Equal("1", (string)ProfileServer.Users["100"]["req"][id]["state"]);
+            Assert.True(carriage.friendsState.activeSelf);
+
+            UploadTown("300");
+            ProfileServer.Users["300"]["req"][id] = ProfileServer.Users["100"]["req"][id].DeepClone();
+            items.AddItem(wanted.id, wanted.Count, null, StatisticTag.NONE, ProcessMethod.NoCheck);
+            Visit("300");
+            var coins = (int)items.Coins.Count;
+            ((IClickable)Player.Active.Entities.GetEntity<EntityTrain>().Train.Carriages[0]).OnTap();
+            EngineLoop.RunFrames(3);
+            Assert.Equal("2", (string)ProfileServer.Users["300"]["req"][id]["state"]);
+            Assert.Equal("100", (string)ProfileServer.Users["300"]["req"][id]["sender"]);
+            Assert.Equal(coins + 10, (int)items.Coins.Count);
+
+            ProfileServer.Users["100"]["req"][id] = new System.Text.Json.Nodes.JsonObject { ["entity"] = id, ["sender"] = "300", ["date"] = Clocks.UnixTime, ["state"] = "2" };
+            Players.ReturnHome();
+            EngineLoop.RunFrames(5);
+            train = Player.Current.Entities.GetEntity<EntityTrain>();
+            Assert.True(train.Train.Carriages[0].friendsDone.activeSelf);
+            var have = items.ItemCount(wanted.id);
+            ((IClickable)train.Train.Carriages[0]).OnTap();
+            Assert.True(train.Requests[0].IsComplete);
+            Assert.Equal(have, items.ItemCount(wanted.id));
+            Assert.False(((System.Text.Json.Nodes.JsonObject)ProfileServer.Users["100"]["req"]).ContainsKey(id));
+        }
     }
 }
