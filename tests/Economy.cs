@@ -80,18 +80,13 @@ namespace Tests
             EngineLoop.Run(2f);
             var window = Window<UILevelUpInterface>();
             Assert.True(window.IsOpened);
-            Assert.Equal((level + 1).ToString(), LevelUpPart<Text>(window, "levelText").text);
+            Assert.Equal((level + 1).ToString(), Launch.Part<Text>(window, "levelText").text);
             Assert.Equal(2, window.GetComponentsInChildren<NewItemsPrefab>().Length);
             Assert.True(Player.Current.IsNewBuilding(EntityDatabase.instance["dairy"].id));
             var coins = Items.ItemCount(Items.Coins.id);
-            Pointer.Click(LevelUpPart<Button>(window, "takeRewardButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "takeRewardButton").gameObject);
             Assert.False(window.IsOpened);
             Assert.Equal(coins + PlayerExperience.BasicReward(level + 1)[0].Count, Items.ItemCount(Items.Coins.id));
-        }
-
-        static T LevelUpPart<T>(UILevelUpInterface window, string name)
-        {
-            return (T)typeof(UILevelUpInterface).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
         }
 
         [Fact]

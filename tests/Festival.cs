@@ -19,8 +19,6 @@ namespace Tests
 
         static void Give(string item, int count) { Player.Current.Items.AddItem(ItemDatabase.instance.GetByName(item).id, count, null, StatisticTag.DROP, ProcessMethod.NoCheck); }
 
-        static T Field<T>(object owner, string name) { return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner); }
-
         static EntityBase Glade() { return Player.Current.Entities.GetEntity("festival"); }
 
         static void Tap(EntityBase entity)
@@ -74,7 +72,7 @@ namespace Tests
             Tap(Glade());
             Assert.True(Window<UIProgressFestival>().IsOpened);
             var gems = Count("gems");
-            Pointer.Click(Field<Button>(Window<UIProgressFestival>(), "speedUpButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(Window<UIProgressFestival>(), "speedUpButton").gameObject);
             Assert.Equal(gems - Player.Current.Quests.FestivalSpeedUp, Count("gems"));
             Assert.Equal(left + Player.Current.Quests.addedFestivalTime, jobs.GetCurrentJob().Timer);
             Assert.Equal(2f, CBQuestManager.currentFestivalMultiplier);
@@ -94,20 +92,20 @@ namespace Tests
             var offer = FestivalManager.Instance.Items[0];
             var wheat = Count("wheat");
             var coins = Count("coins");
-            Pointer.Click(Field<GUIList>(market, "itemsImport")[0].gameObject);
+            Pointer.Click(Launch.Part<GUIList>(market, "itemsImport")[0].gameObject);
             Assert.True(offer.IsBought);
             Assert.Equal(wheat + (int)offer.Count, Count("wheat"));
             Assert.Equal(coins - (int)FestivalManager.Instance.GetBuyPrice(offer).Count, Count("coins"));
-            Pointer.Click(Field<GUIList>(market, "itemsExport")[0].gameObject);
+            Pointer.Click(Launch.Part<GUIList>(market, "itemsExport")[0].gameObject);
             var load = Window<UILoadGoods>();
             Assert.True(load.IsOpened);
             load.SetItem(new Item(ItemDatabase.instance.GetByName("wheat"), 1));
-            Pointer.Click(Field<Button>(load, "upButton").gameObject);
-            Pointer.Click(Field<Button>(load, "sendOrder").gameObject);
+            Pointer.Click(Launch.Part<Button>(load, "upButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(load, "sendOrder").gameObject);
             EngineLoop.RunFrames(2);
             Assert.True(market.IsOpened);
             wheat = Count("wheat");
-            Pointer.Click(Field<Button>(market, "sendOrder").gameObject);
+            Pointer.Click(Launch.Part<Button>(market, "sendOrder").gameObject);
             Assert.Equal(wheat - 2, Count("wheat"));
             var reward = FestivalManager.Instance.RewardCount;
             Assert.True(reward > 0);

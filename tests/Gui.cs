@@ -29,20 +29,9 @@ namespace Tests
             EngineLoop.Run(1f);
         }
 
-        /// <summary>What the player sees on screen: a serialized part of a window or panel.</summary>
-        static T Part<T>(object owner, string name)
-        {
-            for (var t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(owner);
-            }
-            throw new System.MissingFieldException(owner.GetType().Name, name);
-        }
-
         static void Click(object owner, string button)
         {
-            Pointer.Click(Part<Component>(owner, button).gameObject);
+            Pointer.Click(Launch.Part<Component>(owner, button).gameObject);
             EngineLoop.Frame();
         }
 
@@ -59,15 +48,15 @@ namespace Tests
             var sound = SoundManager.sfx;
             Click(settings, "soundButton");
             Assert.NotEqual(sound, SoundManager.sfx);
-            Assert.Equal(SoundManager.sfx, Part<ImageToggle>(settings, "soundButton").Active);
+            Assert.Equal(SoundManager.sfx, Launch.Part<ImageToggle>(settings, "soundButton").Active);
             Click(settings, "soundButton");
             Assert.Equal(sound, SoundManager.sfx);
             try
             {
                 Click(settings, "rusButton");
                 Assert.Equal(LanguageCode.RU, Language.CurrentLanguage);
-                Assert.True(Part<GameObject>(Part<Button>(settings, "rusButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
-                Assert.False(Part<GameObject>(Part<Button>(settings, "engButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
+                Assert.True(Launch.Part<GameObject>(Launch.Part<Button>(settings, "rusButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
+                Assert.False(Launch.Part<GameObject>(Launch.Part<Button>(settings, "engButton").GetComponent<LanguageToggleButton>(), "okImage").activeSelf);
             }
             finally { Language.SwitchLanguage(LanguageCode.EN); }
             Application.OpenedURLs.Clear();
@@ -76,7 +65,7 @@ namespace Tests
             Click(settings, "infoButton");
             Assert.False(settings.IsOpened);
             Assert.True(Window<UISystemInfo>().IsOpened);
-            Assert.Equal(CurrentBundle.fullInfo, Part<Text>(Window<UISystemInfo>(), "infoText").text);
+            Assert.Equal(CurrentBundle.fullInfo, Launch.Part<Text>(Window<UISystemInfo>(), "infoText").text);
         }
 
         [Fact]
@@ -119,7 +108,7 @@ namespace Tests
             Click(UIMainInterface.MainInterface, "renameCityButton");
             var window = Window<BillboardInterface>();
             Assert.True(window.IsOpened);
-            Part<InputField>(window, "inputField").text = "Springfield";
+            Launch.Part<InputField>(window, "inputField").text = "Springfield";
             Click(window, "okButton");
             Assert.False(window.IsOpened);
             Assert.Equal("Springfield", billboard.CityName);
@@ -137,10 +126,10 @@ namespace Tests
             EngineLoop.Run(3f);
             var daily = Window<UIDailyBonus>();
             Assert.True(daily.IsOpened);
-            Assert.Equal(daily.DailyBonus.Length, Part<GUIList>(daily, "daysList").entries.Count(e => e.gameObject.activeSelf));
+            Assert.Equal(daily.DailyBonus.Length, Launch.Part<GUIList>(daily, "daysList").entries.Count(e => e.gameObject.activeSelf));
             var bonus = daily.DailyBonusFind(daily.CurrentDailyBonus).Coins;
             Assert.True(bonus >= 100 + Player.Current.level * 5);
-            Assert.Equal(bonus.ToString(), Part<Text>(Part<GUIList>(daily, "rewardList")[0], "countText").text);
+            Assert.Equal(bonus.ToString(), Launch.Part<Text>(Launch.Part<GUIList>(daily, "rewardList")[0], "countText").text);
             Click(daily, "takeButton");
             Assert.False(daily.IsOpened);
             Assert.True(daily.IsCollected);
@@ -160,17 +149,17 @@ namespace Tests
             var bank = Window<UIBank>();
             Assert.True(bank.IsOpened);
             EngineLoop.Run(2f);
-            var cards = Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ToList();
+            var cards = Launch.Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ToList();
             var bundles = BankBundles.list.FindAll(b => b.page == "gems");
             Assert.Equal(bundles.Count, cards.Count);
-            Assert.Equal(bundles[0].price, Part<Text>(cards[0], "priceText").text);
+            Assert.Equal(bundles[0].price, Launch.Part<Text>(cards[0], "priceText").text);
             Pointer.Click(cards[0].gameObject);
             EngineLoop.Run(1f);
             Assert.Equal(gems, (long)Player.Current.Items.Gems.Count);
 
             bank.Close(true);
             typeof(BankBundles).GetField("_buysum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
-            var button = Part<Button>(UIMainInterface.MainInterface, "specialOfferButton").gameObject;
+            var button = Launch.Part<Button>(UIMainInterface.MainInterface, "specialOfferButton").gameObject;
             var offer = Window<UISuperOfferInterface>();
             Assert.False(button.activeSelf);
             Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
@@ -181,7 +170,7 @@ namespace Tests
             Assert.False(offer.IsOpened);
             EngineLoop.Run(1.5f);
             Assert.True(offer.IsOpened);
-            Assert.Equal("-80%", Part<Text>(offer, "salePercent").text);
+            Assert.Equal("-80%", Launch.Part<Text>(offer, "salePercent").text);
             gems = (long)Player.Current.Items.Gems.Count;
             Click(offer, "buyNowButton");
             Assert.False(offer.IsOpened);
@@ -256,33 +245,33 @@ namespace Tests
             Loaded();
             var items = Player.Current.Items;
             var main = UIMainInterface.MainInterface;
-            Assert.Equal(items.Coins.Count.ToString(), Part<Text>(main, "coinsCountText").text);
-            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            Assert.Equal(items.Coins.Count.ToString(), Launch.Part<Text>(main, "coinsCountText").text);
+            Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
             items.AddItem(items.Gems.id, -3, null, StatisticTag.ADMIN, ProcessMethod.Force);
-            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
             CloseWelcome();
             items.AddItem(items.Coins.id, 30, null, StatisticTag.NONE);
             HUD.instance.ShowResourceDrop(Player.Current.transform, new System.Collections.Generic.List<Item> { new Item(items.Coins.Data, 30) });
             EngineLoop.Run(3f);
-            Assert.Equal(items.Coins.Count.ToString(), Part<Text>(main, "coinsCountText").text);
+            Assert.Equal(items.Coins.Count.ToString(), Launch.Part<Text>(main, "coinsCountText").text);
             items.AddItem(items.Gems.id, 4, null, StatisticTag.NONE);
             ItemDropInterface.instance.Show(items.Gems.id, 4);
             Assert.True(Window<ItemDropInterface>().IsOpened);
-            Assert.Same(items.Gems.Data.icon, Part<Image>(Window<ItemDropInterface>(), "itemImage").sprite);
+            Assert.Same(items.Gems.Data.icon, Launch.Part<Image>(Window<ItemDropInterface>(), "itemImage").sprite);
             Pointer.Click(Window<ItemDropInterface>().gameObject);
             EngineLoop.Run(2f);
             Assert.False(Window<ItemDropInterface>().IsOpened);
-            Assert.Equal(items.Gems.Count.ToString(), Part<Text>(main, "crystalCountText").text);
+            Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
             SoaringText.instance.Init("+4");
             Assert.True(SoaringText.instance.IsActive());
-            Assert.Equal("+4", Part<Text>(SoaringText.instance, "text").text);
+            Assert.Equal("+4", Launch.Part<Text>(SoaringText.instance, "text").text);
             var bread = ItemDatabase.instance.GetByName("bread");
             Payment.Pay(new System.Collections.Generic.List<Item> { new Item(bread, 3) }, StatisticTag.NONE, null, null, null);
             Pointer.Press(Window<UINeedResourcesInterface>().GetComponentsInChildren<ClickableItemPrefab>().First(c => c.ItemId == bread.id).gameObject);
             Pointer.Release();
             var hint = Window<UIItemHInt>();
             Assert.True(hint.IsOpened);
-            Assert.NotEmpty(Part<Text>(hint, "titleText").text);
+            Assert.NotEmpty(Launch.Part<Text>(hint, "titleText").text);
             var camera = GameCamera.instance.transform.position;
             Click(hint, "ShowButton");
             EngineLoop.Run(2f);
@@ -293,8 +282,8 @@ namespace Tests
             Pointer.Release();
             var recipe = Window<UIReceipeHint>();
             Assert.True(recipe.IsOpened);
-            Assert.NotEmpty(Part<Text>(recipe, "timeText").text);
-            Assert.Equal(items.ItemCount(bread.id).ToString(), Part<Text>(recipe, "countText").text);
+            Assert.NotEmpty(Launch.Part<Text>(recipe, "timeText").text);
+            Assert.Equal(items.ItemCount(bread.id).ToString(), Launch.Part<Text>(recipe, "countText").text);
             Assert.Single(recipe.GetComponentsInChildren<ItemPrefab>());
         }
 
@@ -310,7 +299,7 @@ namespace Tests
             var bubble = group.GetComponentInChildren<IconBubble>();
             Pointer.Click(bubble.gameObject);
             Assert.Equal(1, confirmed);
-            Assert.Same(Bubbles.GetSprite(Icons.wip), Part<SpriteRenderer>(bubble, "icon").sprite);
+            Assert.Same(Bubbles.GetSprite(Icons.wip), Launch.Part<SpriteRenderer>(bubble, "icon").sprite);
         }
 
         [Fact]
@@ -322,7 +311,7 @@ namespace Tests
             var shop = Window<ShopWindow>();
             Assert.True(shop.IsOpened);
             var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == "house");
-            Assert.Equal("100", Part<Text>(card, "priceText").text);
+            Assert.Equal("100", Launch.Part<Text>(card, "priceText").text);
             var closed = 0;
             System.Action<WindowBase> onClosed = w => closed += w == shop ? 1 : 0;
             GUIManager.OnWindowClosed += onClosed;

@@ -26,6 +26,17 @@ namespace Tests
             Game.Boot();
         }
 
+        /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>
+        public static T Part<T>(object owner, string name)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(owner);
+            }
+            throw new System.MissingFieldException(owner.GetType().Name, name);
+        }
+
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>
         public static void BreakTutorials()
         {

@@ -51,16 +51,6 @@ namespace Tests
             FB.Canvas.Approved = null;
         }
 
-        static T Field<T>(object target, string name)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(name);
-        }
-
         /// <summary>Boots, loads the profile, closes the first tutorial's window and logs in to Facebook as "100" with the friends given (id, name).</summary>
         static void BootLoggedIn(params string[] friends)
         {
@@ -84,7 +74,7 @@ namespace Tests
         static void Visit(string id)
         {
             UIFriendsInterface.Show();
-            Pointer.Click(Field<Button>(GUIManager.Instance.GetWindow<UIFriendsInterface>().GetFriend(id), "inviteButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(GUIManager.Instance.GetWindow<UIFriendsInterface>().GetFriend(id), "inviteButton").gameObject);
             EngineLoop.Run(2f);
         }
 
@@ -99,21 +89,21 @@ namespace Tests
             SocialManager.OnLogin += onLogin;
             UIFriendsInterface.Show();
             var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-            Pointer.Click(Field<Button>(window, "facebookButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "facebookButton").gameObject);
             SocialManager.OnLogin -= onLogin;
             Assert.False(login);
-            Pointer.Click(Field<Button>(window, "closeButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "closeButton").gameObject);
 
             BootLoggedIn("200", "Bob", "201", "Cid");
             UIFriendsInterface.Show();
             window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-            Pointer.Click(Field<Button>(window, "facebookButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "facebookButton").gameObject);
             EngineLoop.RunFrames(5);
             Assert.Equal("Ann", SocialManager.player.name);
             Assert.Equal(new[] { "200", "201", "James" }, SocialManager.friends.Select(f => f.FaceBookID).OrderBy(s => s));
-            Assert.Equal(3, Field<GUIList>(window, "friendsList").entries.Count(e => e.gameObject.activeSelf));
-            Assert.Equal("Cid", Field<Text>(window.GetFriend("201"), "name").text);
-            Pointer.Click(Field<Button>(window, "addButton").gameObject);
+            Assert.Equal(3, Launch.Part<GUIList>(window, "friendsList").entries.Count(e => e.gameObject.activeSelf));
+            Assert.Equal("Cid", Launch.Part<Text>(window.GetFriend("201"), "name").text);
+            Pointer.Click(Launch.Part<Button>(window, "addButton").gameObject);
             Assert.Contains("AppRequest Please Help!", FB.Sent);
             SocialManager.FacebookPostLevelUp(3);
             Assert.Contains(FB.Sent, s => s.StartsWith("ShareLink"));
@@ -131,9 +121,9 @@ namespace Tests
             UIFriendsInterface.Show();
             var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
 
-            Pointer.Click(Field<Button>(window.GetFriend("200"), "inviteButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window.GetFriend("200"), "inviteButton").gameObject);
             EngineLoop.Run(2f);
-            Pointer.Click(Field<Button>(window, "closeButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "closeButton").gameObject);
             EngineLoop.Run(1f);
             var dialog = GUIManager.Instance.GetWindow<UIDialog>();
             Assert.True(dialog.IsOpened);
@@ -147,7 +137,7 @@ namespace Tests
             Assert.True(Player.Active.Loaded);
             var like = GUIManager.Instance.GetWindow<UILikeInterface>();
             Assert.True(like.IsOpened);
-            Pointer.Click(Field<Button>(like, "likeButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(like, "likeButton").gameObject);
             EngineLoop.RunFrames(3);
             Assert.Equal("100", (string)ProfileServer.Users["300"]["likes"]);
 
@@ -171,9 +161,9 @@ namespace Tests
             UIVoteInterface.Show(() => voted = true);
             var vote = GUIManager.Instance.GetWindow<UIVoteInterface>();
             Assert.True(vote.IsOpened);
-            Pointer.Click(Field<Button>(vote, "reportButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(vote, "reportButton").gameObject);
             Assert.StartsWith("mailto:support@mimenia.com?subject=", Application.OpenedURLs.Last());
-            Pointer.Click(Field<Button>(vote, "voteButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(vote, "voteButton").gameObject);
             Assert.True(voted);
             Assert.Equal("market://details?id=" + Application.identifier, Application.OpenedURLs.Last());
             Assert.False(vote.IsOpened);
@@ -271,17 +261,17 @@ namespace Tests
             EngineLoop.RunFrames(3);
             var window = GUIManager.Instance.GetWindow<UIPostInterface>();
             Assert.True(window.IsOpened);
-            Assert.Equal("3", Field<Text>(window, "lettersCount").text);
-            var friends = window.GetComponentsInChildren<UIFriend>().ToDictionary(f => Field<Text>(f, "name").text);
-            Pointer.Click(Field<Button>(friends["Dan"], "sendButton").gameObject);
+            Assert.Equal("3", Launch.Part<Text>(window, "lettersCount").text);
+            var friends = window.GetComponentsInChildren<UIFriend>().ToDictionary(f => Launch.Part<Text>(f, "name").text);
+            Pointer.Click(Launch.Part<Button>(friends["Dan"], "sendButton").gameObject);
             EngineLoop.RunFrames(5);
-            Assert.Equal("2", Field<Text>(window, "lettersCount").text);
-            Assert.True(Field<GameObject>(friends["Dan"], "leterSentIcon").activeSelf);
+            Assert.Equal("2", Launch.Part<Text>(window, "lettersCount").text);
+            Assert.True(Launch.Part<GameObject>(friends["Dan"], "leterSentIcon").activeSelf);
             Assert.Equal("100", (string)ProfileServer.Users["300"]["req"]["post_100"]["sender"]);
             window.Close();
             post.GetViewComponent<MapObject>().OnTap();
             EngineLoop.RunFrames(3);
-            Assert.Equal("2", Field<Text>(window, "lettersCount").text);
+            Assert.Equal("2", Launch.Part<Text>(window, "lettersCount").text);
             window.Close();
             while (Player.Current.level < Player.FBLevel) Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
             EngineLoop.RunFrames(3);

@@ -13,16 +13,6 @@ namespace Tests
 {
     public class Warehouse
     {
-        static T Field<T>(object target, string name)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            return default(T);
-        }
-
         static int Count(string item)
         {
             return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id);
@@ -51,13 +41,13 @@ namespace Tests
         static void Ok(UIMoveBuildingsInStorage window)
         {
             Assert.True(window.IsOpened);
-            Pointer.Click(Field<Button>(window, "okButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(window, "okButton").gameObject);
             EngineLoop.RunFrames(3);
         }
 
         static string[] Cards(UINewStorage storage)
         {
-            return Field<GUIList>(storage, "items").entries.Where(e => e.gameObject.activeSelf).Select(c => Field<Text>(c, "countText").text).ToArray();
+            return Launch.Part<GUIList>(storage, "items").entries.Where(e => e.gameObject.activeSelf).Select(c => Launch.Part<Text>(c, "countText").text).ToArray();
         }
 
         [Fact]
@@ -71,26 +61,26 @@ namespace Tests
             EngineLoop.Run(1f);
             var storage = GUIManager.Instance.GetWindow<UINewStorage>();
             Assert.Contains("5", Cards(storage));
-            Assert.Equal(Player.Current.Items.totalCount(), (int)Field<UIValueSlider>(storage, "progressBar").Value);
-            Pointer.Click(Field<GroupLayoutPool>(storage, "tabs").GetComponentsInChildren<TabItem>().Last().GetComponentInChildren<Button>().gameObject);
+            Assert.Equal(Player.Current.Items.totalCount(), (int)Launch.Part<UIValueSlider>(storage, "progressBar").Value);
+            Pointer.Click(Launch.Part<GroupLayoutPool>(storage, "tabs").GetComponentsInChildren<TabItem>().Last().GetComponentInChildren<Button>().gameObject);
             EngineLoop.Run(0.5f);
             Assert.Equal(new[] { "1" }, Cards(storage));
             var sale = GUIManager.Instance.GetWindow<UISaleItem>();
             var coins = Count("coins");
             sale.Open();
             sale.Init(EntityDatabase.instance["house"]);
-            Pointer.Click(Field<Button>(sale, "saleButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(sale, "saleButton").gameObject);
             Assert.Empty(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.House));
             Assert.Equal(coins + 75, Count("coins"));
             sale.Open();
             sale.Init(new Item(ItemDatabase.instance.GetByName("wheat"), 5));
-            Pointer.Click(Field<Button>(sale, "upButton").gameObject);
-            Pointer.Click(Field<Button>(sale, "saleButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(sale, "upButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(sale, "saleButton").gameObject);
             EngineLoop.RunFrames(2);
             Assert.Equal(2, Count("wheat"));
             Assert.Equal(coins + 75 + 3 * ItemDatabase.instance.GetByName("wheat").BasicPrice, Count("coins"));
             Assert.True(storage.IsOpened);
-            Pointer.Click(Field<Button>(storage, "extendButton").gameObject);
+            Pointer.Click(Launch.Part<Button>(storage, "extendButton").gameObject);
             Assert.True(GUIManager.Instance.GetWindow<UIExtendStorageInterface>().IsOpened);
         }
 
