@@ -13,8 +13,6 @@ namespace Start
 {
     public sealed partial class GameData
     {
-        static Transform prefabRoot;
-
         public readonly List<EntitiesController.EntityDefault> EntityDefaults = new List<EntitiesController.EntityDefault>();
 
         partial void AddEntities()
@@ -192,14 +190,7 @@ namespace Start
             Set(entry, "category", category);
             db.entries.Add(entry);
             Category(db, category);
-            if (prefabRoot == null)
-            {
-                prefabRoot = new GameObject("Prefabs").transform;
-                prefabRoot.gameObject.SetActive(false);
-            }
-            var view = Prefabs.Make<Transform>(name, prefabRoot);
-            foreach (var t in viewComponents)
-                Prefabs.Fill(view.gameObject.GetComponent(t) ?? view.gameObject.AddComponent(t), view.transform);
+            var view = Template<Transform>(name, viewComponents);
             foreach (var node in view.GetComponentsInChildren<Transform>(true)) node.gameObject.SetActive(true);
             entry.prefab = view.gameObject;
             return entry;

@@ -40,9 +40,8 @@ namespace Start
         /// <summary>A market list's box template: its price text sits on a price panel of its own.</summary>
         static void Box<T>(WindowBase window, string list) where T : Component
         {
-            var template = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(typeof(UINewFestivalInterface).GetField(list, AnyField).GetValue(window));
-            var box = template.gameObject.AddComponent<T>();
-            Prefabs.Fill(box, template);
+            var box = Windows.Template<T>(typeof(UINewFestivalInterface).GetField(list, AnyField).GetValue(window));
+            var template = box.transform;
             var price = (Text)typeof(T).GetField("priceText", AnyField).GetValue(box);
             price.transform.SetParent(new GameObject("price").transform, false);
             price.transform.parent.SetParent(template, false);
@@ -50,9 +49,7 @@ namespace Start
 
         static void ElementTemplate<T>(UINeedItem window) where T : Component
         {
-            var list = typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(window);
-            var template = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(list);
-            Prefabs.Fill(template.GetComponent<T>() ?? template.gameObject.AddComponent<T>(), template);
+            Windows.Template<T>(typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(window));
         }
     }
 }

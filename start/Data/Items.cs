@@ -61,10 +61,7 @@ namespace Start
                 pricing.CategoryFormula = new Expression[System.Enum.GetValues(typeof(EntityCategory)).Length];
                 pricing.QuestFormula = new Expression[System.Enum.GetValues(typeof(QuestType)).Length];
                 pricing.CategoryMassDiscount = new Expression[pricing.CategoryFormula.Length];
-                var need = typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(Mimenia.SDK.GUI.GUIManager.Instance.GetWindow<UINeedResourcesInterface>());
-                var template = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(need);
-                var card = template.GetComponent<ClickableItemPrefab>() ?? template.gameObject.AddComponent<ClickableItemPrefab>();
-                Prefabs.Fill(card, template);
+                var card = Windows.Template<ClickableItemPrefab>(typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(Mimenia.SDK.GUI.GUIManager.Instance.GetWindow<UINeedResourcesInterface>()));
                 typeof(ClickableItemPrefab).GetField("showHint", AnyField).SetValue(card, true);
             }
             var dropper = c as ToolsDropper;

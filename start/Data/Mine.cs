@@ -35,12 +35,13 @@ namespace Start
 
         static EntityMineSettings.OreType Ore(int id, string name, ItemData item, float weight)
         {
-            return new EntityMineSettings.OreType { id = id, Name = name, Weight = weight, DataID = item.id, Prefab = Prefabs.Make<UIMineItem>("ore " + name, prefabRoot) };
+            return new EntityMineSettings.OreType { id = id, Name = name, Weight = weight, DataID = item.id, Prefab = Template<UIMineItem>("ore " + name) };
         }
 
         static EntityMineSettings.Tool Tool(string name, ItemData item, System.Type logic, int damage, EntityMineSettings.Tool.PlacementType placement)
         {
-            var tool = new EntityMineSettings.Tool { Name = name, Item = item.id, Damage = damage, Placement = placement, ToolPrefab = Prefabs.Make<UIMineToolAnimation>("strike " + name, prefabRoot, setup: a => a.Duration = 0.2f) };
+            var tool = new EntityMineSettings.Tool { Name = name, Item = item.id, Damage = damage, Placement = placement, ToolPrefab = Template<UIMineToolAnimation>("strike " + name) };
+            tool.ToolPrefab.Duration = 0.2f;
             Set(tool, "logic", (TypeSerialized)logic);
             return tool;
         }
@@ -51,8 +52,7 @@ namespace Start
             var mine = gui.GetWindow<UIMine>();
             var tile = mine.TilePrefab;
             for (int i = 0; i < tile.Sides.Length; i++) tile.Sides[i] = Prefabs.Make<Image>("side " + i, tile.transform);
-            var prefab = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(mine.Tools);
-            Prefabs.Fill(prefab.gameObject.AddComponent<UIMineTool>(), prefab);
+            Windows.Template<UIMineTool>(mine.Tools);
         }
     }
 }

@@ -32,9 +32,7 @@ namespace Start
         /// <summary>Gives the dialog's item list the item template its prefab holds: without it the dialog fails before wiring its buttons.</summary>
         public static void SetupDialogItems()
         {
-            var list = GUIManager.Instance.GetWindow<UIDialog>().ItemList;
-            var prefab = (Transform)typeof(GUIList).GetField("prefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(list);
-            Prefabs.Fill(prefab.gameObject.GetComponent<ClickableItemPrefab>() ?? prefab.gameObject.AddComponent<ClickableItemPrefab>(), prefab);
+            Windows.Template<ClickableItemPrefab>(GUIManager.Instance.GetWindow<UIDialog>().ItemList);
         }
     }
 }

@@ -78,9 +78,7 @@ namespace Start
             foreach (var window in gui.GetComponentsInChildren<UIBaseSpeedUp>(true))
             {
                 Set(window, "mobEntityData", Citizen);
-                var list = (GUIList)typeof(UIBaseSpeedUp).GetField("rewardItems", AnyField).GetValue(window);
-                var prefab = (Transform)typeof(GUIList).GetField("prefab", AnyField).GetValue(list);
-                Prefabs.Fill(prefab.gameObject.GetComponent<ClickableItemPrefab>() ?? prefab.gameObject.AddComponent<ClickableItemPrefab>(), prefab);
+                Windows.Template<ClickableItemPrefab>(typeof(UIBaseSpeedUp).GetField("rewardItems", AnyField).GetValue(window));
             }
         }
 

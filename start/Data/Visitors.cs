@@ -56,9 +56,9 @@ namespace Start
             info.Add(Values(customers, "UnitPathInfo", "Unit", Customer, "Path", Places(new Vector3(16, 0, -10), new Vector3(22, 0, -10))).GetValue(0));
             ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Customer, Window = typeof(UIMobsInterface) });
             var mobs = gui.GetWindow<UIMobsInterface>();
-            ListTemplate<DragItemPrefab>(mobs, "taskItems", typeof(GroupLayoutPool));
-            ListTemplate<ItemPrefab>(mobs, "rewardItems", typeof(GUIList));
-            ListTemplate<DragItemPrefab>(gui.GetWindow<UIShopInTouristZoneInterface>(), "taskItems", typeof(GroupLayoutPool));
+            ListTemplate<DragItemPrefab>(mobs, "taskItems");
+            ListTemplate<ItemPrefab>(mobs, "rewardItems");
+            ListTemplate<DragItemPrefab>(gui.GetWindow<UIShopInTouristZoneInterface>(), "taskItems");
         }
 
         /// <summary>A walk graph of one-cell places around the given centres.</summary>
@@ -70,10 +70,9 @@ namespace Start
         }
 
         /// <summary>The element template of a window's GroupLayoutPool or GUIList, holding T.</summary>
-        static void ListTemplate<T>(WindowBase window, string list, Type listType) where T : Component
+        static void ListTemplate<T>(WindowBase window, string list) where T : Component
         {
-            var prefab = (Transform)listType.GetField("prefab", AnyField).GetValue(window.GetType().GetField(list, AnyField).GetValue(window));
-            if (prefab.GetComponent<T>() == null) Prefabs.Fill(prefab.gameObject.AddComponent<T>(), prefab);
+            Windows.Template<T>(window.GetType().GetField(list, AnyField).GetValue(window));
         }
     }
 }

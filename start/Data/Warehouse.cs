@@ -26,17 +26,11 @@ namespace Start
                 new StorageCategories { name = "goods", icon = icon, EntityCategory = new EntityCategory[0], ItemCategory = new[] { ItemCategory.Resource, ItemCategory.Product, ItemCategory.Seed, ItemCategory.Tool } },
                 new StorageCategories { name = "buildings", icon = icon, EntityCategory = new[] { EntityCategory.House, EntityCategory.Factory, EntityCategory.Decoration }, ItemCategory = new ItemCategory[0] },
             });
-            StorageTemplate<StorageItem>(typeof(GUIList), typeof(UINewStorage).GetField("items", AnyField).GetValue(storage));
-            StorageTemplate<TabItem>(typeof(GroupLayoutPool), typeof(UINewStorage).GetField("tabs", AnyField).GetValue(storage));
+            Windows.Template<StorageItem>(typeof(UINewStorage).GetField("items", AnyField).GetValue(storage));
+            Windows.Template<TabItem>(typeof(UINewStorage).GetField("tabs", AnyField).GetValue(storage));
             var panel = ((GameObject)typeof(UIMainInterface).GetField("houseButtonPanel", AnyField).GetValue(main)).transform;
             Prefabs.Make<InStorageHousesButton>("toStorageButton", panel).gameObject.AddComponent<Image>();
             Prefabs.Make<SaleHousesButton>("sellButton", panel).gameObject.AddComponent<Image>();
-        }
-
-        static void StorageTemplate<T>(System.Type listType, object list) where T : Component
-        {
-            var prefab = (Transform)listType.GetField("prefab", AnyField).GetValue(list);
-            Prefabs.Fill(prefab.gameObject.AddComponent<T>(), prefab);
         }
     }
 }
