@@ -85,7 +85,7 @@ namespace Start
 
         static void Set(object target, string field, object value)
         {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+            Windows.Set(target, field, value);
         }
     }
 }

@@ -16,7 +16,6 @@ namespace Start
         public ItemData QuestGood, QuestGoodRare;
         public QuestData FirstQuest, SecondQuest;
         Transform questPrefabs;
-        const System.Reflection.BindingFlags QuestFields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
 
         partial void AddQuests()
         {
@@ -158,15 +157,14 @@ namespace Start
             var giver = new GameObject("Default");
             giver.SetActive(false);
             Prefabs.Make<CharacterPrefabs>("CharacterPrefabs", setup: c => { giver.transform.SetParent(c.transform, false); Set(c, "prefabs", new[] { giver }); });
-            var list = (GUIList)typeof(UIActiveQuest).GetField("questGuiList", QuestFields).GetValue(UIActiveQuest.instance);
-            var template = ((Transform)typeof(GUIList).GetField("prefab", QuestFields).GetValue(list)).gameObject;
+            var template = ((Transform)Windows.Get(Windows.Get(UIActiveQuest.instance, "questGuiList"), "prefab")).gameObject;
             template.SetActive(false);
             Prefabs.Fill(template.AddComponent<UiActiveQuestButton>(), template.transform);
             var go = new GameObject("Tutorial First Day");
             go.SetActive(false);
             var tutorial = go.AddComponent<Mimenia.SDK.Tutorial.Tutorial>();
             tutorial.SavegameKey = "first_day";
-            var autoStart = typeof(Mimenia.SDK.Tutorial.Tutorial).GetField("AutoStart", QuestFields);
+            var autoStart = typeof(Mimenia.SDK.Tutorial.Tutorial).GetField("AutoStart", AnyField);
             autoStart.SetValue(tutorial, System.Enum.ToObject(autoStart.FieldType, 2));
             var welcome = go.AddComponent<Mimenia.SDK.Tutorial.TutorialStageDialog>();
             welcome.Text = new StringLocale("tut_welcome");

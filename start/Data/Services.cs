@@ -49,22 +49,22 @@ namespace Start
             });
 
             var friends = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-            var icon = ((Transform)ServiceGet(ServiceGet(friends, "friendsList"), "prefab")).gameObject;
+            var icon = ((Transform)Windows.Get(Windows.Get(friends, "friendsList"), "prefab")).gameObject;
             var friendIcon = icon.GetComponent<FriendsIcon>() ?? icon.AddComponent<FriendsIcon>();
             Prefabs.Fill(friendIcon, icon.transform);
             foreach (var child in icon.GetComponentsInChildren<Transform>(true)) if (child != icon.transform) child.gameObject.SetActive(true);
-            ((EntityModeSwitcher)ServiceGet(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
-            ((Component)ServiceGet(friends, "facebookButton")).transform.SetParent(Prefabs.Make<RectTransform>("Facebook Panel", friends.transform), false);
-            var pool = (PooledScrollPanel)ServiceGet(GUIManager.Instance.GetWindow<UIPostInterface>(), "friendsPool");
+            ((EntityModeSwitcher)Windows.Get(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
+            ((Component)Windows.Get(friends, "facebookButton")).transform.SetParent(Prefabs.Make<RectTransform>("Facebook Panel", friends.transform), false);
+            var pool = (PooledScrollPanel)Windows.Get(GUIManager.Instance.GetWindow<UIPostInterface>(), "friendsPool");
             pool.Scroller.content = Prefabs.Make<RectTransform>("Content", pool.Scroller.transform);
             pool.ElementPrefab.transform.SetParent(pool.Scroller.content, false);
             ((RectTransform)pool.ElementPrefab.transform).sizeDelta = new Vector2(600, 100);
             var pair = pool.ElementPrefab.AddComponent<UIPairFriend>();
             var items = new[] { Prefabs.Make<UIFriend>("Friend 0", pair.transform), Prefabs.Make<UIFriend>("Friend 1", pair.transform) };
-            foreach (var item in items) ((Component)ServiceGet(item, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", item.transform), false);
+            foreach (var item in items) ((Component)Windows.Get(item, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", item.transform), false);
             Set(pair, "friendItems", items);
             var like = GUIManager.Instance.GetWindow<UILikeInterface>();
-            ((Component)ServiceGet(like, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", like.transform), false);
+            ((Component)Windows.Get(like, "likeCount")).transform.SetParent(Prefabs.Make<RectTransform>("Likes Panel", like.transform), false);
 
             var root = new GameObject("Service Prefabs").transform;
             root.gameObject.SetActive(false);
@@ -86,11 +86,6 @@ namespace Start
             settings.TrainReward = new List<FriendReward.ItemPack> { new FriendReward.ItemPack { Rewards = { new Item(data.Items.basicCurrency, 10) } } };
             Set(settings, "daysBeforeNotification", new[] { 2, 5 });
             Set(settings, "postEntityData", data.postOffice);
-        }
-
-        static object ServiceGet(object target, string field)
-        {
-            return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
         }
     }
 }
