@@ -1,7 +1,10 @@
 using System.IO;
 using Mimenia.SDK;
 using Start;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -35,6 +38,38 @@ namespace Tests
                 if (f != null) return (T)f.GetValue(owner);
             }
             throw new System.MissingFieldException(owner.GetType().Name, name);
+        }
+
+        /// <summary>A new run of the start, played for the given seconds, with the first day's welcome read and closed by its "next" button.</summary>
+        public static void Play(float seconds = 5f)
+        {
+            Boot();
+            EngineLoop.Run(seconds);
+            if (UITutorialInterface.IsOpen()) Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
+        }
+
+        public static T Window<T>() where T : WindowBase { return GUIManager.Instance.GetWindow<T>(); }
+
+        /// <summary>How many of an item the player holds.</summary>
+        public static int Count(string item) { return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id); }
+
+        /// <summary>The player taps a button of a window, panel or view.</summary>
+        public static void Click(object owner, string button)
+        {
+            Pointer.Click(Part<Component>(owner, button).gameObject);
+            EngineLoop.Frame();
+        }
+
+        /// <summary>The player taps an entity on the map: a touch on the screen where the camera shows it.</summary>
+        public static void Tap(EntityBase entity) { Tap(entity.ViewObject.transform.position); }
+
+        public static void Tap(Vector3 world)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
         }
 
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>

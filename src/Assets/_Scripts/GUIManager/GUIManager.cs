@@ -81,13 +81,14 @@ namespace Mimenia.SDK.GUI
 
         public T GetWindow<T>() where T : WindowBase
         {
-            return GetComponentInChildren<T>(true);
+            T[] found = GetComponentsInChildren<T>(true);
+            return Array.Find(found, t => t.GetType() == typeof(T)) ?? (found.Length > 0 ? found[0] : null);
         }
 
         public WindowBase GetWindow(TypeSerialized _type)
         {
             List<WindowBase> found = GetWindows(_type);
-            return found.Count > 0 ? found[0] : null;
+            return found.Find(t => t.GetType() == _type.Type) ?? (found.Count > 0 ? found[0] : null);
         }
 
         public List<WindowBase> GetWindows(TypeSerialized _type)
