@@ -92,48 +92,61 @@ namespace Tests
         [Fact]
         public void J8_HoldItemsWithinStorageCapacity()
         {
-            Start();
-            var wheat = Get("wheat");
-            Assert.False(Items.AddItem(wheat.id, Items.MaxCapacity, null, StatisticTag.NONE));
-            Assert.True(Window<UIExtendStorageInterface>().IsOpened);
+            Launch.Play();
             Items.AddItems(new List<Item> { new Item(Get("hammer"), 1), new Item(Get("nail"), 1) }, null, StatisticTag.NONE);
             var size = Items.Size;
-            Assert.True(Items.TryUpgrade());
+            Assert.False(Items.AddItem(Get("wheat").id, Items.MaxCapacity, null, StatisticTag.NONE));
+            var window = Window<UIExtendStorageInterface>();
+            Assert.True(window.IsOpened);
+            Assert.Equal(new[] { "1/1", "1/1" }, window.GetComponentsInChildren<BuyItemPrefab>().Select(c => Launch.Part<Text>(c, "countText").text));
+            Launch.Click(window, "extendButton");
             Assert.Equal(size + 20, Items.Size);
-            Assert.Equal(0, Items.ItemCount(Get("hammer").id));
-            Assert.False(Items.TryUpgrade());
+            Assert.Equal(0, Launch.Count("hammer"));
+            Assert.False(Items.AddItem(Get("wheat").id, Items.MaxCapacity, null, StatisticTag.NONE));
+            Assert.Equal(new[] { "0/2", "0/2" }, window.GetComponentsInChildren<BuyItemPrefab>().Select(c => Launch.Part<Text>(c, "countText").text));
+            Launch.Click(window, "extendButton");
+            Assert.Equal(size + 20, Items.Size);
+            Assert.True(Window<UINeedResourcesInterface>().IsOpened);
         }
 
         [Fact]
         public void J9_PayOrBuyTheShortfall()
         {
-            Start();
-            var bread = Get("bread");
-            var gems = Items.ItemCount(Items.Gems.id);
-            var price = new List<Item> { new Item(bread, 3) };
-            var cost = Payment.GetShortageHardPrice(price);
-            var paid = false;
-            Payment.Pay(price, StatisticTag.NONE, () => paid = true, null, null);
-            var window = Window<UINeedResourcesInterface>();
+            Launch.Play();
+            var mill = (EntityRepairable)Player.Current.Entities.GetEntities().First(e => e.EntityData.name == "mill");
+            var gems = Launch.Count("gems");
+            Launch.Tap(mill);
+            var window = Window<UIDefaultNeedItem>();
             Assert.True(window.IsOpened);
-            var ok = (Button)typeof(UINeedItem).GetField("okButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
-            Pointer.Click(ok.gameObject);
-            EngineLoop.RunFrames(2);
-            Assert.True(paid);
+            var card = Assert.Single(window.GetComponentsInChildren<BuyItemPrefab>());
+            Assert.Equal("0/1", Launch.Part<Text>(card, "countText").text);
+            var cost = int.Parse(Launch.Part<Text>(card, "price").text);
             Assert.True(cost > 0);
-            Assert.Equal(gems - cost, Items.ItemCount(Items.Gems.id));
+            Launch.Click(window, "okButton");
+            var shortfall = Window<UINeedResourcesInterface>();
+            Assert.True(shortfall.IsOpened);
+            Assert.Equal(cost.ToString(), Launch.Part<Text>(shortfall, "priceText").text);
+            Launch.Click(shortfall, "okButton");
+            Assert.Equal(gems - cost, Launch.Count("gems"));
+            Assert.True(mill.IsRepairing);
+            EngineLoop.Run(20f);
+            Assert.True(mill.IsRepaired);
         }
 
         [Fact]
-        public void J9_TooFewCoinsOpensTheBank()
+        public void J9_TooFewGemsOpensTheBank()
         {
-            Start();
-            var coins = Items.ItemCount(Items.Coins.id);
-            var declined = false;
-            Payment.Pay(new Item(ItemDatabase.instance.basicCurrency, coins + 1), StatisticTag.NONE, null, () => declined = true, null);
-            Assert.True(declined);
+            Launch.Play();
+            int gems;
+            do
+            {
+                gems = Launch.Count("gems");
+                Items.AddItem(Get("wheat").id, Items.MaxCapacity, null, StatisticTag.NONE);
+                Launch.Click(Window<UIExtendStorageInterface>(), "extendButton");
+                Launch.Click(Window<UINeedResourcesInterface>(), "okButton");
+            } while (Launch.Count("gems") < gems);
             Assert.True(Window<UIBank>().IsOpened);
-            Assert.Equal(coins, Items.ItemCount(Items.Coins.id));
+            Assert.Equal(gems, Launch.Count("gems"));
         }
 
         [Fact]

@@ -310,8 +310,14 @@ namespace Tests
             Click(UIMainInterface.MainInterface, "shopButton");
             var shop = Window<ShopWindow>();
             Assert.True(shop.IsOpened);
+            EngineLoop.Run(1f);
             var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == "house");
             Assert.Equal("100", Launch.Part<Text>(card, "priceText").text);
+            Click(card, "infoButton");
+            var hint = Launch.Part<ShopHint>(card, "shopHint");
+            Assert.True(hint.gameObject.activeInHierarchy);
+            Assert.Equal(2, hint.GetComponentsInChildren<HintItemPrefab>().Length);
+            Assert.StartsWith("+", Launch.Part<Text>(hint.GetComponentInChildren<HintItemPrefab>(), "countText").text);
             var closed = 0;
             System.Action<WindowBase> onClosed = w => closed += w == shop ? 1 : 0;
             GUIManager.OnWindowClosed += onClosed;

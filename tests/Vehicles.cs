@@ -211,19 +211,34 @@ namespace Tests
         [Fact]
         public void J36_HelicopterDeliveryOrders()
         {
-            Loaded();
+            Launch.Play();
             var pad = (EntityDelivery)Player.Current.Entities.GetEntities(typeof(EntityDelivery))[0];
             Assert.NotNull(pad.Vehicle);
-            var order = pad.CarQuests[0];
-            var items = Player.Current.Items;
-            foreach (var need in order.NeededItemQuest())
-                items.AddItem(need.id, (int)need.Count, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            Payment.Pay(order.NeededItemQuest(), StatisticTag.GUIDelivery, () => { pad.ActiveCarQuest = order; pad.StartQuest(); }, null, null);
+            Launch.Tap(pad);
+            var window = Launch.Window<UICarQuests>();
+            Assert.True(window.IsOpened);
+            var rows = window.GetComponentsInChildren<CarQuestItem>();
+            Assert.Equal(pad.CarQuests.Count, rows.Length);
+            Pointer.Click(rows[1].gameObject);
+            var order = window.SelectedQuest.QuestInfo;
+            Assert.Same(pad.CarQuests[1], order);
+            Assert.Equal(order.tasks.Length, window.GetComponentsInChildren<DeliveryItemPrefab>().Length);
+            Launch.Click(window, "SendButton");
+            var shortfall = Launch.Window<UINeedResourcesInterface>();
+            Assert.True(shortfall.IsOpened);
+            var gems = Launch.Count("gems");
+            var price = int.Parse(Launch.Part<UnityEngine.UI.Text>(shortfall, "priceText").text);
+            Launch.Click(shortfall, "okButton");
+            Assert.False(window.IsOpened);
+            Assert.Null(window.SelectedQuest);
+            Assert.Equal(gems - price, Launch.Count("gems"));
+            Assert.Same(order, pad.ActiveCarQuest);
             Assert.True(pad.NextArriveTime > 0);
+            var items = Player.Current.Items;
             var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId);
             EngineLoop.Run(pad.NextArriveTime - Clocks.time + 30);
             Assert.True(pad.CanTakeReward);
-            pad.TakeCarReward();
+            Launch.Tap(pad);
             Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
         }
 

@@ -63,6 +63,7 @@ namespace Start
             Helipad = Entity(db, "helipad", EntityCategory.Administration, typeof(MapObject), typeof(EntityDeliveryView));
             Helipad.IndividualBehaviour = typeof(EntityDelivery);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Helipad).Size = new Vector3(3, 1, 3);
+            Helipad.prefab.AddComponent<BoxCollider>().size = new Vector3(3, 1, 3);
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(Helipad);
             var view = Helipad.prefab.GetComponent<EntityDeliveryView>();
             Set(view, "TextImages", new[] { Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.one / 2) });
