@@ -55,6 +55,7 @@ namespace Start
             GameData.SetupMine(GUIManager.Instance);
             GameData.SetupWarehouse(GUIManager.Instance, HUD.instance.GetComponentInParent<Canvas>().GetComponentInChildren<UIMainInterface>(true));
             GameData.SetupFestival(GUIManager.Instance);
+            GameData.SetupUpgrades(GUIManager.Instance);
             data.SetupTransport(GUIManager.Instance);
             Windows.Setup(GUIManager.Instance, HUD.instance.transform.parent);
             GameData.SetupDialogItems();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -139,10 +140,28 @@ namespace Tests
         [Fact]
         public void J10_SpeedUpPriceFromSecondsLeft()
         {
-            Start();
+            Launch.Play();
             Assert.Equal(1, GamePricing.SpeedUpPrice(Clocks.time + 30));
             Assert.Equal(10, GamePricing.SpeedUpPrice(Clocks.time + 1800));
             Assert.Equal(0, GamePricing.SpeedUpPrice(Clocks.time));
+            Entities.Buy("field", 1, new Vector3(4, 0, 4));
+            var fields = Player.Current.Entities.GetEntities<EntityFarmField>().ToArray();
+            Assert.Equal(2, fields.Length);
+            Entities.Tap(fields[0]);
+            Entities.Drag(Entities.Card(Window<UIFarm>(), Get("wheat").id), fields);
+            Assert.All(fields, f => Assert.True(f.IsWorking()));
+            Entities.Tap(fields[1]);
+            var progress = Window<UIProgressInterface>();
+            Assert.True(progress.IsOpened);
+            Assert.Equal("x2", Launch.Part<Text>(progress, "massSpeedupCount").text);
+            var price = GamePricing.SpeedUpPrice(fields.Select(f => f.jobs).ToArray());
+            Assert.Equal(price.ToString(), Launch.Part<Text>(progress, "massPriceText").text);
+            var gems = Items.ItemCount(Items.Gems.id);
+            Launch.Click(progress, "massSpeedUpButton");
+            EngineLoop.Run(0.5f);
+            Assert.Equal(gems - price, Items.ItemCount(Items.Gems.id));
+            Assert.All(fields, f => Assert.True(f.IsReady()));
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("castSuccess") && p.isPlaying);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Road;
 using Start;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -19,6 +20,57 @@ namespace Tests
         static int Count(string item)
         {
             return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id);
+        }
+
+        static Vector2 Screen(Vector3 world) { return GameCamera.instance.camera.WorldToScreenPoint(world); }
+
+        /// <summary>The player drags a card of a window (a shop card) to the given places of the map and lets go.</summary>
+        internal static void Drag(Component card, params Vector3[] over) { Drag(card, over, null); }
+
+        /// <summary>The player drags a card of a window (a recipe, a basket) over the given entities, holding it over each till nothing walking stands in front of it, and lets go.</summary>
+        internal static void Drag(Component card, params EntityBase[] over) { Drag(card, over.Select(e => e.ViewObjectWorldPosition).ToArray(), over); }
+
+        static void Drag(Component card, Vector3[] places, EntityBase[] entities)
+        {
+            Pointer.Press(card.gameObject, new Vector2(100, 100));
+            Pointer.Move(new Vector2(200, 200));
+            for (int i = 0; i < places.Length; i++)
+            {
+                Pointer.Move(Screen(places[i]));
+                if (entities != null) InSight(entities[i]);
+                EngineLoop.RunFrames(2);
+            }
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>Runs frames (a few seconds at most) till no walker or animal stands between the camera and the entity.</summary>
+        static void InSight(EntityBase entity)
+        {
+            UnityEngine.Input.mousePosition = Screen(entity.ViewObjectWorldPosition);
+            for (int i = 0; i < 150 && GameCamera.instance.GetScreenPointObject() != entity.ViewGameObject; i++) EngineLoop.Frame();
+        }
+
+        /// <summary>The player taps the entity once nothing walking stands in front of it.</summary>
+        internal static void Tap(EntityBase entity)
+        {
+            InSight(entity);
+            Launch.Tap(entity);
+        }
+
+        /// <summary>The cards a feed window shows: its recipes, or its basket (item -1).</summary>
+        internal static SowItemPrefab Card(WindowBase window, int item)
+        {
+            return window.GetComponentsInChildren<SowItemPrefab>().Single(c => c.ItemId == item);
+        }
+
+        /// <summary>The player opens the shop, picks the tab and drags the building's card onto the map at the place.</summary>
+        internal static void Buy(string name, int tab, Vector3 place)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Launch.Window<ShopWindow>();
+            Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
+            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == name), place);
         }
 
         [Fact]
@@ -44,62 +96,88 @@ namespace Tests
         [Fact]
         public void J19_ConstructABuilding()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var coins = Count("coins");
             var exp = Count("exp");
-            var builder = EntityBuilder.CreateDraggable(EntityDatabase.instance["bakery"], true);
-            builder.GetViewComponentInChildren<MapObject>().transform.position = new Vector3(12.5f, 0, -12.5f);
-            GameCamera.instance.onDragCellProgress();
-            GameCamera.instance.onEmptySpaceClick();
+            var place = new Vector3(4.5f, 0, 10.5f);
+            Buy("bakery", 1, place);
             Assert.Equal(coins - 200, Count("coins"));
+            var builder = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
+            Assert.Equal(place, builder.ViewObjectWorldPosition);
+            Assert.NotNull(builder.GetViewComponent<TentGenerator>());
             Assert.False(builder.IsComplete);
             EngineLoop.Run(21f);
             Assert.True(builder.IsComplete);
-            builder.GetViewComponent<MapObject>().OnTap();
+            Tap(builder);
             EngineLoop.Run(6f);
-            Assert.Equal(2, Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"]).Count);
+            var bakeries = Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"]);
+            Assert.Equal(2, bakeries.Count);
+            Assert.Contains(bakeries, b => b.ViewObjectWorldPosition == place);
             Assert.Equal(exp + 5, Count("exp"));
         }
 
         [Fact]
         public void J20_ProduceGoods()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var bakery = (EntityProducer)Town("bakery");
-            bakery.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
+            Tap(bakery);
+            var factory = Launch.Window<UIFactory>();
             Assert.Same(bakery, UIFeedBase.CurrentFeedWindow.GetTargets()[0]);
-            UIFeedBase.CurrentFeedWindow.Close();
             var wheat = Count("wheat");
-            bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
+            Drag(Card(factory, ItemDatabase.instance.GetByName("bread").id), bakery);
             Assert.Equal(wheat - 2, Count("wheat"));
             Assert.True(bakery.IsWorking());
             EngineLoop.Run(32f);
             Assert.True(bakery.IsReady());
+            Tap(bakery);
             var bread = Count("bread");
-            Assert.True(bakery.TryCollect());
+            Drag(Card(factory, -1), bakery);
             Assert.Equal(bread + 1, Count("bread"));
             Assert.True(bakery.IsIdle());
+
+            var field = (EntityProducer)Town("field");
+            Tap(field);
+            var farm = Launch.Window<UIFarm>();
+            Assert.True(farm.IsOpened);
+            wheat = Count("wheat");
+            Drag(Card(farm, ItemDatabase.instance.GetByName("wheat").id), field);
+            Assert.Equal(wheat - 1, Count("wheat"));
+            Assert.True(field.IsWorking());
+            EngineLoop.Run(22f);
+            Tap(field);
+            Drag(Card(farm, -1), field);
+            Assert.Equal(wheat + 1, Count("wheat"));
+            Assert.True(field.IsIdle());
         }
 
         [Fact]
         public void J21_CollectRent()
         {
-            Launch.Boot();
-            EngineLoop.Run(65f);
+            Launch.Play();
             var house = (EntityProducer)Town("house");
-            Assert.True(house.IsReady());
-            EntityBase.Create(EntityDatabase.instance["flowers"], house.ViewObjectPosition + new Vector3(1.5f, 0, 0.5f));
+            var beside = house.ViewObjectWorldPosition + new Vector3(2.5f, 0, 0.5f);
+            Buy("flowers", 2, beside);
+            var flowers = Town("flowers");
+            Assert.Equal(beside, flowers.ViewObjectWorldPosition);
+            InSight(house);
+            Pointer.Press(GameCamera.instance.gameObject, Screen(house.ViewObjectWorldPosition));
+            EngineLoop.Run(1.5f);
+            var hint = Bubbles.GetBubbles<HouseHintBubble>(house.BubbleNode).Single();
+            Assert.Equal("+10%", Launch.Part<UnityEngine.UI.Text>(hint, "textBonus").text);
+            Assert.NotNull(Bubbles.Get(flowers.BubbleNode, "bonus"));
+            Pointer.Release();
             EngineLoop.Run(1f);
+            Assert.Empty(Bubbles.GetBubbles<HouseHintBubble>(house.BubbleNode));
+            EngineLoop.Run(60f);
+            Assert.True(house.IsReady());
             var coins = Count("coins");
-            Assert.True(house.TryCollect());
+            Tap(house);
             EngineLoop.Run(1f);
             Assert.Equal(coins + 22, Count("coins"));
             Assert.True(house.IsWorking());
         }
-    
+
         [Fact]
         public void J29_UnlockTerritory()
         {
@@ -124,17 +202,32 @@ namespace Tests
         [Fact]
         public void J23_UpgradeProducers()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
+            var academy = Town("academy");
             var bakery = (EntityProducer)Town("bakery");
-            var settings = bakery.jobs.Settings;
+            var upg = Bubbles.Get(academy.BubbleNode, "upg");
+            Assert.NotNull(upg);
+            Pointer.Click(upg.GetComponentInChildren<BubbleButton>().gameObject);
+            EngineLoop.RunFrames(2);
+            var row = Launch.Window<UIAcademyInterface>().GetComponentsInChildren<UIAcademyInterfaceItem>().Single();
+            Assert.Equal("50", Launch.Part<UnityEngine.UI.Text>(row.UpdatePrice.GetComponentInChildren<ItemPrefab>(), "countText").text);
+            Launch.Click(row, "UpdateButton");
+            var upgrade = Launch.Window<UIUpgradeInterface>();
+            Assert.True(upgrade.IsOpened);
+            var time = upgrade.GetComponentsInChildren<UIUpgradeInterfaceButton>().Single();
+            Assert.Equal("-20%", time.Text.text);
             var coins = Count("coins");
-            Assert.True(settings.TryUpgrade(ComponentJobQueue.UpgradeType.Time, bakery.ViewGameObject));
+            Launch.Click(time, "UpdateButton");
+            Launch.Click(Launch.Window<UIDialog>().GetComponentsInChildren<UIDialogButton>()[0], "Button");
             Assert.Equal(coins - 50, Count("coins"));
-            Assert.Equal(0.8f, settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.Time), 3);
-            bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
+            Assert.Equal(0.8f, bakery.jobs.Settings.GetUpgradeKoef(ComponentJobQueue.UpgradeType.Time), 3);
+            EngineLoop.Run(2f);
+            Assert.True(upgrade.IsOpened);
+            Assert.Equal("2", upgrade.UpdateLevel.text);
+            Assert.Null(Bubbles.Get(academy.BubbleNode, "upg"));
+            Tap(bakery);
+            Drag(Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
             Assert.Equal(24, bakery.jobs.GetCurrentJob().Length);
-            Assert.False(settings.TryUpgrade(ComponentJobQueue.UpgradeType.Time, bakery.ViewGameObject));
         }
 
         [Fact]
@@ -199,23 +292,39 @@ namespace Tests
         [Fact]
         public void J22_RepairBuildings()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var mill = (EntityRepairable)Town("mill");
             Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("hammer").id, 1, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
             var hammers = Count("hammer");
             Assert.False(mill.IsRepaired);
-            Assert.True(mill.TryRepair());
+            Tap(mill);
+            Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
             Assert.Equal(hammers - 1, Count("hammer"));
             Assert.True(mill.IsRepairing);
             Assert.NotNull(mill.ViewObject.GetComponent<TentGenerator>());
             EngineLoop.Run(16f);
             Assert.True(mill.IsRepaired);
             var exp = Count("exp");
-            mill.GetViewComponent<MapObject>().OnTap();
+            Tap(mill);
             EngineLoop.Run(6f);
             Assert.Equal(exp + 10, Count("exp"));
             Assert.Null(mill.ViewObject.GetComponent<TentGenerator>());
+
+            var puppy = (EntityPet)Town("puppy");
+            Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("bread").id, 1, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
+            var bread = Count("bread");
+            Tap(puppy);
+            var tame = Launch.Window<UITamePets>();
+            Assert.True(tame.IsOpened);
+            Launch.Click(tame, "okButton");
+            Assert.Equal(bread - 1, Count("bread"));
+            Assert.True(puppy.IsRepairing);
+            EngineLoop.Run(11f);
+            exp = Count("exp");
+            Tap(puppy);
+            EngineLoop.Run(6f);
+            Assert.Equal(exp + 5, Count("exp"));
+            Assert.True(puppy.IsRepaired);
         }
     }
 }

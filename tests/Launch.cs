@@ -24,6 +24,8 @@ namespace Tests
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
+            UIEventManager.onReciepeDragStart = null;
+            UIEventManager.onReciepeDragEnd = null;
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();

@@ -22,21 +22,32 @@ namespace Tests
         [Fact]
         public void J56_SoundAndMusic()
         {
-            Loaded();
+            Launch.Play(65f);
             AudioController.Played.Clear();
-            Player.Current.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var house = Player.Current.Entities.GetEntity("house");
+            Entities.Tap(house);
+            EngineLoop.Run(1f);
             Assert.Contains("coins_get", AudioController.Played);
-            SoundManager.ToggleMusic(false);
+            var bakery = Player.Current.Entities.GetEntity("bakery");
+            Entities.Tap(bakery);
+            Entities.Drag(Entities.Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
+            Assert.Contains("bake", AudioController.Played);
+            Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+            var settings = Launch.Window<UISettingsInterface>();
+            Launch.Click(settings, "musicButton");
             EngineLoop.Run(2f);
             Assert.Equal(0f, AudioController.GetCategory("Music").Volume);
-            SoundManager.ToggleSound(false);
-            AudioController.Played.Clear();
-            Player.Current.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            Assert.Empty(AudioController.Played);
+            Launch.Click(settings, "soundButton");
             Assert.Equal(0f, AudioController.GetCategory("SFX").Volume);
-            SoundManager.ToggleMusic(true);
-            SoundManager.ToggleSound(true);
+            AudioController.Played.Clear();
+            Entities.Buy("flowers", 2, house.ViewObjectWorldPosition + new Vector3(2.5f, 0, 0.5f));
+            Assert.NotNull(Player.Current.Entities.GetEntity("flowers"));
+            Assert.DoesNotContain("coins_spend", AudioController.Played);
+            Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+            Launch.Click(settings, "musicButton");
+            Launch.Click(settings, "soundButton");
             Assert.Equal(1, PlayerPrefs.GetInt("Music"));
+            Assert.Equal(1f, AudioController.GetCategory("SFX").Volume);
         }
 
         [Fact]

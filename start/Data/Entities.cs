@@ -28,7 +28,9 @@ namespace Start
             var map = (ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject));
             map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.House, Window = typeof(UIProduceInterface) });
             map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Factory, Window = typeof(UIFactory) });
-            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Farm, Window = typeof(SowOrHarwestInterface) });
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Farm, Window = typeof(UIFarm) });
+            Category(db, EntityCategory.Housing, typeof(EntityStatic));
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Housing, Window = typeof(UIAcademyInterface) });
             var coins = Items.basicCurrency;
             var builder = Entity(db, "builder", EntityCategory.Unknown, typeof(MapObject), typeof(TentGenerator));
             builder.IndividualBehaviour = typeof(EntityBuilder);
@@ -36,6 +38,7 @@ namespace Start
             var tent = builder.prefab.GetComponent<TentGenerator>();
             tent.BalloonsPrfab.AddComponent<UnityEngine.Rendering.SortingGroup>();
             tent.ShadowBox.AddComponent<MeshRenderer>();
+            builder.prefab.AddComponent<BoxCollider>();
             builder.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(builder).Size = new Vector3(1, 1, 1);
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(builder);
@@ -66,16 +69,29 @@ namespace Start
             mill.IndividualBehaviour = typeof(EntityRepairable);
             mill.shopPacks = new EntityBuildData[0];
             Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
+            var puppy = Building("puppy", EntityCategory.Administration, 1, coins, 0, 0);
+            puppy.IndividualBehaviour = typeof(EntityPet);
+            puppy.shopPacks = new EntityBuildData[0];
+            puppy.prefab.AddComponent<IPet>().Name = "puppy";
+            Recipe(puppy, Items.exp, 5, 10, new Item(Items.GetByName("bread"), 1));
+            var academy = Building("academy", EntityCategory.Housing, 2, coins, 0, 0);
+            academy.shopPacks = new EntityBuildData[0];
+            var upgrades = academy.prefab.AddComponent<AcademyView>();
+            upgrades.UpgradeBubble = Template<BubbleButton>("BubbleUpgrade");
+            upgrades.ItemsChecking = new[] { coins.id };
+            Place(academy, new Vector3(-8, 0, 0));
+            Place(puppy, new Vector3(-6.5f, 0, 4.5f));
             Place(mill, new Vector3(-12, 0, -12));
             Place(house, new Vector3(-4, 0, -4));
             Place(bakery, new Vector3(4, 0, -4));
             Place(field, new Vector3(0, 0, 4));
         }
 
-        /// <summary>A building of the shop: a map object of the given size, with a collider over its ground, and its first shop pack (price, build time in seconds).</summary>
+        /// <summary>A building of the shop: a map object of the given size, with a collider over its ground, and its first shop pack (price, build time in seconds).
+        /// Its MapObject is the one the map component adds to the view's root, so that the builder drags and builds at the root.</summary>
         EntityData Building(string name, EntityCategory category, int size, ItemData currency, int price, int time)
         {
-            var entry = Entity(Entities, name, category, typeof(MapObject));
+            var entry = Entity(Entities, name, category);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(entry).Size = new Vector3(size, 1, size);
             entry.prefab.AddComponent<BoxCollider>().size = new Vector3(size, 1, size);
             entry.shopPacks = new[] { new EntityBuildData { itemType = currency, price = price, time = time, expOnBuild = 5, FinalizePrice = new List<Item>() } };
@@ -97,6 +113,8 @@ namespace Start
         {
             var recipe = new ItemCraftData(item) { Count = count, Time = time, Level = 1, Components = new List<Item>(components) };
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(entry).RecipeList.Add(recipe);
+            var basket = Settings<ComponentJobQueue, ComponentJobQueueSettings>(entry);
+            if (basket.CollectorImage == null) basket.CollectorImage = Windows.Sprites(1)[0];
             return recipe;
         }
 
@@ -165,11 +183,12 @@ namespace Start
             Set(player.GetComponentInChildren<EntitiesController>(true), "defaults", EntityDefaults.ToArray());
         }
 
-        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template.</summary>
+        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template; the line drawn across the producers a drag reaches; the houses' window collects on a tap; houses and fields are sped up together.</summary>
         public static void SetupFeeds(GUIManager gui)
         {
             foreach (var feed in gui.GetComponentsInChildren<UIFeedBase>(true))
             {
+                feed.LineDrawer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
                 var list = feed.getRecieptItems;
                 list.gameObject.AddComponent<GridLayoutGroup>();
                 var prefab = (Transform)typeof(GroupLayoutPool).GetField("prefab", AnyField).GetValue(list);
@@ -177,6 +196,24 @@ namespace Start
                 prefab.gameObject.SetActive(false);
                 Prefabs.Fill(prefab.gameObject.AddComponent<SowItemPrefab>(), prefab);
             }
+            var houses = gui.GetWindow<UIProduceInterface>();
+            houses.CollectInTap = true;
+            Set(houses, "massSelectCategories", new[] { EntityCategory.House });
+            Set(gui.GetWindow<UIFarm>(), "massSelectCategories", new[] { EntityCategory.Farm });
+        }
+
+        /// <summary>The academy's list of upgradable producers (a card with the producer's bonuses, upgrade price and button) and the upgrade window's rows, one per upgrade type with its button; the taming window's item template.</summary>
+        public static void SetupUpgrades(GUIManager gui)
+        {
+            var academy = gui.GetWindow<UIAcademyInterface>();
+            var card = academy.ScrollPanel.ElementPrefab.AddComponent<UIAcademyInterfaceItem>();
+            card.Owner = academy;
+            Prefabs.Fill(card, card.transform);
+            Windows.Template<UIUpgradeInterfaceItem>(card.UpdateBonuses);
+            Windows.Template<ItemPrefab>(card.UpdatePrice);
+            academy.ScrollPanel.Scroller.content = Prefabs.Make<RectTransform>("content", academy.ScrollPanel.Scroller.transform);
+            Windows.Template<UIUpgradeInterfaceButton>(gui.GetWindow<UIUpgradeInterface>().UpdateList).UpdateButton.gameObject.AddComponent<Image>();
+            Windows.Template<BuyItemPrefab>(Windows.Get(gui.GetWindow<UITamePets>(), "itemsList"));
         }
 
         /// <summary>An entry of the entity database; its view prefab is an inactive template holding the given components (their fields filled as Prefabs.Make does).

@@ -87,7 +87,7 @@ namespace Start
                 audio.AudioCategories = new[]
                 {
                     new AudioCategory { Name = "Music", AudioItems = new[] { new AudioItem { Name = "music_town", Loop = true } } },
-                    new AudioCategory { Name = "SFX", AudioItems = new[] { "congrats", "coins_get", "coins_spend", "cow_moo", "RouletteTick", "RouletteTakeReward" }.Select(n => new AudioItem { Name = n }).ToArray() },
+                    new AudioCategory { Name = "SFX", AudioItems = new[] { "congrats", "coins_get", "coins_spend", "cow_moo", "RouletteTick", "RouletteTakeReward", "sow", "bake" }.Select(n => new AudioItem { Name = n }).ToArray() },
                 };
             var sound = c as SoundManager;
             if (sound)
@@ -96,10 +96,11 @@ namespace Start
                 Set(sound, "soundsOnSpend", Values(sound, "ItemSound", "id", Items.basicCurrency.id, "soundID", "coins_spend"));
                 Set(sound, "congrats", "congrats");
                 Set(sound, "soundsOnIdle", Values(sound, "EntitySound", "id", Cow.id, "soundID", "cow_moo"));
+                Set(sound, "soundsOnStart", Values(sound, "EntitySound", "id", Entities["bakery"].id, "soundID", "bake"));
             }
             var pool = c as SpawnPool;
             if (pool && pool.poolName == "particles")
-                foreach (var name in new[] { "Puff", "Confetti" })
+                foreach (var name in new[] { "Puff", "Confetti", "castSuccess" })
                     pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ParticleSystem>(name).transform));
             if (pool && pool.poolName == "clickers")
                 pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ItemObject>("ItemObject", typeof(SpriteRenderer)).transform));

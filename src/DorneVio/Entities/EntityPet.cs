@@ -73,7 +73,7 @@ public class EntityPet : EntityRepairable {
                     SoaringText.instance.Init(reqLevel, 1f);
                 } else {
                     WindowBase.Open<UITamePets>().Init(pet.Image, pet.Name, RepairInfo.Components, delegate {
-                        TryRepair();
+                        TryRepair(true);
                     }, null, StatisticTag.RECIPE, ViewGameObject);
                 }
 

@@ -366,6 +366,7 @@ public partial class Map : MonoBehaviour
     Vector3 lastAllowedPoint;
     bool allow;
     bool dragInProgress;
+    List<Transform> bonusBubbles;
 
     protected bool OnObjectDragProgress()
     {
@@ -430,6 +431,11 @@ public partial class Map : MonoBehaviour
         if (cat == EntityCategory.House)
         {
             HouseFenceBuilder.Instance.DragFence(currentMapObject.data.Entity.ID);
+            if (bonusBubbles == null)
+                Bubbles.ShowCustom(currentMapObject.BubbleNode, "hint", Bubbles.BHint(currentMapObject.View));
+            HideBonusBubble(bonusBubbles);
+            float bonus = 0;
+            bonusBubbles = ShowDecorBonus(currentMapObject.data, ref bonus);
         }
 
         return allow;
@@ -587,6 +593,8 @@ public partial class Map : MonoBehaviour
         {
             Bubbles.HideConfirm(currentMapObject.BubbleNode);
         }
+        HideBonusBubble(bonusBubbles);
+        bonusBubbles = null;
     }
 
     protected void CutCorners(List<GraphNode> nodes)
