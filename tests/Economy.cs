@@ -157,13 +157,13 @@ namespace Tests
             Assert.Equal(1, GamePricing.SpeedUpPrice(Clocks.time + 30));
             Assert.Equal(10, GamePricing.SpeedUpPrice(Clocks.time + 1800));
             Assert.Equal(0, GamePricing.SpeedUpPrice(Clocks.time));
-            Entities.Buy("field", 1, new Vector3(4, 0, 4));
+            Launch.Buy("field", 1, new Vector3(4, 0, 4));
             var fields = Player.Current.Entities.GetEntities<EntityFarmField>().ToArray();
             Assert.Equal(2, fields.Length);
-            Entities.Tap(fields[0]);
-            Entities.Drag(Entities.Card(Window<UIFarm>(), Get("wheat").id), fields);
+            Launch.Tap(fields[0]);
+            Launch.Drag(Launch.Card(Window<UIFarm>(), Get("wheat").id), fields);
             Assert.All(fields, f => Assert.True(f.IsWorking()));
-            Entities.Tap(fields[1]);
+            Launch.Tap(fields[1]);
             var progress = Window<UIProgressInterface>();
             Assert.True(progress.IsOpened);
             Assert.Equal("x2", Launch.Part<Text>(progress, "massSpeedupCount").text);

@@ -22,57 +22,6 @@ namespace Tests
             return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id);
         }
 
-        static Vector2 Screen(Vector3 world) { return GameCamera.instance.camera.WorldToScreenPoint(world); }
-
-        /// <summary>The player drags a card of a window (a shop card) to the given places of the map and lets go.</summary>
-        internal static void Drag(Component card, params Vector3[] over) { Drag(card, over, null); }
-
-        /// <summary>The player drags a card of a window (a recipe, a basket) over the given entities, holding it over each till nothing walking stands in front of it, and lets go.</summary>
-        internal static void Drag(Component card, params EntityBase[] over) { Drag(card, over.Select(e => e.ViewObjectWorldPosition).ToArray(), over); }
-
-        static void Drag(Component card, Vector3[] places, EntityBase[] entities)
-        {
-            Pointer.Press(card.gameObject, new Vector2(100, 100));
-            Pointer.Move(new Vector2(200, 200));
-            for (int i = 0; i < places.Length; i++)
-            {
-                Pointer.Move(Screen(places[i]));
-                if (entities != null) InSight(entities[i]);
-                EngineLoop.RunFrames(2);
-            }
-            Pointer.Release();
-            EngineLoop.RunFrames(2);
-        }
-
-        /// <summary>Runs frames (a few seconds at most) till no walker or animal stands between the camera and the entity.</summary>
-        static void InSight(EntityBase entity)
-        {
-            UnityEngine.Input.mousePosition = Screen(entity.ViewObjectWorldPosition);
-            for (int i = 0; i < 150 && GameCamera.instance.GetScreenPointObject() != entity.ViewGameObject; i++) EngineLoop.Frame();
-        }
-
-        /// <summary>The player taps the entity once nothing walking stands in front of it.</summary>
-        internal static void Tap(EntityBase entity)
-        {
-            InSight(entity);
-            Launch.Tap(entity);
-        }
-
-        /// <summary>The cards a feed window shows: its recipes, or its basket (item -1).</summary>
-        internal static SowItemPrefab Card(WindowBase window, int item)
-        {
-            return window.GetComponentsInChildren<SowItemPrefab>().Single(c => c.ItemId == item);
-        }
-
-        /// <summary>The player opens the shop, picks the tab and drags the building's card onto the map at the place.</summary>
-        internal static void Buy(string name, int tab, Vector3 place)
-        {
-            Launch.Click(UIMainInterface.MainInterface, "shopButton");
-            var shop = Launch.Window<ShopWindow>();
-            Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
-            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == name), place);
-        }
-
         [Fact]
         public void J18_KeepTheTownsEntities()
         {
@@ -100,7 +49,7 @@ namespace Tests
             var coins = Count("coins");
             var exp = Count("exp");
             var place = new Vector3(4.5f, 0, 10.5f);
-            Buy("bakery", 1, place);
+            Launch.Buy("bakery", 1, place);
             Assert.Equal(coins - 200, Count("coins"));
             var builder = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
             Assert.Equal(place, builder.ViewObjectWorldPosition);
@@ -108,7 +57,7 @@ namespace Tests
             Assert.False(builder.IsComplete);
             EngineLoop.Run(21f);
             Assert.True(builder.IsComplete);
-            Tap(builder);
+            Launch.Tap(builder);
             EngineLoop.Run(6f);
             var bakeries = Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"]);
             Assert.Equal(2, bakeries.Count);
@@ -121,32 +70,32 @@ namespace Tests
         {
             Launch.Play();
             var bakery = (EntityProducer)Town("bakery");
-            Tap(bakery);
+            Launch.Tap(bakery);
             var factory = Launch.Window<UIFactory>();
             Assert.Same(bakery, UIFeedBase.CurrentFeedWindow.GetTargets()[0]);
             var wheat = Count("wheat");
-            Drag(Card(factory, ItemDatabase.instance.GetByName("bread").id), bakery);
+            Launch.Drag(Launch.Card(factory, ItemDatabase.instance.GetByName("bread").id), bakery);
             Assert.Equal(wheat - 2, Count("wheat"));
             Assert.True(bakery.IsWorking());
             EngineLoop.Run(32f);
             Assert.True(bakery.IsReady());
-            Tap(bakery);
+            Launch.Tap(bakery);
             var bread = Count("bread");
-            Drag(Card(factory, -1), bakery);
+            Launch.Drag(Launch.Card(factory, -1), bakery);
             Assert.Equal(bread + 1, Count("bread"));
             Assert.True(bakery.IsIdle());
 
             var field = (EntityProducer)Town("field");
-            Tap(field);
+            Launch.Tap(field);
             var farm = Launch.Window<UIFarm>();
             Assert.True(farm.IsOpened);
             wheat = Count("wheat");
-            Drag(Card(farm, ItemDatabase.instance.GetByName("wheat").id), field);
+            Launch.Drag(Launch.Card(farm, ItemDatabase.instance.GetByName("wheat").id), field);
             Assert.Equal(wheat - 1, Count("wheat"));
             Assert.True(field.IsWorking());
             EngineLoop.Run(22f);
-            Tap(field);
-            Drag(Card(farm, -1), field);
+            Launch.Tap(field);
+            Launch.Drag(Launch.Card(farm, -1), field);
             Assert.Equal(wheat + 1, Count("wheat"));
             Assert.True(field.IsIdle());
         }
@@ -157,11 +106,11 @@ namespace Tests
             Launch.Play();
             var house = (EntityProducer)Town("house");
             var beside = house.ViewObjectWorldPosition + new Vector3(2.5f, 0, 0.5f);
-            Buy("flowers", 2, beside);
+            Launch.Buy("flowers", 2, beside);
             var flowers = Town("flowers");
             Assert.Equal(beside, flowers.ViewObjectWorldPosition);
-            InSight(house);
-            Pointer.Press(GameCamera.instance.gameObject, Screen(house.ViewObjectWorldPosition));
+            Launch.InSight(house);
+            Pointer.Press(GameCamera.instance.gameObject, Launch.Screen(house.ViewObjectWorldPosition));
             EngineLoop.Run(1.5f);
             var hint = Bubbles.GetBubbles<HouseHintBubble>(house.BubbleNode).Single();
             Assert.Equal("+10%", Launch.Part<UnityEngine.UI.Text>(hint, "textBonus").text);
@@ -172,7 +121,7 @@ namespace Tests
             EngineLoop.Run(60f);
             Assert.True(house.IsReady());
             var coins = Count("coins");
-            Tap(house);
+            Launch.Tap(house);
             EngineLoop.Run(1f);
             Assert.Equal(coins + 22, Count("coins"));
             Assert.True(house.IsWorking());
@@ -225,8 +174,8 @@ namespace Tests
             Assert.True(upgrade.IsOpened);
             Assert.Equal("2", upgrade.UpdateLevel.text);
             Assert.Null(Bubbles.Get(academy.BubbleNode, "upg"));
-            Tap(bakery);
-            Drag(Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
+            Launch.Tap(bakery);
+            Launch.Drag(Launch.Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
             Assert.Equal(24, bakery.jobs.GetCurrentJob().Length);
         }
 
@@ -297,7 +246,7 @@ namespace Tests
             Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("hammer").id, 1, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
             var hammers = Count("hammer");
             Assert.False(mill.IsRepaired);
-            Tap(mill);
+            Launch.Tap(mill);
             Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
             Assert.Equal(hammers - 1, Count("hammer"));
             Assert.True(mill.IsRepairing);
@@ -305,7 +254,7 @@ namespace Tests
             EngineLoop.Run(16f);
             Assert.True(mill.IsRepaired);
             var exp = Count("exp");
-            Tap(mill);
+            Launch.Tap(mill);
             EngineLoop.Run(6f);
             Assert.Equal(exp + 10, Count("exp"));
             Assert.Null(mill.ViewObject.GetComponent<TentGenerator>());
@@ -313,7 +262,7 @@ namespace Tests
             var puppy = (EntityPet)Town("puppy");
             Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("bread").id, 1, null, Mimenia.SDK.Plugins.StatisticTag.NONE);
             var bread = Count("bread");
-            Tap(puppy);
+            Launch.Tap(puppy);
             var tame = Launch.Window<UITamePets>();
             Assert.True(tame.IsOpened);
             Launch.Click(tame, "okButton");
@@ -321,7 +270,7 @@ namespace Tests
             Assert.True(puppy.IsRepairing);
             EngineLoop.Run(11f);
             exp = Count("exp");
-            Tap(puppy);
+            Launch.Tap(puppy);
             EngineLoop.Run(6f);
             Assert.Equal(exp + 5, Count("exp"));
             Assert.True(puppy.IsRepaired);

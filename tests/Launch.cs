@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using Mimenia.SDK;
 using Start;
@@ -63,8 +64,12 @@ namespace Tests
             EngineLoop.Frame();
         }
 
-        /// <summary>The player taps an entity on the map: a touch on the screen where the camera shows it.</summary>
-        public static void Tap(EntityBase entity) { Tap(entity.ViewObject.transform.position); }
+        /// <summary>The player taps an entity on the map, once nothing walking stands in front of it: a touch on the screen where the camera shows it.</summary>
+        public static void Tap(EntityBase entity)
+        {
+            InSight(entity);
+            Tap(entity.ViewObjectWorldPosition);
+        }
 
         public static void Tap(Vector3 world)
         {
@@ -72,6 +77,50 @@ namespace Tests
             Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
             Pointer.Release();
             EngineLoop.RunFrames(2);
+        }
+
+        public static Vector2 Screen(Vector3 world) { return GameCamera.instance.camera.WorldToScreenPoint(world); }
+
+        /// <summary>The player drags a card of a window (a shop card) to the given places of the map and lets go.</summary>
+        public static void Drag(Component card, params Vector3[] over) { Drag(card, over, null); }
+
+        /// <summary>The player drags a card of a window (a recipe, a basket) over the given entities, holding it over each till nothing walking stands in front of it, and lets go.</summary>
+        public static void Drag(Component card, params EntityBase[] over) { Drag(card, over.Select(e => e.ViewObjectWorldPosition).ToArray(), over); }
+
+        static void Drag(Component card, Vector3[] places, EntityBase[] entities)
+        {
+            Pointer.Press(card.gameObject, new Vector2(100, 100));
+            Pointer.Move(new Vector2(200, 200));
+            for (int i = 0; i < places.Length; i++)
+            {
+                Pointer.Move(Screen(places[i]));
+                if (entities != null) InSight(entities[i]);
+                EngineLoop.RunFrames(2);
+            }
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>Runs frames (a few seconds at most) till no walker or animal stands between the camera and the entity.</summary>
+        public static void InSight(EntityBase entity)
+        {
+            UnityEngine.Input.mousePosition = Screen(entity.ViewObjectWorldPosition);
+            for (int i = 0; i < 150 && GameCamera.instance.GetScreenPointObject() != entity.ViewGameObject; i++) EngineLoop.Frame();
+        }
+
+        /// <summary>The cards a feed window shows: its recipes, or its basket (item -1).</summary>
+        public static SowItemPrefab Card(WindowBase window, int item)
+        {
+            return window.GetComponentsInChildren<SowItemPrefab>().Single(c => c.ItemId == item);
+        }
+
+        /// <summary>The player opens the shop, picks the tab and drags the building's card onto the map at the place.</summary>
+        public static void Buy(string name, int tab, Vector3 place)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Launch.Window<ShopWindow>();
+            Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
+            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == name), place);
         }
 
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>

@@ -25,12 +25,12 @@ namespace Tests
             Launch.Play(65f);
             AudioController.Played.Clear();
             var house = Player.Current.Entities.GetEntity("house");
-            Entities.Tap(house);
+            Launch.Tap(house);
             EngineLoop.Run(1f);
             Assert.Contains("coins_get", AudioController.Played);
             var bakery = Player.Current.Entities.GetEntity("bakery");
-            Entities.Tap(bakery);
-            Entities.Drag(Entities.Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
+            Launch.Tap(bakery);
+            Launch.Drag(Launch.Card(Launch.Window<UIFactory>(), ItemDatabase.instance.GetByName("bread").id), bakery);
             Assert.Contains("bake", AudioController.Played);
             Launch.Click(UIMainInterface.MainInterface, "settingsButton");
             var settings = Launch.Window<UISettingsInterface>();
@@ -40,7 +40,7 @@ namespace Tests
             Launch.Click(settings, "soundButton");
             Assert.Equal(0f, AudioController.GetCategory("SFX").Volume);
             AudioController.Played.Clear();
-            Entities.Buy("flowers", 2, house.ViewObjectWorldPosition + new Vector3(2.5f, 0, 0.5f));
+            Launch.Buy("flowers", 2, house.ViewObjectWorldPosition + new Vector3(2.5f, 0, 0.5f));
             Assert.NotNull(Player.Current.Entities.GetEntity("flowers"));
             Assert.DoesNotContain("coins_spend", AudioController.Played);
             Launch.Click(UIMainInterface.MainInterface, "settingsButton");
