@@ -42,6 +42,7 @@ namespace Start
             var house = Building("house", EntityCategory.House, 2, coins, 100, 10);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(house).ObjectType = MapObject.Type.NormalWithSafety;
             Recipe(house, coins, 20, 60);
+            FilterValues(house, "population", 10, "maxPopulation", 10);
             var bakery = Building("bakery", EntityCategory.Factory, 3, coins, 200, 20);
             Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
             var bakeryJobs = Settings<ComponentJobQueue, ComponentJobQueueSettings>(bakery);

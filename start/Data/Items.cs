@@ -70,6 +70,7 @@ namespace Start
                 var factory = (DropSettings)dropper.GetType().GetField("FactoryDrops", AnyField).GetValue(dropper);
                 factory.DropChanceDefault.Items = new[] { Items.GetByName("hammer"), Items.GetByName("nail") }.Select(i => new DropSetting.ItemDropSetting { Item = new Item(i, 1) }).ToArray();
                 factory.DropChance.Add(new DropSetting("bakery"));
+                factory.OnAfterDeserialize();
             }
             return c;
         }

@@ -15,6 +15,7 @@ namespace Start
     {
         public ItemData QuestGood, QuestGoodRare;
         public QuestData FirstQuest, SecondQuest;
+        QuestData[] storyQuests, characterQuests, specialQuests;
         Transform questPrefabs;
 
         partial void AddQuests()
@@ -53,6 +54,51 @@ namespace Start
                 orders.Target = (TaskData)Tasks.entries[0];
                 logic.Add(orders);
             });
+            // The storylines, each quest waiting for the one before it and for its level: the town's story, the characters' (ship, train, helicopter), the special one (the fair, the town's name).
+            var baker = Quest("quest_baker", QuestCategory.Story, SecondQuest,
+                Objective<QuestLogicUseRecipe>(o => { o.Item = Items.GetByName("bread"); o.Count = 1; }),
+                Collect(QuestLogicCollect.Kind.Spend, QuestGood, 2),
+                Objective<QuestLogicDoJob>(o => { o.Entities.List.Add(Entities["bakery"]); o.Obj = new QuestLogicDoJob_Objective { MinAdd = 1, MaxAdd = 1 }; }),
+                Collect(QuestLogicCollect.Kind.Store, Items.GetByName("bread"), 1),
+                Objective<QuestLogicGetRandomDrop>(o => { o.ItemToGet = new Item(Items.GetByName("hammer"), 1); o.DropChance = 1f; }));
+            var land = Quest("quest_new_land", QuestCategory.Story, baker,
+                Objective<QuestLogicRepairEntity>(o => o.Target = Entities["mill"]),
+                Objective<QuestLogicBuild>(o => { o.Data = Entities["field"]; o.Count = -1; }),
+                Objective<QuestLogicBuyArea>(o => o.AreaIndex = 1),
+                Objective<QuestLogicClearGarbage>(o => o.Obj = new QuestLogicClearGarbage_Objective { Koef = 0.6f }));
+            land.Level = 2;
+            var growth = Quest("quest_growing_town", QuestCategory.Story, land,
+                Objective<QuestLogicIncreasePopulation>(o => o.Obj = new QuestLogicIncreasePopulation_Objective { Koef = 0.1f }),
+                Objective<QuestLogicCollectMoney>(o => o.ItemType = Items.basicCurrency),
+                Objective<QuestLogicGetDrop>(o => { o.PossibleItems = new[] { new QuestLogicGetDrop.ItemLevelInfo { Item = Items.GetByName("nail"), MinLevel = 1 } }; o.Obj = new QuestLogicGetDrop_Objective { Koef = 2 }; }),
+                Objective<QuestLogicQuestsComplete>(o => o.Count = 2));
+            growth.Level = 3;
+            storyQuests = new[] { FirstQuest, SecondQuest, baker, land, growth };
+            var ship = Quest("quest_first_ship", QuestCategory.Character, null, Objective<QuestLogicLoadShip>());
+            var trains = Quest("quest_first_train", QuestCategory.Character, ship, Objective<QuestLogicRailway>(o => o.Count = 1));
+            characterQuests = new[] { ship, trains, Quest("quest_first_flight", QuestCategory.Character, trains, Objective<QuestLogicDeliveryStart>(o => o.QuestCount = 1)) };
+            var fair = Quest("quest_fair", QuestCategory.Special, null,
+                Objective<QuestLogicUseClicker>(o => { o.ClickerTypes.Add(2); o.Count = 2; }),
+                Objective<QuestLogicFestRepair>(),
+                Objective<QuestLogicFestStart>());
+            specialQuests = new[] { fair, Quest("quest_neat_town", QuestCategory.Special, fair, Objective<QuestLogicNameCity>(), Objective<QuestLogicBuildFence>(o => o.Data = Entities["fence_wood"])) };
+            // The achievements' hall: a tap opens the achievements, and a bubble over it tells of a reward to take.
+            var hall = Building("achievements_hall", EntityCategory.Decorator, 2, Items.basicCurrency, 0, 0);
+            hall.shopPacks = new EntityBuildData[0];
+            ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Decorator, Window = typeof(UIAchievementInterface) });
+            Place(hall, new Vector3(4, 0, -24));
+        }
+
+        /// <summary>An objective of the given kind, its serialized fields set and then filled as Unity's loader would.</summary>
+        static System.Action<GameObject, List<QuestLogic>> Objective<T>(System.Action<T> setup = null) where T : QuestLogic
+        {
+            return (go, logic) =>
+            {
+                var objective = go.AddComponent<T>();
+                setup?.Invoke(objective);
+                Prefabs.Fill(objective, go.transform);
+                logic.Add(objective);
+            };
         }
 
         ItemData Named(string name, ItemCategory category, int price, int level)
@@ -120,7 +166,9 @@ namespace Start
             {
                 var quests = player.GetComponentInChildren<CBQuestManager>(true);
                 Set(quests, "isEnabled", true);
-                quests.QuestsStory.quests = new[] { FirstQuest, SecondQuest };
+                quests.QuestsStory.quests = storyQuests;
+                quests.QuestsCharacter.quests = characterQuests;
+                quests.QuestsSpecial.quests = specialQuests;
                 quests.FestivalRepairItems = new[] { new Item(QuestGood, 2) };
                 quests.FirstFestivalItems = new[] { new Item(QuestGood, 1) };
                 quests.festivalMultiplier = 2f;
@@ -128,11 +176,18 @@ namespace Start
             var achievements = c as AchievementManager;
             if (achievements)
             {
-                var building = ScriptableObject.CreateInstance<EntityData>();
-                building.name = "achievements_hall";
-                building.id = -1;
-                Set(achievements, "achievementBuildingData", Entities.entries.OfType<EntityData>().FirstOrDefault(e => e.name == building.name) ?? building);
+                Set(achievements, "achievementBuildingData", Entities["achievements_hall"]);
                 Set(achievements, "notificationClip", new AnimationClip { name = "notify" });
+                Set(achievements, "iconPrefab", Template<IconBubble>("AchievementBubble"));
+                var pool = (PooledScrollPanel)Windows.Get(GUIManager.Instance.GetWindow<UIAchievementInterface>(), "achievementsPool");
+                pool.Scroller.content = Prefabs.Make<RectTransform>("Content", pool.Scroller.transform);
+                ((RectTransform)pool.Scroller.transform).sizeDelta = new Vector2(600, 600);
+                pool.ElementPrefab.transform.SetParent(pool.Scroller.content, false);
+                ((RectTransform)pool.ElementPrefab.transform).sizeDelta = new Vector2(600, 100);
+                var line = pool.ElementPrefab.AddComponent<AchievementLine>();
+                Set(line, "medals", Enumerable.Range(0, 3).Select(i => Prefabs.Make<UnityEngine.UI.Image>("Medal " + i, line.transform)).ToArray());
+                Prefabs.Fill(line, line.transform);
+                foreach (var reward in new[] { "rewardGemItem", "rewardExpItem" }) ((Component)Windows.Get(line, reward)).transform.SetParent(Prefabs.Make<RectTransform>("Rewards Panel", line.transform), false);
                 Set(achievements, "achievementsIcons", Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero)).ToArray());
                 achievements.Achivements = new List<Achievement>
                 {
@@ -140,6 +195,8 @@ namespace Start
                         levels = { new AchievementLevel { goal = 5, reward = new Item(Items.bankCurrency, 5), ExpReward = 10 }, new AchievementLevel { goal = 20, reward = new Item(Items.bankCurrency, 10), ExpReward = 20 } } },
                     new Achievement { name = "orders", actionType = AchievementType.Fulfill, questTypeNeeded = QuestType.Citizen, itemIds = new List<int>(), EntityCategory = new EntityCategory[0],
                         levels = { new AchievementLevel { goal = 3, reward = new Item(Items.basicCurrency, 100), ExpReward = 10 } } },
+                    new Achievement { name = "town_builder", actionType = AchievementType.Build, itemIds = new List<int>(), EntityCategory = new[] { EntityCategory.House },
+                        levels = { new AchievementLevel { goal = 1, reward = new Item(Items.bankCurrency, 3), ExpReward = 5 }, new AchievementLevel { goal = 5, reward = new Item(Items.bankCurrency, 10), ExpReward = 20 } } },
                 };
             }
             var festival = c as FestivalManager;
@@ -160,6 +217,10 @@ namespace Start
             var template = ((Transform)Windows.Get(Windows.Get(UIActiveQuest.instance, "questGuiList"), "prefab")).gameObject;
             template.SetActive(false);
             Prefabs.Fill(template.AddComponent<UiActiveQuestButton>(), template.transform);
+            var window = GUIManager.Instance.GetWindow<QuestsInterface>();
+            Prefabs.Make<UnityEngine.UI.Text>("Text", ((Component)Windows.Get(window, "takeRewardButton")).transform);
+            foreach (var element in new[] { template.transform, Windows.Template<QuestLine>(Windows.Get(window, "questItem")).transform, Windows.Template<ItemPrefab>(Windows.Get(window, "rewardsItem")).transform })
+                foreach (var node in element.GetComponentsInChildren<Transform>(true)) if (node != element) node.gameObject.SetActive(true);
             var go = new GameObject("Tutorial First Day");
             go.SetActive(false);
             var tutorial = go.AddComponent<Mimenia.SDK.Tutorial.Tutorial>();

@@ -42,6 +42,8 @@ namespace Start
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Stones);
             FilterValues(Stones, "Lives", (byte)2, "Required", Shovel);
             Place(Stones, new Vector3(6, 0, 14));
+            Place(Stones, new Vector3(9, 0, 14));
+            Place(Stones, new Vector3(6, 0, 17));
             Category(db, EntityCategory.Clicker, typeof(EntityClicker));
             Bush = Entity(db, "berry bush", EntityCategory.Clicker, typeof(MapObject), typeof(BoxCollider));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Bush).Size = Vector3.one;

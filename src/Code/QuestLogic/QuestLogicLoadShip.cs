@@ -12,7 +12,7 @@ public class QuestLogicLoadShip : QuestLogic
 
 	protected override void OnStart()
 	{
-		port = Player.Current.GetComponent<EntityPort>();
+		port = Player.Current.Entities.GetEntity<EntityPort>();
 		if (done || port == null)
 		{
 			Complete();

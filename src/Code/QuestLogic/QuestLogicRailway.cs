@@ -9,7 +9,7 @@ public class QuestLogicRailway : QuestLogic
 	public const string Description = "Выполнить определенное количество жд квестов";
 
 	protected int progress;
-	QuestType Type = QuestType.Citizen;
+	QuestType Type = QuestType.Railway;
 	public int Count = 5;
 
 	protected override string Autoname()

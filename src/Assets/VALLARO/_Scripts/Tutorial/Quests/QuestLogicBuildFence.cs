@@ -10,7 +10,7 @@ public class QuestLogicBuildFence : QuestLogicBuild
 	public override int GetProgress()
 	{
 		int c = 0;
-		foreach (var fence in Mimenia.SDK.Player.Current.Entities.GetEntities(Mimenia.SDK.Entities.EntityCategory.Fence))
+		foreach (var fence in Mimenia.SDK.Player.Current.Entities.GetEntities(Mimenia.SDK.Entities.EntityCategory.House))
 		{
 			if (HouseFenceBuilder.Instance.FenceExists(fence.ID, Data.id))
 				c++;

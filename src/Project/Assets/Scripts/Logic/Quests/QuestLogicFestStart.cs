@@ -6,7 +6,7 @@ public class QuestLogicFestStart : QuestLogic
 
 	protected override void OnQuestBegin()
 	{
-		FestivalManager.OnFestivalStart += OnFestStart;
+		CBQuestManager.OnFestivalStart += OnFestStart;
 	}
 
 	protected override void OnStart()
@@ -24,7 +24,7 @@ public class QuestLogicFestStart : QuestLogic
 
 	protected override void OnEnd()
 	{
-		FestivalManager.OnFestivalStart -= OnFestStart;
+		CBQuestManager.OnFestivalStart -= OnFestStart;
 	}
 
 	public override QuestActions.Objective GetObjectivesInfo()
