@@ -28,25 +28,33 @@ namespace Tests
         [Fact]
         public void J37_GenerateItemOrders()
         {
-            Loaded();
+            Launch.Play();
+            Launch.BreakTutorials();
+            EngineLoop.Run(12f);
             var citizens = Player.Current.CitizenQuests;
-            var generator = TaskDatabase.instance[0];
-            var premade = citizens.ActiveQuests.OfType<PremadeQuest>().FirstOrDefault() ?? citizens.GenerateQuest(generator);
-            Assert.IsType<PremadeQuest>(premade);
-            var generated = citizens.GenerateQuest(generator);
+            var premade = citizens.ActiveQuests.OfType<PremadeQuest>().Single();
+            Assert.Equal(new[] { Wheat.id, 2 }, new[] { premade.tasks[0].itemID, premade.tasks[0].itemCount });
             Assert.Equal(citizens.ActiveQuests.SelectMany(q => q.tasks).Where(t => t.itemID == Wheat.id).Sum(t => t.itemCount), citizens.GetItemRequested(Wheat.id));
-            Assert.NotEqual(QuestComplexity.Premade, generated.complex);
-            Assert.NotEmpty(generated.tasks);
-            Assert.Contains(generated.rewards, r => r != null && r.itemID == ItemDatabase.instance.basicCurrencyId && r.itemCount > 0);
-            Assert.Contains(generated, citizens.ActiveQuests);
+            var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Find(c => c.Quest != null && c.Quest != premade);
+            var order = citizen.Quest;
+            Assert.NotEqual(QuestComplexity.Premade, order.complex);
+            Assert.NotEmpty(order.tasks);
+            var reward = order.rewards.Single(r => r != null && r.itemID == ItemDatabase.instance.basicCurrencyId);
+            Assert.True(reward.itemCount > 0);
 
+            foreach (var task in order.tasks) Player.Current.Items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             int coins = Count(ItemDatabase.instance.basicCurrency), wheat = Count(Wheat);
-            premade.TryExchangeItems(StatisticTag.QUEST, () => citizens.complete(premade), null, null);
-            Assert.Equal(coins + 30, Count(ItemDatabase.instance.basicCurrency));
-            Assert.Equal(wheat - 2, Count(Wheat));
-            Assert.DoesNotContain(premade, citizens.ActiveQuests);
-            Assert.True(citizens.IsComplete((PremadeQuest)premade));
-            Assert.NotEqual(QuestComplexity.Premade, citizens.GenerateQuest(generator).complex);
+            citizen.GetViewComponentInChildren<MapObject>().OnTap();
+            EngineLoop.Run(1f);
+            var window = Launch.Window<UIMobsInterface>();
+            Pointer.Press(window.GetComponentInChildren<DragItemPrefab>().gameObject, new Vector2(100, 300));
+            Pointer.Move(new Vector2(110, 300));
+            Pointer.Move(new Vector2(500, 300));
+            Pointer.Release();
+            Assert.False(window.IsOpened);
+            Assert.Equal(coins + reward.itemCount, Count(ItemDatabase.instance.basicCurrency));
+            Assert.Equal(wheat - order.tasks.Where(t => t.itemID == Wheat.id).Sum(t => t.itemCount), Count(Wheat));
+            Assert.DoesNotContain(order, citizens.ActiveQuests);
         }
 
         [Fact]

@@ -253,7 +253,7 @@ namespace Tests
             Assert.False(FriendReward.Instance.CanCollectReward("300"));
             Assert.Contains("FeedShare 300", FB.Sent);
             Players.ReturnHome();
-            EngineLoop.RunFrames(3);
+            EngineLoop.Run(1f);
 
             var post = Player.Current.Entities.GetEntity<EntityPost>();
             Assert.True(FireBaseSettings.Instance.PostIsBuilt);
