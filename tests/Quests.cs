@@ -69,6 +69,7 @@ namespace Tests
             var window = Open(first);
             Assert.Equal("The first harvest", Launch.Part<Text>(window, "titleText").text);
             Assert.Equal(new[] { "0/3" }, Rows(window));
+            Assert.Equal(2, Launch.Part<GUIList>(window, "rewardsItem").entries.Count(e => e.gameObject.activeSelf));
             Assert.Equal(Language.Get("next"), Launch.Part<Button>(window, "takeRewardButton").GetComponentInChildren<Text>().text);
             Launch.Click(window, "takeRewardButton");
             Assert.False(window.IsOpened);
