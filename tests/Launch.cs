@@ -23,6 +23,7 @@ namespace Tests
             BreakTutorials();
             PlayerExperience.LevelUpEvent = null;
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
+            foreach (var quests in new[] { "OnQuestBegin", "OnQuestPending" }) typeof(CBQuestManager).GetField(quests, Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
             UIEventManager.onReciepeDragStart = null;
