@@ -109,15 +109,28 @@ namespace Tests
         [Fact]
         public void J30_WalkersAndCars()
         {
-            Loaded();
-            EngineLoop.Run(3f);
+            Launch.Play();
+            Launch.BreakTutorials();
+            EngineLoop.Run(2f);
             var car = CarSpawner.Instance.Existing[0];
             Assert.True(car.IsMoving);
             var from = car.transform.position;
             EngineLoop.Run(1f);
             Assert.NotEqual(from, car.transform.position);
             EngineLoop.Run(4f);
-            Assert.NotEmpty(Player.Current.Entities.GetEntities<EntityCitizen>());
+            var walkers = Player.Current.Entities.GetEntities(EntityDatabase.instance["citizen"]);
+            Assert.Equal(2, walkers.Count);
+            var played = new System.Collections.Generic.HashSet<int>();
+            for (int i = 0; i < 40; i++, EngineLoop.Run(0.25f))
+                foreach (var walker in walkers) played.Add(walker.GetViewComponentInChildren<UnitAppearance>().Animator.GetCurrentAnimatorStateInfo(0).shortNameHash);
+            Assert.Contains(Animator.StringToHash("Move"), played);
+            Assert.Contains(Animator.StringToHash("Idle"), played);
+            Launch.Tap(walkers[0]);
+            Assert.True(walkers[0].GetViewComponentInChildren<UnitAppearance>().Animator.GetCurrentAnimatorStateInfo(0).IsName("stay_hello"));
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 100, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Assert.Equal(2, Player.Current.level);
+            EngineLoop.Run(15f);
+            Assert.True(Player.Current.Entities.GetEntities(EntityDatabase.instance["citizen"]).Count > 2);
         }
 
         [Fact]

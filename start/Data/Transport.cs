@@ -20,6 +20,7 @@ namespace Start
             Railway.IndividualBehaviour = typeof(EntityRailway);
             Railway.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Railway).Size = new Vector3(2, 1, 2);
+            Railway.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             Recipe(Railway, Items.exp, 5, 0, new Item(coins, 50));
             Place(Railway, new Vector3(14, 0, 10)).SerializedInfo = "{\"Level\":1,\"FirstReward\":[{\"_id\":" + Items.bankCurrency.id + ",\"Count\":{\"Value\":3,\"cnt1\":0}}]}";
             TrainEntry = Entity(db, "train", EntityCategory.Unknown, typeof(MapObject));
@@ -28,8 +29,11 @@ namespace Start
             Settings<ComponentMapObject, ComponentMapObjectSettings>(TrainEntry).Size = Vector3.one;
             var train = Prefabs.Make<Train>("Train", TrainEntry.prefab.transform, setup: t => t.gameObject.AddComponent<BoxCollider>());
             train.FixedRotation = true;
+            train.gameObject.layer = LayersManager.clickableLayer;
             var wagon = (Carriage)typeof(Train).GetField("wagonPrefab", AnyField).GetValue(train);
             wagon.gameObject.AddComponent<BoxCollider>();
+            wagon.gameObject.layer = LayersManager.clickableLayer;
+            wagon.transform.localPosition = new Vector3(-2, 0, 0);
             Set(train, "defaultSpeed", 4f);
             Set(train, "speedUpSpeed", 4f);
             foreach (var path in new[] { "path", "path2", "pathSpeedUp", "pathLocked" })
@@ -40,6 +44,7 @@ namespace Start
             Port.IndividualBehaviour = typeof(EntityPort);
             Port.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Port).Size = new Vector3(3, 1, 3);
+            Port.prefab.AddComponent<BoxCollider>().size = new Vector3(3, 1, 3);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Port);
             Recipe(Port, Items.exp, 5, 0, new Item(coins, 50));
             var ship = Prefabs.Make<Steamship>("Ship", Port.prefab.transform, setup: t => t.gameObject.AddComponent<BoxCollider>());
@@ -71,7 +76,7 @@ namespace Start
             Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
-        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template.</summary>
+        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the train's price list.</summary>
         public void SetupTransport(GUIManager gui)
         {
             SetupVisitors(gui);
@@ -80,6 +85,7 @@ namespace Start
                 Set(window, "mobEntityData", Citizen);
                 Windows.Template<ClickableItemPrefab>(typeof(UIBaseSpeedUp).GetField("rewardItems", AnyField).GetValue(window));
             }
+            ElementTemplate<ClickableItemPrefab>(gui.GetWindow<UIBuyTrain>());
         }
 
         /// <summary>A vehicle's route: nodes a step apart.</summary>

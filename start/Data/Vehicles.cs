@@ -234,15 +234,17 @@ namespace Start
             var filter = Settings<ComponentFilter, ComponentFilterSettings>(Citizen);
             ((System.Collections.Generic.List<FilterLocalData>)typeof(ComponentFilterSettings).GetField("FilterDataLocal", AnyField).GetValue(filter)).Add(orders);
             spawner.MaxMobs = 2;
-            Set(spawner, "mobs", Values(spawner, "MobKind", "Entity", Citizen, "MaxCount", 2, "NeededCompletedQuests", new QuestData[0]));
+            Set(spawner, "mobs", Values(spawner, "MobKind", "Entity", Citizen, "MaxCount", 4, "NeededCompletedQuests", new QuestData[0]));
         }
 
-        /// <summary>A unit that moves itself, with its own 2D appearance.</summary>
+        /// <summary>A unit that moves itself, with its own 2D appearance, whose animator holds the idle, walk, hello and joy states.</summary>
         static void Appearance(Unit unit)
         {
             unit.Trans = unit.transform;
             unit.appearance = unit.gameObject.AddComponent<UnitAppearance2D>();
+            unit.appearance.Animator = unit.gameObject.AddComponent<Animator>();
             Prefabs.Fill(unit.appearance, unit.transform);
+            unit.appearance.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { "Idle", "Move", "stay_hello", "stay_joy", "stay_joy2" }.Select(n => new AnimationClip { name = n, length = 1f }).ToArray() };
             unit.appearance.IdleAnimationStates.Add(new UnitAppearance.AnimationState("Idle"));
             unit.appearancePrefab = null;
         }
