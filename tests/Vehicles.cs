@@ -92,18 +92,34 @@ namespace Tests
         [Fact]
         public void J32_KeepAnimalsInYards()
         {
-            Loaded();
+            Launch.Play();
+            Launch.BreakTutorials();
             var yard = (EntityYard)Player.Current.Entities.GetEntities(typeof(EntityYard))[0];
             Assert.Equal(yard.MinUnits, yard.Units.Count);
-            Assert.True(yard.MinUnits > 0);
+            Assert.Equal(2, yard.Units.Count);
             var cow = yard.Units[0];
             Assert.Same(yard, cow.Yard);
+            var from = cow.ViewObjectWorldPosition;
+            EngineLoop.Run(4f);
+            Assert.NotEqual(from, cow.ViewObjectWorldPosition);
+            Assert.All(yard.Units, c => Assert.True(Vector3.Distance(c.ViewObjectWorldPosition, yard.ViewObjectWorldPosition) < 2f));
+            System.Action tapCow = () =>
+            {
+                for (int i = 0; i < 100 && Vector3.Distance(yard.Units[0].ViewObjectWorldPosition, yard.Units[1].ViewObjectWorldPosition) < 2.5f; i++) EngineLoop.Run(0.2f);
+                Launch.Tap(cow);
+            };
             Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("wheat").id, 1, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            cow.Feed();
+            var wheat = Launch.Count("wheat");
+            tapCow();
+            Assert.Equal(wheat - 1, Launch.Count("wheat"));
             Assert.True(cow.GetData<ComponentJobQueueData>().GotJob());
             AudioController.Played.Clear();
-            EngineLoop.Run(12f);
+            EngineLoop.Run(35f);
             Assert.Contains("cow_moo", AudioController.Played);
+            var milk = Launch.Count("milk");
+            tapCow();
+            Assert.Equal(milk + 1, Launch.Count("milk"));
+            Assert.False(cow.GetData<ComponentJobQueueData>().GotDrop());
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace Start
             var db = Entities;
             Category(db, EntityCategory.Animal, typeof(EntityAnimal));
             Category(db, EntityCategory.Yard, typeof(EntityYard));
-            Cow = Entity(db, "cow", EntityCategory.Animal, typeof(MapObject), typeof(YardUnit));
+            Cow = Entity(db, "cow", EntityCategory.Animal, typeof(YardUnit), typeof(MapObject));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Cow).Size = Vector3.one;
             Appearance(Cow.prefab.GetComponent<Unit>());
             Cow.soundOnPurchase = "cow_moo";
@@ -35,6 +35,8 @@ namespace Start
             FilterValues(CowYard, "animal", Cow, "min", 2, "max", 4);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(CowYard);
             Place(CowYard, new Vector3(-10, 0, 8));
+            CowYard.prefab.GetComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+            Prefabs.Make<UnitPathMono>("Path", CowYard.prefab.transform).Path = Places(new Vector3(-11, 0, 9), new Vector3(-9, 0, 7));
             Category(db, EntityCategory.Garbage, typeof(EntityGarbage));
             Shovel = Item(Items, "shovel", ItemCategory.Tool);
             Stones = Entity(db, "stones", EntityCategory.Garbage, typeof(MapObject));
@@ -246,6 +248,7 @@ namespace Start
             Prefabs.Fill(unit.appearance, unit.transform);
             unit.appearance.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { "Idle", "Move", "stay_hello", "stay_joy", "stay_joy2" }.Select(n => new AnimationClip { name = n, length = 1f }).ToArray() };
             unit.appearance.IdleAnimationStates.Add(new UnitAppearance.AnimationState("Idle"));
+            unit.appearance.OnPauseAnimation = "Idle";
             unit.appearancePrefab = null;
         }
 

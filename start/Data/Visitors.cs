@@ -26,6 +26,8 @@ namespace Start
             FilterValues(Aviary, "animal", Cow, "min", 1, "max", 2);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Aviary);
             Place(Aviary, new Vector3(-20, 0, -4));
+            Aviary.prefab.GetComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+            Prefabs.Make<UnitPathMono>("Path", Aviary.prefab.transform).Path = Places(new Vector3(-21, 0, -3), new Vector3(-19, 0, -5));
         }
 
         /// <summary>A mob of the Customer category with its own behaviour, asking for the citizen orders: a unit, or the appearance a unit is made around.</summary>

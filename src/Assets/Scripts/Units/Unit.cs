@@ -161,7 +161,7 @@ public class TownUnit : Unit
 
 
 
-public class YardUnit : Unit
+public class YardUnit : Unit, IClickable
 {
 	public GameObject AutomaticWalkTarget;
 	

@@ -1,5 +1,6 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Plugins;
 using UnityEngine;
 
 [RequireComponent(typeof(ComponentMapObject), typeof(ComponentJobQueue))]
@@ -27,6 +28,20 @@ public class EntityAnimal : EntityBase
 		var map = GetData<ComponentMapObjectData>();
 		map.IsDraggable = false;
 		map.IsDynamic = true;
+		map.OnSelectFirst += OnSelect;
+	}
+
+	// a tap collects the produce, or feeds a hungry animal with its recipe's components
+	private bool OnSelect(bool _isSelf)
+	{
+		var jobs = GetData<ComponentJobQueueData>();
+		if (!_isSelf || jobs.GotJob())
+			return false;
+		if (jobs.GotDrop())
+			return jobs.ClaimDropAll();
+
+		Payment.Pay(jobs.Settings.RecipeList[0].Components, StatisticTag.RECIPE, Feed, null, ViewGameObject);
+		return true;
 	}
 
 	protected override void OnViewEnable()

@@ -132,7 +132,7 @@ public class EntityYard : EntityBase
 		
 		if(path == null)
 		{
-			return YardSize.RandomXZ(-.4f,.4f);
+			return ViewObjectWorldPosition + YardSize.RandomXZ(-.4f,.4f);
 		}
 		
 		int tries = 0;
