@@ -160,8 +160,8 @@ public class EntityCat : EntityCitizen
             EntityGirl.OnStartMove -= OnGirlStartMove;
             EntityGirl.OnStopMove -= MoveStop;
             MoveStop();
-            StateChange(EntityState.PRODUCE);
-            EntityGirl.StateChange(EntityState.PRODUCE);
+            StateChange(EntityState.BROKEN);
+            EntityGirl.StateChange(EntityState.BROKEN);
         }
     }
 }

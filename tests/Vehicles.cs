@@ -134,57 +134,79 @@ namespace Tests
             EngineLoop.Run(1f);
             Assert.NotEqual(from, car.transform.position);
             EngineLoop.Run(4f);
-            var walkers = Player.Current.Entities.GetEntities(EntityDatabase.instance["citizen"]);
+            var walkers = Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => !(c is EntityGirl || c is EntityCat));
             Assert.Equal(2, walkers.Count);
+            Assert.Single(walkers, w => w is EntityGranny);
             var played = new System.Collections.Generic.HashSet<int>();
-            for (int i = 0; i < 40; i++, EngineLoop.Run(0.25f))
+            for (int i = 0; i < 80; i++, EngineLoop.Run(0.25f))
                 foreach (var walker in walkers) played.Add(walker.GetViewComponentInChildren<UnitAppearance>().Animator.GetCurrentAnimatorStateInfo(0).shortNameHash);
             Assert.Contains(Animator.StringToHash("Move"), played);
             Assert.Contains(Animator.StringToHash("Idle"), played);
-            Launch.Tap(walkers[0]);
+            TapFigure(walkers[0]);
             Assert.True(walkers[0].GetViewComponentInChildren<UnitAppearance>().Animator.GetCurrentAnimatorStateInfo(0).IsName("stay_hello"));
             Player.Current.Items.AddItem(ItemDatabase.instance.expId, 100, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             Assert.Equal(2, Player.Current.level);
             EngineLoop.Run(15f);
-            Assert.True(Player.Current.Entities.GetEntities(EntityDatabase.instance["citizen"]).Count > 2);
+            Assert.True(Player.Current.Entities.GetEntities<EntityCitizen>().Count > walkers.Count + 2);
         }
 
         [Fact]
         public void J31_ServeCitizensAndCustomers()
         {
-            Loaded();
+            Launch.Play();
             Launch.BreakTutorials();
             EngineLoop.Run(12f);
-            var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Find(c => c.Quest != null);
+            var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Find(c => c.Quest != null && !(c is EntityGranny));
             Assert.NotNull(citizen);
             var items = Player.Current.Items;
-            var mobs = GUIManager.Instance.GetWindow<UIMobsInterface>();
-            citizen.GetViewComponentInChildren<MapObject>().OnTap();
+            var mobs = Launch.Window<UIMobsInterface>();
+            TapFigure(citizen);
             Assert.True(mobs.IsOpened);
             EngineLoop.Run(1f);
             var camera = GameCamera.instance.transform.position;
-            Pointer.Click(mobs.showItemButton.gameObject);
+            Launch.Click(mobs, "showItemButton");
             EngineLoop.Run(1f);
             Assert.False(mobs.IsOpened);
             Assert.NotEqual(camera, GameCamera.instance.transform.position);
-            var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId);
-            Serve(citizen.Quest, mobs, () => citizen.GetViewComponentInChildren<MapObject>().OnTap());
+            var coins = items.ItemCount(ItemDatabase.instance.basicCurrency.id);
+            Serve(citizen.Quest, mobs, () => TapFigure(citizen));
             Assert.Null(citizen.Quest);
-            Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
-            var girl = Player.Current.Entities.GetEntity<EntityGirl>();
-            girl.CurrentEntityState = EntityState.BROKEN;
-            Serve(girl.Quest, mobs, () => girl.GetViewComponentInChildren<MapObject>().OnTap());
-            Assert.Equal(EntityState.UPGRADE, girl.CurrentEntityState);
-            Assert.Equal(EntityState.IDLE, Player.Current.Entities.GetEntity<EntityCat>().CurrentEntityState);
+            Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrency.id) > coins);
+            var granny = Player.Current.Entities.GetEntity<EntityGranny>();
+            Assert.NotNull(granny.Quest);
+            Serve(granny.Quest, mobs, () => TapFigure(granny));
+            Assert.Null(granny.Quest);
             var customers = Player.Current.Entities.GetEntities<EntityCustomer>();
-            Assert.Equal(2, customers.FindAll(c => c.IsWaitingForQuest).Count);
-            var customer = customers.Find(c => c.IsWaitingForQuest);
-            Serve(customer.Quest, GUIManager.Instance.GetWindow<UIShopInTouristZoneInterface>(), () => UIShopInTouristZoneInterface.Show(customer));
-            Assert.Null(customer.Quest);
+            var waiting = customers.FindAll(c => c.IsWaitingForQuest);
+            Assert.Equal(2, waiting.Count);
+            foreach (var c in waiting)
+                foreach (var task in c.Quest.tasks) items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            Serve(waiting[0].Quest, Launch.Window<UIShopInTouristZoneInterface>(), () => TapFigure(waiting[0]));
             Assert.Single(customers.FindAll(c => c.IsWaitingForQuest));
             EngineLoop.Run(8f);
             Assert.Equal(2, customers.FindAll(c => c.IsWaitingForQuest).Count);
         }
+
+        [Fact]
+        public void TheGirlCriesForHerCatAfterTheirWalk()
+        {
+            Launch.Play();
+            Launch.BreakTutorials();
+            var girl = Player.Current.Entities.GetEntity<EntityGirl>();
+            Assert.Null(girl.Quest);
+            girl.GiveQuest(Player.Current.CitizenQuests.GenerateQuest(girl.MainGenerator));
+            var mobs = Launch.Window<UIMobsInterface>();
+            Serve(girl.Quest, mobs, () => TapFigure(girl));
+            EngineLoop.Run(302f);
+            Assert.Equal(EntityState.BROKEN, girl.CurrentEntityState);
+            Assert.NotNull(girl.Quest);
+            Serve(girl.Quest, mobs, () => TapFigure(girl));
+            Assert.Equal(EntityState.UPGRADE, girl.CurrentEntityState);
+            Assert.Equal(EntityState.IDLE, Player.Current.Entities.GetEntity<EntityCat>().CurrentEntityState);
+        }
+
+        /// <summary>The player taps a walker's figure, above its feet.</summary>
+        static void TapFigure(EntityBase walker) { Launch.Tap(walker.ViewObject.transform.position + Vector3.up * 0.8f); }
 
         /// <summary>Gives the quest's items, opens the window and drags the first needed item in.</summary>
         static void Serve(Mimenia.SDK.Quests.QuestInfo quest, WindowBase window, System.Action open)

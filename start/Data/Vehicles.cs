@@ -228,7 +228,7 @@ namespace Start
             road.InitPoints = Enumerable.Range(-10, 21).Select(x => new RoadPoint(new Vector2(x, -8f), road) { NotDeleted = true }).ToArray();
         }
 
-        /// <summary>Citizens who walk the town and ask for the items of the citizen orders.</summary>
+        /// <summary>Citizens who walk the town and ask for the items of the citizen orders; Granny comes first.</summary>
         void Citizens(CitizenSpawner spawner)
         {
             var orders = ScriptableObject.CreateInstance<FilterDatabaseLocalData>();
@@ -236,6 +236,7 @@ namespace Start
             var filter = Settings<ComponentFilter, ComponentFilterSettings>(Citizen);
             ((System.Collections.Generic.List<FilterLocalData>)typeof(ComponentFilterSettings).GetField("FilterDataLocal", AnyField).GetValue(filter)).Add(orders);
             spawner.MaxMobs = 2;
+            Set(spawner, "forcedMobs", Values(spawner, "MobKind", "Entity", Granny, "MaxCount", 1, "NeededCompletedQuests", new QuestData[0]));
             Set(spawner, "mobs", Values(spawner, "MobKind", "Entity", Citizen, "MaxCount", 4, "NeededCompletedQuests", new QuestData[0]));
         }
 

@@ -1,4 +1,4 @@
-// The data of visitors: the crying girl and her cat, the Tale-house customers, the tourists and their aviary; the citizens' and customers' windows.
+// The data of visitors: the crying girl and her cat, Granny, the Tale-house customers, the tourists and their aviary; the citizens' and customers' windows.
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
@@ -11,13 +11,15 @@ namespace Start
 {
     public sealed partial class GameData
     {
-        public EntityData Girl, Cat, Customer, Tourist, Aviary;
+        public EntityData Girl, Cat, Customer, Tourist, Aviary, Granny;
 
         partial void AddVisitors()
         {
             Girl = Mob("girl", typeof(EntityGirl));
             Cat = Mob("cat", typeof(EntityCat));
             Girl.prefab.GetComponent<TownUnit>().MoveAroundWithNavigator = Cat.prefab.GetComponent<TownUnit>().MoveAroundWithNavigator = true;
+            Granny = Mob("granny", typeof(EntityGranny));
+            Settings<ComponentFilter, ComponentFilterSettings>(Granny).GetValue<FilterDatabaseLocalData>().entries.Add(Tasks.entries[0]);
             Customer = Mob("customer", typeof(EntityCustomer), false);
             foreach (var x in new[] { 16, 18, 20 }) Place(Customer, new Vector3(x, 0, -12));
             Tourist = Mob("tourist", typeof(EntityTourist));

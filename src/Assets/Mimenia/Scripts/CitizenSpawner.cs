@@ -87,8 +87,10 @@ public class CitizenSpawner : MonoBehaviour {
         if(kind == null || _player == null)
             return;
 
-        if(Player.Current.Entities.GetEntities(kind.Entity).Count >= kind.MaxCount)
+        if(Player.Current.Entities.GetEntities(kind.Entity).Count >= kind.MaxCount) {
+            _kinds.Remove(kind);
             return;
+        }
 
         Vector3 point;
 

@@ -59,6 +59,7 @@ public class EntityCustomer : EntityBase
         base.Init();
 
         map = GetData<ComponentMapObjectData>();
+        map.OnSelectFirst += OnClick;
         
         var _settings = GetSettings<ComponentFilterSettings>();
 
@@ -210,7 +211,7 @@ public class EntityCustomer : EntityBase
         if (!IsWaitingForQuest)
             return false;
         
-        CompleteQuest();
+        UIShopInTouristZoneInterface.Show(this);
         
         return true;
     }
