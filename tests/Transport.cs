@@ -76,8 +76,8 @@ namespace Tests
         [Fact]
         public void J35_Ship()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
+            Launch.BreakTutorials();
             var items = ItemDatabase.instance;
             var port = Player.Current.Entities.GetEntity<EntityPort>();
             Give(items.basicCurrency, 500);
@@ -86,27 +86,27 @@ namespace Tests
             EngineLoop.Run(3f);
             Assert.True(port.Ship.available);
             var gems = Count(items.bankCurrency);
-            port.Ship.OnTap();
+            Launch.Tap(port);
             Assert.Equal(gems + 3, Count(items.bankCurrency));
             EngineLoop.Run(3f);
             Assert.Equal(3, port.Requests.Length);
             foreach (var r in port.Requests) Give(items[r.Item.id], r.Item.Count);
-            foreach (var box in DeskShipController.Instance.BoatBox) ((IClickable)box).OnTap();
+            foreach (var box in DeskShipController.Instance.BoatBox) Launch.Tap(box.transform.position);
             Assert.True(port.IsAllCompleted());
             Assert.True(port.NextArriveTime > Clocks.time);
             Assert.NotNull(port.PushMessage());
             EngineLoop.Run(3f);
             Assert.False(port.Ship.available);
-            Assert.True(port.OnSelect(true));
-            var window = GUIManager.Instance.GetWindow<UISpeedUpPort>();
+            Launch.Tap(port);
+            var window = Launch.Window<UISpeedUpPort>();
             Assert.True(window.IsOpened);
             gems = Count(items.bankCurrency);
-            Pointer.Click(((Button)typeof(UIBaseSpeedUp).GetField("couseNowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).gameObject);
+            Launch.Click(window, "couseNowButton");
             Assert.True(Count(items.bankCurrency) < gems);
             EngineLoop.Run(3f);
             Assert.True(port.Ship.available);
             var coins = Count(items.basicCurrency);
-            port.Ship.OnTap();
+            Launch.Tap(port);
             Assert.True(Count(items.basicCurrency) > coins);
         }
 

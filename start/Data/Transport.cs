@@ -49,6 +49,7 @@ namespace Start
             Recipe(Port, Items.exp, 5, 0, new Item(coins, 50));
             var ship = Prefabs.Make<Steamship>("Ship", Port.prefab.transform, setup: t => t.gameObject.AddComponent<BoxCollider>());
             ship.FixedRotation = true;
+            ship.gameObject.layer = LayersManager.clickableLayer;
             ship.defaultSpeed = ship.speedUpSpeed = 4f;
             Set(ship, "path", Route("path", Port.prefab.transform, 4, new Vector3(0, 0, 4)));
             Set(ship, "pathLocked", Route("pathLocked", Port.prefab.transform, 4, new Vector3(0, 0, 4)));
@@ -56,7 +57,12 @@ namespace Start
             Prefabs.Make<DeskShipController>("Desk", Port.prefab.transform, setup: d =>
             {
                 d.FirstReward.Add(new Item(Items.bankCurrency, 3));
-                d.BoatBox = Enumerable.Range(0, 3).Select(i => Prefabs.Make<BoatBox>("Box " + i, d.transform, setup: b => b.gameObject.AddComponent<BoxCollider>())).ToArray();
+                d.BoatBox = Enumerable.Range(0, 3).Select(i => Prefabs.Make<BoatBox>("Box " + i, d.transform, setup: b =>
+                {
+                    b.gameObject.AddComponent<BoxCollider>();
+                    b.gameObject.layer = LayersManager.clickableLayer;
+                    b.transform.localPosition = new Vector3(-2.5f, 0, 1.5f * (i - 1));
+                })).ToArray();
             });
             Place(Port, new Vector3(-14, 0, 14)).SerializedInfo = "{\"Level\":1,\"requestGenerator\":3,\"BoxCount\":3}";
             Hydroplane = Entity(db, "hydroplane", EntityCategory.Administration, typeof(MapObject));
