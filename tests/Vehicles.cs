@@ -106,7 +106,7 @@ namespace Tests
             System.Action tapCow = () =>
             {
                 for (int i = 0; i < 100 && Vector3.Distance(yard.Units[0].ViewObjectWorldPosition, yard.Units[1].ViewObjectWorldPosition) < 2.5f; i++) EngineLoop.Run(0.2f);
-                Launch.Tap(cow);
+                TapFigure(cow);
             };
             Player.Current.Items.AddItem(ItemDatabase.instance.GetByName("wheat").id, 1, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             var wheat = Launch.Count("wheat");
