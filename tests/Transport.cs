@@ -22,42 +22,53 @@ namespace Tests
         [Fact]
         public void J34_Trains()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
+            Launch.BreakTutorials();
             var items = ItemDatabase.instance;
             var railway = Player.Current.Entities.GetEntity<EntityRailway>();
             var train = railway.Trains.Single();
             Give(items.basicCurrency, 500);
             railway.TryRepair();
             Assert.True(railway.IsRepaired);
-            train.Unlock();
+            Pointer.Click(train.ViewObject.BubbleNode.GetComponentInChildren<BubbleButton>().gameObject);
+            var buy = Launch.Window<UIBuyTrain>();
+            Assert.True(buy.IsOpened);
+            Assert.Equal("100", Launch.Part<Text>(buy.GetComponentInChildren<ClickableItemPrefab>(), "countText").text);
+            var coins = Count(items.basicCurrency);
+            Launch.Click(buy, "okButton");
             Assert.True(train.IsBought);
+            Assert.Equal(coins - 100, Count(items.basicCurrency));
             EngineLoop.Run(3f);
             Assert.True(train.IsAvailable);
             var gems = Count(items.bankCurrency);
-            Assert.True(train.TakeRewards());
+            Launch.Tap(train.Train.Carriages[0].transform.position);
             Assert.Equal(gems + 3, Count(items.bankCurrency));
             EngineLoop.Run(8f);
             Assert.True(train.IsAvailable);
             Assert.Equal(2, train.Requests.Length);
             Assert.All(train.Requests, r => Assert.False(r.IsComplete));
             foreach (var r in train.Requests) Give(items[r.Item.id], r.Item.Count);
-            foreach (var carriage in train.Train.Carriages.ToList()) ((IClickable)carriage).OnTap();
-            EngineLoop.Run(1f);
+            Launch.Tap(train.Train.Carriages[1].transform.position);
+            Assert.True(train.Requests[1].IsComplete);
+            Assert.True(train.IsAvailable);
+            Launch.Tap(train.Train.Carriages[0].transform.position);
+            Assert.All(train.Requests, r => Assert.True(r.IsComplete));
+            Assert.False(train.IsAvailable);
+            EngineLoop.Run(3f);
             Assert.True(train.NextArriveTime > Clocks.time);
             Assert.Equal(1, railway.SendCount);
             Assert.NotNull(train.PushMessage());
-            Assert.True(railway.OnSelect(true));
-            var window = GUIManager.Instance.GetWindow<UISpeedUpTrain>();
+            Launch.Tap(railway);
+            var window = Launch.Window<UISpeedUpTrain>();
             Assert.True(window.IsOpened);
             gems = Count(items.bankCurrency);
-            var coins = Count(items.basicCurrency);
-            Pointer.Click(((Button)typeof(UIBaseSpeedUp).GetField("couseNowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).gameObject);
+            coins = Count(items.basicCurrency);
+            Launch.Click(window, "couseNowButton");
             Assert.True(Count(items.bankCurrency) < gems);
             Assert.False(window.IsOpened);
             EngineLoop.Run(3f);
             Assert.True(train.IsAvailable);
-            ((IClickable)train.Train.Carriages[0]).OnTap();
+            Launch.Tap(train.Train.Carriages[0].transform.position);
             Assert.True(Count(items.basicCurrency) > coins);
             Assert.All(train.Requests, Assert.Null);
         }
@@ -65,8 +76,8 @@ namespace Tests
         [Fact]
         public void J35_Ship()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
+            Launch.BreakTutorials();
             var items = ItemDatabase.instance;
             var port = Player.Current.Entities.GetEntity<EntityPort>();
             Give(items.basicCurrency, 500);
@@ -75,27 +86,27 @@ namespace Tests
             EngineLoop.Run(3f);
             Assert.True(port.Ship.available);
             var gems = Count(items.bankCurrency);
-            port.Ship.OnTap();
+            Launch.Tap(port);
             Assert.Equal(gems + 3, Count(items.bankCurrency));
             EngineLoop.Run(3f);
             Assert.Equal(3, port.Requests.Length);
             foreach (var r in port.Requests) Give(items[r.Item.id], r.Item.Count);
-            foreach (var box in DeskShipController.Instance.BoatBox) ((IClickable)box).OnTap();
+            foreach (var box in DeskShipController.Instance.BoatBox) Launch.Tap(box.transform.position);
             Assert.True(port.IsAllCompleted());
             Assert.True(port.NextArriveTime > Clocks.time);
             Assert.NotNull(port.PushMessage());
             EngineLoop.Run(3f);
             Assert.False(port.Ship.available);
-            Assert.True(port.OnSelect(true));
-            var window = GUIManager.Instance.GetWindow<UISpeedUpPort>();
+            Launch.Tap(port);
+            var window = Launch.Window<UISpeedUpPort>();
             Assert.True(window.IsOpened);
             gems = Count(items.bankCurrency);
-            Pointer.Click(((Button)typeof(UIBaseSpeedUp).GetField("couseNowButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).gameObject);
+            Launch.Click(window, "couseNowButton");
             Assert.True(Count(items.bankCurrency) < gems);
             EngineLoop.Run(3f);
             Assert.True(port.Ship.available);
             var coins = Count(items.basicCurrency);
-            port.Ship.OnTap();
+            Launch.Tap(port);
             Assert.True(Count(items.basicCurrency) > coins);
         }
 

@@ -20,6 +20,7 @@ namespace Start
             Railway.IndividualBehaviour = typeof(EntityRailway);
             Railway.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Railway).Size = new Vector3(2, 1, 2);
+            Railway.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             Recipe(Railway, Items.exp, 5, 0, new Item(coins, 50));
             Place(Railway, new Vector3(14, 0, 10)).SerializedInfo = "{\"Level\":1,\"FirstReward\":[{\"_id\":" + Items.bankCurrency.id + ",\"Count\":{\"Value\":3,\"cnt1\":0}}]}";
             TrainEntry = Entity(db, "train", EntityCategory.Unknown, typeof(MapObject));
@@ -28,8 +29,11 @@ namespace Start
             Settings<ComponentMapObject, ComponentMapObjectSettings>(TrainEntry).Size = Vector3.one;
             var train = Prefabs.Make<Train>("Train", TrainEntry.prefab.transform, setup: t => t.gameObject.AddComponent<BoxCollider>());
             train.FixedRotation = true;
+            train.gameObject.layer = LayersManager.clickableLayer;
             var wagon = (Carriage)typeof(Train).GetField("wagonPrefab", AnyField).GetValue(train);
             wagon.gameObject.AddComponent<BoxCollider>();
+            wagon.gameObject.layer = LayersManager.clickableLayer;
+            wagon.transform.localPosition = new Vector3(-2, 0, 0);
             Set(train, "defaultSpeed", 4f);
             Set(train, "speedUpSpeed", 4f);
             foreach (var path in new[] { "path", "path2", "pathSpeedUp", "pathLocked" })
@@ -40,10 +44,12 @@ namespace Start
             Port.IndividualBehaviour = typeof(EntityPort);
             Port.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Port).Size = new Vector3(3, 1, 3);
+            Port.prefab.AddComponent<BoxCollider>().size = new Vector3(3, 1, 3);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Port);
             Recipe(Port, Items.exp, 5, 0, new Item(coins, 50));
             var ship = Prefabs.Make<Steamship>("Ship", Port.prefab.transform, setup: t => t.gameObject.AddComponent<BoxCollider>());
             ship.FixedRotation = true;
+            ship.gameObject.layer = LayersManager.clickableLayer;
             ship.defaultSpeed = ship.speedUpSpeed = 4f;
             Set(ship, "path", Route("path", Port.prefab.transform, 4, new Vector3(0, 0, 4)));
             Set(ship, "pathLocked", Route("pathLocked", Port.prefab.transform, 4, new Vector3(0, 0, 4)));
@@ -51,7 +57,12 @@ namespace Start
             Prefabs.Make<DeskShipController>("Desk", Port.prefab.transform, setup: d =>
             {
                 d.FirstReward.Add(new Item(Items.bankCurrency, 3));
-                d.BoatBox = Enumerable.Range(0, 3).Select(i => Prefabs.Make<BoatBox>("Box " + i, d.transform, setup: b => b.gameObject.AddComponent<BoxCollider>())).ToArray();
+                d.BoatBox = Enumerable.Range(0, 3).Select(i => Prefabs.Make<BoatBox>("Box " + i, d.transform, setup: b =>
+                {
+                    b.gameObject.AddComponent<BoxCollider>();
+                    b.gameObject.layer = LayersManager.clickableLayer;
+                    b.transform.localPosition = new Vector3(-2.5f, 0, 1.5f * (i - 1));
+                })).ToArray();
             });
             Place(Port, new Vector3(-14, 0, 14)).SerializedInfo = "{\"Level\":1,\"requestGenerator\":3,\"BoxCount\":3}";
             Hydroplane = Entity(db, "hydroplane", EntityCategory.Administration, typeof(MapObject));
@@ -71,7 +82,7 @@ namespace Start
             Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
-        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template.</summary>
+        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the train's price list.</summary>
         public void SetupTransport(GUIManager gui)
         {
             SetupVisitors(gui);
@@ -80,6 +91,7 @@ namespace Start
                 Set(window, "mobEntityData", Citizen);
                 Windows.Template<ClickableItemPrefab>(typeof(UIBaseSpeedUp).GetField("rewardItems", AnyField).GetValue(window));
             }
+            ElementTemplate<ClickableItemPrefab>(gui.GetWindow<UIBuyTrain>());
         }
 
         /// <summary>A vehicle's route: nodes a step apart.</summary>

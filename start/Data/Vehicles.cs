@@ -26,7 +26,7 @@ namespace Start
             var db = Entities;
             Category(db, EntityCategory.Animal, typeof(EntityAnimal));
             Category(db, EntityCategory.Yard, typeof(EntityYard));
-            Cow = Entity(db, "cow", EntityCategory.Animal, typeof(MapObject), typeof(YardUnit));
+            Cow = Entity(db, "cow", EntityCategory.Animal, typeof(YardUnit), typeof(MapObject));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Cow).Size = Vector3.one;
             Appearance(Cow.prefab.GetComponent<Unit>());
             Cow.soundOnPurchase = "cow_moo";
@@ -35,6 +35,8 @@ namespace Start
             FilterValues(CowYard, "animal", Cow, "min", 2, "max", 4);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(CowYard);
             Place(CowYard, new Vector3(-10, 0, 8));
+            CowYard.prefab.GetComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+            Prefabs.Make<UnitPathMono>("Path", CowYard.prefab.transform).Path = Places(new Vector3(-11, 0, 9), new Vector3(-9, 0, 7));
             Category(db, EntityCategory.Garbage, typeof(EntityGarbage));
             Shovel = Item(Items, "shovel", ItemCategory.Tool);
             Stones = Entity(db, "stones", EntityCategory.Garbage, typeof(MapObject));
@@ -230,7 +232,7 @@ namespace Start
             road.InitPoints = Enumerable.Range(-10, 21).Select(x => new RoadPoint(new Vector2(x, -8f), road) { NotDeleted = true }).ToArray();
         }
 
-        /// <summary>Citizens who walk the town and ask for the items of the citizen orders.</summary>
+        /// <summary>Citizens who walk the town and ask for the items of the citizen orders; Granny comes first.</summary>
         void Citizens(CitizenSpawner spawner)
         {
             var orders = ScriptableObject.CreateInstance<FilterDatabaseLocalData>();
@@ -238,16 +240,20 @@ namespace Start
             var filter = Settings<ComponentFilter, ComponentFilterSettings>(Citizen);
             ((System.Collections.Generic.List<FilterLocalData>)typeof(ComponentFilterSettings).GetField("FilterDataLocal", AnyField).GetValue(filter)).Add(orders);
             spawner.MaxMobs = 2;
-            Set(spawner, "mobs", Values(spawner, "MobKind", "Entity", Citizen, "MaxCount", 2, "NeededCompletedQuests", new QuestData[0]));
+            Set(spawner, "forcedMobs", Values(spawner, "MobKind", "Entity", Granny, "MaxCount", 1, "NeededCompletedQuests", new QuestData[0]));
+            Set(spawner, "mobs", Values(spawner, "MobKind", "Entity", Citizen, "MaxCount", 4, "NeededCompletedQuests", new QuestData[0]));
         }
 
-        /// <summary>A unit that moves itself, with its own 2D appearance.</summary>
+        /// <summary>A unit that moves itself, with its own 2D appearance, whose animator holds the idle, walk, hello and joy states.</summary>
         static void Appearance(Unit unit)
         {
             unit.Trans = unit.transform;
             unit.appearance = unit.gameObject.AddComponent<UnitAppearance2D>();
+            unit.appearance.Animator = unit.gameObject.AddComponent<Animator>();
             Prefabs.Fill(unit.appearance, unit.transform);
+            unit.appearance.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { "Idle", "Move", "stay_hello", "stay_joy", "stay_joy2" }.Select(n => new AnimationClip { name = n, length = 1f }).ToArray() };
             unit.appearance.IdleAnimationStates.Add(new UnitAppearance.AnimationState("Idle"));
+            unit.appearance.OnPauseAnimation = "Idle";
             unit.appearancePrefab = null;
         }
 

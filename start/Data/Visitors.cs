@@ -1,4 +1,4 @@
-// The data of visitors: the crying girl and her cat, the Tale-house customers, the tourists and their aviary; the citizens' and customers' windows.
+// The data of visitors: the crying girl and her cat, Granny, the Tale-house customers, the tourists and their aviary; the citizens' and customers' windows.
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
@@ -11,13 +11,15 @@ namespace Start
 {
     public sealed partial class GameData
     {
-        public EntityData Girl, Cat, Customer, Tourist, Aviary;
+        public EntityData Girl, Cat, Customer, Tourist, Aviary, Granny;
 
         partial void AddVisitors()
         {
             Girl = Mob("girl", typeof(EntityGirl));
             Cat = Mob("cat", typeof(EntityCat));
             Girl.prefab.GetComponent<TownUnit>().MoveAroundWithNavigator = Cat.prefab.GetComponent<TownUnit>().MoveAroundWithNavigator = true;
+            Granny = Mob("granny", typeof(EntityGranny));
+            Settings<ComponentFilter, ComponentFilterSettings>(Granny).GetValue<FilterDatabaseLocalData>().entries.Add(Tasks.entries[0]);
             Customer = Mob("customer", typeof(EntityCustomer), false);
             foreach (var x in new[] { 16, 18, 20 }) Place(Customer, new Vector3(x, 0, -12));
             Tourist = Mob("tourist", typeof(EntityTourist));
@@ -26,6 +28,8 @@ namespace Start
             FilterValues(Aviary, "animal", Cow, "min", 1, "max", 2);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Aviary);
             Place(Aviary, new Vector3(-20, 0, -4));
+            Aviary.prefab.GetComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+            Prefabs.Make<UnitPathMono>("Path", Aviary.prefab.transform).Path = Places(new Vector3(-21, 0, -3), new Vector3(-19, 0, -5));
         }
 
         /// <summary>A mob of the Customer category with its own behaviour, asking for the citizen orders: a unit, or the appearance a unit is made around.</summary>
