@@ -21,7 +21,7 @@ namespace Start
             AddResourceFolders();
             SceneManager.Register(MainScene, MainSceneBuilder.Build);
             SceneManager.Register(AdditiveScene, () => { });
-            Prefabs.Make<global::Preloader>("Preloader", setup: p => p.RoomName = MainScene);
+            Prefabs.Make<global::Preloader>("Preloader", setup: p => { p.RoomName = MainScene; p.LoadingMessages = new StringLocale[] { "loading_tip_0", "loading_tip_1", "loading_tip_2" }; p.DefaultLoadMessage = "loading"; });
             RunInitializeHooks();
         }
 

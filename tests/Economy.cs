@@ -69,24 +69,28 @@ namespace Tests
         public void J5_LevelUp()
         {
             Start();
-            Pointer.Click(UITutorialInterface.NextButton.gameObject);
-            EngineLoop.Run(1f);
             var level = Player.Current.level;
-            var exp = Items.ItemCount(ItemDatabase.instance.expId);
-            Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
-            Assert.Equal(level + 1, Player.Current.level);
-            Assert.Equal(exp, Items.ItemCount(ItemDatabase.instance.expId));
-            UIMainInterface.MainInterface.expSlider.Value = 0;
+            var main = UIMainInterface.MainInterface;
+            Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp - 5, null, StatisticTag.NONE);
             EngineLoop.Run(2f);
+            Assert.False(Window<UILevelUpInterface>().IsOpened);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(3f);
+            Assert.Equal(level + 1, Player.Current.level);
+            Assert.Equal((level + 1).ToString(), Launch.Part<Text>(main.expSlider, "levelText").text);
             var window = Window<UILevelUpInterface>();
             Assert.True(window.IsOpened);
             Assert.Equal((level + 1).ToString(), Launch.Part<Text>(window, "levelText").text);
             Assert.Equal(2, window.GetComponentsInChildren<NewItemsPrefab>().Length);
             Assert.True(Player.Current.IsNewBuilding(EntityDatabase.instance["dairy"].id));
+            Assert.Equal(ShopWindow.instance.GetCountOfNew().ToString(), Launch.Part<Text>(main, "newItemsInShopCountText").text);
+            Assert.True(Launch.Part<Text>(main, "newItemsInShopCountText").transform.parent.gameObject.activeSelf);
             var coins = Items.ItemCount(Items.Coins.id);
             Pointer.Click(Launch.Part<Button>(window, "takeRewardButton").gameObject);
             Assert.False(window.IsOpened);
             Assert.Equal(coins + PlayerExperience.BasicReward(level + 1)[0].Count, Items.ItemCount(Items.Coins.id));
+            EngineLoop.Run(3f);
+            Assert.Equal(Items.ItemCount(Items.Coins.id).ToString(), Launch.Part<Text>(main, "coinsCountText").text);
         }
 
         [Fact]

@@ -61,7 +61,7 @@ namespace Tests
             finally { Language.SwitchLanguage(LanguageCode.EN); }
             Application.OpenedURLs.Clear();
             Click(settings, "helpButton");
-            Assert.StartsWith("mailto:", Application.OpenedURLs.Single());
+            Assert.StartsWith("mailto:support@mimenia.com?subject=", Application.OpenedURLs.Single());
             Click(settings, "infoButton");
             Assert.False(settings.IsOpened);
             Assert.True(Window<UISystemInfo>().IsOpened);
@@ -80,20 +80,21 @@ namespace Tests
                 gateway.SendMessage("ExtMessage", "pause");
             }
             finally { Screen.fullScreen = true; }
-            Assert.True(Window<QuitWindow>().IsOpened);
-            Assert.False(Window<QuitWindow>().QuitButton.gameObject.activeSelf);
-            Click(Window<QuitWindow>(), "closeButton");
-            Assert.False(Window<QuitWindow>().IsOpened);
-        }
-
-        [Fact]
-        public void QuitButtonAsksThenQuits()
-        {
-            Loaded();
+            var quit = Window<QuitWindow>();
+            Assert.True(quit.IsOpened);
+            Assert.False(quit.QuitButton.gameObject.activeSelf);
+            Assert.Equal("farm_town.png", quit.myFile);
+            Assert.NotNull(quit.bannerButton.GetComponent<Image>().sprite.texture);
+            Application.OpenedURLs.Clear();
+            Pointer.Click(quit.bannerButton.gameObject);
+            Assert.Equal("market://details?id=com.mimenia.farmtown", Application.OpenedURLs.Single());
+            Click(quit, "closeButton");
+            Assert.False(quit.IsOpened);
             CloseWelcome();
             Pointer.Click(Object.FindObjectOfType<QuitButton>().gameObject);
-            Assert.True(Window<QuitWindow>().IsOpened);
-            Click(Window<QuitWindow>(), "QuitButton");
+            Assert.True(quit.IsOpened);
+            Assert.True(quit.QuitButton.gameObject.activeSelf);
+            Click(quit, "QuitButton");
             Assert.True(EngineLoop.QuitRequested);
         }
 
@@ -120,13 +121,15 @@ namespace Tests
         public void J14_DailyBonus()
         {
             Loaded();
-            CloseWelcome();
-            var coins = (long)Player.Current.Items.Coins.Count;
-            GUIManager.Instance.OpenWindowQueued<UIDailyBonus>(false);
-            EngineLoop.Run(3f);
+            Launch.ReachLevel(10);
+            Launch.Return();
+            EngineLoop.Run(8f);
             var daily = Window<UIDailyBonus>();
             Assert.True(daily.IsOpened);
+            Assert.False(Window<UIAwardForTheReturn>().IsOpened);
+            EngineLoop.Run(3f);
             Assert.Equal(daily.DailyBonus.Length, Launch.Part<GUIList>(daily, "daysList").entries.Count(e => e.gameObject.activeSelf));
+            var coins = (long)Player.Current.Items.Coins.Count;
             var bonus = daily.DailyBonusFind(daily.CurrentDailyBonus).Coins;
             Assert.True(bonus >= 100 + Player.Current.level * 5);
             Assert.Equal(bonus.ToString(), Launch.Part<Text>(Launch.Part<GUIList>(daily, "rewardList")[0], "countText").text);
@@ -134,9 +137,28 @@ namespace Tests
             Assert.False(daily.IsOpened);
             Assert.True(daily.IsCollected);
             Assert.Equal(coins + bonus, (long)Player.Current.Items.Coins.Count);
-            daily.Open();
-            daily.Close();
-            Assert.Equal(coins + bonus, (long)Player.Current.Items.Coins.Count);
+            EngineLoop.Run(3f);
+            Assert.Equal((coins + bonus).ToString(), Launch.Part<Text>(UIMainInterface.MainInterface, "coinsCountText").text);
+
+            Launch.Return();
+            EngineLoop.Run(8f);
+            Assert.False(Window<UIDailyBonus>().IsOpened);
+            Assert.False(Window<UIAwardForTheReturn>().IsOpened);
+
+            Launch.Return(2);
+            var award = Window<UIAwardForTheReturn>();
+            Assert.True(award.IsOpened);
+            Assert.False(Window<UIDailyBonus>().IsOpened);
+            Assert.Equal("10", Launch.Part<Text>(award, "itemCount").text);
+            var gems = (long)Player.Current.Items.Gems.Count;
+            Pointer.Click(award.OkButton.gameObject);
+            Assert.False(award.IsOpened);
+            Assert.Equal(gems + 10, (long)Player.Current.Items.Gems.Count);
+            EngineLoop.Run(8f);
+            Assert.True(Window<UIDailyBonus>().IsOpened);
+
+            Launch.Return(2);
+            Assert.False(Window<UIAwardForTheReturn>().IsOpened);
         }
 
         [Fact]
@@ -247,24 +269,27 @@ namespace Tests
             var main = UIMainInterface.MainInterface;
             Assert.Equal(items.Coins.Count.ToString(), Launch.Part<Text>(main, "coinsCountText").text);
             Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
-            items.AddItem(items.Gems.id, -3, null, StatisticTag.ADMIN, ProcessMethod.Force);
-            Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
             CloseWelcome();
-            items.AddItem(items.Coins.id, 30, null, StatisticTag.NONE);
-            HUD.instance.ShowResourceDrop(Player.Current.transform, new System.Collections.Generic.List<Item> { new Item(items.Coins.Data, 30) });
-            EngineLoop.Run(3f);
-            Assert.Equal(items.Coins.Count.ToString(), Launch.Part<Text>(main, "coinsCountText").text);
-            items.AddItem(items.Gems.id, 4, null, StatisticTag.NONE);
-            ItemDropInterface.instance.Show(items.Gems.id, 4);
-            Assert.True(Window<ItemDropInterface>().IsOpened);
-            Assert.Same(items.Gems.Data.icon, Launch.Part<Image>(Window<ItemDropInterface>(), "itemImage").sprite);
-            Pointer.Click(Window<ItemDropInterface>().gameObject);
             EngineLoop.Run(2f);
-            Assert.False(Window<ItemDropInterface>().IsOpened);
-            Assert.Equal(items.Gems.Count.ToString(), Launch.Part<Text>(main, "crystalCountText").text);
-            SoaringText.instance.Init("+4");
+            Assert.Equal(items.Experience.Count + "/" + PlayerExperience.maxExp, Launch.Part<Text>(main.expSlider, "countText").text);
+            Pointer.Click(Object.FindObjectOfType<FriendsButton>().gameObject);
             Assert.True(SoaringText.instance.IsActive());
-            Assert.Equal("+4", Launch.Part<Text>(SoaringText.instance, "text").text);
+            Assert.Equal(string.Format(Language.Get("Level_needed"), Player.FBLevel), Launch.Part<Text>(SoaringText.instance, "text").text);
+            items.AddItem(ItemDatabase.instance.casinoCurrencyId, 1, null, StatisticTag.DROP, ProcessMethod.NoCheck);
+            var roulette = WindowBase.Open<UIRoulette>();
+            EngineLoop.Run(1f);
+            Click(roulette, "rollButton");
+            EngineLoop.Run(15f);
+            var prize = UIRouletteSector.CurrentlySelected.myItem;
+            Click(roulette, "rollButton");
+            EngineLoop.Run(1f);
+            var popup = Window<ItemDropInterface>();
+            Assert.True(popup.IsOpened);
+            Assert.Same(prize.Data.icon, Launch.Part<Image>(popup, "itemImage").sprite);
+            Pointer.Click(popup.gameObject);
+            EngineLoop.Run(3f);
+            Assert.False(popup.IsOpened);
+            Assert.Equal(items.ItemCount(prize.id).ToString(), Launch.Part<Text>(main, prize.id == items.Gems.id ? "crystalCountText" : "coinsCountText").text);
             var bread = ItemDatabase.instance.GetByName("bread");
             Payment.Pay(new System.Collections.Generic.List<Item> { new Item(bread, 3) }, StatisticTag.NONE, null, null, null);
             Pointer.Press(Window<UINeedResourcesInterface>().GetComponentsInChildren<ClickableItemPrefab>().First(c => c.ItemId == bread.id).gameObject);
@@ -276,8 +301,7 @@ namespace Tests
             Click(hint, "ShowButton");
             EngineLoop.Run(2f);
             Assert.NotEqual(camera, GameCamera.instance.transform.position);
-            Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"])[0].GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
+            Launch.Tap(Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"])[0]);
             Pointer.Press(Window<UIFactory>().GetComponentsInChildren<SowItemPrefab>().First(s => s.receipeCraftData != null).gameObject);
             Pointer.Release();
             var recipe = Window<UIReceipeHint>();

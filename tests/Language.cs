@@ -1,5 +1,6 @@
 using Mimenia.SDK.GUI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,20 +12,20 @@ namespace Tests
         public void J55_ShowTextsInThePlayersLanguage()
         {
             Launch.Boot();
-            var label = new GameObject("Label", typeof(RectTransform), typeof(Text), typeof(UILocale));
-            label.GetComponent<UILocale>().LocaleTag = "welcome_home";
-            Assert.Equal("Welcome home!", label.GetComponent<Text>().text);
+            EngineLoop.Run(5f);
+            Assert.Equal("Welcome to your town! Let's build it together.", Launch.Part<Text>(Launch.Window<UITutorialInterface>(), "text").text);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
+            var roulette = WindowBase.Open<UIRoulette>();
+            var label = Launch.Part<UILocale>(roulette, "rollLocale").GetComponent<Text>();
+            Assert.Equal("Spin", label.text);
             try
             {
-                Language.SwitchLanguage(LanguageCode.RU);
-                Assert.Equal(Language.Get("welcome_home"), label.GetComponent<Text>().text);
-                Assert.NotEqual("Welcome home!", label.GetComponent<Text>().text);
-                label.SetActive(false);
-                Language.SwitchLanguage(LanguageCode.EN);
-                Assert.NotEqual("Welcome home!", label.GetComponent<Text>().text);
-                label.SetActive(true);
-                Language.SwitchLanguage(LanguageCode.EN);
-                Assert.Equal("Welcome home!", label.GetComponent<Text>().text);
+                Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+                Launch.Click(Launch.Window<UISettingsInterface>(), "rusButton");
+                Assert.False(roulette.IsOpened);
+                WindowBase.Open<UIRoulette>();
+                Assert.Equal("Крутить", label.text);
             }
             finally { Language.SwitchLanguage(LanguageCode.EN); }
         }

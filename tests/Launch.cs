@@ -17,14 +17,16 @@ namespace Tests
         const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 
         /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, no tutorial running and no scene object listening from an earlier boot.</summary>
-        public static void Boot()
+        /// <param name="sameProfile">the game started again on the same device: the last run's profile folder is kept</param>
+        public static void Boot(bool sameProfile = false)
         {
             BreakTutorials();
             PlayerExperience.LevelUpEvent = null;
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+            foreach (var key in new[] { "awardreturn", "daily" }) PlayerData.SerializationUnsubscribe(key);
+            if (!sameProfile) Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();
         }
@@ -50,6 +52,28 @@ namespace Tests
         }
 
         public static T Window<T>() where T : WindowBase { return GUIManager.Instance.GetWindow<T>(); }
+
+        /// <summary>The player comes back to the same profile after the given days away, and closes the shop the unfinished lessons open.</summary>
+        public static void Return(int daysAway = 0)
+        {
+            Player.Current.Save(true);
+            Mimenia.SDK.Networking.ServerDataTransfer.getDataFromPref(Player.Sole, "data_0");
+            var save = new System.Collections.Generic.Dictionary<string, string>(Mimenia.SDK.Networking.ServerDataTransfer.lastLoadedData);
+            save["last"] = System.DateTime.Now.AddDays(-daysAway).ToBinary().ToString();
+            Mimenia.SDK.Networking.ServerDataTransfer.SaveDataOnPref(Player.Sole, save, "data_0");
+            PlayerPrefs.Save();
+            Boot(true);
+            EngineLoop.Run(5f);
+            BreakTutorials();
+            Click(Window<ShopWindow>(), "closeButton");
+            EngineLoop.Run(1f);
+        }
+
+        /// <summary>A setup shortcut: the player is given the experience of the levels up to the given one, shown nowhere.</summary>
+        public static void ReachLevel(int level)
+        {
+            while (Player.Current.level < level) Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, Mimenia.SDK.Plugins.StatisticTag.NONE, Mimenia.SDK.Items.ProcessMethod.Reject, Mimenia.SDK.Items.DisplayType.Hidden);
+        }
 
         /// <summary>How many of an item the player holds.</summary>
         public static int Count(string item) { return Player.Current.Items.ItemCount(ItemDatabase.instance.GetByName(item).id); }
@@ -86,6 +110,7 @@ namespace Tests
             var preloader = Object.FindObjectOfType<global::Preloader>();
             EngineLoop.RunFrames(2);
             Assert.NotEqual(0f, preloader.Progressbar.localScale.x);
+            Assert.StartsWith("Tip: ", preloader.LoadingText.text);
             EngineLoop.Run(10f);
             Assert.Same(ItemDatabase.instance, DataManager.items);
             Assert.True(Player.Current.Loaded);

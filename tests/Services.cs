@@ -81,34 +81,55 @@ namespace Tests
         [Fact]
         public void J51_FacebookFriends()
         {
-            Launch.Boot();
-            EngineLoop.Run(5f);
+            Launch.Play();
             Assert.Contains(SocialManager.friends, f => f.isBot);
+            var friendsButton = UnityEngine.Object.FindObjectOfType<FriendsButton>().gameObject;
+            var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+            Pointer.Click(friendsButton);
+            Assert.False(window.IsOpened);
+            Launch.ReachLevel(Player.FBLevel);
             bool? login = null;
             Action<bool> onLogin = ok => login = ok;
             SocialManager.OnLogin += onLogin;
-            UIFriendsInterface.Show();
-            var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-            Pointer.Click(Launch.Part<Button>(window, "facebookButton").gameObject);
+            Pointer.Click(friendsButton);
+            Assert.True(window.IsOpened);
+            Launch.Click(window, "facebookButton");
             SocialManager.OnLogin -= onLogin;
             Assert.False(login);
-            Pointer.Click(Launch.Part<Button>(window, "closeButton").gameObject);
+            Launch.Click(window, "closeButton");
 
-            BootLoggedIn("200", "Bob", "201", "Cid");
-            UIFriendsInterface.Show();
-            window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-            Pointer.Click(Launch.Part<Button>(window, "facebookButton").gameObject);
+            FB.Graph["/me"] = "{\"id\":\"100\",\"name\":\"Ann\",\"gender\":\"female\"}";
+            FB.Graph["/me/friends"] = "{\"data\":[{\"id\":\"200\",\"name\":\"Bob\",\"installed\":true},{\"id\":\"201\",\"name\":\"Cid\",\"installed\":true}]}";
+            AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
+            Pointer.Click(friendsButton);
+            Launch.Click(window, "facebookButton");
             EngineLoop.RunFrames(5);
             Assert.Equal("Ann", SocialManager.player.name);
             Assert.Equal(new[] { "200", "201", "James" }, SocialManager.friends.Select(f => f.FaceBookID).OrderBy(s => s));
             Assert.Equal(3, Launch.Part<GUIList>(window, "friendsList").entries.Count(e => e.gameObject.activeSelf));
             Assert.Equal("Cid", Launch.Part<Text>(window.GetFriend("201"), "name").text);
-            Pointer.Click(Launch.Part<Button>(window, "addButton").gameObject);
+            Launch.Click(window, "addButton");
             Assert.Contains("AppRequest Please Help!", FB.Sent);
-            SocialManager.FacebookPostLevelUp(3);
-            Assert.Contains(FB.Sent, s => s.StartsWith("ShareLink"));
-            SocialManager.FacebookLogout();
+            Launch.Click(window, "closeButton");
+
+            var settings = GUIManager.Instance.GetWindow<UISettingsInterface>();
+            Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+            Launch.Click(settings, "facebookButton");
             Assert.False(FB.IsLoggedIn);
+            Assert.False(SocialManager.facebookLoggedIn);
+            AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
+            Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+            Launch.Click(settings, "facebookButton");
+            EngineLoop.RunFrames(5);
+            Assert.True(SocialManager.facebookLoggedIn);
+            Assert.Equal("Ann", SocialManager.player.name);
+
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
+            EngineLoop.Run(3f);
+            var levelUp = GUIManager.Instance.GetWindow<UILevelUpInterface>();
+            Assert.True(levelUp.IsOpened);
+            Launch.Click(levelUp, "takeRewardButton");
+            Assert.Contains(FB.Sent, s => s.StartsWith("ShareLink"));
         }
 
         [Fact]
@@ -150,21 +171,24 @@ namespace Tests
         [Fact]
         public void J57_AdsAndPromotion()
         {
-            Launch.Boot();
-            EngineLoop.Run(7f);
+            Launch.Play();
             Assert.False(AdsMimenia.RewardVideoReady());
-            TapjoyMimenia.ShowOffers();
+            Launch.Click(UIMainInterface.MainInterface, "freeCrystallButton");
             Assert.False(TapjoyMimenia.OffersCached);
+            Assert.True(SoaringText.instance.IsActive());
+            Assert.Equal("No internet connection", Launch.Part<Text>(SoaringText.instance, "text").text);
 
-            Application.OpenedURLs.Clear();
-            var voted = false;
-            UIVoteInterface.Show(() => voted = true);
-            var vote = GUIManager.Instance.GetWindow<UIVoteInterface>();
+            Launch.ReachLevel(10);
+            Launch.Return();
+            EngineLoop.Run(8f);
+            Launch.Click(Launch.Window<UIDailyBonus>(), "takeButton");
+            EngineLoop.Run(1f);
+            var vote = Launch.Window<UIVoteInterface>();
             Assert.True(vote.IsOpened);
-            Pointer.Click(Launch.Part<Button>(vote, "reportButton").gameObject);
+            Application.OpenedURLs.Clear();
+            Launch.Click(vote, "reportButton");
             Assert.StartsWith("mailto:support@mimenia.com?subject=", Application.OpenedURLs.Last());
-            Pointer.Click(Launch.Part<Button>(vote, "voteButton").gameObject);
-            Assert.True(voted);
+            Launch.Click(vote, "voteButton");
             Assert.Equal("market://details?id=" + Application.identifier, Application.OpenedURLs.Last());
             Assert.False(vote.IsOpened);
         }

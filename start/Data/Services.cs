@@ -1,13 +1,15 @@
-// The services' settings as the scene and the player prefab hold them: the store bundles, the bank's goods and timed offers, the friends' gifts, the post office and the bot's help.
+// The services' settings as the scene and the player prefab hold them: the store bundles, the cross-promo banners on the content server, the bank's goods and timed offers, the friends' gifts, the post office and the bot's help.
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.Config;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins.PushNotifications;
+using Mimenia.Server;
 using UnityEngine;
 
 namespace Start
@@ -37,6 +39,9 @@ namespace Start
                 ForumLink = "https://www.facebook.com/groups/mimenia.city", Email = "support@mimenia.com", PostImage = "https://mimenia.com/post.png",
             });
             new GameObject("PushScheduler").AddComponent<PushScheduler>();
+            var banners = new System.Uri(BannerRouterConfig.serverURL + BannerRouterConfig.folderName + "/").AbsolutePath;
+            ProfileServer.Files[banners + "banners.txt"] = System.Text.Encoding.UTF8.GetBytes("farm_town.png market://details?id=com.mimenia.farmtown\n");
+            ProfileServer.Files[banners + "farm_town.png"] = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
             var bank = Object.FindObjectOfType<BankBundles>().savedList;
             for (int i = 0; i < BankTags.Length; i++)
                 bank.Add(new VirtualGood { _tag = BankTags[i], _price = 0.99f + 4 * i, id = data.Items.bankCurrency.id, amountExpression = new Expression((50 + 250 * i).ToString()), page = "gems" });

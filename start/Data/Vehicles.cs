@@ -187,6 +187,9 @@ namespace Start
             Set(roulette, "rouletteDetector", detector);
             Set(roulette, "pointImage", light);
             Set(roulette, "pointSprites", new[] { light.sprite, light.sprite, light.sprite, light.sprite });
+            var label = (UILocale)Windows.Get(roulette, "rollLocale");
+            label.gameObject.AddComponent<Text>();
+            label.transform.SetParent(((Component)Windows.Get(roulette, "rollButton")).transform, false);
             var prizes = ScriptableObject.CreateInstance<TaskData>();
             prizes.name = "roulette_prizes";
             prizes.Owner = Tasks;

@@ -1,4 +1,4 @@
-// Stand-in for the game's own server (saves and friends' records): a small HTTP server on this machine, in memory. Start it at ServerConfig.uServer.
+// Stand-in for the game's own server (saves and friends' records) and its content files (the banners): a small HTTP server on this machine, in memory. Start it at ServerConfig.uServer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +19,8 @@ namespace Mimenia.Server
         static readonly object sync = new object();
         public static readonly Dictionary<string, Profile> Profiles = new Dictionary<string, Profile>();
         public static readonly Dictionary<string, JsonObject> Users = new Dictionary<string, JsonObject>();
+        /// <summary>The content files a GET of their path answers, e.g. "/content/twist/banners.txt".</summary>
+        public static readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 
         public static void Start(string url)
         {
@@ -36,7 +38,7 @@ namespace Mimenia.Server
                     HttpListenerContext context;
                     try { context = await listener.GetContextAsync(); } catch { return; }
                     byte[] answer;
-                    lock (sync) answer = Answer(ReadForm(context.Request));
+                    lock (sync) answer = context.Request.HttpMethod == "GET" ? File(context) : Answer(ReadForm(context.Request));
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
@@ -47,7 +49,14 @@ namespace Mimenia.Server
         {
             listener?.Close();
             listener = null;
-            lock (sync) { Profiles.Clear(); Users.Clear(); }
+            lock (sync) { Profiles.Clear(); Users.Clear(); Files.Clear(); }
+        }
+
+        static byte[] File(HttpListenerContext context)
+        {
+            if (Files.TryGetValue(context.Request.Url.AbsolutePath, out var file)) return file;
+            context.Response.StatusCode = 404;
+            return new byte[0];
         }
 
         static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -39,6 +39,19 @@ public class HUD : MonoBehaviour
             targetCounts.Add(linker.Indicator, 0);
         targetCounts.Add(storageIndicator, 0);
         targetCounts.Add(peopleIndicator, 0);
+        Mimenia.SDK.Player.Current.Items.ItemUpdatedEventEnd += OnItemUpdated;
+    }
+
+    void OnItemUpdated(int _id, int _count, GameObject _object, DisplayType _type, bool _isFirstItem)
+    {
+        if (_count <= 0 || _type == DisplayType.Hidden || _type == DisplayType.DoNotShow)
+            return;
+        if (_type == DisplayType.Popup)
+            ItemDropInterface.instance.Show(_id, _count);
+        else if (_object != null)
+            SetupResourceParticlesToWorldPoint(_id, _object.transform.position, _count, Mimenia.SDK.Player.Current.Items.ItemCount(_id));
+        else
+            SetupResourceParticles(_id, Vector3.zero, _count, Mimenia.SDK.Player.Current.Items.ItemCount(_id));
     }
 
     void Destroy()

@@ -7,7 +7,7 @@ public class QuitButton : UnityEngine.UI.Button
 	public GameObject window;
 	public override void OnPointerClick(PointerEventData eventData)
 	{
-		window.GetComponent<Mimenia.SDK.GUI.WindowBase>().Open();
+		QuitWindow.Show(true);
 	}
 
 }

@@ -132,7 +132,6 @@ namespace Mimenia.SDK.Plugins
 		{
 			if (place == null)
 			{
-				SoaringText.instance.Init("null");
 				SoaringText.instance.Init(Language.Get ("no_internet"));
 			}
 			else if (place.IsContentReady())

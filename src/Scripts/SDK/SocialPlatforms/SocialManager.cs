@@ -291,6 +291,7 @@ namespace Mimenia.SDK.SocialPlatforms {
 
         public static void FacebookLogout() {
             FB.LogOut();
+            player = null;
         }
         #endregion
 

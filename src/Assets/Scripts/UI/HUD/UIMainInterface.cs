@@ -92,7 +92,10 @@ public class UIMainInterface : MonoBehaviour
         GameCamera.instance.OnDragStart += OnDragStart;
         GameCamera.instance.onDragEnd += OnDragEnd;
         SetCountOfNewInShop();
-        ShowDaily();
+        if (UIAwardForTheReturn.Instance.IsCollected)
+            ShowDaily();
+        else
+            GUIManager.Instance.OpenWindowQueued<UIAwardForTheReturn>(false);
     }
     
     private void ItemUpdate(int pId, int pCount, StatisticTag pStatisticTag)

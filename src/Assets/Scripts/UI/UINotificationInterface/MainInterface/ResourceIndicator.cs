@@ -76,5 +76,8 @@ public class ResourceIndicator : MonoBehaviour
         value = _value;
         if (valueText != null)
             valueText.text = value.ToString();
+        var slider = GetComponent<Mimenia.SDK.GUI.UIItemCountSlider>();
+        if (slider != null)
+            slider.Value = value;
     }
 }
