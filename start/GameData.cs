@@ -65,6 +65,7 @@ namespace Start
             item.id = db.entries.Count;
             item.Owner = db;
             item.Category = category;
+            item.icon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             db.entries.Add(item);
             return item;
         }

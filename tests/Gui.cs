@@ -184,7 +184,7 @@ namespace Tests
             var button = Launch.Part<Button>(UIMainInterface.MainInterface, "specialOfferButton").gameObject;
             var offer = Window<UISuperOfferInterface>();
             Assert.False(button.activeSelf);
-            Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE, ProcessMethod.Reject, DisplayType.Hidden);
             Assert.True(button.activeSelf);
             EngineLoop.Run(1f);
             GUIManager.Instance.CloseAllWindows(true);

@@ -25,7 +25,6 @@ namespace Tests
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
-            foreach (var key in new[] { "awardreturn", "daily" }) PlayerData.SerializationUnsubscribe(key);
             if (!sameProfile) Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();

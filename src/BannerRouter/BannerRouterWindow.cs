@@ -14,17 +14,15 @@ namespace Mimenia.SDK.BannerRouter
         public string myFile;
 
         // the banners served in the game's folder of the content server: each file's picture and the promoted app's link
-        static Dictionary<string, Sprite> pictures;
+        static readonly Dictionary<string, Sprite> pictures = new Dictionary<string, Sprite>();
         static readonly Dictionary<string, string> links = new Dictionary<string, string>();
 
         protected override void Awake()
         {
             base.Awake();
             bannerButton.onClick.AddListener(() => NativeTools.OpenURL(links[myFile]));
-            if (pictures != null)
-                return;
-            pictures = new Dictionary<string, Sprite>();
-            GUIManager.Instance.StartCoroutine(LoadBanners());
+            if (pictures.Count == 0)
+                GUIManager.Instance.StartCoroutine(LoadBanners());
         }
 
         // the folder's banners.txt holds a line "file link" for each banner

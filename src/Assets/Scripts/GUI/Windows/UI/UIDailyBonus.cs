@@ -53,6 +53,7 @@ public class UIDailyBonus : WindowWithMob {
 
     protected override void Awake() {
         Instance = this;
+        PlayerData.SerializationUnsubscribe("daily");
         PlayerData.SerializationSubscribe<JsonObject>("daily", Serialize, Deserialize);
         base.Awake();
     }
