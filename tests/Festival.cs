@@ -1,3 +1,4 @@
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -21,32 +22,44 @@ namespace Tests
 
         static EntityBase Glade() { return Player.Current.Entities.GetEntity("festival"); }
 
+        /// <summary>The player drags the map until the entity is in the middle of the screen, and taps it.</summary>
         static void Tap(EntityBase entity)
         {
-            entity.GetViewComponent<MapObject>().OnTap();
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(entity.ViewObject.transform.position));
+            Pointer.Move(new Vector2(Screen.width / 2, Screen.height / 2));
+            Pointer.Release();
             EngineLoop.RunFrames(2);
+            Launch.Tap(entity);
         }
 
         [Fact]
         public void J45_RunAFestival()
         {
-            Launch.Boot();
-            EngineLoop.Run(5f);
+            Launch.Play();
+            Launch.BreakTutorials();
             Give("wheat", 3);
             var wheat = Count("wheat");
             Tap(Glade());
             Assert.True(Window<UIRepairFestival>().IsOpened);
-            Window<UIRepairFestival>().OkButtonClick();
+            Launch.Click(Window<UIRepairFestival>(), "okButton");
             Assert.True(Player.Current.Quests.FestivalIsRepaired);
             Assert.Equal(wheat - 2, Count("wheat"));
             Tap(Glade());
-            Assert.True(Window<UIFestivalInterface>().IsOpened);
-            Window<UIFestivalInterface>().OkButtonClick();
+            var festival = Window<UIFestivalInterface>();
+            Assert.True(festival.IsOpened);
+            var rows = Launch.Part<GUIList>(festival, "itemsList").entries.FindAll(r => r.gameObject.activeSelf);
+            Assert.Equal(Player.Current.Quests.FestivalQuest.tasks.Length, rows.Count);
+            Assert.Equal("1/1", Launch.Part<Text>(rows[0], "countText").text);
+            Launch.Click(festival, "okButton");
             EngineLoop.RunFrames(2);
             Assert.Equal(wheat - 3, Count("wheat"));
             Assert.NotNull(Glade().GetData<ComponentJobQueueData>().GetCurrentJob());
             Assert.Equal(2f, CBQuestManager.currentFestivalMultiplier);
-            Assert.True(Window<FestivalFireworks>().IsOpened);
+            var fireworks = Window<FestivalFireworks>();
+            Assert.True(fireworks.IsOpened);
+            EngineLoop.Run(1.5f);
+            Assert.True(fireworks.GetComponentsInChildren<ParticleSystem>().Length >= fireworks.fireworkCount);
             var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
             Give("wheat", 2);
             bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
@@ -60,19 +73,19 @@ namespace Tests
         [Fact]
         public void Festival_ExtendedForGemsKeepsTheMultiplier()
         {
-            Launch.Boot();
-            EngineLoop.Run(1f);
+            Launch.Play();
+            Launch.BreakTutorials();
             Give("wheat", 3);
             Assert.True(Player.Current.Quests.TryRepairFestival());
             Tap(Glade());
-            Window<UIFestivalInterface>().OkButtonClick();
+            Launch.Click(Window<UIFestivalInterface>(), "okButton");
             EngineLoop.Run(1f);
             var jobs = Glade().GetData<ComponentJobQueueData>();
             var left = jobs.GetCurrentJob().Timer;
             Tap(Glade());
             Assert.True(Window<UIProgressFestival>().IsOpened);
             var gems = Count("gems");
-            Pointer.Click(Launch.Part<Button>(Window<UIProgressFestival>(), "speedUpButton").gameObject);
+            Launch.Click(Window<UIProgressFestival>(), "speedUpButton");
             Assert.Equal(gems - Player.Current.Quests.FestivalSpeedUp, Count("gems"));
             Assert.Equal(left + Player.Current.Quests.addedFestivalTime, jobs.GetCurrentJob().Timer);
             Assert.Equal(2f, CBQuestManager.currentFestivalMultiplier);
@@ -82,13 +95,18 @@ namespace Tests
         [Fact]
         public void J46_FestivalMarket()
         {
-            Launch.Boot();
-            EngineLoop.Run(5f);
+            Launch.Play();
+            Launch.BreakTutorials();
             Give("wheat", 2);
-            Assert.True(Player.Current.Quests.TryRepairFestival());
+            Tap(Glade());
+            Launch.Click(Window<UIRepairFestival>(), "okButton");
+            Assert.True(Player.Current.Quests.FestivalIsRepaired);
+            Give("exp", 100);
+            EngineLoop.Run(1f);
+            Assert.Equal(FestivalManager.Instance.Level, Player.Current.level);
+            Tap(Glade());
             var market = Window<UINewFestivalInterface>();
-            Assert.True(market.Open());
-            EngineLoop.RunFrames(2);
+            Assert.True(market.IsOpened);
             var offer = FestivalManager.Instance.Items[0];
             var wheat = Count("wheat");
             var coins = Count("coins");
@@ -99,6 +117,7 @@ namespace Tests
             Pointer.Click(Launch.Part<GUIList>(market, "itemsExport")[0].gameObject);
             var load = Window<UILoadGoods>();
             Assert.True(load.IsOpened);
+            var storage = Window<UIStorage>();
             load.SetItem(new Item(ItemDatabase.instance.GetByName("wheat"), 1));
             Pointer.Click(Launch.Part<Button>(load, "upButton").gameObject);
             Pointer.Click(Launch.Part<Button>(load, "sendOrder").gameObject);
@@ -110,8 +129,7 @@ namespace Tests
             var reward = FestivalManager.Instance.RewardCount;
             Assert.True(reward > 0);
             var glade = Glade();
-            Assert.True(glade.GetData<ComponentJobQueueData>().SpeedUp());
-            EngineLoop.RunFrames(2);
+            EngineLoop.Run(glade.GetData<ComponentJobQueueData>().GetCurrentJob().Timer + 1);
             coins = Count("coins");
             Tap(glade);
             Assert.Equal(coins + reward, Count("coins"));

@@ -16,7 +16,7 @@ namespace Tests
     {
         const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 
-        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, no tutorial running and no scene object listening from an earlier boot.</summary>
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, the random numbers from their first seed, no tutorial running and no scene object listening from an earlier boot.</summary>
         public static void Boot()
         {
             BreakTutorials();
@@ -26,8 +26,35 @@ namespace Tests
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
+            Random.seed = 0;
             Game.Boot();
+            DropListeners();
         }
+
+        /// <summary>The game started again on the same profile, as its next run starts: no scene object of this run listening.</summary>
+        public static void Restart()
+        {
+            Game.Boot();
+            DropListeners();
+        }
+
+        /// <summary>Drops what the destroyed scene objects of the last boot still hold: their save sections (PlayerData) and their handlers of the clickers' taps, so that the new scene's objects register their own.</summary>
+        static void DropListeners()
+        {
+            var sections = (System.Collections.IDictionary)typeof(PlayerData).GetField("CustomSerializers", Statics).GetValue(null);
+            foreach (var key in new System.Collections.ArrayList(sections.Keys))
+            {
+                var load = Part<System.Delegate>(sections[key], "Deserialize");
+                if (load != null && Destroyed(Part<System.Delegate>(load.Target, "_onDeserialize"))) sections.Remove(key);
+            }
+            var clicked = typeof(ClickerManager).GetField("OnClicked", Statics);
+            var handlers = (System.Delegate)clicked.GetValue(null);
+            foreach (var handler in handlers == null ? new System.Delegate[0] : handlers.GetInvocationList())
+                if (Destroyed(handler)) handlers = System.Delegate.Remove(handlers, handler);
+            clicked.SetValue(null, handlers);
+        }
+
+        static bool Destroyed(System.Delegate handler) { return handler != null && handler.Target is Object && (Object)handler.Target == null; }
 
         /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>
         public static T Part<T>(object owner, string name)

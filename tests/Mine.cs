@@ -15,14 +15,16 @@ namespace Tests
             return ItemDatabase.instance.GetByName(item).id;
         }
 
+        /// <summary>A new run; the player taps the mine and the mine window opens.</summary>
         static UIMine Open(out EntityMine mine)
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             mine = (EntityMine)Player.Current.Entities.GetEntity("mine");
             Player.Current.Items.AddItem(Id("pickaxe"), 3, null, StatisticTag.NONE);
-            var window = GUIManager.Instance.GetWindow<UIMine>();
-            Assert.True(window.Open(mine));
+            Launch.Tap(mine);
+            var window = Launch.Window<UIMine>();
+            Assert.True(window.IsOpened);
+            Assert.Same(mine, window.Target);
             EngineLoop.Run(1f);
             return window;
         }
@@ -60,9 +62,9 @@ namespace Tests
             EngineLoop.Run(3f);
             mine = (EntityMine)Player.Current.Entities.GetEntity("mine");
             Assert.Equal(saved, mine.Tiles.SelectMany(l => l).Select(t => t.Serialize().ToString()).ToArray());
+            Launch.Tap(mine);
             window = GUIManager.Instance.GetWindow<UIMine>();
-            Assert.True(window.Open(mine));
-            EngineLoop.RunFrames(2);
+            Assert.True(window.IsOpened);
             var ore = mine.Ores.Single();
             Assert.NotNull(window.OreFind(ore));
             var coal = Player.Current.Items.ItemCount(Id("coal"));

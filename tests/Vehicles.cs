@@ -42,19 +42,23 @@ namespace Tests
         [Fact]
         public void J48_Clickers()
         {
-            Loaded();
+            Launch.Play();
             EngineLoop.Run(8f);
             var clicker = ClickerObject.Existing.Find(c => c.IsClickable);
             Assert.NotNull(clicker);
-            var exp = Player.Current.Items.ItemCount(ItemDatabase.instance.expId);
-            clicker.OnTap();
-            Assert.True(Player.Current.Items.ItemCount(ItemDatabase.instance.expId) > exp);
+            var exp = Launch.Count("exp");
+            var mushrooms = Launch.Count("mushroom");
+            Launch.Tap(clicker.transform.position);
+            Assert.True(Launch.Count("exp") > exp);
+            Assert.Equal(mushrooms + 1, Launch.Count("mushroom"));
             Assert.Equal(1, Player.Current.Clickers.GetClicks(ClickerManager.Instance.temps[0]));
             EngineLoop.Run(2f);
             Assert.DoesNotContain(clicker, ClickerObject.Existing);
             var bushes = Player.Current.Entities.GetEntities<EntityClicker>();
             Assert.True(bushes.Count == 2 && bushes.TrueForAll(b => b.IsActive));
-            foreach (var bush in bushes) bush.GetViewComponent<MapObject>().OnTap();
+            var berries = Launch.Count("berries");
+            foreach (var bush in bushes) Launch.Tap(bush);
+            Assert.Equal(berries + 2, Launch.Count("berries"));
             var group = ClickerManager.Instance.FindGroup(bushes[0].EntityData);
             Assert.Equal(2, Player.Current.Clickers.GetClicks(group));
             Assert.False(bushes.Exists(b => b.IsActive));
@@ -69,24 +73,36 @@ namespace Tests
         [Fact]
         public void J50_PrizeRoulette()
         {
-            Loaded();
-            var items = Player.Current.Items;
-            items.AddItem(ItemDatabase.instance.casinoCurrencyId, 3, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            var roulette = WindowBase.Open<UIRoulette>();
+            Launch.Play();
+            Launch.Tap(Player.Current.Entities.GetEntity("casino"));
+            var roulette = Launch.Window<UIRoulette>();
+            Assert.True(roulette.IsOpened);
             EngineLoop.Run(1f);
-            var roll = roulette.transform.Find("rollButton").gameObject;
-            Pointer.Click(roll);
-            EngineLoop.Frame();
+            var gems = Launch.Count("gems");
+            Launch.Click(roulette, "rollButton");
+            var shortage = Launch.Window<UINeedResourcesInterface>();
+            Assert.True(shortage.IsOpened);
+            var price = int.Parse(Launch.Part<UnityEngine.UI.Text>(shortage, "priceText").text);
+            Assert.True(price > 0);
+            Launch.Click(shortage, "okButton");
+            Assert.Equal(gems - price, Launch.Count("gems"));
+            Assert.Equal(1, Launch.Count("chips"));
             Assert.True(UIRoulette.rolling);
-            roulette.Close();
+            Launch.Click(roulette, "closeButton");
             Assert.True(roulette.IsOpened);
             EngineLoop.Run(15f);
             Assert.False(UIRoulette.rolling);
             var prize = UIRouletteSector.CurrentlySelected.myItem;
-            var before = items.ItemCount(prize.id);
-            Pointer.Click(roll);
-            Assert.Equal(2, items.ItemCount(ItemDatabase.instance.casinoCurrencyId));
-            Assert.Equal(before + prize.Count, items.ItemCount(prize.id));
+            Player.Current.Save(true);
+            Launch.Restart();
+            EngineLoop.Run(5f);
+            Launch.Tap(Player.Current.Entities.GetEntity("casino"));
+            roulette = Launch.Window<UIRoulette>();
+            Assert.True(roulette.IsOpened);
+            var before = Player.Current.Items.ItemCount(prize.id);
+            Launch.Click(roulette, "rollButton");
+            Assert.Equal(0, Launch.Count("chips"));
+            Assert.Equal(before + prize.Count, Player.Current.Items.ItemCount(prize.id));
         }
 
         [Fact]
@@ -174,23 +190,26 @@ namespace Tests
         [Fact]
         public void J49_ClearGarbage()
         {
-            Loaded();
+            Launch.Play();
             var garbage = (EntityGarbage)Player.Current.Entities.GetEntity("stones");
             var items = Player.Current.Items;
             var shovel = ItemDatabase.instance.GetByName("shovel");
-            Assert.False(garbage.CanCollect());
-            Assert.False(garbage.Collect());
+            Sweep(garbage);
+            Assert.True(GUIManager.Instance.GetWindow<UINeedResourcesInterface>().IsOpened);
+            Assert.Equal(2, garbage.Lives);
+            Launch.Click(GUIManager.Instance.GetWindow<UINeedResourcesInterface>(), "closeButton");
             items.AddItem(shovel.id, 3, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            Assert.True(garbage.Collect());
+            Sweep(garbage);
             Assert.Equal(1, garbage.Lives);
-            Assert.True(garbage.Collect());
+            Assert.Equal(2, items.ItemCount(shovel.id));
+            Sweep(garbage);
             EngineLoop.Run(1f);
             Assert.Equal(1, items.ItemCount(shovel.id));
             Assert.DoesNotContain(garbage, Player.Current.Entities.GetEntities(typeof(EntityGarbage)));
             var chest = (EntityHeartChest)Player.Current.Entities.GetEntities(typeof(EntityHeartChest))[0];
             items.AddItem(ItemDatabase.instance.heart.id, 5, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             var coins = items.ItemCount(ItemDatabase.instance.basicCurrencyId) + items.ItemCount(ItemDatabase.instance.bankCurrency.id);
-            chest.GetViewComponent<MapObject>().OnTap();
+            Launch.Tap(chest);
             Pointer.Click(GUIManager.Instance.GetWindow<UIChestWindow>().transform.Find("okButton").gameObject);
             Assert.Equal(4, items.ItemCount(ItemDatabase.instance.heart.id));
             Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) + items.ItemCount(ItemDatabase.instance.bankCurrency.id) > coins);
@@ -206,6 +225,21 @@ namespace Tests
             platform.CollectDrop();
             EngineLoop.Run(4f);
             Assert.False(System.Array.Exists(platform.Presents, p => p.gameObject.activeSelf));
+        }
+
+        /// <summary>Taps the garbage, which opens its window with the tool, and drags the tool from the window onto the garbage.</summary>
+        static void Sweep(EntityBase garbage)
+        {
+            Launch.Tap(garbage);
+            var window = GUIManager.Instance.GetWindow<UIGarbageInterface>();
+            Assert.True(window.IsOpened);
+            Assert.Same(garbage, window.GetTargets()[0]);
+            Pointer.Press(window.GetComponentInChildren<DragItemPrefab>().gameObject, new Vector2(100, 300));
+            Pointer.Move(new Vector2(110, 300));
+            Pointer.Move(GameCamera.instance.camera.WorldToScreenPoint(garbage.ViewObject.transform.position));
+            EngineLoop.RunFrames(2);
+            Pointer.Release();
+            EngineLoop.Frame();
         }
 
         [Fact]

@@ -165,7 +165,7 @@ namespace Start
             Set(player.GetComponentInChildren<EntitiesController>(true), "defaults", EntityDefaults.ToArray());
         }
 
-        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template.</summary>
+        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template, its count on a badge of its own.</summary>
         public static void SetupFeeds(GUIManager gui)
         {
             foreach (var feed in gui.GetComponentsInChildren<UIFeedBase>(true))
@@ -176,6 +176,7 @@ namespace Start
                 if (prefab.GetComponent<SowItemPrefab>() != null) continue;
                 prefab.gameObject.SetActive(false);
                 Prefabs.Fill(prefab.gameObject.AddComponent<SowItemPrefab>(), prefab);
+                ((Component)Windows.Get(prefab.GetComponent<SowItemPrefab>(), "countText")).transform.SetParent(Prefabs.Make<RectTransform>("Count Panel", prefab), false);
             }
         }
 

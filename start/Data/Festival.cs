@@ -1,4 +1,4 @@
-// The festival glade: a repairable map object holding the Festival view and a job queue (the festival and the market's sale), placed in the town; a market item; the festival and market windows' element templates.
+// The festival glade: a repairable map object holding the Festival view and a job queue (the festival and the market's sale), placed in the town; its tap opens the market, or the festival before the market's level; a market item; the festival and market windows' element templates, the fireworks.
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
@@ -14,11 +14,13 @@ namespace Start
         partial void AddFestival()
         {
             var map = (ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject));
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Yard, Window = typeof(UINewFestivalInterface) });
             map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Yard, Window = typeof(UIFestivalInterface) });
             var glade = Entity(Entities, "festival", EntityCategory.Yard, typeof(MapObject), typeof(Festival));
             glade.IndividualBehaviour = typeof(EntityStatic);
             glade.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(glade).Size = new Vector3(3, 1, 3);
+            glade.prefab.AddComponent<BoxCollider>().size = new Vector3(3, 1, 3);
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(glade);
             var view = glade.prefab.GetComponent<Festival>();
             Set(view, "digit", Enumerable.Range(0, 6).Select(i => Prefabs.Make<Text>("digit" + i, view.transform)).ToArray());
@@ -26,15 +28,21 @@ namespace Start
             Named("ribbon", ItemCategory.Notch, 10, 1);
         }
 
-        /// <summary>The element templates of the festival's window, its repair window and the market's boxes; the load-goods window is a popup over the storage.</summary>
+        /// <summary>The element templates of the festival's window (its buy button and price on a panel of their own), its repair window and the market's boxes; the load-goods window is a popup over the storage; the fireworks.</summary>
         public static void SetupFestival(GUIManager gui)
         {
-            ElementTemplate<LoadItemPrefab>(gui.GetWindow<UIFestivalInterface>());
+            var row = ElementTemplate<LoadItemPrefab>(gui.GetWindow<UIFestivalInterface>());
+            var buy = Prefabs.Make<RectTransform>("Buy Panel", row.transform);
+            ((Component)Windows.Get(row, "buyItemButton")).transform.SetParent(buy, false);
+            ((Component)Windows.Get(row, "price")).transform.SetParent(buy, false);
             ElementTemplate<BuyItemPrefab>(gui.GetWindow<UIRepairFestival>());
             var market = gui.GetWindow<UINewFestivalInterface>();
             Box<FestivalBoxItem>(market, "itemsExport");
             Box<FestivalSellBoxItem>(market, "itemsImport");
             gui.GetWindow<UILoadGoods>().Settings = WindowSettings.Popup;
+            var fireworks = gui.GetWindow<FestivalFireworks>();
+            fireworks.fireworkPrefab = new[] { Template<ParticleSystem>("Firework").transform };
+            fireworks.fireworkCount = 5;
         }
 
         /// <summary>A market list's box template: its price text sits on a price panel of its own.</summary>
@@ -47,9 +55,9 @@ namespace Start
             price.transform.parent.SetParent(template, false);
         }
 
-        static void ElementTemplate<T>(UINeedItem window) where T : Component
+        static T ElementTemplate<T>(UINeedItem window) where T : Component
         {
-            Windows.Template<T>(typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(window));
+            return Windows.Template<T>(typeof(UINeedItem).GetField("itemsList", AnyField).GetValue(window));
         }
     }
 }

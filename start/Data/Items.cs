@@ -17,6 +17,7 @@ namespace Start
             var items = Items;
             items.bankCurrency.SourceBasicPrice = 100;
             items.basicCurrency.SourceBasicPrice = 1;
+            items.casinoCurrency.SourceBasicPrice = 100;
             items.secondaryCurrency = Item(items, "goods", ItemCategory.Currency);
             foreach (ItemData currency in items.getByCategory(ItemCategory.Currency)) currency.Weightless = true;
             foreach (var c in new[] { ItemCategory.Resource, ItemCategory.Product, ItemCategory.Seed, ItemCategory.Tool })
@@ -26,6 +27,8 @@ namespace Start
             Good("bread", ItemCategory.Product, 20, 5, 2);
             Good("hammer", ItemCategory.Tool, 30, 0, 1);
             Good("nail", ItemCategory.Tool, 30, 0, 1);
+            Good("mushroom", ItemCategory.Resource, 5, 1, 1);
+            Good("berries", ItemCategory.Resource, 5, 1, 1);
         }
 
         ItemData Good(string name, ItemCategory category, int price, float exp, int level)
@@ -50,7 +53,7 @@ namespace Start
             storage.storageUpgradeItems.Add(new PlayerItems.UpgradeItemsLevel { Level = 0, UpgradeItems = new List<Item> { new Item(Items.GetByName("hammer"), 1), new Item(Items.GetByName("nail"), 1) } });
         }
 
-        /// <summary>The scene's settings of the pricing and the bonus drops.</summary>
+        /// <summary>The scene's settings of the pricing and the bonus drops: tools from the bakery, mushrooms from the mushroom group (clicker group 1), berries from the bushes (group 2).</summary>
         public Component SetupEconomy(Component c)
         {
             var pricing = c as GamePricing;
@@ -70,6 +73,10 @@ namespace Start
                 var factory = (DropSettings)dropper.GetType().GetField("FactoryDrops", AnyField).GetValue(dropper);
                 factory.DropChanceDefault.Items = new[] { Items.GetByName("hammer"), Items.GetByName("nail") }.Select(i => new DropSetting.ItemDropSetting { Item = new Item(i, 1) }).ToArray();
                 factory.DropChance.Add(new DropSetting("bakery"));
+                var clickers = (DropSettings)Windows.Get(dropper, "ClickerDrops");
+                clickers.DropChance.Add(new DropSetting("1") { UseDefaults = false, Items = new[] { new DropSetting.ItemDropSetting { Item = new Item(Items.GetByName("mushroom"), 1) } } });
+                clickers.DropChance.Add(new DropSetting("2") { UseDefaults = false, Items = new[] { new DropSetting.ItemDropSetting { Item = new Item(Items.GetByName("berries"), 1) } } });
+                clickers.OnAfterDeserialize();
             }
             return c;
         }

@@ -1,4 +1,4 @@
-// The mine: its entity with the dig grid's settings (blocks, ores, tools), the tools' and ores' items, and the mine window's templates.
+// The mine: its entity with the dig grid's settings (blocks, ores, tools), standing whole (its repair asks for nothing), so its tap opens the mine window; the tools' and ores' items, and the mine window's templates.
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -20,6 +20,9 @@ namespace Start
             entry.IndividualBehaviour = typeof(EntityMine);
             entry.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(entry).Size = new Vector3(2, 1, 2);
+            entry.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
+            Recipe(entry, Items.exp, 0, 0);
+            ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Administration, Window = typeof(UIMine) });
             var settings = entry.prefab.GetComponent<EntityMineSettings>();
             settings.TileTypes = new[]
             {

@@ -147,6 +147,7 @@ namespace Start
             {
                 festival.FirstGenerationItems = new[] { new Item(QuestGood, 5), new Item(QuestGoodRare, 2) };
                 festival.RestockHours = new[] { 0, 8, 16 };
+                festival.Level = 2;
             }
             return c;
         }

@@ -1,4 +1,4 @@
-// The data of town life and mini-games: walkers, cars, animals and garbage, clickers, the heart chest, the gift platform and the roulette, the spawners' and pools' settings, the audio items.
+// The data of town life and mini-games: walkers, cars, animals and garbage, clickers, the heart chest, the gift platform, the casino and its roulette, the spawners' and pools' settings, the audio items.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -37,7 +37,8 @@ namespace Start
             Place(CowYard, new Vector3(-10, 0, 8));
             Category(db, EntityCategory.Garbage, typeof(EntityGarbage));
             Shovel = Item(Items, "shovel", ItemCategory.Tool);
-            Stones = Entity(db, "stones", EntityCategory.Garbage, typeof(MapObject));
+            Stones = Entity(db, "stones", EntityCategory.Garbage, typeof(MapObject), typeof(BoxCollider));
+            ((ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Garbage, Window = typeof(UIGarbageInterface) });
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Stones).Size = new Vector3(2, 1, 2);
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Stones);
             FilterValues(Stones, "Lives", (byte)2, "Required", Shovel);
@@ -53,6 +54,7 @@ namespace Start
             chest.IndividualBehaviour = typeof(EntityHeartChest);
             chest.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(chest).Size = new Vector3(2, 1, 2);
+            chest.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             chestPlace = Place(chest, new Vector3(8, 0, -14));
             var platform = Entity(db, "platform", EntityCategory.Administration, typeof(MapObject));
             platform.IndividualBehaviour = typeof(EntityPlatform);
@@ -60,6 +62,12 @@ namespace Start
             Settings<ComponentMapObject, ComponentMapObjectSettings>(platform).Size = new Vector3(2, 1, 2);
             for (int i = 0; i < 2; i++) Prefabs.Make<Present>("Present " + i, platform.prefab.transform, setup: p => { p.TransformTarget = p.transform; p.Top.gameObject.SetActive(true); });
             Place(platform, new Vector3(12, 0, -14));
+            var casino = Entity(db, "casino", EntityCategory.Decorator, typeof(MapObject), typeof(BoxCollider));
+            casino.IndividualBehaviour = typeof(EntityCasino);
+            casino.shopPacks = new EntityBuildData[0];
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(casino).Size = new Vector3(2, 1, 2);
+            ((ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Decorator, Window = typeof(UIRoulette) });
+            Place(casino, new Vector3(0, 0, 20));
             Helipad = Entity(db, "helipad", EntityCategory.Administration, typeof(MapObject), typeof(EntityDeliveryView));
             Helipad.IndividualBehaviour = typeof(EntityDelivery);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Helipad).Size = new Vector3(3, 1, 3);
@@ -135,10 +143,11 @@ namespace Start
             return c;
         }
 
-        /// <summary>A group of mushrooms that grow in one clicker area; the berry bushes, two picks per level, one back each minute.</summary>
+        /// <summary>A group of mushrooms (tapped on their own collider) that grow in one clicker area; the berry bushes, two picks per level, one back each minute.</summary>
         void Clickers(ClickerManager manager)
         {
-            var mushroom = Template<ClickerObject>("Mushroom");
+            var mushroom = Template<ClickerObject>("Mushroom", typeof(BoxCollider));
+            Set(mushroom, "cldr", mushroom.GetComponent<BoxCollider>());
             var group = new ClickerManager.PrefabGroup { Owner = manager, index = 1, MaxCount = 5, Name = "Mushrooms" };
             group.Clickers.Add(new ClickerManager.ClickerObjectInfo { ObjectMode = ClickerManager.ClickerObjectInfo.Mode.Object, Object = mushroom });
             group.CollectCount.Refresh(group.UnlockLevel);

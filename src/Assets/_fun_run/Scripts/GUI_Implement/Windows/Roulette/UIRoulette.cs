@@ -197,7 +197,6 @@ public class UIRoulette : WindowWithMob
 
         var _rData = _data.Get<JsonObject>("r", null);
 
-        currentReward = _rData == null ? null : new Item(_rData);
         this.currentPrizes = null;
 
         if (!_player.IsDateChanged)
@@ -220,6 +219,8 @@ public class UIRoulette : WindowWithMob
             currentPrizes = null;
             this.ChoosePrizes(ref currentPrizes, true);
         }
+
+        currentReward = _rData == null ? null : new Item(_rData);
     }
 
     private JsonObject OnSerialize(Player _player)
