@@ -1,4 +1,3 @@
-using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -117,7 +116,6 @@ namespace Tests
             Pointer.Click(Launch.Part<GUIList>(market, "itemsExport")[0].gameObject);
             var load = Window<UILoadGoods>();
             Assert.True(load.IsOpened);
-            var storage = Window<UIStorage>();
             load.SetItem(new Item(ItemDatabase.instance.GetByName("wheat"), 1));
             Pointer.Click(Launch.Part<Button>(load, "upButton").gameObject);
             Pointer.Click(Launch.Part<Button>(load, "sendOrder").gameObject);
