@@ -40,7 +40,7 @@ namespace Tests
             EngineLoop.Pause(true);
             Assert.True(PlayerPrefs.HasKey("data_0"));
             Application.persistentDataPath = path;
-            Game.Boot();
+            Launch.Boot(true);
             EngineLoop.Run(5f);
             Assert.True(Player.Current.Loaded);
             Assert.Equal(coins, Items.ItemCount(Items.Coins.id));
@@ -56,7 +56,7 @@ namespace Tests
             try { Player.Current.Save(true); }
             finally { Application.version = "1.0"; }
             Application.persistentDataPath = path;
-            Game.Boot();
+            Launch.Boot(true);
             EngineLoop.Run(5f);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
             EngineLoop.Run(1f);

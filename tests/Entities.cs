@@ -34,7 +34,7 @@ namespace Tests
             EngineLoop.Run(1f);
             Assert.NotNull(flowers.ViewObject);
             Player.Current.Save(true);
-            Game.Boot();
+            Launch.Boot(true);
             EngineLoop.Run(3f);
             var loaded = Player.Current.Entities.GetEntity("flowers");
             Assert.NotNull(loaded);

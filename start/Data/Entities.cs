@@ -184,7 +184,7 @@ namespace Start
             Set(player.GetComponentInChildren<EntitiesController>(true), "defaults", EntityDefaults.ToArray());
         }
 
-        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template; the line drawn across the producers a drag reaches; the houses' window collects on a tap; houses and fields are sped up together.</summary>
+        /// <summary>The feed windows' recipe lists as their prefabs hold them: a grid with a recipe element template, its count on a badge of its own; the line drawn across the producers a drag reaches; the houses' window collects on a tap; houses and fields are sped up together.</summary>
         public static void SetupFeeds(GUIManager gui)
         {
             foreach (var feed in gui.GetComponentsInChildren<UIFeedBase>(true))
@@ -196,6 +196,7 @@ namespace Start
                 if (prefab.GetComponent<SowItemPrefab>() != null) continue;
                 prefab.gameObject.SetActive(false);
                 Prefabs.Fill(prefab.gameObject.AddComponent<SowItemPrefab>(), prefab);
+                ((Component)Windows.Get(prefab.GetComponent<SowItemPrefab>(), "countText")).transform.SetParent(Prefabs.Make<RectTransform>("Count Panel", prefab), false);
             }
             var houses = gui.GetWindow<UIProduceInterface>();
             houses.CollectInTap = true;
