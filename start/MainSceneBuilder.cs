@@ -23,7 +23,7 @@ namespace Start
             var data = GameData.Make();
             Prefabs.Make<DataManager>("DataManager", setup: d => data.Assign(d));
             Prefabs.Make<AstarPath>("AstarPath", setup: a => a.astarData.graphs = new NavGraph[] { new GridGraph { Width = GridSize, Depth = GridSize } });
-            Prefabs.Make<GameCamera>("Main Camera", setup: c => { c.tag = "MainCamera"; c.gameObject.AddComponent<Camera>().orthographic = true; c.transform.rotation = Quaternion.Euler(30, 45, 0); });
+            Prefabs.Make<GameCamera>("Main Camera", setup: c => { c.tag = "MainCamera"; c.gameObject.AddComponent<Camera>().orthographic = true; c.gameObject.AddComponent<CameraPortrait>(); c.transform.rotation = Quaternion.Euler(30, 45, 0); });
             Prefabs.Make<GUIManager>("GUIManager", setup: g =>
             {
                 Prefabs.Make<WindowBackground>("WindowBackground", g.transform);

@@ -2,9 +2,12 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
+using Mimenia.SDK.Fences;
 using Mimenia.SDK.Road;
 using Start;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -103,22 +106,58 @@ namespace Tests
         [Fact]
         public void J29_UnlockTerritory()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var east = AreaManager.instance[1];
-            Assert.False(east.Unlocked);
-            Assert.True(east.IsClickable);
+            Assert.Single(Player.Current.Entities.GetEntities<EntityAreaAnimal>());
             var coins = Count("coins");
             var gems = Count("gems");
-            Assert.True(east.CheckUnlockable());
-            Assert.True(east.DoUnlock());
+            Launch.Tap(east.Center);
+            var offer = Launch.Window<UIExtendBigAreaInterface>();
+            Assert.True(offer.IsOpened);
+            Assert.Equal(coins + "/100", Launch.Part<Text>(Launch.Part<GUIList>(offer, "itemsList")[0], "countText").text);
+            Launch.Click(offer, "okButton");
             Assert.Equal(coins - 100, Count("coins"));
-            Assert.True(east.UnlockFinishTime > 0);
+            Assert.False(east.Unlocked);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityAreaAnimal>());
+            Assert.Equal(4, east.AreaFence.GetComponentsInChildren<ZoneBorderFence>().Length);
+            Launch.Tap(Grass(east));
+            var progress = Launch.Window<UIProgressInterface>();
+            Assert.True(progress.IsOpened);
+            Assert.True(Launch.Part<Button>(progress, "speedUpButton").gameObject.activeSelf);
+            Assert.NotEmpty(Launch.Part<Text>(progress, "timeText").text);
             EngineLoop.Run(31f);
-            UIExtendBigAreaInterface.Show(east);
+            Assert.False(progress.IsOpened);
+            Assert.True(east.AreaFence == null);
+            Launch.Tap(Grass(east));
             Assert.True(east.Unlocked);
             Assert.Equal(gems + 5, Count("gems"));
             Assert.Contains(east, AreaManager.instance.AreasUnlocked);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityMower>());
+        }
+
+        /// <summary>A spot of an area's grass away from its mower, for a tap that lands on the area itself.</summary>
+        static Vector3 Grass(Area area)
+        {
+            var mower = Player.Current.Entities.GetEntities<EntityMower>().FirstOrDefault();
+            return area.Center + new Vector3(0, 0, mower != null && mower.ViewObjectPosition.z > area.Center.z ? -20 : 20);
+        }
+
+        [Fact]
+        public void AnAreaUnlockIsSpedUpWithGems()
+        {
+            Launch.Play();
+            var east = AreaManager.instance[1];
+            Launch.Tap(east.Center);
+            Launch.Click(Launch.Window<UIExtendBigAreaInterface>(), "okButton");
+            Launch.Tap(Grass(east));
+            var gems = Count("gems");
+            var price = GamePricing.SpeedUpPrice(east.UnlockFinishTime);
+            Launch.Click(Launch.Window<UIProgressInterface>(), "speedUpButton");
+            Assert.Equal(gems - price, Count("gems"));
+            Assert.False(Launch.Window<UIProgressInterface>().IsOpened);
+            Launch.Tap(Grass(east));
+            Assert.True(east.Unlocked);
+            Assert.Equal(gems - price + 5, Count("gems"));
         }
     
         [Fact]
@@ -140,60 +179,102 @@ namespace Tests
         [Fact]
         public void J26_SelectAndMoveObjects()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var bakery = Town("bakery");
             var mo = bakery.GetViewComponent<MapObject>();
             var grid = AstarPath.active.astarData.gridGraph;
             Assert.Same(mo, grid.GetNearest(bakery.ViewObjectWorldPosition).node.mapObject);
             var from = bakery.ViewObjectWorldPosition;
-            mo.OnLongPress();
-            mo.transform.position = new Vector3(10.5f, 0, 10.5f);
-            GameCamera.instance.onDragCellProgress();
-            GameCamera.instance.onEmptySpaceClick();
-            EngineLoop.RunFrames(2);
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(from));
+            EngineLoop.Run(1.5f);
+            Pointer.Move(camera.camera.WorldToScreenPoint(new Vector3(10.5f, 0, 10.5f)));
+            Pointer.Release();
+            Launch.Tap(new Vector3(0, 0, 12));
             Assert.Equal(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
             Assert.Same(mo, grid.GetNearest(new Vector3(10.5f, 0, 10.5f)).node.mapObject);
             Assert.Null(grid.GetNearest(from).node.mapObject);
         }
     
+        /// <summary>The player opens the shop from the HUD, picks a tab, drags a card onto the map at a point and taps the grass to confirm.</summary>
+        static void Buy(int tab, string entity, Vector3 at)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Launch.Window<ShopWindow>();
+            Launch.Click(Launch.Part<GroupLayoutPool>(shop, "tabs").getElement(tab).GetComponent<TabItem>(), "button");
+            var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
+            Pointer.Drag(card.gameObject, new Vector2(100, 300), GameCamera.instance.camera.WorldToScreenPoint(at));
+            EngineLoop.RunFrames(2);
+            Launch.Tap(new Vector3(0, 0, 12));
+            EngineLoop.Run(1f);
+        }
+
         [Fact]
         public void J27_BuildRoads()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var coins = Count("coins");
-            var builder = EntityRoadBuilder.CreateDraggable(EntityDatabase.instance["Highway"]);
-            builder.GetViewComponent<MapObject>().transform.position = new Vector3(-10.5f, 0, -10.5f);
-            GameCamera.instance.onDragCellProgress();
-            GameCamera.instance.onEmptySpaceClick();
-            EngineLoop.Run(1f);
+            Buy(3, "Highway", new Vector3(3.5f, 0, 9.5f));
             var road = TheRoad.Instance;
-            Assert.NotEmpty(road.UnconfirmedPoints);
-            var tiles = road.UnconfirmedPoints.Count;
-            road.ConfirmChanges();
-            Assert.Equal(coins - 5 * tiles, Count("coins"));
+            var edit = Launch.Window<UIRoadEditInterface>();
+            Assert.True(edit.IsOpened);
+            var flag = road.Flags[1].transform.position;
+            var camera = GameCamera.instance.camera;
+            Pointer.Press(GameCamera.instance.gameObject, camera.WorldToScreenPoint(flag));
+            for (int i = 0; i < 6; i++) Pointer.Move(camera.WorldToScreenPoint(flag + Vector3.right * (-0.1f - i)));
+            Pointer.Release();
+            Assert.Equal("15", Launch.Part<Text>(edit, "PaymentText").text);
+            Launch.Click(edit, "ConfirmButton");
+            Assert.Equal(coins - 15, Count("coins"));
+            Assert.False(edit.IsOpened);
+            Assert.All(road.Flags, f => Assert.False(f.gameObject.activeSelf));
             Assert.Empty(road.UnconfirmedPoints);
-            Assert.True(road.Points.Count >= tiles);
+            Assert.Equal("2,2,2,2,1,2,2,1,2 2,1,2,2,1,2,2,1,2 2,1,2,2,1,2,2,2,2", string.Join(" ", new[] { -3, 0, 3 }.Select(x => string.Join(",", road.Points[RoadBase.PointAddress(new Vector2(x, 9))].GetPointNodes().Select(n => n.Tag)))));
+        }
+
+        [Fact]
+        public void APathTagsItsCellAndATappedPieceGoesAfterAConfirm()
+        {
+            Launch.Play();
+            var coins = Count("coins");
+            Buy(3, "Path", new Vector3(6.5f, 0, 11.5f));
+            Launch.Click(Launch.Window<UIRoadEditInterface>(), "ConfirmButton");
+            Assert.Equal(coins - 5, Count("coins"));
+            var node = AstarPath.active.astarData.gridGraph.GetNearest(new Vector3(6.5f, 0, 11.5f)).node;
+            Assert.Equal(3u, node.Tag);
+            Launch.Tap(new Vector3(6.5f, 0, 11.5f));
+            var delete = Mimenia.SDK.Road.Path.Instance.DeleteButton;
+            Assert.True(delete.gameObject.activeSelf);
+            Pointer.Click(delete.bubbles[0].gameObject);
+            Launch.Click(Launch.Window<UIConfirmAction>(), "ConfirmButton");
+            EngineLoop.RunFrames(2);
+            Assert.Empty(Mimenia.SDK.Road.Path.Instance.Points);
+            Assert.Equal(0u, node.Tag);
+            Assert.Equal(coins - 5, Count("coins"));
         }
     
         [Fact]
         public void J28_FenceAHouse()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             var house = Town("house");
             var coins = Count("coins");
-            var builder = EntityBuilder.CreateDraggable(EntityDatabase.instance["fence_wood"], true);
-            builder.GetViewComponent<MapObject>().transform.position = house.ViewObjectWorldPosition + new Vector3(0.5f, 0, 0.5f);
-            GameCamera.instance.onDragCellProgress();
-            GameCamera.instance.onEmptySpaceClick();
-            EngineLoop.Run(1f);
-            var fences = Mimenia.SDK.Fences.HouseFenceBuilder.Instance;
-            Assert.True(fences.FenceExists(house.ID));
+            Buy(4, "fence_wood", house.ViewObjectWorldPosition);
+            var fences = HouseFenceBuilder.Instance;
+            var tiles = fences.GetComponentsInChildren<FenceView>();
+            Assert.Equal(24, tiles.Length);
             Assert.Equal(coins - 20, Count("coins"));
+            var gate = tiles.Single(t => t.GetComponent<SpriteRenderer>().sprite == Launch.Part<Sprite>(t, "Door"));
+            Assert.Equal(house.ViewObjectWorldPosition + new Vector3(-0.5f, 0, -2.5f), (Vector3)gate.Tile.Node.position);
             Assert.Equal(0.05f, fences.GetCoinBonus(house.ID), 3);
-            Assert.NotNull(fences.Serialize(Player.Current));
+            Player.Current.Save(true);
+            Assert.Equal("{\"fence\":[{\"eId\":" + EntityDatabase.instance["fence_wood"].id + ",\"houseID\":" + house.ID + "}]}", PlayerData.Get<JsonObject>("fence").ToJson());
+            Launch.Tap(tiles.First(t => t.Tile.Direction == Pathfinding.Direction.UP && t != gate).transform.position);
+            Pointer.Click(fences.DeleteButton.bubbles[0].gameObject);
+            Launch.Click(Launch.Window<UIConfirmAction>(), "ConfirmButton");
+            Assert.False(fences.FenceExists(house.ID));
+            Assert.Equal(0f, fences.GetCoinBonus(house.ID));
+            Assert.Empty(fences.GetComponentsInChildren<FenceView>());
         }
     
         [Fact]

@@ -114,6 +114,7 @@ namespace Tests
             Assert.Equal("Springfield", billboard.CityName);
             Assert.Equal("Springfield", shown);
             Assert.Equal("Springfield", (string)billboard.Serialize()["cityname"]);
+            Assert.Equal("Springfield", Launch.Part<TextMesh>(billboard.ViewObject.GetComponentInChildren<CityBillboard>(), "text").text);
         }
 
         [Fact]
@@ -240,6 +241,32 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCameraFollowsTheScreenAndTheSignpostAndTheBillboardTakesATap()
+        {
+            Launch.Play();
+            var camera = GameCamera.instance;
+            var width = Screen.width;
+            try
+            {
+                Screen.width = Screen.height / 2;
+                EngineLoop.Frame();
+                Assert.Equal(camera.GetComponent<CameraPortrait>().PortraitFOV, camera.camera.fieldOfView);
+            }
+            finally { Screen.width = width; }
+            EngineLoop.Frame();
+            Assert.Equal(camera.GetComponent<CameraPortrait>().LandscapeFOV, camera.camera.fieldOfView);
+            Launch.Tap(Player.Current.Entities.GetEntity<EntityCameraMover>());
+            EngineLoop.Run(1f);
+            Assert.True(Vector3.Distance(new Vector3(-14, 0, 14), camera.GetPivot()) < 0.01f);
+            var empty = false;
+            System.Action onEmpty = () => empty = true;
+            GameCamera.OnEmptyClick += onEmpty;
+            try { Launch.Tap(Player.Current.Entities.GetEntity<EntityCityBillboard>().ViewObject.GetComponentInChildren<OnTapListener>().transform.position); }
+            finally { GameCamera.OnEmptyClick -= onEmpty; }
+            Assert.False(empty);
+        }
+
+        [Fact]
         public void J13_TopBarShowsResources()
         {
             Loaded();
@@ -290,16 +317,19 @@ namespace Tests
         [Fact]
         public void J24_StatusBubbles()
         {
-            Loaded();
-            var house = Player.Current.Entities.GetEntities(EntityDatabase.instance.entries.OfType<EntityData>().First(e => e.name == "house"))[0];
-            var root = house.ViewObject.transform;
-            var confirmed = 0;
-            var group = Bubbles.ShowIcon(root, Bubbles.GetSprite(Icons.wip), () => confirmed++);
-            Assert.NotNull(group);
-            var bubble = group.GetComponentInChildren<IconBubble>();
-            Pointer.Click(bubble.gameObject);
-            Assert.Equal(1, confirmed);
-            Assert.Same(Bubbles.GetSprite(Icons.wip), Launch.Part<SpriteRenderer>(bubble, "icon").sprite);
+            Launch.Play();
+            var east = AreaManager.instance[1];
+            var node = Bubbles.GetBubbleNode(east.Transform);
+            Launch.Tap(east.Center);
+            Click(Window<UIExtendBigAreaInterface>(), "okButton");
+            Assert.NotNull(node.GetComponentInChildren<BubbleGroup>());
+            Assert.Null(node.GetComponentInChildren<IconBubble>());
+            EngineLoop.Run(31f);
+            var icon = node.GetComponentInChildren<IconBubble>();
+            Assert.Same(Bubbles.GetSprite(Icons.area), Launch.Part<SpriteRenderer>(icon, "icon").sprite);
+            Launch.Tap(east.Center + new Vector3(0, 0, Player.Current.Entities.GetEntities<EntityMower>()[0].ViewObjectPosition.z > east.Center.z ? -20 : 20));
+            Assert.True(east.Unlocked);
+            Assert.Equal(0, node.childCount);
         }
 
         [Fact]

@@ -24,9 +24,21 @@ namespace Tests
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
+            var saved = (System.Collections.IDictionary)typeof(PlayerData).GetField("CustomSerializers", Statics).GetValue(null);
+            foreach (var key in new System.Collections.ArrayList(saved.Keys))
+                if (SceneBound(saved[key])) saved.Remove(key);
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Game.Boot();
+        }
+
+        /// <summary>A save part registered by a scene object of the last boot (a map root, a window), not by a static hook.</summary>
+        static bool SceneBound(object serializer)
+        {
+            var call = (System.Delegate)serializer.GetType().GetField("Serialize").GetValue(serializer) ?? (System.Delegate)serializer.GetType().GetField("Deserialize").GetValue(serializer);
+            foreach (var f in call.Target.GetType().GetFields())
+                if (f.GetValue(call.Target) is System.Delegate inner && inner.Target is Object) return true;
+            return false;
         }
 
         /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>

@@ -41,6 +41,7 @@ namespace Start
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(builder);
             var house = Building("house", EntityCategory.House, 2, coins, 100, 10);
             Settings<ComponentMapObject, ComponentMapObjectSettings>(house).ObjectType = MapObject.Type.NormalWithSafety;
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(house).EntrancePosition = new Vector3(-0.5f, 0, -2.5f);
             Recipe(house, coins, 20, 60);
             var bakery = Building("bakery", EntityCategory.Factory, 3, coins, 200, 20);
             Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
@@ -53,6 +54,9 @@ namespace Start
             FilterValues(Building("flowers", EntityCategory.Decoration, 1, coins, 50, 0), "coins", (short)10);
             var fence = Entity(db, "fence_wood", EntityCategory.Fence, typeof(Mimenia.SDK.Fences.FenceView), typeof(SpriteRenderer), typeof(Animator));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(fence).Size = Vector3.one;
+            fence.prefab.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0.2f);
+            fence.prefab.layer = LayersManager.clickableLayer;
+            fence.prefab.GetComponent<Animator>().enabled = false;
             fence.shopPacks = new[] { new EntityBuildData { itemType = coins, price = 20, FinalizePrice = new List<Item>() } };
             FilterValues(fence, "coins", (short)5);
             foreach (var road in new[] { "Highway", "Path" })
@@ -67,6 +71,10 @@ namespace Start
             mill.shopPacks = new EntityBuildData[0];
             Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
             Place(mill, new Vector3(-12, 0, -12));
+            var signpost = Building("signpost", EntityCategory.Administration, 1, coins, 0, 0);
+            signpost.IndividualBehaviour = typeof(EntityCameraMover);
+            signpost.shopPacks = new EntityBuildData[0];
+            Place(signpost, new Vector3(-20.5f, 0, 8.5f)).SerializedInfo = "{\"CameraTarget\":{\"x\":-14,\"y\":0,\"z\":14}}";
             Place(house, new Vector3(-4, 0, -4));
             Place(bakery, new Vector3(4, 0, -4));
             Place(field, new Vector3(0, 0, 4));
@@ -107,7 +115,8 @@ namespace Start
             return def;
         }
 
-        /// <summary>The map's territories under AreaManager: the home area, open from the start, and a locked area to the east; the unlock order's price, reward and time.</summary>
+        /// <summary>The map's territories under AreaManager: the home area, open from the start, and a locked area to the east; the unlock order's price, reward and time;
+        /// what animates a locked area: its roaming animal, the mower and the fence while it unlocks.</summary>
         public void SetupAreas(AreaManager manager)
         {
             var home = Area(manager, 0, 0, 48, true);
@@ -119,6 +128,32 @@ namespace Start
             Set(manager, "areas", new List<Area> { home, east });
             Set(manager, "areasOrdered", new[] { home, east });
             ((AreaInfoByOrder)manager.CustomController).OrderedInfo = new[] { new AreaInfoByOrder.UnlockInfo { Level = 1, UnlockTime = 30, Price = new List<Item> { new Item(Items.basicCurrency, 100) }, Rewards = new List<Item> { new Item(Items.bankCurrency, 5) } } };
+
+            Set(manager.CustomController, "mower", Walker("mower", typeof(EntityMower)));
+            Set(manager.CustomController, "areaAnimal", Walker("deer", typeof(EntityAreaAnimal)));
+            Set(manager.CustomController, "areaFencePrefab", AreaFence());
+        }
+
+        /// <summary>A temporary walker of an area: a unit that moves itself, tapped through its collider, holding no cells.</summary>
+        EntityData Walker(string name, Type behaviour)
+        {
+            var entry = Entity(Entities, name, EntityCategory.Unknown, typeof(MapObject), typeof(TownUnit), typeof(NavAgent), typeof(BoxCollider));
+            entry.IndividualBehaviour = behaviour;
+            entry.shopPacks = new EntityBuildData[0];
+            var map = Settings<ComponentMapObject, ComponentMapObjectSettings>(entry);
+            map.Size = Vector3.one;
+            map.ObjectType = MapObject.Type.FreeWalker;
+            Appearance(entry.prefab.GetComponent<Unit>());
+            return entry;
+        }
+
+        /// <summary>The fence put up on an area while it unlocks: a border fence piece for each side, laid out as the editor's border tool leaves them.</summary>
+        static GameObject AreaFence()
+        {
+            var fence = Template<Transform>("area fence");
+            foreach (ZoneBorderElement.Side side in Enum.GetValues(typeof(ZoneBorderElement.Side)))
+                Prefabs.Make<ZoneBorderFence>(side.ToString(), fence, setup: f => { Set(f, "Trans", f.transform); f.Init(side); });
+            return fence.gameObject;
         }
 
         static Area Area(AreaManager manager, int index, int fromX, int width, bool open)
@@ -130,8 +165,6 @@ namespace Start
                 a.Size = new Vector3(width, 1, size);
                 a.UnlockedByDefault = open;
                 Set(a, "index", index);
-                Set(a, "hideMower", true);
-                Set(a, "hideFence", true);
                 var nodes = new List<int>();
                 for (int z = 0; z < size; z++)
                     for (int x = fromX; x < fromX + width; x++) nodes.Add(x + z * size);
@@ -139,7 +172,8 @@ namespace Start
             });
         }
 
-        /// <summary>The map's roots as a freshly loaded scene holds them: no map object waiting for its colliders from an unloaded scene; the road and path tiles with a sprite for each joint type and their delete bubble.</summary>
+        /// <summary>The map's roots as a freshly loaded scene holds them: no map object waiting for its colliders from an unloaded scene; the road and path tiles with a sprite for each joint type; their and the fences' delete bubble;
+        /// a road tile covers 3x3 grid cells (road, sidewalks), a path tile one, both laid from a cell's centre; the flags of their edit mode.</summary>
         public static Component SetupMap(Component c)
         {
             if (c is Map)
@@ -148,15 +182,28 @@ namespace Start
                 ((List<MapObject>)typeof(MapObject).GetField("ActivationQueue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             }
             var road = c as Mimenia.SDK.Road.RoadBase;
-            if (road == null) return c;
-            var delete = road is Mimenia.SDK.Road.TheRoad ? ((Mimenia.SDK.Road.TheRoad)road).DeleteButton : ((Mimenia.SDK.Road.Path)road).DeleteButton;
+            var fences = c as Mimenia.SDK.Fences.HouseFenceBuilder;
+            if (road == null && fences == null) return c;
+            var delete = fences != null ? fences.DeleteButton : road is Mimenia.SDK.Road.TheRoad ? ((Mimenia.SDK.Road.TheRoad)road).DeleteButton : ((Mimenia.SDK.Road.Path)road).DeleteButton;
             delete.bubbles = new Bubble[] { Prefabs.Make<BubbleButton>("Delete", delete.transform) };
-            road.CellWidth = road.CellHeight = 1;
+            if (fences != null) return c;
+            road.CellWidth = road.CellHeight = road is Mimenia.SDK.Road.TheRoad ? 3 : 1;
+            road.transform.position = new Vector3(0.5f, 0, 0.5f);
+            if (road is Mimenia.SDK.Road.TheRoad)
+                ((Mimenia.SDK.Road.TheRoad)road).Flags = new[] { Flag<RoadFlag>(road, Vector3.right * 3), Flag<RoadFlag>(road, Vector3.right * -3) };
+            else
+                ((Mimenia.SDK.Road.Path)road).Flags = new Mimenia.SDK.Road.RoadFlagBase[] { Flag<PathFlag>(road, Vector3.right) };
             var tiles = new List<Mimenia.SDK.Road.RoadPointSettings>();
             foreach (Mimenia.SDK.Road.RoadPointType type in Enum.GetValues(typeof(Mimenia.SDK.Road.RoadPointType)))
                 tiles.Add(new Mimenia.SDK.Road.RoadPointSettings { Type = type, sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) });
             road.Settings = tiles.ToArray();
             return c;
+        }
+
+        /// <summary>A flag the player drags to extend a road or path in edit mode, hidden until then; its place beside a lone tile.</summary>
+        static T Flag<T>(Component road, Vector3 side) where T : Mimenia.SDK.Road.RoadFlagBase
+        {
+            return Prefabs.Make<T>("Flag", road.transform, false, f => f.defaultPosition = side);
         }
 
         /// <summary>The scene's pre-placed entities on the Player's Entities part.</summary>

@@ -28,6 +28,7 @@ namespace Start
             Category(db, EntityCategory.Yard, typeof(EntityYard));
             Cow = Entity(db, "cow", EntityCategory.Animal, typeof(MapObject), typeof(YardUnit));
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Cow).Size = Vector3.one;
+            Settings<ComponentMapObject, ComponentMapObjectSettings>(Cow).ObjectType = MapObject.Type.YardUnit;
             Appearance(Cow.prefab.GetComponent<Unit>());
             Cow.soundOnPurchase = "cow_moo";
             Recipe(Cow, Items.GetByName("milk"), 1, 30, new Item(Items.GetByName("wheat"), 1));
@@ -221,9 +222,8 @@ namespace Start
             spawner.OutPoint = new Vector3(12f, 0f, -8f);
             var road = TheRoad.Instance;
             if (road.InitPoints.Length > 0) return;
-            road.CellWidth = road.CellHeight = 1f;
             road.Settings = new[] { new RoadPointSettings { sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.one / 2) } };
-            road.InitPoints = Enumerable.Range(-10, 21).Select(x => new RoadPoint(new Vector2(x, -8f), road) { NotDeleted = true }).ToArray();
+            road.InitPoints = Enumerable.Range(-4, 8).Select(x => new RoadPoint(new Vector2(x * road.CellWidth, -9f), road) { NotDeleted = true }).ToArray();
         }
 
         /// <summary>Citizens who walk the town and ask for the items of the citizen orders.</summary>

@@ -57,7 +57,7 @@ namespace Mimenia.SDK.Fences
             GameCamera.OnEmptyClick -= OnEmptyClick;
         }
 
-        private void Destroy()
+        private void OnDestroy()
         {
             UnSuscribe();
         }

@@ -165,7 +165,7 @@ namespace Mimenia.SDK.GUI
 
         public void OnAreaSelect(Area _area)
         {
-            UIExtendAreaInterface.Show(_area);
+            UIExtendBigAreaInterface.Show(_area);
         }
 
         internal static void WindowOpened(WindowBase _window)

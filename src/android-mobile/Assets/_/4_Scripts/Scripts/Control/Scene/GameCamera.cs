@@ -292,6 +292,9 @@ public class GameCamera : MonoBehaviour, IPointerDownHandler, IPointerUpHandler,
 
     public void OnDrag(PointerEventData eventData)
     {
+        Transform step = null;
+        if (draggedObject != null && !grabbed && onTryObjectDrag != null)
+            onTryObjectDrag(ref step);
         if (draggedObject != null)
             DragObject(eventData.position);
         else if (panning)
