@@ -111,7 +111,7 @@ namespace Tests
             Assert.Single(Player.Current.Entities.GetEntities<EntityAreaAnimal>());
             var coins = Count("coins");
             var gems = Count("gems");
-            Launch.Tap(east.Center);
+            Launch.TapGround(east.Center);
             var offer = Launch.Window<UIExtendBigAreaInterface>();
             Assert.True(offer.IsOpened);
             Assert.Equal(coins + "/100", Launch.Part<Text>(Launch.Part<GUIList>(offer, "itemsList")[0], "countText").text);
@@ -120,7 +120,7 @@ namespace Tests
             Assert.False(east.Unlocked);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityAreaAnimal>());
             Assert.Equal(4, east.AreaFence.GetComponentsInChildren<ZoneBorderFence>().Length);
-            Launch.Tap(Grass(east));
+            Launch.TapGround(east.Center + new Vector3(0, 0, 20));
             var progress = Launch.Window<UIProgressInterface>();
             Assert.True(progress.IsOpened);
             Assert.True(Launch.Part<Button>(progress, "speedUpButton").gameObject.activeSelf);
@@ -128,18 +128,11 @@ namespace Tests
             EngineLoop.Run(31f);
             Assert.False(progress.IsOpened);
             Assert.True(east.AreaFence == null);
-            Launch.Tap(Grass(east));
+            Launch.TapGround(east.Center + new Vector3(0, 0, 20));
             Assert.True(east.Unlocked);
             Assert.Equal(gems + 5, Count("gems"));
             Assert.Contains(east, AreaManager.instance.AreasUnlocked);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityMower>());
-        }
-
-        /// <summary>A spot of an area's grass away from its mower, for a tap that lands on the area itself.</summary>
-        static Vector3 Grass(Area area)
-        {
-            var mower = Player.Current.Entities.GetEntities<EntityMower>().FirstOrDefault();
-            return area.Center + new Vector3(0, 0, mower != null && mower.ViewObjectPosition.z > area.Center.z ? -20 : 20);
         }
 
         [Fact]
@@ -147,15 +140,15 @@ namespace Tests
         {
             Launch.Play();
             var east = AreaManager.instance[1];
-            Launch.Tap(east.Center);
+            Launch.TapGround(east.Center);
             Launch.Click(Launch.Window<UIExtendBigAreaInterface>(), "okButton");
-            Launch.Tap(Grass(east));
+            Launch.TapGround(east.Center + new Vector3(0, 0, 20));
             var gems = Count("gems");
             var price = GamePricing.SpeedUpPrice(east.UnlockFinishTime);
             Launch.Click(Launch.Window<UIProgressInterface>(), "speedUpButton");
             Assert.Equal(gems - price, Count("gems"));
             Assert.False(Launch.Window<UIProgressInterface>().IsOpened);
-            Launch.Tap(Grass(east));
+            Launch.TapGround(east.Center + new Vector3(0, 0, 20));
             Assert.True(east.Unlocked);
             Assert.Equal(gems - price + 5, Count("gems"));
         }
@@ -186,11 +179,12 @@ namespace Tests
             Assert.Same(mo, grid.GetNearest(bakery.ViewObjectWorldPosition).node.mapObject);
             var from = bakery.ViewObjectWorldPosition;
             var camera = GameCamera.instance;
+            Launch.WaitClear(from, mo.transform);
             Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(from));
             EngineLoop.Run(1.5f);
             Pointer.Move(camera.camera.WorldToScreenPoint(new Vector3(10.5f, 0, 10.5f)));
             Pointer.Release();
-            Launch.Tap(new Vector3(0, 0, 12));
+            Launch.TapGround(new Vector3(0, 0, 12));
             Assert.Equal(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
             Assert.Same(mo, grid.GetNearest(new Vector3(10.5f, 0, 10.5f)).node.mapObject);
             Assert.Null(grid.GetNearest(from).node.mapObject);
@@ -205,7 +199,7 @@ namespace Tests
             var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
             Pointer.Drag(card.gameObject, new Vector2(100, 300), GameCamera.instance.camera.WorldToScreenPoint(at));
             EngineLoop.RunFrames(2);
-            Launch.Tap(new Vector3(0, 0, 12));
+            Launch.TapGround(new Vector3(0, 0, 12));
             EngineLoop.Run(1f);
         }
 
@@ -242,7 +236,7 @@ namespace Tests
             Assert.Equal(coins - 5, Count("coins"));
             var node = AstarPath.active.astarData.gridGraph.GetNearest(new Vector3(6.5f, 0, 11.5f)).node;
             Assert.Equal(3u, node.Tag);
-            Launch.Tap(new Vector3(6.5f, 0, 11.5f));
+            Launch.TapGround(new Vector3(6.5f, 0, 11.5f));
             var delete = Mimenia.SDK.Road.Path.Instance.DeleteButton;
             Assert.True(delete.gameObject.activeSelf);
             Pointer.Click(delete.bubbles[0].gameObject);
@@ -269,7 +263,9 @@ namespace Tests
             Assert.Equal(0.05f, fences.GetCoinBonus(house.ID), 3);
             Player.Current.Save(true);
             Assert.Equal("{\"fence\":[{\"eId\":" + EntityDatabase.instance["fence_wood"].id + ",\"houseID\":" + house.ID + "}]}", PlayerData.Get<JsonObject>("fence").ToJson());
-            Launch.Tap(tiles.First(t => t.Tile.Direction == Pathfinding.Direction.UP && t != gate).transform.position);
+            var tile = tiles.First(t => t.Tile.Direction == Pathfinding.Direction.UP && t != gate).transform;
+            Launch.WaitClear(tile.position, tile);
+            Launch.Tap(tile.position);
             Pointer.Click(fences.DeleteButton.bubbles[0].gameObject);
             Launch.Click(Launch.Window<UIConfirmAction>(), "ConfirmButton");
             Assert.False(fences.FenceExists(house.ID));

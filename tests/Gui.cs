@@ -228,6 +228,7 @@ namespace Tests
             finally { GameCamera.OnEmptyClick -= onEmpty; }
             var bakery = Player.Current.Entities.GetEntities(EntityDatabase.instance["bakery"])[0].ViewObject.transform;
             var screen = camera.camera.WorldToScreenPoint(bakery.position);
+            Launch.WaitClear(bakery.position, bakery);
             Pointer.Press(camera.gameObject, screen);
             Pointer.Release();
             Assert.True(Window<UIFactory>().IsOpened);
@@ -241,7 +242,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheCameraFollowsTheScreenAndTheSignpostAndTheBillboardTakesATap()
+        public void CameraHelpersFollowTheScreenAndTheSignpost()
         {
             Launch.Play();
             var camera = GameCamera.instance;
@@ -255,7 +256,9 @@ namespace Tests
             finally { Screen.width = width; }
             EngineLoop.Frame();
             Assert.Equal(camera.GetComponent<CameraPortrait>().LandscapeFOV, camera.camera.fieldOfView);
-            Launch.Tap(Player.Current.Entities.GetEntity<EntityCameraMover>());
+            var signpost = Player.Current.Entities.GetEntity<EntityCameraMover>().ViewObject.transform;
+            Launch.WaitClear(signpost.position, signpost);
+            Launch.Tap(signpost.position);
             EngineLoop.Run(1f);
             Assert.True(Vector3.Distance(new Vector3(-14, 0, 14), camera.GetPivot()) < 0.01f);
             var empty = false;
@@ -320,14 +323,14 @@ namespace Tests
             Launch.Play();
             var east = AreaManager.instance[1];
             var node = Bubbles.GetBubbleNode(east.Transform);
-            Launch.Tap(east.Center);
+            Launch.TapGround(east.Center);
             Click(Window<UIExtendBigAreaInterface>(), "okButton");
             Assert.NotNull(node.GetComponentInChildren<BubbleGroup>());
             Assert.Null(node.GetComponentInChildren<IconBubble>());
             EngineLoop.Run(31f);
             var icon = node.GetComponentInChildren<IconBubble>();
             Assert.Same(Bubbles.GetSprite(Icons.area), Launch.Part<SpriteRenderer>(icon, "icon").sprite);
-            Launch.Tap(east.Center + new Vector3(0, 0, Player.Current.Entities.GetEntities<EntityMower>()[0].ViewObjectPosition.z > east.Center.z ? -20 : 20));
+            Launch.TapGround(east.Center + new Vector3(0, 0, 20));
             Assert.True(east.Unlocked);
             Assert.Equal(0, node.childCount);
         }

@@ -84,6 +84,25 @@ namespace Tests
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>The player taps bare ground at a point of the map, once no walker stands in the way.</summary>
+        public static void TapGround(Vector3 world)
+        {
+            WaitClear(world);
+            Tap(world);
+        }
+
+        /// <summary>Waits (ten seconds at most) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
+        public static void WaitClear(Vector3 world, Transform target = null)
+        {
+            var camera = GameCamera.instance.camera;
+            RaycastHit hit;
+            for (int i = 0; i < 20; i++)
+            {
+                if (Physics.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(world)), out hit, 1000f, LayersManager.clickable) ? target != null && hit.transform.IsChildOf(target) : target == null) return;
+                EngineLoop.Run(0.5f);
+            }
+        }
+
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>
         public static void BreakTutorials()
         {
