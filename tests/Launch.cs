@@ -54,6 +54,7 @@ namespace Tests
 
         static bool Destroyed(System.Delegate handler) { return handler != null && handler.Target is Object && (Object)handler.Target == null; }
 
+
         /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>
         public static T Part<T>(object owner, string name)
         {
@@ -111,7 +112,7 @@ namespace Tests
         /// <summary>The player taps an entity on the map, once nothing walking stands in front of it: a touch on the screen where the camera shows it.</summary>
         public static void Tap(EntityBase entity)
         {
-            InSight(entity);
+            WaitClear(entity.ViewObjectWorldPosition, entity.ViewObject.transform);
             Tap(entity.ViewObjectWorldPosition);
         }
 
@@ -138,18 +139,11 @@ namespace Tests
             for (int i = 0; i < places.Length; i++)
             {
                 Pointer.Move(Screen(places[i]));
-                if (entities != null) InSight(entities[i]);
+                if (entities != null) WaitClear(places[i], entities[i].ViewObject.transform);
                 EngineLoop.RunFrames(2);
             }
             Pointer.Release();
             EngineLoop.RunFrames(2);
-        }
-
-        /// <summary>Runs frames (a few seconds at most) till no walker or animal stands between the camera and the entity.</summary>
-        public static void InSight(EntityBase entity)
-        {
-            UnityEngine.Input.mousePosition = Screen(entity.ViewObjectWorldPosition);
-            for (int i = 0; i < 150 && GameCamera.instance.GetScreenPointObject() != entity.ViewGameObject; i++) EngineLoop.Frame();
         }
 
         /// <summary>The cards a feed window shows: its recipes, or its basket (item -1).</summary>
@@ -165,6 +159,25 @@ namespace Tests
             var shop = Launch.Window<ShopWindow>();
             Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
             Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == name), place);
+        }
+
+        /// <summary>The player taps bare ground at a point of the map, once no walker stands in the way.</summary>
+        public static void TapGround(Vector3 world)
+        {
+            WaitClear(world);
+            Tap(world);
+        }
+
+        /// <summary>Waits (ten seconds at most) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
+        public static void WaitClear(Vector3 world, Transform target = null)
+        {
+            var camera = GameCamera.instance.camera;
+            RaycastHit hit;
+            for (int i = 0; i < 20; i++)
+            {
+                if (Physics.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(world)), out hit, 1000f, LayersManager.clickable) ? target != null && hit.transform.IsChildOf(target) : target == null) return;
+                EngineLoop.Run(0.5f);
+            }
         }
 
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>
