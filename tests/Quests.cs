@@ -139,17 +139,6 @@ namespace Tests
         }
 
         [Fact]
-        public void J44_TutorialWorldActions()
-        {
-            Loaded();
-            int wheat = Count(Wheat), exp = Count(ItemDatabase.instance.exp);
-            Pointer.Click(UITutorialInterface.NextButton.gameObject);
-            EngineLoop.Run(1f);
-            Assert.Equal(wheat + 2, Count(Wheat));
-            Assert.Equal(exp + 10, Count(ItemDatabase.instance.exp));
-        }
-
-        [Fact]
         public void J41_RunTutorials()
         {
             Loaded();
@@ -171,39 +160,246 @@ namespace Tests
         [Fact]
         public void J43_GuidedLessons()
         {
-            Loaded();
+            PlayLessons();
+        }
+
+        [Fact]
+        public void J44_TutorialWorldActions()
+        {
+            PlayLessons();
+            var town = Tutorial("town");
+            Assert.True(town.IsPlaying());
+            var hud = UIMainInterface.MainInterface;
+            var bakery = Player.Current.Entities.GetEntity("bakery");
+            EngineLoop.Run(4f);
+            var mayor = town.UITargets.Single().GetComponent<TownUnit>();
+            Assert.False(Launch.Part<bool>(hud, "isUIVisible"));
+            Launch.Tap(bakery);
+            Assert.False(GUIManager.Instance.GetWindow<UIFactory>().IsOpened);
+            Assert.Equal(3f, mayor.Speed);
+            Assert.False(mayor.MoveAroundWithNavigator);
+            Said("tut_mayor_hello", 6f);
+            var body = mayor.GetComponentInChildren<Animator>();
+            Assert.True(Vector3.Distance(new Vector3(-4, 0, -7), mayor.transform.position) < 0.5f);
+            Assert.True(mayor.appearance.Reverted);
+            Assert.True(body.GetBool("hello"));
+            Assert.False(body.enabled);
+            Assert.NotEmpty(mayor.GetComponentsInChildren<BubbleGroup>());
+            Assert.Contains("congrats", AudioController.Played);
+            Next();
+            Assert.True(body.enabled);
+            Assert.True(mayor.IsMoving);
+            Assert.True(Launch.Part<bool>(hud, "isUIVisible"));
+            Said("tut_mill_broken");
+            Launch.Click(hud, "shopButton");
+            Assert.False(GUIManager.Instance.GetWindow<ShopWindow>().IsOpened);
+            var mill = (EntityRepairable)Player.Current.Entities.GetEntity("mill");
+            Next();
+            Assert.True(mill.IsRepairing);
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("Puff") && p.isPlaying);
+            EngineLoop.Run(3f);
+            Assert.True(mill.IsRepaired);
+            int exp = Count(ItemDatabase.instance.exp);
+            Launch.Tap(mill);
+            Assert.Equal(exp + 10, Count(ItemDatabase.instance.exp));
+            Assert.False(mill.IsRepairing);
+
+            Said("tut_gift_box");
+            var box = Player.Current.Entities.GetEntity("flowers");
+            Assert.IsType<EntityBuilder>(box);
+            Assert.Equal(Player.Current.Entities.GetEntity("house").ViewObjectPosition + new Vector3(0, 0, -3), box.ViewObjectPosition);
+            Next();
+            Launch.Tap(box);
+            EngineLoop.Run(2f);
+            Assert.IsNotType<EntityBuilder>(Player.Current.Entities.GetEntity("flowers"));
+            var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
+            Assert.Equal(3, bushes.Count);
+            Assert.Single(bushes, b => b.CurrentEntityState == EntityState.READY);
+            var stones = Player.Current.Entities.GetEntity("stones");
+            Said("tut_stones");
+            Assert.False(stones.GetData<ComponentMapObjectData>().IsClickable);
+            Next();
+            EngineLoop.Run(1f);
+            Assert.Null(Player.Current.Entities.GetEntity("stones"));
+            Said("tut_pick_up");
+            int wheat = Count(Wheat);
+            Next();
+            Launch.Tap(ItemObject.Items.Last().transform.position);
+            Assert.Equal(wheat + 3, Count(Wheat));
+
+            Said("tut_citizen_order");
+            var milk = ItemDatabase.instance.GetByName("milk");
+            Assert.Equal(1, Count(milk));
+            var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Single(c => c.Quest != null && c.Quest.tasks.Count == 1 && c.Quest.tasks[0].itemID == milk.id && c.Quest.tasks[0].itemCount == 1);
+            Next();
+            Scroll(citizen.ViewObjectPosition);
+            Launch.Tap(citizen);
+            var order = GUIManager.Instance.GetWindow<UIMobsInterface>().GetComponentsInChildren<DragItemPrefab>().First().gameObject;
+            Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
+            Assert.Equal(0, Count(milk));
+
+            Said("tut_mill_flour");
+            var grinding = mill.GetData<ComponentJobQueueData>().GetCurrentJob();
+            Assert.Equal("flour", grinding.AsItem.name);
+            Assert.True(grinding.Timer <= 180);
+            Next();
+            Assert.True(AreaManager.instance[1].Unlocked);
+            int saves = 0;
+            System.Action<Player> saved = p => saves++;
+            Player.OnSaved += saved;
+            Said("tut_new_land");
+            Next();
+            Player.OnSaved -= saved;
+            Assert.Equal(1, saves);
+            Assert.True(GUIManager.Instance.GetWindow<ShopWindow>().IsOpened);
+            Launch.Click(GUIManager.Instance.GetWindow<ShopWindow>(), "closeButton");
+            Assert.Equal(2, Player.Current.level);
+            Assert.False(town.IsPlaying());
+            Assert.Equal(1, Tutorials.PlayCount("town_end"));
+            Assert.True(mayor == null);
+
+            var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
+            Assert.True(Tutorial("zoo").IsWeak);
+            Scroll(pier.ViewObjectPosition);
+            Launch.Tap(pier);
+            Said("tut_hydroplane");
+            Assert.False(pier.Unlocked);
+            Next();
+            Assert.True(pier.Unlocked);
+            Assert.False(pier.Airplane.available);
+            Said("tut_hydroplane_tap", 6f);
+            Assert.True(pier.Airplane.available);
+            Next();
+            Assert.False(UITutorialInterface.IsOpen());
+            Said("tut_hydroplane_tap", 10f);
+            Launch.Tap(pier);
+            var timer = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
+            Assert.True(timer.IsOpened);
+            Said("tut_hydroplane_timer");
+            Next();
+            Assert.False(timer.IsOpened);
+            Said("tut_tourists", 4f);
+            Assert.NotEmpty(Player.Current.Entities.GetEntities<EntityTourist>());
+            var ship = Steamship.instance.transform.position;
+            Next();
+            EngineLoop.Run(1f);
+            Assert.NotEqual(ship, Steamship.instance.transform.position);
+            Said("tut_ship_later");
+            var delivery = Player.Current.Entities.GetEntity<EntityDelivery>();
+            Next();
+            Said("tut_helicopter", 20f);
+            Assert.True(delivery.Vehicle.available);
+            Next();
+
+            Said("tut_james");
+            Next();
+            var friends = GUIManager.Instance.GetWindow<UIFriendsInterface>();
+            Assert.True(friends.IsOpened);
+            Assert.Same(friends.GetFriend("James").gameObject, Tutorial("james").UITargets.Single());
+            Said("tut_james_friend");
+            Next();
+            Assert.False(friends.IsOpened);
+            int coins = Count(ItemDatabase.instance.basicCurrency);
+            Launch.Tap(FriendReward.Instance.GetGift("James").transform.position);
+            Assert.Equal(coins + 20, Count(ItemDatabase.instance.basicCurrency));
+            Said("tut_james_helps");
+            Next();
+
+            var glade = Player.Current.Entities.GetEntity("festival");
+            Scroll(glade.ViewObjectPosition);
+            Launch.Tap(glade);
+            Launch.Click(GUIManager.Instance.GetWindow<UIRepairFestival>(), "okButton");
+            Launch.Tap(glade);
+            Said("tut_festival_free");
+            Next();
+            Assert.False(GUIManager.Instance.GetWindow<UIFestivalInterface>().IsOpened);
+            Assert.True(Player.Current.Quests.IsFestivalActive());
+            Said("tut_festival_on");
+            Next();
+            Assert.False(Tutorial("first_festival").IsPlaying());
+        }
+
+        /// <summary>The player drags the map until the given place is in the middle of the screen.</summary>
+        static void Scroll(Vector3 world)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
+            Pointer.Move(new Vector2(Screen.width, Screen.height) / 2);
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>Runs until the tutorial's dialog shows the given text.</summary>
+        static void Said(string text, float seconds = 2f)
+        {
+            var dialog = GUIManager.Instance.GetWindow<UITutorialInterface>();
+            for (float t = 0; t < seconds && !(UITutorialInterface.IsOpen() && Launch.Part<UnityEngine.UI.Text>(dialog, "text").text == text); t += 0.25f) EngineLoop.Run(0.25f);
+            Assert.Equal(text, Launch.Part<UnityEngine.UI.Text>(dialog, "text").text);
+            Assert.True(UITutorialInterface.IsOpen());
+        }
+
+        static Mimenia.SDK.Tutorial.Tutorial Tutorial(string key) { return Object.FindObjectsOfType<Mimenia.SDK.Tutorial.Tutorial>().First(t => t.SavegameKey == key); }
+
+        /// <summary>The player drags a window's item onto an entity on the map, holding it there a moment.</summary>
+        static void DragOnto(GameObject item, EntityBase entity) { Drag(item, GameCamera.instance.camera.WorldToScreenPoint(entity.ViewObjectPosition)); }
+
+        /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>
+        static void Drag(GameObject item, Vector2 to)
+        {
+            Pointer.Press(item, item.transform.position);
+            Pointer.Move((Vector2)item.transform.position + new Vector2(10, 0));
+            Pointer.Move(to);
+            EngineLoop.RunFrames(2);
+            Pointer.Release();
+            EngineLoop.Run(1f);
+        }
+
+        static void Next()
+        {
+            Assert.True(UITutorialInterface.IsOpen());
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(1f);
+        }
+
+        /// <summary>The first day and the lessons as the player goes through them: the welcome read, ten wheat gathered, a field bought from the shop, the sowing shown,
+        /// bread baked at the bakery (the missing wheat granted), sped up for free and collected with the basket.</summary>
+        static void PlayLessons()
+        {
+            Loaded();
+            Next();
             Player.Current.Items.AddItem(Wheat.id, 10, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             EngineLoop.Run(1f);
-            var lessons = Object.FindObjectsOfType<Mimenia.SDK.Tutorial.Tutorial>().First(t => t.SavegameKey == "lessons");
+            var lessons = Tutorial("lessons");
             var shop = GUIManager.Instance.GetWindow<ShopWindow>();
             Assert.True(shop.IsOpened);
             Player.Current.Items.RemoveItem(Wheat.id, Count(Wheat), null, StatisticTag.NONE);
             Pointer.Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == "field").gameObject, new Vector2(100, 300), new Vector2(900, 300));
-            GameCamera.instance.onEmptySpaceClick();
+            EngineLoop.Run(1f);
+            var training = GUIManager.Instance.GetWindow<UITraningAnimation>();
+            Assert.True(training.IsOpened);
+            Pointer.Click(training.OkButton.gameObject);
             EngineLoop.Run(1f);
             Assert.IsType<TutorialPrefabJobStart>(lessons.Stage);
             Assert.Equal(2, Count(Wheat));
 
             var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
-            bakery.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
-            Assert.Contains(UIFeedBase.GetItemObject(ItemDatabase.instance.GetByName("bread")), lessons.UITargets);
-            bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
-            UIFeedBase.CurrentFeedWindow.Close();
-            EngineLoop.Run(1f);
+            Launch.Tap(bakery);
+            var recipe = UIFeedBase.GetItemObject(ItemDatabase.instance.GetByName("bread"));
+            Assert.Contains(recipe, lessons.UITargets);
+            DragOnto(recipe, bakery);
+            Assert.True(bakery.IsWorking());
             Assert.IsType<TutorialPrefabSpeedup>(lessons.Stage);
 
             int gems = Count(ItemDatabase.instance.bankCurrency), bread = Count(ItemDatabase.instance.GetByName("bread"));
-            bakery.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
+            Launch.Tap(bakery);
             Pointer.Click(UISpeedUpButton.Current.gameObject);
             EngineLoop.Run(1f);
             Assert.True(bakery.IsReady());
             Assert.Equal(gems, Count(ItemDatabase.instance.bankCurrency));
             Assert.IsType<TutorialPrefabJobCollect>(lessons.Stage);
-            Assert.True(bakery.TryCollect());
-            EngineLoop.Run(1f);
+            Launch.Tap(bakery);
+            Launch.Tap(bakery);
+            DragOnto(GUIManager.Instance.GetWindow<UIFactory>().GetComponentsInChildren<SowItemPrefab>().First().gameObject, bakery);
             Assert.Equal(bread + 1, Count(ItemDatabase.instance.GetByName("bread")));
             Assert.False(lessons.IsPlaying());
         }

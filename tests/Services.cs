@@ -150,8 +150,7 @@ namespace Tests
         [Fact]
         public void J57_AdsAndPromotion()
         {
-            Launch.Boot();
-            EngineLoop.Run(7f);
+            Launch.Play(7f);
             Assert.False(AdsMimenia.RewardVideoReady());
             TapjoyMimenia.ShowOffers();
             Assert.False(TapjoyMimenia.OffersCached);

@@ -19,6 +19,7 @@ namespace Start
             glade.IndividualBehaviour = typeof(EntityStatic);
             glade.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(glade).Size = new Vector3(3, 1, 3);
+            glade.prefab.AddComponent<BoxCollider>().size = new Vector3(3, 1, 3);
             Settings<ComponentJobQueue, ComponentJobQueueSettings>(glade);
             var view = glade.prefab.GetComponent<Festival>();
             Set(view, "digit", Enumerable.Range(0, 6).Select(i => Prefabs.Make<Text>("digit" + i, view.transform)).ToArray());

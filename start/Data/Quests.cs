@@ -184,9 +184,10 @@ namespace Start
             tutorial.Stages.AddRange(new TutorialStage[] { welcome, gift, exp, wait, prize });
             go.SetActive(true);
             AddLessons(autoStart);
+            AddTutorials(autoStart);
         }
 
-        /// <summary>The guided lessons, run once the first-day tutorial is done: buy and place a field, bake bread (the wheat granted), speed it up for free, collect it.</summary>
+        /// <summary>The guided lessons, run once the first-day tutorial is done: buy and place a field, watch how fields are sown, bake bread (the wheat granted), speed it up for free, collect it.</summary>
         void AddLessons(System.Reflection.FieldInfo autoStart)
         {
             GUIManager.Instance.GetWindow<UIFactory>().TaskPanel.SpeedUpButton.gameObject.AddComponent<UISpeedUpButton>();
@@ -205,6 +206,8 @@ namespace Start
             buy.Entity = Entities.entries.OfType<EntityData>().First(e => e.name == "field");
             buy.AutoOpen = TutorialPrefabBuyItem.OpenType.OpenShop;
             buy.AutoTarget = false;
+            var sow = go.AddComponent<TutorialActionShowAnimation>();
+            sow.CanSkip = true;
             var bakeries = go.AddComponent<TutorialActionFindTargets>();
             bakeries.Item = Items.GetByName("bread");
             var bake = go.AddComponent<TutorialPrefabJobStart>();
@@ -215,7 +218,7 @@ namespace Start
             speedup.FreeSpeedup = true;
             var collect = go.AddComponent<TutorialPrefabJobCollect>();
             collect.RequiredActions = 1;
-            lessons.Stages.AddRange(new TutorialStage[] { waiting, firstDay, strong, buy, bakeries, bake, speedup, collect });
+            lessons.Stages.AddRange(new TutorialStage[] { waiting, firstDay, strong, buy, sow, bakeries, bake, speedup, collect });
             go.SetActive(true);
         }
     }

@@ -55,6 +55,8 @@ namespace Start
             foreach (var child in icon.GetComponentsInChildren<Transform>(true)) if (child != icon.transform) child.gameObject.SetActive(true);
             ((EntityModeSwitcher)Windows.Get(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
             ((Component)Windows.Get(friends, "facebookButton")).transform.SetParent(Prefabs.Make<RectTransform>("Facebook Panel", friends.transform), false);
+            var scroll = (UnityEngine.UI.ScrollRect)Windows.Get(friends, "scrollRect");
+            scroll.content = Prefabs.Make<RectTransform>("Content", scroll.transform);
             var pool = (PooledScrollPanel)Windows.Get(GUIManager.Instance.GetWindow<UIPostInterface>(), "friendsPool");
             pool.Scroller.content = Prefabs.Make<RectTransform>("Content", pool.Scroller.transform);
             pool.ElementPrefab.transform.SetParent(pool.Scroller.content, false);
@@ -79,7 +81,9 @@ namespace Start
             }).gameObject;
             var reward = player.GetComponent<FriendReward>();
             reward.Prefab = Prefabs.Make<ClickerObject>("Friend Gift", root);
-            Set(reward, "giftPrefab", Prefabs.Make<ClickerObject>("Gift Box", root));
+            var giftBox = Prefabs.Make<ClickerObject>("Gift Box", root);
+            Set(giftBox, "cldr", giftBox.gameObject.AddComponent<BoxCollider>());
+            Set(reward, "giftPrefab", giftBox);
             reward.Packs = new List<FriendReward.ItemPack> { new FriendReward.ItemPack { Rewards = { new Item(data.Items.basicCurrency, 20) } } };
             reward.PictureLinks = new[] { "https://mimenia.com/gift.png" };
             var settings = player.GetComponent<FireBaseSettings>();

@@ -57,10 +57,13 @@ namespace Start
             Hydroplane = Entity(db, "hydroplane", EntityCategory.Administration, typeof(MapObject));
             Hydroplane.IndividualBehaviour = typeof(EntityPortPlane);
             Hydroplane.shopPacks = new EntityBuildData[0];
+            ((ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Administration, Window = typeof(UITouristsTimerWindow) });
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Hydroplane).Size = new Vector3(2, 1, 2);
+            Hydroplane.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             var plane = Prefabs.Make<Airplane>("Airplane", Hydroplane.prefab.transform, setup: a =>
             {
                 a.gameObject.AddComponent<BoxCollider>();
+                a.gameObject.layer = LayersManager.clickableLayer;
                 a.FixedRotation = true;
                 Set(a, "speed", 4f);
                 Set(a, "propellersParticles", new[] { Prefabs.Make<ParticleSystem>("Propeller 0", a.transform), Prefabs.Make<ParticleSystem>("Propeller 1", a.transform) });

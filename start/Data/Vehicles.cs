@@ -102,7 +102,11 @@ namespace Start
                 foreach (var name in new[] { "Puff", "Confetti" })
                     pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ParticleSystem>(name).transform));
             if (pool && pool.poolName == "clickers")
-                pool.perPrefabPoolOptions.Add(new PrefabPool(Template<ItemObject>("ItemObject", typeof(SpriteRenderer)).transform));
+            {
+                var itemObject = Template<ItemObject>("ItemObject", typeof(SpriteRenderer));
+                Set(itemObject, "cldr", itemObject.gameObject.AddComponent<BoxCollider>());
+                pool.perPrefabPoolOptions.Add(new PrefabPool(itemObject.transform));
+            }
             if (pool && pool.poolName == "gui")
             {
                 var arrow = Template<TutorialArrow>("TutorialArrow", typeof(TweenAlpha));

@@ -78,8 +78,9 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
     void NextStep()
     {
         Close();
-        OnNext.Execute();
+        var next = OnNext;
         OnNext = null;
+        next.Execute();
     }
 
     protected override void Awake()

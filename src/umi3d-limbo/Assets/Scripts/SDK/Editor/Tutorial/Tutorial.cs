@@ -44,11 +44,13 @@ namespace Mimenia.SDK.Tutorial
 		protected override void OnBegin()
 		{
 			Tutorials.Begin(this);
+			base.OnBegin();
 		}
 
 		protected override void OnStop()
 		{
 			Tutorials.Stop(this);
+			base.OnStop();
 		}
 
 		protected override void OnEnable()
