@@ -72,6 +72,27 @@ namespace Tests
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>
+        public static void Drag(GameObject item, Vector2 to)
+        {
+            Pointer.Press(item, item.transform.position);
+            Pointer.Move((Vector2)item.transform.position + new Vector2(10, 0));
+            Pointer.Move(to);
+            EngineLoop.RunFrames(2);
+            Pointer.Release();
+            EngineLoop.Run(1f);
+        }
+
+        /// <summary>The player drags the map until the given place is in the middle of the screen.</summary>
+        public static void Scroll(Vector3 world)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
+            Pointer.Move(new Vector2(Screen.width, Screen.height) / 2);
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
+        }
+
         /// <summary>Stops the tutorials that are running, so that saving is not blocked.</summary>
         public static void BreakTutorials()
         {

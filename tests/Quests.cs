@@ -232,16 +232,25 @@ namespace Tests
             Assert.Equal(1, Count(milk));
             var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Single(c => c.Quest != null && c.Quest.tasks.Count == 1 && c.Quest.tasks[0].itemID == milk.id && c.Quest.tasks[0].itemCount == 1);
             Next();
-            Scroll(citizen.ViewObjectPosition);
+            Launch.Scroll(citizen.ViewObjectPosition);
             Launch.Tap(citizen);
             var order = GUIManager.Instance.GetWindow<UIMobsInterface>().GetComponentsInChildren<DragItemPrefab>().First().gameObject;
-            Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
+            Launch.Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
             Assert.Equal(0, Count(milk));
 
             Said("tut_mill_flour");
             var grinding = mill.GetData<ComponentJobQueueData>().GetCurrentJob();
             Assert.Equal("flour", grinding.AsItem.name);
             Assert.True(grinding.Timer <= 180);
+            var ship = Steamship.instance.transform.position;
+            Next();
+            EngineLoop.Run(1f);
+            Assert.NotEqual(ship, Steamship.instance.transform.position);
+            Said("tut_ship_later");
+            var delivery = Player.Current.Entities.GetEntity<EntityDelivery>();
+            Next();
+            Said("tut_helicopter", 20f);
+            Assert.True(delivery.Vehicle.available);
             Next();
             Assert.True(AreaManager.instance[1].Unlocked);
             int saves = 0;
@@ -260,7 +269,7 @@ namespace Tests
 
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Assert.True(Tutorial("zoo").IsWeak);
-            Scroll(pier.ViewObjectPosition);
+            Launch.Scroll(pier.ViewObjectPosition);
             Launch.Tap(pier);
             Said("tut_hydroplane");
             Assert.False(pier.Unlocked);
@@ -280,16 +289,8 @@ namespace Tests
             Assert.False(timer.IsOpened);
             Said("tut_tourists", 4f);
             Assert.NotEmpty(Player.Current.Entities.GetEntities<EntityTourist>());
-            var ship = Steamship.instance.transform.position;
             Next();
-            EngineLoop.Run(1f);
-            Assert.NotEqual(ship, Steamship.instance.transform.position);
-            Said("tut_ship_later");
-            var delivery = Player.Current.Entities.GetEntity<EntityDelivery>();
-            Next();
-            Said("tut_helicopter", 20f);
-            Assert.True(delivery.Vehicle.available);
-            Next();
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 200, null, StatisticTag.NONE, ProcessMethod.Force);
 
             Said("tut_james");
             Next();
@@ -306,7 +307,7 @@ namespace Tests
             Next();
 
             var glade = Player.Current.Entities.GetEntity("festival");
-            Scroll(glade.ViewObjectPosition);
+            Launch.Scroll(glade.ViewObjectPosition);
             Launch.Tap(glade);
             Launch.Click(GUIManager.Instance.GetWindow<UIRepairFestival>(), "okButton");
             Launch.Tap(glade);
@@ -317,16 +318,6 @@ namespace Tests
             Said("tut_festival_on");
             Next();
             Assert.False(Tutorial("first_festival").IsPlaying());
-        }
-
-        /// <summary>The player drags the map until the given place is in the middle of the screen.</summary>
-        static void Scroll(Vector3 world)
-        {
-            var camera = GameCamera.instance;
-            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
-            Pointer.Move(new Vector2(Screen.width, Screen.height) / 2);
-            Pointer.Release();
-            EngineLoop.RunFrames(2);
         }
 
         /// <summary>Runs until the tutorial's dialog shows the given text.</summary>
@@ -341,18 +332,7 @@ namespace Tests
         static Mimenia.SDK.Tutorial.Tutorial Tutorial(string key) { return Object.FindObjectsOfType<Mimenia.SDK.Tutorial.Tutorial>().First(t => t.SavegameKey == key); }
 
         /// <summary>The player drags a window's item onto an entity on the map, holding it there a moment.</summary>
-        static void DragOnto(GameObject item, EntityBase entity) { Drag(item, GameCamera.instance.camera.WorldToScreenPoint(entity.ViewObjectPosition)); }
-
-        /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>
-        static void Drag(GameObject item, Vector2 to)
-        {
-            Pointer.Press(item, item.transform.position);
-            Pointer.Move((Vector2)item.transform.position + new Vector2(10, 0));
-            Pointer.Move(to);
-            EngineLoop.RunFrames(2);
-            Pointer.Release();
-            EngineLoop.Run(1f);
-        }
+        static void DragOnto(GameObject item, EntityBase entity) { Launch.Drag(item, GameCamera.instance.camera.WorldToScreenPoint(entity.ViewObjectPosition)); }
 
         static void Next()
         {

@@ -102,37 +102,55 @@ namespace Tests
         [Fact]
         public void J33_TouristsByHydroplane()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
+            Launch.Play();
             foreach (var e in new[] { "OnTouristCreate", "OnTouristDestroy" })
             {
                 var field = typeof(EntityTourist).GetField(e, BindingFlags.Static | BindingFlags.NonPublic);
                 field.SetValue(null, System.Delegate.Combine(((System.Delegate)field.GetValue(null)).GetInvocationList().Where(d => d.Target == (object)TouristSpawner.Instance).ToArray()));
             }
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
+            Give(ItemDatabase.instance.exp, 100);
+            EngineLoop.Run(1f);
+            Assert.False(pier.Unlocked);
+            Launch.Scroll(pier.ViewObjectPosition);
+            Launch.Tap(pier);
             Assert.False(pier.Airplane.available);
-            pier.Unlocked = true;
-            pier.Airplane.Summon(pier.OnReturn);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            Assert.True(pier.Unlocked);
             EngineLoop.Run(3f);
             Assert.True(pier.Airplane.available);
             Assert.True(pier.DepartureTime > Clocks.time);
-            pier.Airplane.OnTap();
+            Launch.Tap(pier);
             var window = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
             Assert.True(window.IsOpened);
-            window.Close(false);
-            EngineLoop.Run(6f);
+            EngineLoop.Run(1f);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            Assert.False(window.IsOpened);
+            EngineLoop.Run(3f);
+            Pointer.Click(UITutorialInterface.NextButton.gameObject);
+            EngineLoop.Run(3f);
             var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
             Assert.NotNull(tourist.Quest);
-            Give(ItemDatabase.instance.GetByName("wheat"), 1);
-            foreach (var task in tourist.Quest.tasks) Give(ItemDatabase.instance[task.itemID], task.itemCount);
-            Assert.True(tourist.TryCompleteQuest());
+            Launch.Scroll(tourist.ViewObjectPosition);
+            Launch.Tap(tourist.ViewObjectPosition + Vector3.up * 0.8f);
+            var order = GUIManager.Instance.GetWindow<UIMobsInterface>().GetComponentsInChildren<DragItemPrefab>().First().gameObject;
+            Launch.Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
+            var gems = Count(ItemDatabase.instance.bankCurrency);
+            Launch.Click(GUIManager.Instance.GetWindow<UINeedResourcesInterface>(), "okButton");
+            EngineLoop.Run(1f);
+            Assert.True(Count(ItemDatabase.instance.bankCurrency) < gems);
             Assert.Equal(1, pier.QuestsCompleted);
             Assert.True(Player.Current.Entities.GetEntity<EntityAviary>().Units[0].GetData<ComponentJobQueueData>().GotJob());
             EngineLoop.Run(pier.DepartureTime - Clocks.time + 8);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityTourist>());
             Assert.True(pier.ArriveTime > Clocks.time);
             Assert.Contains(pier.PushMessage(), m => m.id == "hydroplane_0");
-            pier.SpeedUp();
+            gems = Count(ItemDatabase.instance.bankCurrency);
+            Launch.Scroll(pier.ViewObjectPosition);
+            Launch.Tap(pier);
+            Assert.True(window.IsOpened);
+            Launch.Click(window, "couseNowButton");
+            Assert.True(Count(ItemDatabase.instance.bankCurrency) < gems);
             EngineLoop.Run(3f);
             Assert.True(pier.Airplane.available);
             Assert.Equal(0, pier.ArriveTime);

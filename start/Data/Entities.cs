@@ -68,6 +68,7 @@ namespace Start
             mill.IndividualBehaviour = typeof(EntityRepairable);
             mill.shopPacks = new EntityBuildData[0];
             Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
+            Recipe(mill, Good("flour", ItemCategory.Product, 8, 2, 1), 1, 600, new Item(Items.GetByName("wheat"), 1));
             Place(mill, new Vector3(-12, 0, -12));
             Place(house, new Vector3(-4, 0, -4));
             Place(bakery, new Vector3(4, 0, -4));

@@ -74,10 +74,11 @@ namespace Start
             Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
-        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template.</summary>
+        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the hydroplane's speed-up price.</summary>
         public void SetupTransport(GUIManager gui)
         {
             SetupVisitors(gui);
+            Set(gui.GetWindow<UITouristsTimerWindow>(), "speedUpPrice", new Item(Items.bankCurrency, 5));
             foreach (var window in gui.GetComponentsInChildren<UIBaseSpeedUp>(true))
             {
                 Set(window, "mobEntityData", Citizen);

@@ -1,4 +1,4 @@
-// The tutorials that follow the lessons, as the scene's tutorial roots hold them: the town tour on the second day, the tourists' hydroplane at level 2, the first festival, the neighbour James.
+// The tutorials that follow the lessons, as the scene's tutorial roots hold them: the town tour on the second day, the tourists' hydroplane at level 2, the neighbour James, the first festival.
 using System.Linq;
 using CinemaDirector;
 using Mimenia.SDK.Entities;
@@ -13,13 +13,13 @@ namespace Start
     public sealed partial class GameData
     {
         /// <summary>The town tour, once the lessons are played: the mayor walks in and greets the player, has the old mill repaired and grinding,
-        /// gives a flowerbed in a box, clears the stones, grows a berry bush, drops wheat, sends a citizen with an order, opens the east land, saves and raises the player to level 2.</summary>
+        /// gives a flowerbed in a box, clears the stones, grows a berry bush, drops wheat, sends a citizen with an order, shows a ship passing the locked port and calls the delivery helicopter,
+        /// opens the east land and the decorations of the shop, saves and raises the player to level 2.</summary>
         void AddTutorials(System.Reflection.FieldInfo autoStart)
         {
             var training = GUIManager.Instance.GetWindow<UITraningAnimation>();
             Set(training, "animatorList", new[] { new UITraningAnimation.TraningAnimation { State = TraningAnimationEnum.SowFields, Animator = Prefabs.Make<Animator>("Sow fields", training.transform) } });
             var mill = (EntityData)Entities.GetByName("mill");
-            Recipe(mill, Named("flour", ItemCategory.Product, 8, 1), 1, 600, new Item(QuestGood, 1));
             var town = Tutorial("town", autoStart);
             var cleanup = Tutorial("town_end", null);
             Step<TutorialActionMainUI>(cleanup, s => s.Show = true);
@@ -117,6 +117,10 @@ namespace Start
             Step<TutorialActionPartialSpeedup>(town);
             Dialog(town, "tut_mill_flour");
 
+            Step<TutorialActionPreviewShip>(town);
+            Dialog(town, "tut_ship_later");
+            Step<TutorialActionStartDeliveryStation>(town);
+            Dialog(town, "tut_helicopter");
             Step<TutorialActionOpenArea>(town, s => s.areaIndex = 1);
             Step<TutorialActionCameraMoveAt>(town, s => { s.CameraTransformPosition = new Vector3(24, 0, 0); s.Duration = 1f; });
             Dialog(town, "tut_new_land");
@@ -130,8 +134,8 @@ namespace Start
             AddZoo(autoStart);
         }
 
-        /// <summary>The tourists' tutorial, from level 2 once the player taps the pier: the hydroplane is unlocked and flies in, a tap on it shows its timer (the hint repeats until then), the tourists walk out;
-        /// a ship is seen passing the locked port and the delivery helicopter comes. Then James, the neighbour, sends a gift; the first festival is free once its window is opened.</summary>
+        /// <summary>The tourists' tutorial, from level 2 once the player taps the pier: the hydroplane is unlocked and flies in, a tap on it shows its timer (the hint repeats until then), the tourists walk out.
+        /// After the town tour, at level 3, James, the neighbour, sends a gift; after that the first festival is free once its window is opened.</summary>
         void AddZoo(System.Reflection.FieldInfo autoStart)
         {
             var zoo = Tutorial("zoo", autoStart);
@@ -159,15 +163,12 @@ namespace Start
             Target(zoo, TutorialActionSetTarget.SortType.ByEntity, Tourist.id);
             Step<TutorialActionCameraMove>(zoo, s => s.Time = 1f);
             Dialog(zoo, "tut_tourists");
-            Step<TutorialActionPreviewShip>(zoo);
-            Dialog(zoo, "tut_ship_later");
-            Step<TutorialActionStartDeliveryStation>(zoo);
-            Dialog(zoo, "tut_helicopter");
             Finish(zoo);
 
             var james = Tutorial("james", autoStart);
             Step<TutorialActionSetWeak>(james);
-            Played(james, "zoo");
+            Played(james, "town");
+            Step<TutorialConditionOnLevel>(james, s => { s.Level = 3; s.WaitForAnimation = false; });
             Step<TutorialActionSetWeak>(james, s => s.IsWeak = false);
             Dialog(james, "tut_james");
             Step<TutorialActionUIOpen>(james, s => s.Target = typeof(UIFriendsInterface));
