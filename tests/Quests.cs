@@ -172,10 +172,14 @@ namespace Tests
             var hud = UIMainInterface.MainInterface;
             var bakery = Player.Current.Entities.GetEntity("bakery");
             EngineLoop.Run(4f);
+            Assert.True(Vector3.Distance(new Vector3(-4, 0, -10), GameCamera.instance.GetPivot()) < 0.5f);
+            Assert.IsType<TutorialActionPlayCutscene>(town.Stage);
             var mayor = town.UITargets.Single().GetComponent<TownUnit>();
+            Assert.Equal(new Vector3(-4, 0, -12), mayor.transform.position);
             Assert.False(Launch.Part<bool>(hud, "isUIVisible"));
             Launch.Tap(bakery);
             Assert.False(GUIManager.Instance.GetWindow<UIFactory>().IsOpened);
+            EngineLoop.Run(2f);
             Assert.Equal(3f, mayor.Speed);
             Assert.False(mayor.MoveAroundWithNavigator);
             Said("tut_mayor_hello", 6f);
@@ -191,6 +195,7 @@ namespace Tests
             Assert.True(mayor.IsMoving);
             Assert.True(Launch.Part<bool>(hud, "isUIVisible"));
             Said("tut_mill_broken");
+            Assert.Empty(town.UITargets);
             Launch.Click(hud, "shopButton");
             Assert.False(GUIManager.Instance.GetWindow<ShopWindow>().IsOpened);
             var mill = (EntityRepairable)Player.Current.Entities.GetEntity("mill");
@@ -214,7 +219,7 @@ namespace Tests
             Assert.IsNotType<EntityBuilder>(Player.Current.Entities.GetEntity("flowers"));
             var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
             Assert.Equal(3, bushes.Count);
-            Assert.Single(bushes, b => b.CurrentEntityState == EntityState.READY);
+            Assert.Equal(new Vector3(-4, 0, -18), bushes.Single(b => b.CurrentEntityState == EntityState.READY).ViewObjectWorldPosition);
             var stones = Player.Current.Entities.GetEntity("stones");
             Said("tut_stones");
             Assert.False(stones.GetData<ComponentMapObjectData>().IsClickable);
@@ -258,6 +263,9 @@ namespace Tests
             Player.OnSaved += saved;
             Said("tut_new_land");
             Next();
+            Assert.Same(Launch.Part<UnityEngine.UI.Button>(hud, "shopButton").gameObject, town.UITargets.Single());
+            Said("tut_shop");
+            Next();
             Player.OnSaved -= saved;
             Assert.Equal(1, saves);
             Assert.True(GUIManager.Instance.GetWindow<ShopWindow>().IsOpened);
@@ -290,7 +298,7 @@ namespace Tests
             Said("tut_tourists", 4f);
             Assert.NotEmpty(Player.Current.Entities.GetEntities<EntityTourist>());
             Next();
-            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 200, null, StatisticTag.NONE, ProcessMethod.Force);
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 200, null, StatisticTag.NONE, ProcessMethod.Force); // level 3, when James comes
 
             Said("tut_james");
             Next();

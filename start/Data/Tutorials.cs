@@ -13,8 +13,8 @@ namespace Start
     public sealed partial class GameData
     {
         /// <summary>The town tour, once the lessons are played: the mayor walks in and greets the player, has the old mill repaired and grinding,
-        /// gives a flowerbed in a box, clears the stones, grows a berry bush, drops wheat, sends a citizen with an order, shows a ship passing the locked port and calls the delivery helicopter,
-        /// opens the east land and the decorations of the shop, saves and raises the player to level 2.</summary>
+        /// gives a flowerbed in a box, clears the stones, plants a ripe berry bush by the path, drops wheat, sends a citizen with an order, shows a ship passing the locked port and calls the delivery helicopter,
+        /// opens the east land, points at the shop and opens its decorations, saves and raises the player to level 2.</summary>
         void AddTutorials(System.Reflection.FieldInfo autoStart)
         {
             var training = GUIManager.Instance.GetWindow<UITraningAnimation>();
@@ -27,6 +27,7 @@ namespace Start
             Step<TutorialActionConditionsEnd>(town);
             Step<TutorialActionSaveAllow>(town, s => s.IsAllowed = false);
             Step<TutorialActionExecuteOnEnd>(town, s => s.Actions = cleanup);
+            Step<TutorialActionCameraMoveAt>(town, s => { s.CameraTransformPosition = new Vector3(-20, 0, -20); s.Duration = 0.5f; });
             Step<TutorialActionCameraPath>(town, s =>
             {
                 var flight = new[] { new Vector3(-20, 0, -20), new Vector3(0, 0, 0), new Vector3(-4, 0, -10) }.Select(p => Values(s, "PathElement", "Position", p, "Time", 1f)).ToArray();
@@ -63,6 +64,7 @@ namespace Start
             Step<TutorialActionMovePath>(town, s => { s.Path = road; s.WaitForComplete = false; });
             Step<TutorialActionMainUI>(town, s => s.Show = true);
             Step<TutorialActionCtrl>(town, s => { s.Restrictions = GameCamera.Restrictions.None; s.Permissions = GameCamera.Restrictions.Everything; });
+            Step<TutorialActionClearTarget>(town);
 
             Target(town, TutorialActionSetTarget.SortType.ByEntity, mill.id);
             Step<TutorialActionTargetsStore>(town, s => s.Action = TutorialActionTargetsStore.StoreAction.Replace);
@@ -91,6 +93,7 @@ namespace Start
             Target(town, TutorialActionSetTarget.SortType.ByEntity, Bush.id);
             Step<TutorialActionSort>(town);
             Step<TutorialActionDropSecondaryTargets>(town);
+            Step<TutorialActionSetPosition>(town, s => s.Position = new Vector3(-4, 0, -18));
             Step<TutorialActionChangeState>(town, s => s.NewState = EntityState.READY);
 
             Target(town, TutorialActionSetTarget.SortType.ByEntity, Stones.id);
@@ -125,6 +128,11 @@ namespace Start
             Step<TutorialActionCameraMoveAt>(town, s => { s.CameraTransformPosition = new Vector3(24, 0, 0); s.Duration = 1f; });
             Dialog(town, "tut_new_land");
             Step<TutorialActionBlockWindow>(town, s => s.Types = new TypeSerialized[0]);
+            var shopButton = new System.Collections.Generic.List<string>();
+            for (var t = ((Component)Windows.Get(UIMainInterface.MainInterface, "shopButton")).transform; t != null; t = t.parent) shopButton.Insert(0, t.name);
+            Step<TutorialActionSetUITarget>(town, s => Set(s, "objectPath", new[] { Game.MainScene + "/" + string.Join("/", shopButton) }));
+            Step<TutorialActionArrow>(town, s => s.ArrowMode = TutorialActionArrow.Mode.FirstUI);
+            Dialog(town, "tut_shop");
             Step<TutorialActionOpenShop>(town, s => { Set(s, "targetType", TutorialActionOpenShop.Type.Category); Set(s, "targetIndex", (int)EntityCategory.Decoration); });
             Step<TutorialActionSave>(town);
             Step<TutorialActionSaveAllow>(town, s => s.IsAllowed = true);
