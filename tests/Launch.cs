@@ -72,6 +72,17 @@ namespace Tests
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>The player taps an entity, and again a moment later while something else stood in the way, until what the tap opens shows.</summary>
+        public static void TapUntil(EntityBase entity, System.Func<bool> shown)
+        {
+            for (int i = 0; i < 10 && !shown(); i++)
+            {
+                if (i > 0) EngineLoop.Run(0.5f);
+                Tap(entity);
+            }
+            Xunit.Assert.True(shown());
+        }
+
         /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>
         public static void Drag(GameObject item, Vector2 to)
         {

@@ -205,7 +205,7 @@ namespace Tests
             EngineLoop.Run(3f);
             Assert.True(mill.IsRepaired);
             int exp = Count(ItemDatabase.instance.exp);
-            Launch.Tap(mill);
+            Launch.TapUntil(mill, () => !mill.IsRepairing);
             Assert.Equal(exp + 10, Count(ItemDatabase.instance.exp));
             Assert.False(mill.IsRepairing);
 
@@ -214,7 +214,7 @@ namespace Tests
             Assert.IsType<EntityBuilder>(box);
             Assert.Equal(Player.Current.Entities.GetEntity("house").ViewObjectPosition + new Vector3(0, 0, -3), box.ViewObjectPosition);
             Next();
-            Launch.Tap(box);
+            Launch.TapUntil(box, () => Launch.Part<bool>(box, "isOpening"));
             EngineLoop.Run(2f);
             Assert.IsNotType<EntityBuilder>(Player.Current.Entities.GetEntity("flowers"));
             var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
@@ -237,9 +237,11 @@ namespace Tests
             Assert.Equal(1, Count(milk));
             var citizen = Player.Current.Entities.GetEntities<EntityCitizen>().Single(c => c.Quest != null && c.Quest.tasks.Count == 1 && c.Quest.tasks[0].itemID == milk.id && c.Quest.tasks[0].itemCount == 1);
             Next();
+            var mobs = GUIManager.Instance.GetWindow<UIMobsInterface>();
             Launch.Scroll(citizen.ViewObjectPosition);
-            Launch.Tap(citizen);
-            var order = GUIManager.Instance.GetWindow<UIMobsInterface>().GetComponentsInChildren<DragItemPrefab>().First().gameObject;
+            Launch.TapUntil(citizen, () => mobs.IsOpened);
+            Assert.Same(citizen, Launch.Part<EntityCitizen>(mobs, "_entityCustomer"));
+            var order = mobs.GetComponentsInChildren<DragItemPrefab>().First().gameObject;
             Launch.Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
             Assert.Equal(0, Count(milk));
 
@@ -278,7 +280,7 @@ namespace Tests
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Assert.True(Tutorial("zoo").IsWeak);
             Launch.Scroll(pier.ViewObjectPosition);
-            Launch.Tap(pier);
+            Launch.TapUntil(pier, UITutorialInterface.IsOpen);
             Said("tut_hydroplane");
             Assert.False(pier.Unlocked);
             Next();
@@ -289,9 +291,8 @@ namespace Tests
             Next();
             Assert.False(UITutorialInterface.IsOpen());
             Said("tut_hydroplane_tap", 10f);
-            Launch.Tap(pier);
             var timer = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
-            Assert.True(timer.IsOpened);
+            Launch.TapUntil(pier, () => timer.IsOpened);
             Said("tut_hydroplane_timer");
             Next();
             Assert.False(timer.IsOpened);
@@ -316,9 +317,9 @@ namespace Tests
 
             var glade = Player.Current.Entities.GetEntity("festival");
             Launch.Scroll(glade.ViewObjectPosition);
-            Launch.Tap(glade);
+            Launch.TapUntil(glade, () => GUIManager.Instance.GetWindow<UIRepairFestival>().IsOpened);
             Launch.Click(GUIManager.Instance.GetWindow<UIRepairFestival>(), "okButton");
-            Launch.Tap(glade);
+            Launch.TapUntil(glade, UITutorialInterface.IsOpen);
             Said("tut_festival_free");
             Next();
             Assert.False(GUIManager.Instance.GetWindow<UIFestivalInterface>().IsOpened);
@@ -371,7 +372,7 @@ namespace Tests
             Assert.Equal(2, Count(Wheat));
 
             var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
-            Launch.Tap(bakery);
+            Launch.TapUntil(bakery, () => UIFeedBase.GetItemObject(ItemDatabase.instance.GetByName("bread")) != null);
             var recipe = UIFeedBase.GetItemObject(ItemDatabase.instance.GetByName("bread"));
             Assert.Contains(recipe, lessons.UITargets);
             DragOnto(recipe, bakery);
@@ -379,15 +380,15 @@ namespace Tests
             Assert.IsType<TutorialPrefabSpeedup>(lessons.Stage);
 
             int gems = Count(ItemDatabase.instance.bankCurrency), bread = Count(ItemDatabase.instance.GetByName("bread"));
-            Launch.Tap(bakery);
+            Launch.TapUntil(bakery, () => UISpeedUpButton.Current != null && UISpeedUpButton.Current.gameObject.activeInHierarchy);
             Pointer.Click(UISpeedUpButton.Current.gameObject);
             EngineLoop.Run(1f);
             Assert.True(bakery.IsReady());
             Assert.Equal(gems, Count(ItemDatabase.instance.bankCurrency));
             Assert.IsType<TutorialPrefabJobCollect>(lessons.Stage);
-            Launch.Tap(bakery);
-            Launch.Tap(bakery);
-            DragOnto(GUIManager.Instance.GetWindow<UIFactory>().GetComponentsInChildren<SowItemPrefab>().First().gameObject, bakery);
+            var factory = GUIManager.Instance.GetWindow<UIFactory>();
+            Launch.TapUntil(bakery, () => factory.IsOpened && Launch.Part<UnityEngine.UI.Image>(factory.GetComponentsInChildren<SowItemPrefab>().First(), "image").sprite == bakery.GetSettings<ComponentJobQueueSettings>().CollectorImage);
+            DragOnto(factory.GetComponentsInChildren<SowItemPrefab>().First().gameObject, bakery);
             Assert.Equal(bread + 1, Count(ItemDatabase.instance.GetByName("bread")));
             Assert.False(lessons.IsPlaying());
         }

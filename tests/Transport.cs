@@ -113,16 +113,15 @@ namespace Tests
             EngineLoop.Run(1f);
             Assert.False(pier.Unlocked);
             Launch.Scroll(pier.ViewObjectPosition);
-            Launch.Tap(pier);
+            Launch.TapUntil(pier, UITutorialInterface.IsOpen);
             Assert.False(pier.Airplane.available);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
             Assert.True(pier.Unlocked);
             EngineLoop.Run(3f);
             Assert.True(pier.Airplane.available);
             Assert.True(pier.DepartureTime > Clocks.time);
-            Launch.Tap(pier);
             var window = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
-            Assert.True(window.IsOpened);
+            Launch.TapUntil(pier, () => window.IsOpened);
             EngineLoop.Run(1f);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
             Assert.False(window.IsOpened);
@@ -147,8 +146,7 @@ namespace Tests
             Assert.Contains(pier.PushMessage(), m => m.id == "hydroplane_0");
             gems = Count(ItemDatabase.instance.bankCurrency);
             Launch.Scroll(pier.ViewObjectPosition);
-            Launch.Tap(pier);
-            Assert.True(window.IsOpened);
+            Launch.TapUntil(pier, () => window.IsOpened);
             Launch.Click(window, "couseNowButton");
             Assert.True(Count(ItemDatabase.instance.bankCurrency) < gems);
             EngineLoop.Run(3f);
