@@ -239,8 +239,7 @@ namespace Tests
             Next();
             var mobs = GUIManager.Instance.GetWindow<UIMobsInterface>();
             Launch.Scroll(citizen.ViewObjectPosition);
-            Launch.TapUntil(citizen, () => mobs.IsOpened);
-            Assert.Same(citizen, Launch.Part<EntityCitizen>(mobs, "_entityCustomer"));
+            Launch.TapUntil(citizen, () => mobs.IsOpened && Launch.Part<EntityCitizen>(mobs, "_entityCustomer") == citizen);
             var order = mobs.GetComponentsInChildren<DragItemPrefab>().First().gameObject;
             Launch.Drag(order, (Vector2)order.transform.position + new Vector2(200, 0));
             Assert.Equal(0, Count(milk));

@@ -77,6 +77,7 @@ namespace UnityEngine
             QuitRequested = false;
             BeforeFrame = null;
             Time.Reset();
+            Random.seed = 0;
             SceneManagement.SceneManager.Reset();
             Resources.Reset();
             PlayerPrefs.Reload();
