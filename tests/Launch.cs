@@ -17,7 +17,7 @@ namespace Tests
     {
         const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 
-        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, the random numbers from their first seed, no tutorial running and no scene object listening from an earlier boot.</summary>
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, no tutorial running and no scene object listening from an earlier boot.</summary>
         /// <param name="sameProfile">the game started again on the same device: the last run's profile folder is kept</param>
         public static void Boot(bool sameProfile = false)
         {
@@ -31,7 +31,6 @@ namespace Tests
             UIEventManager.onReciepeDragEnd = null;
             if (!sameProfile) Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
-            Random.seed = 0;
             Game.Boot();
             DropListeners();
         }
@@ -142,6 +141,38 @@ namespace Tests
                 if (entities != null) WaitClear(places[i], entities[i].ViewObject.transform);
                 EngineLoop.RunFrames(2);
             }
+            Pointer.Release();
+            EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>The player taps an entity, and again a moment later while something else stood in the way, until what the tap opens shows.</summary>
+        public static void TapUntil(EntityBase entity, System.Func<bool> shown)
+        {
+            for (int i = 0; i < 10 && !shown(); i++)
+            {
+                if (i > 0) EngineLoop.Run(0.5f);
+                Tap(entity);
+            }
+            Xunit.Assert.True(shown());
+        }
+
+        /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>
+        public static void Drag(GameObject item, Vector2 to)
+        {
+            Pointer.Press(item, item.transform.position);
+            Pointer.Move((Vector2)item.transform.position + new Vector2(10, 0));
+            Pointer.Move(to);
+            EngineLoop.RunFrames(2);
+            Pointer.Release();
+            EngineLoop.Run(1f);
+        }
+
+        /// <summary>The player drags the map until the given place is in the middle of the screen.</summary>
+        public static void Scroll(Vector3 world)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(world));
+            Pointer.Move(new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height) / 2);
             Pointer.Release();
             EngineLoop.RunFrames(2);
         }

@@ -171,7 +171,7 @@ namespace Tests
         [Fact]
         public void J57_AdsAndPromotion()
         {
-            Launch.Play();
+            Launch.Play(7f);
             Assert.False(AdsMimenia.RewardVideoReady());
             Launch.Click(UIMainInterface.MainInterface, "freeCrystallButton");
             Assert.False(TapjoyMimenia.OffersCached);

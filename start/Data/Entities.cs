@@ -51,6 +51,7 @@ namespace Start
             Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
             var bakeryJobs = Settings<ComponentJobQueue, ComponentJobQueueSettings>(bakery);
             bakeryJobs.AllowUpgrades = true;
+            bakeryJobs.CollectorImage = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
             bakeryJobs.UpgradeSettings = new[] { 0f, 0f, -0.2f, 0f };
             bakeryJobs.Upgrades.Add(new ComponentJobQueueSettings.UpgradeLevel { Prices = new[] { new ComponentJobQueueSettings.UpgradeLevel.Price { Items = new[] { new Item(coins, 50) } } } });
             var field = Building("field", EntityCategory.Farm, 2, coins, 10, 0);
@@ -74,6 +75,7 @@ namespace Start
             mill.IndividualBehaviour = typeof(EntityRepairable);
             mill.shopPacks = new EntityBuildData[0];
             Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
+            Recipe(mill, Good("flour", ItemCategory.Product, 8, 2, 1), 1, 600, new Item(Items.GetByName("wheat"), 1));
             var puppy = Building("puppy", EntityCategory.Administration, 1, coins, 0, 0);
             puppy.IndividualBehaviour = typeof(EntityPet);
             puppy.shopPacks = new EntityBuildData[0];

@@ -68,10 +68,13 @@ namespace Start
             Hydroplane = Entity(db, "hydroplane", EntityCategory.Administration, typeof(MapObject));
             Hydroplane.IndividualBehaviour = typeof(EntityPortPlane);
             Hydroplane.shopPacks = new EntityBuildData[0];
+            ((ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Administration, Window = typeof(UITouristsTimerWindow) });
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Hydroplane).Size = new Vector3(2, 1, 2);
+            Hydroplane.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             var plane = Prefabs.Make<Airplane>("Airplane", Hydroplane.prefab.transform, setup: a =>
             {
                 a.gameObject.AddComponent<BoxCollider>();
+                a.gameObject.layer = LayersManager.clickableLayer;
                 a.FixedRotation = true;
                 Set(a, "speed", 4f);
                 Set(a, "propellersParticles", new[] { Prefabs.Make<ParticleSystem>("Propeller 0", a.transform), Prefabs.Make<ParticleSystem>("Propeller 1", a.transform) });
@@ -82,10 +85,11 @@ namespace Start
             Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
-        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the train's price list.</summary>
+        /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the train's price list; the hydroplane's speed-up price.</summary>
         public void SetupTransport(GUIManager gui)
         {
             SetupVisitors(gui);
+            Set(gui.GetWindow<UITouristsTimerWindow>(), "speedUpPrice", new Item(Items.bankCurrency, 5));
             foreach (var window in gui.GetComponentsInChildren<UIBaseSpeedUp>(true))
             {
                 Set(window, "mobEntityData", Citizen);
