@@ -3,6 +3,7 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using Start;
@@ -148,20 +149,74 @@ namespace Tests
         [Fact]
         public void J12_BonusDrops()
         {
-            Start();
-            Assert.Contains("bakery", ToolsDropper.GetDropperInfo(Get("hammer").id).Keys);
+            Launch.Play();
+            var hammer = ToolsDropper.GetDropperInfo(Get("hammer").id).Info;
+            Assert.Equal(0.5f, hammer.First(k => k.Key == "bakery").Chance, 3);
             Assert.Empty(ToolsDropper.GetDropperInfo(Get("bread").id).Keys);
+            var tools = Launch.Count("hammer") + Launch.Count("nail");
+            var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
+            foreach (var bush in bushes) Launch.Tap(bush);
+            EngineLoop.Run(1f);
+            Assert.Equal(tools + bushes.Count, Launch.Count("hammer") + Launch.Count("nail"));
+        }
+
+        /// <summary>The player opens the shop from the HUD on a tab and finds the card of a building.</summary>
+        static ShopItem Card(int tab, string entity)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Window<ShopWindow>();
+            Launch.Click(Launch.Part<GroupLayoutPool>(shop, "tabs").GetComponentsInChildren<TabItem>()[tab], "button");
+            return shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
+        }
+
+        /// <summary>The player drags a shop card out onto the map.</summary>
+        static void Buy(ShopItem card)
+        {
+            Pointer.Drag(card.gameObject, new Vector2(100, 300), new Vector2(900, 300));
+            EngineLoop.RunFrames(2);
         }
 
         [Fact]
         public void J16_BuyRules()
         {
-            Start();
-            var bakery = (EntityData)EntityDatabase.instance.entries.Find(e => e.name == "bakery");
-            Assert.Equal(EntityData.CanBuyResult.Success, bakery.CanBuy(Player.Current).Type);
-            var result = EntityData.CanBuyResult.Success;
-            Assert.Null(bakery.GetPackLast(ref result, 0, 0, 0));
-            Assert.Equal(EntityData.CanBuyResult.FailInsufficientLevel, result);
+            Launch.Play();
+            Launch.BreakTutorials();
+            var fountain = Card(2, "fountain");
+            Assert.Contains("FailNeedParent".Localize(), Launch.Part<Text>(fountain, "descriptionText").text);
+            Buy(fountain);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
+            Assert.True(Window<ShopWindow>().IsOpened);
+            Buy(Card(0, "house"));
+            Assert.Equal(2, Player.Current.Entities.GetEntities(EntityDatabase.instance["house"]).Count);
+            fountain = Card(2, "fountain");
+            Assert.False(Launch.Part<Text>(fountain, "descriptionText").enabled);
+            Buy(fountain);
+            Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
+            fountain = Card(2, "fountain");
+            Assert.Equal("FailLimitReached".Localize(), Launch.Part<Text>(fountain, "saledText").text);
+            Buy(fountain);
+            Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
+        }
+
+        [Fact]
+        public void WithoutRoomForPeopleTheShopAsksForAdministration()
+        {
+            Launch.Play();
+            Launch.BreakTutorials();
+            Items.AddItem(ItemDatabase.instance.expId, 1500, null, StatisticTag.NONE);
+            EngineLoop.Run(1f);
+            Assert.Equal(100, Player.Current.Population.Limit);
+            Warehouse.DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("town_hall"));
+            Warehouse.Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
+            Assert.Equal(0, Player.Current.Population.Limit);
+            var house = Card(0, "house");
+            Assert.True(Launch.Part<GameObject>(house, "attentionImage").activeSelf);
+            Buy(house);
+            EngineLoop.Run(1f);
+            var message = Window<NeedPeopleMessages>();
+            Assert.True(message.IsOpened);
+            Assert.Equal("maxPeopleLocale".Localize(), Launch.Part<Text>(message, "titleText").text);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
         }
     }
 }

@@ -156,6 +156,12 @@ namespace Tests
             Pointer.Click(cards[0].gameObject);
             EngineLoop.Run(1f);
             Assert.Equal(gems, (long)Player.Current.Items.Gems.Count);
+            Click(UIMainInterface.MainInterface, "addCoinButton");
+            EngineLoop.Run(2f);
+            cards = Launch.Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ToList();
+            bundles = BankBundles.list.FindAll(b => b.page == "coins");
+            Assert.NotEmpty(bundles);
+            Assert.Equal(bundles.Select(b => b.amount.ToString()), cards.Select(c => Launch.Part<Text>(c, "countText").text));
 
             bank.Close(true);
             typeof(BankBundles).GetField("_buysum", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
@@ -184,7 +190,7 @@ namespace Tests
             ClockForward(12 * 3600 - 60);
             EngineLoop.Run(3f);
             Assert.False(button.activeSelf);
-            ClockForward(12 * 3600 + 120);
+            ClockForward(120);
             EngineLoop.Run(3f);
             Assert.True(button.activeSelf);
         }

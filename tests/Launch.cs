@@ -22,6 +22,7 @@ namespace Tests
             BreakTutorials();
             PlayerExperience.LevelUpEvent = null;
             typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
+            typeof(ClickerManager).GetField("OnClicked", Statics).SetValue(null, null);
             ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());

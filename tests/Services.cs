@@ -169,29 +169,40 @@ namespace Tests
             Assert.False(vote.IsOpened);
         }
 
+        /// <summary>The player opens the bank on its gems page from the HUD and taps the card of a bundle.</summary>
+        static void BuyInBank(VirtualGood good)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "addCrystalButton");
+            EngineLoop.Run(2f);
+            var bank = Launch.Window<UIBank>();
+            Pointer.Click(Launch.Part<GUIList>(bank, "items").entries.Where(e => e.gameObject.activeSelf).ElementAt(BankBundles.list.FindAll(b => b.page == good.page).IndexOf(good)).gameObject);
+            EngineLoop.RunFrames(2);
+        }
+
         [Fact]
         public void J58_PurchasesBackendStoreConfigLicence()
         {
-            Launch.Boot();
-            EngineLoop.Run(5f);
+            Launch.Play();
             Assert.Equal("MIIBIjANBgkq", BundleManager.publicMarketKey);
             Assert.False(NativeTools.isLegal);
             int gems = Player.Current.Items.Gems.Count;
             var good = BankBundles.getByTag("gems_small");
-            UIBank.Buy(good);
-            EngineLoop.RunFrames(2);
+            BuyInBank(good);
             Assert.Equal(gems, (int)Player.Current.Items.Gems.Count);
             Assert.Equal(0, BankBundles.BuyCount);
 
             AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
             FB.Canvas.Approved = "purchase-1";
-            UIBank.Buy(good);
-            EngineLoop.RunFrames(2);
+            BuyInBank(good);
             Assert.Equal(gems + 50, (int)Player.Current.Items.Gems.Count);
             Assert.Equal(good.tag, BankBundles.Buyed());
             Assert.Equal(1, BankBundles.BuySum);
             Assert.Contains("POST /purchase-1/consume?access_token=token-100", FB.Sent);
             Assert.Equal("gems_small." + Application.identifier, FB.Sent.First(s => s.StartsWith("Pay")).Substring(4));
+            FB.Canvas.Approved = "purchase-2";
+            BuyInBank(good);
+            Assert.Equal(2, BankBundles.BuyCount);
+            Assert.Equal(2, BankBundles.BuySum);
         }
 
         [Fact]

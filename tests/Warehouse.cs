@@ -27,7 +27,8 @@ namespace Tests
             EngineLoop.Run(1f);
         }
 
-        static void DropOn<T>(EntityBase entity) where T : HousesButton
+        /// <summary>The player drags a building of the map onto a HUD drop button ("to storage" or "sell").</summary>
+        internal static void DropOn<T>(EntityBase entity) where T : HousesButton
         {
             var button = UIMainInterface.MainInterface.GetComponentInChildren<T>(true);
             button.transform.position = new Vector3(100, 100, 0);
@@ -38,16 +39,21 @@ namespace Tests
             EngineLoop.RunFrames(3);
         }
 
-        static void Ok(UIMoveBuildingsInStorage window)
+        internal static void Ok(UIMoveBuildingsInStorage window)
         {
             Assert.True(window.IsOpened);
             Pointer.Click(Launch.Part<Button>(window, "okButton").gameObject);
             EngineLoop.RunFrames(3);
         }
 
-        static string[] Cards(UINewStorage storage)
+        static StorageItem[] Cards(UINewStorage storage)
         {
-            return Launch.Part<GUIList>(storage, "items").entries.Where(e => e.gameObject.activeSelf).Select(c => Launch.Part<Text>(c, "countText").text).ToArray();
+            return Launch.Part<GUIList>(storage, "items").entries.Where(e => e.gameObject.activeSelf).OfType<StorageItem>().ToArray();
+        }
+
+        static string[] Counts(UINewStorage storage)
+        {
+            return Cards(storage).Select(c => Launch.Part<Text>(c, "countText").text).ToArray();
         }
 
         [Fact]
@@ -57,25 +63,29 @@ namespace Tests
             DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("house"));
             Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
             Assert.Null(Player.Current.Entities.GetEntity("house"));
-            UINewStorage.Show();
+            Launch.Tap(Player.Current.Entities.GetEntity("Storage"));
             EngineLoop.Run(1f);
-            var storage = GUIManager.Instance.GetWindow<UINewStorage>();
-            Assert.Contains("5", Cards(storage));
-            Assert.Equal(Player.Current.Items.totalCount(), (int)Launch.Part<UIValueSlider>(storage, "progressBar").Value);
+            var storage = Launch.Window<UINewStorage>();
+            Assert.True(storage.IsOpened);
+            Assert.Contains("5", Counts(storage));
+            Assert.Equal(Player.Current.Items.totalCount() + 1, (int)Launch.Part<UIValueSlider>(storage, "progressBar").Value);
             Pointer.Click(Launch.Part<GroupLayoutPool>(storage, "tabs").GetComponentsInChildren<TabItem>().Last().GetComponentInChildren<Button>().gameObject);
             EngineLoop.Run(0.5f);
-            Assert.Equal(new[] { "1" }, Cards(storage));
-            var sale = GUIManager.Instance.GetWindow<UISaleItem>();
+            Assert.Equal(new[] { "1" }, Counts(storage));
             var coins = Count("coins");
-            sale.Open();
-            sale.Init(EntityDatabase.instance["house"]);
-            Pointer.Click(Launch.Part<Button>(sale, "saleButton").gameObject);
+            Pointer.Click(Cards(storage)[0].gameObject);
+            var sale = Launch.Window<UISaleItem>();
+            Assert.True(sale.IsOpened);
+            Launch.Click(sale, "saleButton");
             Assert.Empty(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.House));
             Assert.Equal(coins + 75, Count("coins"));
-            sale.Open();
-            sale.Init(new Item(ItemDatabase.instance.GetByName("wheat"), 5));
-            Pointer.Click(Launch.Part<Button>(sale, "upButton").gameObject);
-            Pointer.Click(Launch.Part<Button>(sale, "saleButton").gameObject);
+            EngineLoop.Run(1f);
+            Assert.True(storage.IsOpened);
+            Pointer.Click(Cards(storage).First(c => Launch.Part<Text>(c, "countText").text == "5").gameObject);
+            Assert.Equal("2/5", Launch.Part<Text>(sale, "itemForLoadText").text);
+            Launch.Click(sale, "upButton");
+            Assert.Equal("3/5", Launch.Part<Text>(sale, "itemForLoadText").text);
+            Launch.Click(sale, "saleButton");
             EngineLoop.RunFrames(2);
             Assert.Equal(2, Count("wheat"));
             Assert.Equal(coins + 75 + 3 * ItemDatabase.instance.GetByName("wheat").BasicPrice, Count("coins"));

@@ -67,7 +67,7 @@ namespace Mimenia.SDK.IAP
 
                 string str = Buyed();
                 if (string.IsNullOrEmpty(str)) return 0;
-                str = str.Trim().Replace("  ", ",");
+                str = str.Trim().Replace(" ", ",");
 
                 return str.Split(',').Length;
 

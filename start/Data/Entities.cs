@@ -66,10 +66,20 @@ namespace Start
             mill.IndividualBehaviour = typeof(EntityRepairable);
             mill.shopPacks = new EntityBuildData[0];
             Recipe(mill, Items.exp, 10, 15, new Item(Items.GetByName("hammer"), 1));
+            // The shop's rules: a house houses 60 people, the town hall makes room for 100; one fountain per town, once there are two houses.
+            FilterValues(house, "population", 60);
+            var hall = Building("town_hall", EntityCategory.Administration, 3, coins, 300, 30);
+            FilterValues(hall, "maxPopulation", 100);
+            var fountain = Building("fountain", EntityCategory.Decoration, 2, coins, 150, 0);
+            FilterValues(fountain, "coins", (short)15);
+            fountain.shopPacks[0].maxSelfCount = 1;
+            fountain.shopPacks[0].Parent = house;
+            fountain.shopPacks[0].minParentCount = 2;
             Place(mill, new Vector3(-12, 0, -12));
             Place(house, new Vector3(-4, 0, -4));
             Place(bakery, new Vector3(4, 0, -4));
             Place(field, new Vector3(0, 0, 4));
+            Place(hall, new Vector3(4, 0, 20));
         }
 
         /// <summary>A building of the shop: a map object of the given size, with a collider over its ground, and its first shop pack (price, build time in seconds).</summary>

@@ -37,7 +37,7 @@ namespace Start
             return item;
         }
 
-        /// <summary>The Player prefab as the editor leaves it: one active child per part the Player adds (named by its NameFull), its fields filled, with the economy's settings.</summary>
+        /// <summary>The Player prefab as the editor leaves it: one active child per part the Player adds (named by its NameFull), its fields filled, with the economy's settings (the room for people comes from the town's administration only).</summary>
         public void SetupPlayer(Player player)
         {
             foreach (var part in player.GetComponentsInChildren<PlayerStored>(true)) Object.DestroyImmediate(part.gameObject);
@@ -47,10 +47,11 @@ namespace Start
                 Prefabs.Make(t, (string)t.GetField("NameFull", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null), player.transform, true);
             var storage = player.GetComponentInChildren<PlayerItems>(true);
             Set(storage, "itemsDefault", new List<Item> { new Item(Items.basicCurrency, 500), new Item(Items.bankCurrency, 20), new Item(Items.GetByName("wheat"), 5) });
+            player.GetComponentInChildren<Population>(true).LimitStart = 0;
             storage.storageUpgradeItems.Add(new PlayerItems.UpgradeItemsLevel { Level = 0, UpgradeItems = new List<Item> { new Item(Items.GetByName("hammer"), 1), new Item(Items.GetByName("nail"), 1) } });
         }
 
-        /// <summary>The scene's settings of the pricing and the bonus drops.</summary>
+        /// <summary>The scene's settings of the pricing and the bonus drops; the drop tables get their running weights as Unity's loader gives them, by OnAfterDeserialize.</summary>
         public Component SetupEconomy(Component c)
         {
             var pricing = c as GamePricing;
@@ -70,6 +71,12 @@ namespace Start
                 var factory = (DropSettings)dropper.GetType().GetField("FactoryDrops", AnyField).GetValue(dropper);
                 factory.DropChanceDefault.Items = new[] { Items.GetByName("hammer"), Items.GetByName("nail") }.Select(i => new DropSetting.ItemDropSetting { Item = new Item(i, 1) }).ToArray();
                 factory.DropChance.Add(new DropSetting("bakery"));
+                // The berry bushes (clicker group 2) drop the factories' tools.
+                var clicker = (DropSettings)dropper.GetType().GetField("ClickerDrops", AnyField).GetValue(dropper);
+                clicker.DropChanceDefault.Items = factory.DropChanceDefault.Items;
+                clicker.DropChance.Add(new DropSetting("2"));
+                foreach (var field in typeof(ToolsDropper).GetFields(AnyField).Where(f => f.FieldType == typeof(DropSettings)))
+                    ((DropSettings)field.GetValue(dropper)).OnAfterDeserialize();
             }
             return c;
         }

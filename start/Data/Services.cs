@@ -40,6 +40,8 @@ namespace Start
             var bank = Object.FindObjectOfType<BankBundles>().savedList;
             for (int i = 0; i < BankTags.Length; i++)
                 bank.Add(new VirtualGood { _tag = BankTags[i], _price = 0.99f + 4 * i, id = data.Items.bankCurrency.id, amountExpression = new Expression((50 + 250 * i).ToString()), page = "gems" });
+            bank.Add(new VirtualGood { _tag = "coins_small", _price = 0.99f, id = data.Items.basicCurrency.id, amountExpression = new Expression("1000"), page = "coins" });
+            bank.Add(new VirtualGood { _tag = "coins_big", _price = 4.99f, id = data.Items.basicCurrency.id, amountExpression = new Expression("6000"), page = "coins", showBanner = bankPromoIcons.BEST });
             bank.Add(new VirtualGood { _tag = "gems_offer", _price = 0.99f, id = data.Items.bankCurrency.id, amountExpression = new Expression("300"), page = "offer" });
             bank.Add(new VirtualGood { _tag = "gems_offer_big", _price = 2.99f, id = data.Items.bankCurrency.id, amountExpression = new Expression("1000"), page = "offer" });
             Object.FindObjectOfType<SpecialOffers>().offers.AddRange(new[]

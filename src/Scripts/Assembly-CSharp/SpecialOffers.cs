@@ -175,7 +175,7 @@ namespace Mimenia.SDK.IAP
                         continue;
                     }
 
-                    if (Offer != null && timeout > 0 && (Clocks.time - Offer.Cooldown) < timeout)
+                    if (Offer != null && timeout > 0 && Clocks.time < timeout)
                     {
                         Offer = null;
                         continue;

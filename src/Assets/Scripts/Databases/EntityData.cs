@@ -178,7 +178,7 @@ public class EntityData : DatabaseEntry
 				return new CanBuyInfo(result | CanBuyResult.FailCustom, message);
 		}
 
-		if (last != null)
+		if (last == null)
 			return result;
 
 		var pack = GetPack(_player);

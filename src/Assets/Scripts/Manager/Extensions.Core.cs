@@ -186,7 +186,7 @@ public static partial class Extensions
 
 	public static T GetClamped<T>(this IList<T> _list, int _index)
 	{
-		return _list[Mathf.Clamp(_index, 0, _list.Count - 1)];
+		return _list != null && _list.Count > 0 ? _list[Mathf.Clamp(_index, 0, _list.Count - 1)] : default(T);
 	}
 
 	public static bool IsInRange(this ICollection _collection, int _index)

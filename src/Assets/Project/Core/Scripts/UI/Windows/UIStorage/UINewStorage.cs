@@ -115,7 +115,7 @@ public class UINewStorage : WindowBase
     public void Refresh()
     {
         FillItems();
-        progressBar.Value = Player.Current.Items.totalCount();
+        progressBar.Value = Player.Current.Items.StorageItemsCount();
     }
 
 
@@ -161,10 +161,10 @@ public class UINewStorage : WindowBase
 
     public override void OnOpen()
     {
-        lastFill = Player.Current.Items.totalCount();
+        lastFill = Player.Current.Items.StorageItemsCount();
         progressBar.SetWithoutAnimation(lastFill, Player.Current.Items.Size);
         ChangeCategory();
-        ShowFillAnimation(lastFill, Player.Current.Items.totalCount());
+        ShowFillAnimation(lastFill, Player.Current.Items.StorageItemsCount());
     }
 
     public override void OnClose()
@@ -178,7 +178,7 @@ public class UINewStorage : WindowBase
             animRoutine = null;
         }
 
-        lastFill = Player.Current.Items.totalCount();
+        lastFill = Player.Current.Items.StorageItemsCount();
     }
 
     public void ShowFillAnimation(int _from, int _to)
@@ -207,7 +207,7 @@ public class UINewStorage : WindowBase
     IEnumerator UpdateAnimationRoutine(int _from, int _to, float _length = 3f)
     {
         float time = 0;
-        int currentCount = Player.Current.Items.totalCount();
+        int currentCount = Player.Current.Items.StorageItemsCount();
         while (time < _length)
         {
             progressBar.SetWithoutAnimation(currentCount, Mathf.RoundToInt(Easing.easeInOutCirc(_from, _to, time / _length)));
