@@ -5,6 +5,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Road;
 using Mimenia.SDK.Tools;
 using Start;
 using UnityEngine;
@@ -19,6 +20,9 @@ namespace Tests
         static PlayerItems Items { get { return Player.Current.Items; } }
 
         static ItemData Get(string name) { return ItemDatabase.instance.GetByName(name); }
+
+        /// <summary>The good the first day's tutorial asks the player to collect.</summary>
+        static ItemData QuestGood { get { return Get("wheat"); } }
 
         static T Window<T>() where T : WindowBase { return GUIManager.Instance.GetWindow<T>(); }
 
@@ -46,24 +50,67 @@ namespace Tests
             Assert.Equal(coins, Items.ItemCount(Items.Coins.id));
         }
 
+        /// <summary>The player long-presses a building and drags it to a place on the ground, then taps the empty ground to confirm.</summary>
+        static void Move(EntityBase entity, Vector3 to)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(entity.ViewObject.transform.position));
+            EngineLoop.Run(1.5f);
+            Pointer.Move(camera.camera.WorldToScreenPoint(to));
+            Pointer.Release();
+            Pointer.Click(camera.gameObject);
+            EngineLoop.RunFrames(2);
+        }
+
         [Fact]
         public void J4_MigrateOldSaves()
         {
-            Start();
-            var path = Application.persistentDataPath;
+            Launch.Play();
+            // The old version's player has played the first day through, holds horseshoes, has moved the bakery and put the field on its lot.
+            Items.AddItem(QuestGood.id, 10, null, StatisticTag.NONE);
+            EngineLoop.Run(2f);
             Launch.BreakTutorials();
+            var path = Application.persistentDataPath;
+            Items.AddItem(Get("horseshoe").id, 3, null, StatisticTag.NONE);
+            var bakery = Player.Current.Entities.GetEntity("bakery");
+            var home = bakery.ViewObjectWorldPosition;
+            Move(bakery, new Vector3(10.5f, 0, 10.5f));
+            Move(Player.Current.Entities.GetEntity("field"), home);
+            Assert.Equal(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
             Application.version = "0.9";
-            try { Player.Current.Save(true); }
+            try { EngineLoop.Pause(true); }
             finally { Application.version = "1.0"; }
             Application.persistentDataPath = path;
             Game.Boot();
             EngineLoop.Run(5f);
-            Pointer.Click(UITutorialInterface.NextButton.gameObject);
-            EngineLoop.Run(1f);
+            Launch.BreakTutorials(); // the lessons, broken before the save, start again and open the shop
+            Launch.Click(Window<ShopWindow>(), "closeButton");
             var coins = Items.ItemCount(Items.Coins.id);
-            var take = Window<UIDialog>().Buttons.GetComponentsInChildren<UIDialogButton>().First(b => b.Text.text == "Take");
-            Pointer.Click(take.Button.gameObject);
+            var hammers = Items.ItemCount(Get("hammer").id);
+            Press("Take");
+            Press("Exchange");
             Assert.Equal(coins + 50, Items.ItemCount(Items.Coins.id));
+            Assert.Equal(hammers + 3, Items.ItemCount(Get("hammer").id));
+            Assert.Equal(0, Items.ItemCount(Get("horseshoe").id));
+            Assert.True(Player.Current.Quests.IsComplete(QuestDatabase.Instance.entries.OfType<QuestData>().First(q => q.name == "quest_first_harvest")));
+            bakery = Player.Current.Entities.GetEntity("bakery");
+            var field = Player.Current.Entities.GetEntity("field");
+            Assert.NotEqual(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
+            Assert.True(Map.CheckFreeSpace(bakery.GetViewComponent<MapObject>(), bakery.ViewObjectWorldPosition));
+            Assert.Equal(home, field.ViewObjectWorldPosition);
+            Assert.Null(Player.Current.Entities.GetEntity("billboard"));
+            Assert.Single(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.Administration));
+            Assert.True(TheRoad.Instance.HavePoint(new Vector2(8, -8)));
+        }
+
+        /// <summary>The player taps the button of the update dialog that shows it.</summary>
+        static void Press(string button)
+        {
+            var dialog = Window<UIDialog>();
+            EngineLoop.Run(1f);
+            Assert.True(dialog.IsOpened);
+            Pointer.Click(dialog.Buttons.GetComponentsInChildren<UIDialogButton>().First(b => b.Text.text == button).Button.gameObject);
+            EngineLoop.RunFrames(3);
         }
 
         [Fact]
