@@ -4,7 +4,9 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Road;
 using Mimenia.SDK.Tools;
 using Start;
 using UnityEngine;
@@ -19,6 +21,9 @@ namespace Tests
         static PlayerItems Items { get { return Player.Current.Items; } }
 
         static ItemData Get(string name) { return ItemDatabase.instance.GetByName(name); }
+
+        /// <summary>The good the first day's tutorial asks the player to collect.</summary>
+        static ItemData QuestGood { get { return Get("wheat"); } }
 
         static T Window<T>() where T : WindowBase { return GUIManager.Instance.GetWindow<T>(); }
 
@@ -46,24 +51,67 @@ namespace Tests
             Assert.Equal(coins, Items.ItemCount(Items.Coins.id));
         }
 
+        /// <summary>The player long-presses a building and drags it to a place on the ground, then taps the empty ground to confirm.</summary>
+        static void Move(EntityBase entity, Vector3 to)
+        {
+            var camera = GameCamera.instance;
+            Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(entity.ViewObject.transform.position));
+            EngineLoop.Run(1.5f);
+            Pointer.Move(camera.camera.WorldToScreenPoint(to));
+            Pointer.Release();
+            Pointer.Click(camera.gameObject);
+            EngineLoop.RunFrames(2);
+        }
+
         [Fact]
         public void J4_MigrateOldSaves()
         {
-            Start();
-            var path = Application.persistentDataPath;
+            Launch.Play();
+            // The old version's player has played the first day through, holds horseshoes, has moved the bakery and put the field on its lot.
+            Items.AddItem(QuestGood.id, 10, null, StatisticTag.NONE);
+            EngineLoop.Run(2f);
             Launch.BreakTutorials();
+            var path = Application.persistentDataPath;
+            Items.AddItem(Get("horseshoe").id, 3, null, StatisticTag.NONE);
+            var bakery = Player.Current.Entities.GetEntity("bakery");
+            var home = bakery.ViewObjectWorldPosition;
+            Move(bakery, new Vector3(10.5f, 0, 10.5f));
+            Move(Player.Current.Entities.GetEntity("field"), home);
+            Assert.Equal(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
             Application.version = "0.9";
-            try { Player.Current.Save(true); }
+            try { EngineLoop.Pause(true); }
             finally { Application.version = "1.0"; }
             Application.persistentDataPath = path;
             Launch.Boot(true);
             EngineLoop.Run(5f);
-            Pointer.Click(UITutorialInterface.NextButton.gameObject);
-            EngineLoop.Run(1f);
+            Launch.BreakTutorials(); // the lessons, broken before the save, start again and open the shop
+            Launch.Click(Window<ShopWindow>(), "closeButton");
             var coins = Items.ItemCount(Items.Coins.id);
-            var take = Window<UIDialog>().Buttons.GetComponentsInChildren<UIDialogButton>().First(b => b.Text.text == "Take");
-            Pointer.Click(take.Button.gameObject);
+            var hammers = Items.ItemCount(Get("hammer").id);
+            Press("Take");
+            Press("Exchange");
             Assert.Equal(coins + 50, Items.ItemCount(Items.Coins.id));
+            Assert.Equal(hammers + 3, Items.ItemCount(Get("hammer").id));
+            Assert.Equal(0, Items.ItemCount(Get("horseshoe").id));
+            Assert.True(Player.Current.Quests.IsComplete(QuestDatabase.Instance.entries.OfType<QuestData>().First(q => q.name == "quest_first_harvest")));
+            bakery = Player.Current.Entities.GetEntity("bakery");
+            var field = Player.Current.Entities.GetEntity("field");
+            Assert.NotEqual(new Vector3(10.5f, 0, 10.5f), bakery.ViewObjectWorldPosition);
+            Assert.True(Map.CheckFreeSpace(bakery.GetViewComponent<MapObject>(), bakery.ViewObjectWorldPosition));
+            Assert.Equal(home, field.ViewObjectWorldPosition);
+            Assert.Null(Player.Current.Entities.GetEntity("billboard"));
+            Assert.Single(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.Administration));
+            Assert.True(TheRoad.Instance.HavePoint(new Vector2(8, -8)));
+        }
+
+        /// <summary>The player taps the button of the update dialog that shows it.</summary>
+        static void Press(string button)
+        {
+            var dialog = Window<UIDialog>();
+            EngineLoop.Run(1f);
+            Assert.True(dialog.IsOpened);
+            Pointer.Click(dialog.Buttons.GetComponentsInChildren<UIDialogButton>().First(b => b.Text.text == button).Button.gameObject);
+            EngineLoop.RunFrames(3);
         }
 
         [Fact]
@@ -184,20 +232,74 @@ namespace Tests
         [Fact]
         public void J12_BonusDrops()
         {
-            Start();
-            Assert.Contains("bakery", ToolsDropper.GetDropperInfo(Get("hammer").id).Keys);
+            Launch.Play();
+            var hammer = ToolsDropper.GetDropperInfo(Get("hammer").id).Info;
+            Assert.Equal(0.5f, hammer.First(k => k.Key == "bakery").Chance, 3);
             Assert.Empty(ToolsDropper.GetDropperInfo(Get("bread").id).Keys);
+            var tools = Launch.Count("hammer") + Launch.Count("nail");
+            var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
+            foreach (var bush in bushes) Launch.Tap(bush);
+            EngineLoop.Run(1f);
+            Assert.Equal(tools + bushes.Count, Launch.Count("hammer") + Launch.Count("nail"));
+        }
+
+        /// <summary>The player opens the shop from the HUD on a tab and finds the card of a building.</summary>
+        static ShopItem Card(int tab, string entity)
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Window<ShopWindow>();
+            Launch.Click(Launch.Part<GroupLayoutPool>(shop, "tabs").GetComponentsInChildren<TabItem>()[tab], "button");
+            return shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
+        }
+
+        /// <summary>The player drags a shop card out onto the map.</summary>
+        static void Buy(ShopItem card)
+        {
+            Pointer.Drag(card.gameObject, new Vector2(100, 300), new Vector2(900, 300));
+            EngineLoop.RunFrames(2);
         }
 
         [Fact]
         public void J16_BuyRules()
         {
-            Start();
-            var bakery = (EntityData)EntityDatabase.instance.entries.Find(e => e.name == "bakery");
-            Assert.Equal(EntityData.CanBuyResult.Success, bakery.CanBuy(Player.Current).Type);
-            var result = EntityData.CanBuyResult.Success;
-            Assert.Null(bakery.GetPackLast(ref result, 0, 0, 0));
-            Assert.Equal(EntityData.CanBuyResult.FailInsufficientLevel, result);
+            Launch.Play();
+            Launch.BreakTutorials();
+            var fountain = Card(2, "fountain");
+            Assert.Contains("FailNeedParent".Localize(), Launch.Part<Text>(fountain, "descriptionText").text);
+            Buy(fountain);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
+            Assert.True(Window<ShopWindow>().IsOpened);
+            Buy(Card(0, "house"));
+            Assert.Equal(2, Player.Current.Entities.GetEntities(EntityDatabase.instance["house"]).Count);
+            fountain = Card(2, "fountain");
+            Assert.False(Launch.Part<Text>(fountain, "descriptionText").enabled);
+            Buy(fountain);
+            Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
+            fountain = Card(2, "fountain");
+            Assert.Equal("FailLimitReached".Localize(), Launch.Part<Text>(fountain, "saledText").text);
+            Buy(fountain);
+            Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
+        }
+
+        [Fact]
+        public void WithoutRoomForPeopleTheShopAsksForAdministration()
+        {
+            Launch.Play();
+            Launch.BreakTutorials();
+            Items.AddItem(ItemDatabase.instance.expId, 1500, null, StatisticTag.NONE);
+            EngineLoop.Run(1f);
+            Assert.Equal(100, Player.Current.Population.Limit);
+            Warehouse.DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("town_hall"));
+            Warehouse.Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
+            Assert.Equal(0, Player.Current.Population.Limit);
+            var house = Card(0, "house");
+            Assert.True(Launch.Part<GameObject>(house, "attentionImage").activeSelf);
+            Buy(house);
+            EngineLoop.Run(1f);
+            var message = Window<NeedPeopleMessages>();
+            Assert.True(message.IsOpened);
+            Assert.Equal("maxPeopleLocale".Localize(), Launch.Part<Text>(message, "titleText").text);
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
         }
     }
 }

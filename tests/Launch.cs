@@ -53,7 +53,6 @@ namespace Tests
 
         static bool Destroyed(System.Delegate handler) { return handler != null && handler.Target is Object && (Object)handler.Target == null; }
 
-
         /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>
         public static T Part<T>(object owner, string name)
         {

@@ -46,7 +46,6 @@ namespace Start
             Settings<ComponentMapObject, ComponentMapObjectSettings>(house).ObjectType = MapObject.Type.NormalWithSafety;
             Settings<ComponentMapObject, ComponentMapObjectSettings>(house).EntrancePosition = new Vector3(-0.5f, 0, -2.5f);
             Recipe(house, coins, 20, 60);
-            FilterValues(house, "population", 10, "maxPopulation", 10);
             var bakery = Building("bakery", EntityCategory.Factory, 3, coins, 200, 20);
             Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
             var bakeryJobs = Settings<ComponentJobQueue, ComponentJobQueueSettings>(bakery);
@@ -88,6 +87,15 @@ namespace Start
             upgrades.ItemsChecking = new[] { coins.id };
             Place(academy, new Vector3(-8, 0, 0));
             Place(puppy, new Vector3(-6.5f, 0, 4.5f));
+            // The shop's rules: a house houses 60 people, the town hall makes room for 100; one fountain per town, once there are two houses.
+            FilterValues(house, "population", 60);
+            var hall = Building("town_hall", EntityCategory.Administration, 3, coins, 300, 30);
+            FilterValues(hall, "maxPopulation", 100);
+            var fountain = Building("fountain", EntityCategory.Decoration, 2, coins, 150, 0);
+            FilterValues(fountain, "coins", (short)15);
+            fountain.shopPacks[0].maxSelfCount = 1;
+            fountain.shopPacks[0].Parent = house;
+            fountain.shopPacks[0].minParentCount = 2;
             Place(mill, new Vector3(-12, 0, -12));
             var signpost = Building("signpost", EntityCategory.Administration, 1, coins, 0, 0);
             signpost.IndividualBehaviour = typeof(EntityCameraMover);
@@ -96,6 +104,7 @@ namespace Start
             Place(house, new Vector3(-4, 0, -4));
             Place(bakery, new Vector3(4, 0, -4));
             Place(field, new Vector3(0, 0, 4));
+            Place(hall, new Vector3(4, 0, 20));
         }
 
         /// <summary>A building of the shop: a map object of the given size, with a collider over its ground, and its first shop pack (price, build time in seconds).
