@@ -237,10 +237,15 @@ namespace Tests
             Assert.Equal(0.5f, hammer.First(k => k.Key == "bakery").Chance, 3);
             Assert.Empty(ToolsDropper.GetDropperInfo(Get("bread").id).Keys);
             var tools = Launch.Count("hammer") + Launch.Count("nail");
-            var bushes = Player.Current.Entities.GetEntities(EntityDatabase.instance["berry bush"]);
-            foreach (var bush in bushes) Launch.Tap(bush);
+            var bakery = Player.Current.Entities.GetEntity("bakery");
+            Launch.Tap(bakery);
+            var factory = Window<UIFactory>();
+            Launch.Drag(Launch.Card(factory, Get("bread").id), bakery);
+            EngineLoop.Run(32f);
+            Launch.Tap(bakery);
+            Launch.Drag(Launch.Card(factory, -1), bakery);
             EngineLoop.Run(1f);
-            Assert.Equal(tools + bushes.Count, Launch.Count("hammer") + Launch.Count("nail"));
+            Assert.Equal(tools + 1, Launch.Count("hammer") + Launch.Count("nail"));
         }
 
         /// <summary>The player opens the shop from the HUD on a tab and finds the card of a building.</summary>
