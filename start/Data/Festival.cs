@@ -14,9 +14,10 @@ namespace Start
         partial void AddFestival()
         {
             var map = (ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject));
-            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Yard, Window = typeof(UINewFestivalInterface) });
-            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Yard, Window = typeof(UIFestivalInterface) });
-            var glade = Entity(Entities, "festival", EntityCategory.Yard, typeof(MapObject), typeof(Festival));
+            // The glade's category is linked to the festival's windows only, so that a yard's tap does not open them.
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.None, Window = typeof(UINewFestivalInterface) });
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.None, Window = typeof(UIFestivalInterface) });
+            var glade = Entity(Entities, "festival", EntityCategory.None, typeof(MapObject), typeof(Festival));
             glade.IndividualBehaviour = typeof(EntityStatic);
             glade.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(glade).Size = new Vector3(3, 1, 3);

@@ -82,10 +82,10 @@ namespace Start
                 Objective<QuestLogicFestRepair>(),
                 Objective<QuestLogicFestStart>());
             specialQuests = new[] { fair, Quest("quest_neat_town", QuestCategory.Special, fair, Objective<QuestLogicNameCity>(), Objective<QuestLogicBuildFence>(o => o.Data = Entities["fence_wood"])) };
-            // The achievements' hall: a tap opens the achievements, and a bubble over it tells of a reward to take.
-            var hall = Building("achievements_hall", EntityCategory.Decorator, 2, Items.basicCurrency, 0, 0);
+            // The achievements' hall: a tap opens the achievements, and a bubble over it tells of a reward to take. Its category is linked to no other window (the casino is a Decorator).
+            var hall = Building("achievements_hall", EntityCategory.RESIDENT, 2, Items.basicCurrency, 0, 0);
             hall.shopPacks = new EntityBuildData[0];
-            ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Decorator, Window = typeof(UIAchievementInterface) });
+            ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.RESIDENT, Window = typeof(UIAchievementInterface) });
             Place(hall, new Vector3(4, 0, -24));
         }
 
