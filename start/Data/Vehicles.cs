@@ -46,7 +46,7 @@ namespace Start
             Settings<ComponentAnimator, ComponentAnimatorSettings>(Stones);
             FilterValues(Stones, "Lives", (byte)2, "Required", Shovel);
             Place(Stones, new Vector3(6, 0, 14));
-            Place(Stones, new Vector3(9, 0, 14));
+            Place(Stones, new Vector3(9, 0, 17));
             Place(Stones, new Vector3(6, 0, 17));
             Category(db, EntityCategory.Clicker, typeof(EntityClicker));
             Bush = Entity(db, "berry bush", EntityCategory.Clicker, typeof(MapObject), typeof(BoxCollider));
