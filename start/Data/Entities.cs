@@ -245,6 +245,8 @@ namespace Start
                 Prefabs.Fill(prefab.gameObject.AddComponent<SowItemPrefab>(), prefab);
                 ((Component)Windows.Get(prefab.GetComponent<SowItemPrefab>(), "countText")).transform.SetParent(Prefabs.Make<RectTransform>("Count Panel", prefab), false);
             }
+            // The garbage window draws no line: garbage has no jobs for it to run across, and a line across none closes the window.
+            gui.GetWindow<UIGarbageInterface>().LineDrawer = null;
             var houses = gui.GetWindow<UIProduceInterface>();
             houses.CollectInTap = true;
             Set(houses, "massSelectCategories", new[] { EntityCategory.House });
