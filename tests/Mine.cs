@@ -56,10 +56,8 @@ namespace Tests
             Assert.True(target.Transparent);
             Assert.False(Tile(window, target).Block.enabled);
             Assert.NotNull(window.OreFind(mine.Ores.Single()));
-            Player.Current.Save(true);
             var saved = mine.Tiles.SelectMany(l => l).Select(t => t.Serialize().ToString()).ToArray();
-            Launch.Boot(true);
-            EngineLoop.Run(3f);
+            Launch.Return();
             mine = (EntityMine)Player.Current.Entities.GetEntity("mine");
             Assert.Equal(saved, mine.Tiles.SelectMany(l => l).Select(t => t.Serialize().ToString()).ToArray());
             Launch.Tap(mine);

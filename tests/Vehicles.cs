@@ -104,9 +104,7 @@ namespace Tests
             EngineLoop.Run(15f);
             Assert.False(UIRoulette.rolling);
             var prize = UIRouletteSector.CurrentlySelected.myItem;
-            Player.Current.Save(true);
-            Launch.Boot(true);
-            EngineLoop.Run(5f);
+            Launch.Return();
             Launch.Tap(Player.Current.Entities.GetEntity("casino"));
             roulette = Launch.Window<UIRoulette>();
             Assert.True(roulette.IsOpened);
