@@ -128,6 +128,8 @@ namespace Tests
             Assert.True(reward > 0);
             var glade = Glade();
             EngineLoop.Run(glade.GetData<ComponentJobQueueData>().GetCurrentJob().Timer + 1);
+            Launch.Click(Window<UILevelUpInterface>(), "takeRewardButton");
+            EngineLoop.Run(1f);
             coins = Count("coins");
             Tap(glade);
             Assert.Equal(coins + reward, Count("coins"));
