@@ -1,5 +1,7 @@
 using System.Linq;
 using System.IO;
+using System.Runtime.CompilerServices;
+using BindingFlags = System.Reflection.BindingFlags;
 using Mimenia.SDK;
 using Start;
 using Mimenia.SDK.Entities;
@@ -17,43 +19,48 @@ namespace Tests
     {
         const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 
-        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, the random numbers from their first seed, no tutorial running and no scene object listening from an earlier boot.</summary>
+        /// <summary>Starts the game as a new run of the start does: a profile folder of its own, no profile cached, the random numbers from their first seed, no tutorial running, no customer waiting, no saving blocked by a cloud save left in preview and no scene object listening from an earlier boot.</summary>
         /// <param name="sameProfile">the game started again on the same device: the last run's profile folder is kept</param>
         public static void Boot(bool sameProfile = false)
         {
             BreakTutorials();
-            PlayerExperience.LevelUpEvent = null;
-            typeof(Player).GetField("NewBuildingListUpdate", Statics).SetValue(null, null);
-            foreach (var quests in new[] { "OnQuestBegin", "OnQuestPending" }) typeof(CBQuestManager).GetField(quests, Statics).SetValue(null, null);
-            ((System.Collections.IList)typeof(EntityCustomer).GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
+            foreach (var customers in new[] { typeof(EntityCustomer), typeof(EntityCitizen) }) ((System.Collections.IList)customers.GetField("CurrentCustomers", Statics).GetValue(null)).Clear();
             typeof(Payment).GetProperty("DidPaid").SetValue(null, false);
-            UIEventManager.onReciepeDragStart = null;
-            UIEventManager.onReciepeDragEnd = null;
+            Player.CanSave -= (Player.CanSaveDelegate)System.Delegate.CreateDelegate(typeof(Player.CanSaveDelegate), typeof(ProfileLoader), "DisabeSaves");
             if (!sameProfile) Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
             Mimenia.SDK.Networking.ServerDataTransfer.lastUID = string.Empty;
             Random.seed = 0;
             Game.Boot();
-            DropListeners();
+            if (!ReferenceEquals(Player.Current, null)) DropListeners();
         }
 
-        /// <summary>Drops what the destroyed scene objects of the last boot still hold: their save sections (PlayerData) and their handlers of the clickers' taps, so that the new scene's objects register their own.</summary>
+        /// <summary>Drops from the game's statics what the last game's destroyed scene objects left there, as a new process would not have it: every static event's or delegate's handlers whose target is (or whose closure holds) a destroyed object, and the save sections (PlayerData) bound to one.
+        /// Only after a game has run in this process: a static constructor run by this reading finds the last game's player, as the game's own code would.</summary>
         static void DropListeners()
         {
+            var game = typeof(Player).Assembly;
+            var types = new System.Collections.Generic.HashSet<System.Type>();
+            foreach (var type in game.GetTypes())
+                for (var t = type; t != null && t.Assembly == game; t = t.BaseType)
+                    if (!t.ContainsGenericParameters && !t.IsDefined(typeof(CompilerGeneratedAttribute), false)) types.Add(t);
+            foreach (var field in types.SelectMany(t => t.GetFields(Statics | BindingFlags.Public | BindingFlags.DeclaredOnly)))
+            {
+                var handlers = typeof(System.Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly ? (System.Delegate)field.GetValue(null) : null;
+                if (handlers != null) field.SetValue(null, System.Delegate.Combine(handlers.GetInvocationList().Where(h => !Dead(h)).ToArray()));
+            }
             var sections = (System.Collections.IDictionary)typeof(PlayerData).GetField("CustomSerializers", Statics).GetValue(null);
             foreach (var key in new System.Collections.ArrayList(sections.Keys))
-            {
-                var load = Part<System.Delegate>(sections[key], "Deserialize");
-                if (load != null && Destroyed(Part<System.Delegate>(load.Target, "_onDeserialize"))) sections.Remove(key);
-            }
-            var clicked = typeof(ClickerManager).GetField("OnClicked", Statics);
-            var handlers = (System.Delegate)clicked.GetValue(null);
-            foreach (var handler in handlers == null ? new System.Delegate[0] : handlers.GetInvocationList())
-                if (Destroyed(handler)) handlers = System.Delegate.Remove(handlers, handler);
-            clicked.SetValue(null, handlers);
+                if (Dead(sections[key])) sections.Remove(key);
         }
 
-        static bool Destroyed(System.Delegate handler) { return handler != null && handler.Target is Object && (Object)handler.Target == null; }
-
+        /// <summary>Whether a handler's target, or what a save section or a closure holds, is a destroyed scene object.</summary>
+        static bool Dead(object held, int depth = 0)
+        {
+            if (held is Object) return (Object)held == null;
+            if (held is System.Delegate) return ((System.Delegate)held).GetInvocationList().Any(h => Dead(h.Target, depth + 1));
+            return held != null && depth < 5 && (depth == 0 || held.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+                && held.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => Dead(f.GetValue(held), depth + 1));
+        }
 
         /// <summary>What the player sees on screen: a serialized part of a window, panel or view.</summary>
         public static T Part<T>(object owner, string name)
@@ -176,7 +183,7 @@ namespace Tests
             for (int i = 0; i < 20; i++)
             {
                 if (Physics.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(world)), out hit, 1000f, LayersManager.clickable) ? target != null && hit.transform.IsChildOf(target) : target == null) return;
-                EngineLoop.Run(0.5f);
+                EngineLoop.RunFrames(2);
             }
         }
 

@@ -35,7 +35,6 @@ public class UIAwardForTheReturn : WindowBase {
 
     protected override void Awake() {
         Instance = this;
-        PlayerData.SerializationUnsubscribe("awardreturn");
         PlayerData.SerializationSubscribe<JsonObject>("awardreturn", Serialize, Deserialize);
         base.Awake();
     }

@@ -53,7 +53,6 @@ public class UIDailyBonus : WindowWithMob {
 
     protected override void Awake() {
         Instance = this;
-        PlayerData.SerializationUnsubscribe("daily");
         PlayerData.SerializationSubscribe<JsonObject>("daily", Serialize, Deserialize);
         base.Awake();
     }
