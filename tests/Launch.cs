@@ -133,7 +133,7 @@ namespace Tests
 
         public static Vector2 Screen(Vector3 world) { return GameCamera.instance.camera.WorldToScreenPoint(world); }
 
-        /// <summary>The player drags a card of a window (a shop card) to the given places of the map and lets go.</summary>
+        /// <summary>The player drags a card of a window (a shop card) to the given places of the map, holding it a moment over each as a finger does, and lets go.</summary>
         public static void Drag(Component card, params Vector3[] over) { Drag(card, over, null); }
 
         /// <summary>The player drags a card of a window (a recipe, a basket) over the given entities, holding it over each till nothing walking stands in front of it, and lets go.</summary>
@@ -147,7 +147,7 @@ namespace Tests
             {
                 Pointer.Move(Screen(places[i]));
                 if (entities != null) WaitClear(places[i], entities[i].ViewObject.transform);
-                EngineLoop.RunFrames(2);
+                EngineLoop.Run(0.5f);
             }
             Pointer.Release();
             EngineLoop.RunFrames(2);
