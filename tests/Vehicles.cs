@@ -232,6 +232,24 @@ namespace Tests
             Assert.Equal(EntityState.IDLE, Player.Current.Entities.GetEntity<EntityCat>().CurrentEntityState);
         }
 
+        [Fact]
+        public void WithOneBuildingLeftTheGirlStillWalksAndPlaysWithHerCat()
+        {
+            Launch.Boot();
+            EngineLoop.Run(3f);
+            Launch.BreakTutorials();
+            Player.Current.Items.AddItem(ItemDatabase.instance.exp.id, 1500, null, StatisticTag.NONE);
+            EngineLoop.Run(1f);
+            Warehouse.DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("house"));
+            Warehouse.Ok(System.Linq.Enumerable.First(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true), w => !(w is UISaleBuilding)));
+            Assert.Null(Player.Current.Entities.GetEntity("house"));
+            var girl = Player.Current.Entities.GetEntity<EntityGirl>();
+            var states = new System.Collections.Generic.HashSet<EntityState>();
+            for (int i = 0; i < 120; i++, EngineLoop.Run(0.5f)) states.Add(girl.CurrentEntityState);
+            Assert.Contains(EntityState.UPGRADE, states);
+            Assert.Contains(EntityState.MOVE, states);
+        }
+
         /// <summary>The player taps a walker's figure, above its feet.</summary>
         static void TapFigure(EntityBase walker) { Launch.Tap(walker.ViewObject.transform.position + Vector3.up * 0.8f); }
 

@@ -25,6 +25,8 @@ public class EntityGirl : EntityCitizen
                 MoveStop();
                 PlayСry();
                 break;
+            case EntityState.UPGRADE:
+                break;
             default:
                 StartMoving();
                 break;
@@ -123,7 +125,7 @@ public class EntityGirl : EntityCitizen
         if (OnStopMove != null) OnStopMove();
         Target = null;
         var cat = Player.Current.Entities.GetEntity<EntityCat>();
-        if(ViewObject != null && cat != null && cat.CurrentEntityState != EntityState.BROKEN)
+        if(ViewObject != null && cat != null && cat.CurrentEntityState != EntityState.BROKEN && CurrentEntityState != EntityState.UPGRADE)
         {
             PlayWithCat();
             if(ViewObject.gameObject.activeInHierarchy)
