@@ -15,9 +15,9 @@ namespace Start
         {
             var map = (ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject));
             // The glade's category is linked to the festival's windows only, so that a yard's tap does not open them.
-            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.None, Window = typeof(UINewFestivalInterface) });
-            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.None, Window = typeof(UIFestivalInterface) });
-            var glade = Entity(Entities, "festival", EntityCategory.None, typeof(MapObject), typeof(Festival));
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Unknown, Window = typeof(UINewFestivalInterface) });
+            map.Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Unknown, Window = typeof(UIFestivalInterface) });
+            var glade = Entity(Entities, "festival", EntityCategory.Unknown, typeof(MapObject), typeof(Festival));
             glade.IndividualBehaviour = typeof(EntityStatic);
             glade.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(glade).Size = new Vector3(3, 1, 3);
