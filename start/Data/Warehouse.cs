@@ -18,7 +18,7 @@ namespace Start
             var storage = Building("Storage", EntityCategory.None, 3, Items.basicCurrency, 0, 0);
             storage.shopPacks = new EntityBuildData[0];
             ((ComponentMapObject)Entities.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.None, Window = typeof(UINewStorage) });
-            Place(storage, new Vector3(-4, 0, 12));
+            Place(storage, new Vector3(-4, 0, 14));
         }
 
         /// <summary>The storage window's tabs (goods, buildings) with its tab and card templates; the shop-side storage window's categories (houses, buildings, goods), tabs, building cards and shop toggle; and the HUD's drop buttons under the house button panel.</summary>
