@@ -59,12 +59,16 @@ namespace Tests
             Assert.True(fireworks.IsOpened);
             EngineLoop.Run(1.5f);
             Assert.True(fireworks.GetComponentsInChildren<ParticleSystem>().Length >= fireworks.fireworkCount);
-            var bakery = (EntityProducer)Player.Current.Entities.GetEntity("bakery");
+            var bakery = Player.Current.Entities.GetEntity("bakery");
             Give("wheat", 2);
-            bakery.StartJob(ItemDatabase.instance.GetByName("bread"));
-            bakery.GetData<ComponentJobQueueData>().DoCurrentJob();
+            Launch.Tap(bakery);
+            var factory = Window<UIFactory>();
+            Launch.Drag(Launch.Card(factory, ItemDatabase.instance.GetByName("bread").id), bakery);
+            EngineLoop.Run(32f);
             var bread = Count("bread");
-            Assert.True(bakery.TryCollect());
+            Launch.Tap(bakery);
+            Launch.Drag(Launch.Card(factory, -1), bakery);
+            EngineLoop.Run(1f);
             Assert.Equal(bread + 2, Count("bread"));
             Player.Current.Quests.EndFestival();
         }
@@ -116,8 +120,11 @@ namespace Tests
             Pointer.Click(Launch.Part<GUIList>(market, "itemsExport")[0].gameObject);
             var load = Window<UILoadGoods>();
             Assert.True(load.IsOpened);
-            load.SetItem(new Item(ItemDatabase.instance.GetByName("wheat"), 1));
-            Pointer.Click(Launch.Part<Button>(load, "upButton").gameObject);
+            var shelf = Window<UIStorage>();
+            Assert.True(shelf.IsOpened);
+            EngineLoop.RunFrames(2);
+            Pointer.Click(System.Linq.Enumerable.First(shelf.GetComponentsInChildren<ShopItem>(), c => c.ItemId == ItemDatabase.instance.GetByName("wheat").id).gameObject);
+            for (int i = 0; i < 2; i++) Pointer.Click(Launch.Part<Button>(load, "upButton").gameObject);
             Pointer.Click(Launch.Part<Button>(load, "sendOrder").gameObject);
             EngineLoop.RunFrames(2);
             Assert.True(market.IsOpened);
