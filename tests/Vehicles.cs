@@ -295,12 +295,12 @@ namespace Tests
             Assert.Equal(3, (int)chest.Price.Count);
             EngineLoop.Run(2f);
             Assert.NotNull(chest.GetViewComponent<TentGenerator>());
-            chest.GetViewComponent<MapObject>().OnTap();
+            Launch.Tap(chest);
             Pointer.Click(GUIManager.Instance.GetWindow<UIProgressInterface>().transform.Find("speedUpButton").gameObject);
             EngineLoop.Run(3f);
             Assert.NotNull(chest.GetViewComponent<ClickerObject>());
             var platform = (EntityPlatform)Player.Current.Entities.GetEntities(typeof(EntityPlatform))[0];
-            platform.CollectDrop();
+            Launch.Tap(platform);
             EngineLoop.Run(4f);
             Assert.False(System.Array.Exists(platform.Presents, p => p.gameObject.activeSelf));
         }

@@ -65,6 +65,7 @@ namespace Start
             platform.IndividualBehaviour = typeof(EntityPlatform);
             platform.shopPacks = new EntityBuildData[0];
             Settings<ComponentMapObject, ComponentMapObjectSettings>(platform).Size = new Vector3(2, 1, 2);
+            platform.prefab.AddComponent<BoxCollider>().size = new Vector3(2, 1, 2);
             for (int i = 0; i < 2; i++) Prefabs.Make<Present>("Present " + i, platform.prefab.transform, setup: p => { p.TransformTarget = p.transform; p.Top.gameObject.SetActive(true); });
             Place(platform, new Vector3(12, 0, -14));
             var casino = Entity(db, "casino", EntityCategory.Decorator, typeof(MapObject), typeof(BoxCollider));

@@ -18,6 +18,7 @@ public class EntityPlatform : EntityBase
         if(map != null)
         {
             map.IsDraggable = false;
+            map.OnSelectFirst += _isSelf => { CollectDrop(); return true; };
         }
     }
 
