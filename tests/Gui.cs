@@ -312,7 +312,8 @@ namespace Tests
             Assert.True(SoaringText.instance.IsActive());
             Assert.Equal(string.Format(Language.Get("Level_needed"), Player.FBLevel), Launch.Part<Text>(SoaringText.instance, "text").text);
             items.AddItem(ItemDatabase.instance.casinoCurrencyId, 1, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            var roulette = WindowBase.Open<UIRoulette>();
+            Launch.Tap(Player.Current.Entities.GetEntity("casino"));
+            var roulette = Window<UIRoulette>();
             EngineLoop.Run(1f);
             Click(roulette, "rollButton");
             EngineLoop.Run(15f);

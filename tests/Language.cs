@@ -16,7 +16,8 @@ namespace Tests
             Assert.Equal("Welcome to your town! Let's build it together.", Launch.Part<Text>(Launch.Window<UITutorialInterface>(), "text").text);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
             EngineLoop.Run(1f);
-            var roulette = WindowBase.Open<UIRoulette>();
+            Launch.Tap(Mimenia.SDK.Player.Current.Entities.GetEntity("casino"));
+            var roulette = Launch.Window<UIRoulette>();
             var label = Launch.Part<UILocale>(roulette, "rollLocale").GetComponent<Text>();
             Assert.Equal("Spin", label.text);
             try
@@ -24,7 +25,7 @@ namespace Tests
                 Launch.Click(UIMainInterface.MainInterface, "settingsButton");
                 Launch.Click(Launch.Window<UISettingsInterface>(), "rusButton");
                 Assert.False(roulette.IsOpened);
-                WindowBase.Open<UIRoulette>();
+                Launch.Tap(Mimenia.SDK.Player.Current.Entities.GetEntity("casino"));
                 Assert.Equal("Крутить", label.text);
             }
             finally { Language.SwitchLanguage(LanguageCode.EN); }

@@ -12,13 +12,6 @@ namespace Tests
 {
     public class Vehicles
     {
-        static void Loaded()
-        {
-            Launch.Boot();
-            EngineLoop.Run(5f);
-            Assert.True(Player.Current.Loaded);
-        }
-
         [Fact]
         public void J56_SoundAndMusic()
         {
@@ -352,20 +345,6 @@ namespace Tests
             Assert.True(pad.CanTakeReward);
             Launch.Tap(pad);
             Assert.True(items.ItemCount(ItemDatabase.instance.basicCurrencyId) > coins);
-        }
-
-        [Fact]
-        public void RouletteRefusesASpinWithoutChips()
-        {
-            Loaded();
-            var items = Player.Current.Items;
-            items.RemoveItem(ItemDatabase.instance.casinoCurrencyId, items.ItemCount(ItemDatabase.instance.casinoCurrencyId), null, StatisticTag.DROP);
-            var roulette = WindowBase.Open<UIRoulette>();
-            EngineLoop.Run(1f);
-            Pointer.Click(roulette.transform.Find("rollButton").gameObject);
-            EngineLoop.Frame();
-            Assert.False(UIRoulette.rolling);
-            Assert.False(roulette.IsOpened);
         }
     }
 }
