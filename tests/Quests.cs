@@ -44,7 +44,7 @@ namespace Tests
 
             foreach (var task in order.tasks) Player.Current.Items.AddItem(task.itemID, task.itemCount, null, StatisticTag.DROP, ProcessMethod.NoCheck);
             int coins = Count(ItemDatabase.instance.basicCurrency), wheat = Count(Wheat);
-            citizen.GetViewComponentInChildren<MapObject>().OnTap();
+            Launch.Tap(citizen);
             EngineLoop.Run(1f);
             var window = Launch.Window<UIMobsInterface>();
             Pointer.Press(window.GetComponentInChildren<DragItemPrefab>().gameObject, new Vector2(100, 300));
@@ -226,7 +226,7 @@ namespace Tests
             var box = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
             Launch.Tap(new Vector3(-20, 0, 20));
             EngineLoop.Run(11f);
-            box.GetViewComponent<MapObject>().OnTap();
+            Launch.Tap(box);
             EngineLoop.Run(6f);
             Assert.True(builder.done);
             var bubble = AchievementManager.Instance.AchievementBuildingView.BubbleNode.GetComponentInChildren<IconBubble>();
