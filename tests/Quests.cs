@@ -347,7 +347,7 @@ namespace Tests
             Assert.False(stones.GetData<ComponentMapObjectData>().IsClickable);
             Next();
             EngineLoop.Run(1f);
-            Assert.Null(Player.Current.Entities.GetEntity("stones"));
+            Assert.DoesNotContain(stones, Player.Current.Entities.GetEntities());
             Said("tut_pick_up");
             int wheat = Count(Wheat);
             Next();
@@ -397,6 +397,9 @@ namespace Tests
             Assert.False(town.IsPlaying());
             Assert.Equal(1, Tutorials.PlayCount("town_end"));
             Assert.True(mayor == null);
+            EngineLoop.Run(1f);
+            Launch.Click(Launch.Window<UILevelUpInterface>(), "takeRewardButton");
+            EngineLoop.Run(1f);
 
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Assert.True(Tutorial("zoo").IsWeak);
@@ -430,8 +433,12 @@ namespace Tests
             Said("tut_james_friend");
             Next();
             Assert.False(friends.IsOpened);
+            Launch.Click(Launch.Window<UILevelUpInterface>(), "takeRewardButton");
+            EngineLoop.Run(1f);
             int coins = Count(ItemDatabase.instance.basicCurrency);
-            Launch.Tap(FriendReward.Instance.GetGift("James").transform.position);
+            var gift = FriendReward.Instance.GetGift("James").transform;
+            for (int i = 0; i < 5; i++) Launch.WaitClear(gift.position, gift); // a customer may stand a while in front of the gift
+            Launch.Tap(gift.position);
             Assert.Equal(coins + 20, Count(ItemDatabase.instance.basicCurrency));
             Said("tut_james_helps");
             Next();
@@ -443,7 +450,7 @@ namespace Tests
             Launch.TapUntil(glade, UITutorialInterface.IsOpen);
             Said("tut_festival_free");
             Next();
-            Assert.False(GUIManager.Instance.GetWindow<UIFestivalInterface>().IsOpened);
+            Assert.False(GUIManager.Instance.GetWindow<UINewFestivalInterface>().IsOpened);
             Assert.True(Player.Current.Quests.IsFestivalActive());
             Said("tut_festival_on");
             Next();

@@ -122,6 +122,8 @@ namespace Tests
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Give(ItemDatabase.instance.exp, 100);
             EngineLoop.Run(1f);
+            Launch.Click(Launch.Window<UILevelUpInterface>(), "takeRewardButton");
+            EngineLoop.Run(1f);
             Assert.False(pier.Unlocked);
             Launch.Scroll(pier.ViewObjectPosition);
             Launch.TapUntil(pier, UITutorialInterface.IsOpen);

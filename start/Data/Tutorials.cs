@@ -196,10 +196,10 @@ namespace Start
             var festival = Tutorial("first_festival", autoStart);
             Step<TutorialActionSetWeak>(festival);
             Played(festival, "james");
-            Step<TutorialConditionWindowOpened>(festival, s => s.Target = typeof(UIFestivalInterface));
+            Step<TutorialConditionWindowOpened>(festival, s => s.Target = typeof(UINewFestivalInterface));
             Step<TutorialActionSetWeak>(festival, s => s.IsWeak = false);
             Dialog(festival, "tut_festival_free");
-            Step<TutorialActionUIClose>(festival, s => s.Target = GUIManager.Instance.GetWindow<UIFestivalInterface>());
+            Step<TutorialActionUIClose>(festival, s => s.Target = GUIManager.Instance.GetWindow<UINewFestivalInterface>());
             Step<TutorialActionFestivalStart>(festival);
             Dialog(festival, "tut_festival_on");
             Finish(festival);
