@@ -196,7 +196,7 @@ namespace Tests
             Launch.Click(UIMainInterface.MainInterface, "shopButton");
             var shop = Launch.Window<ShopWindow>();
             Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
-            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity.name == name), place);
+            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == name), place);
         }
 
         /// <summary>The player taps bare ground at a point of the map, once no walker stands in the way.</summary>

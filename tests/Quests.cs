@@ -139,14 +139,11 @@ namespace Tests
             Assert.NotEqual(camera, GameCamera.instance.transform.position);
             foreach (var bush in Player.Current.Entities.GetEntities<EntityClicker>()) Launch.Tap(bush);
             var glade = Player.Current.Entities.GetEntity("festival");
-            glade.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
+            Launch.Tap(glade);
             Launch.Click(Launch.Window<UIRepairFestival>(), "okButton");
-            glade.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(2);
+            Launch.Tap(glade);
             Launch.Click(Launch.Window<UIFestivalInterface>(), "okButton");
-            EngineLoop.Run(1f);
-            GUIManager.Instance.GetWindow<FestivalFireworks>().Close(false);
+            EngineLoop.Run(8f);
             Claim(fair);
             Player.Current.Quests.EndFestival();
 
@@ -156,10 +153,7 @@ namespace Tests
             Launch.Part<InputField>(Launch.Window<BillboardInterface>(), "inputField").text = "Springfield";
             Launch.Click(Launch.Window<BillboardInterface>(), "okButton");
             Assert.False(neat.Active.IsComplete());
-            var fence = EntityBuilder.CreateDraggable(EntityDatabase.instance["fence_wood"], true);
-            fence.GetViewComponent<MapObject>().transform.position = Player.Current.Entities.GetEntity("house").ViewObjectWorldPosition + new Vector3(0.5f, 0, 0.5f);
-            GameCamera.instance.onDragCellProgress();
-            Launch.Tap(new Vector3(-20, 0, 20));
+            Launch.Buy("fence_wood", 4, Player.Current.Entities.GetEntity("house").ViewObjectWorldPosition);
             EngineLoop.Run(1f);
             Claim(town);
         }
