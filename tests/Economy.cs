@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal(home, field.ViewObjectWorldPosition);
             Assert.Null(Player.Current.Entities.GetEntity("billboard"));
             Assert.Single(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.Administration));
-            Assert.True(TheRoad.Instance.HavePoint(new Vector2(8, -8)));
+            Assert.True(TheRoad.Instance.HavePoint(new Vector2(9, -9)));
         }
 
         /// <summary>The player taps the button of the update dialog that shows it.</summary>
@@ -292,6 +292,8 @@ namespace Tests
             Launch.Play();
             Launch.BreakTutorials();
             Items.AddItem(ItemDatabase.instance.expId, 1500, null, StatisticTag.NONE);
+            EngineLoop.Run(1f);
+            Launch.Click(Window<UILevelUpInterface>(), "closeButton");
             EngineLoop.Run(1f);
             Assert.Equal(100, Player.Current.Population.Limit);
             Warehouse.DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("town_hall"));
