@@ -33,7 +33,7 @@ namespace Tests
             if (!ReferenceEquals(Player.Current, null)) DropListeners();
         }
 
-        /// <summary>Drops from the game's statics what the last game's destroyed scene objects left there, as a new process would not have it: every static event's or delegate's handlers whose target is (or whose closure holds) a destroyed object, and the save sections (PlayerData) bound to one.
+        /// <summary>Drops from the game's statics what the last game's destroyed scene objects left there, as a new process would not have it: every static event's or delegate's handlers whose target is (or whose closure holds) a destroyed object, the handlers each new bonus dropper adds that read its static Instance (so the last game's ones would drop again), and the save sections (PlayerData) bound to one.
         /// Only after a game has run in this process: a static constructor run by this reading finds the last game's player, as the game's own code would.</summary>
         static void DropListeners()
         {
@@ -45,7 +45,7 @@ namespace Tests
             foreach (var field in types.SelectMany(t => t.GetFields(Statics | BindingFlags.Public | BindingFlags.DeclaredOnly)))
             {
                 var handlers = typeof(System.Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly ? (System.Delegate)field.GetValue(null) : null;
-                if (handlers != null) field.SetValue(null, System.Delegate.Combine(handlers.GetInvocationList().Where(h => !Dead(h)).ToArray()));
+                if (handlers != null) field.SetValue(null, System.Delegate.Combine(handlers.GetInvocationList().Where(h => !Dead(h) && h.Method.DeclaringType.DeclaringType != typeof(ToolsDropper)).ToArray()));
             }
             var sections = (System.Collections.IDictionary)typeof(PlayerData).GetField("CustomSerializers", Statics).GetValue(null);
             foreach (var key in new System.Collections.ArrayList(sections.Keys))
