@@ -234,12 +234,7 @@ namespace Tests
         /// <summary>The player opens the shop from the HUD, picks a tab, drags a card onto the map at a point and taps the grass to confirm.</summary>
         static void Buy(int tab, string entity, Vector3 at)
         {
-            Launch.Click(UIMainInterface.MainInterface, "shopButton");
-            var shop = Launch.Window<ShopWindow>();
-            Launch.Click(Launch.Part<GroupLayoutPool>(shop, "tabs").getElement(tab).GetComponent<TabItem>(), "button");
-            var card = shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
-            Pointer.Drag(card.gameObject, new Vector2(100, 300), GameCamera.instance.camera.WorldToScreenPoint(at));
-            EngineLoop.RunFrames(2);
+            Launch.Buy(entity, tab, at);
             Launch.TapGround(new Vector3(0, 0, 12));
             EngineLoop.Run(1f);
         }
