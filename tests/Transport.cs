@@ -114,11 +114,6 @@ namespace Tests
         public void J33_TouristsByHydroplane()
         {
             Launch.Play();
-            foreach (var e in new[] { "OnTouristCreate", "OnTouristDestroy" })
-            {
-                var field = typeof(EntityTourist).GetField(e, BindingFlags.Static | BindingFlags.NonPublic);
-                field.SetValue(null, System.Delegate.Combine(((System.Delegate)field.GetValue(null)).GetInvocationList().Where(d => d.Target == (object)TouristSpawner.Instance).ToArray()));
-            }
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Give(ItemDatabase.instance.exp, 100);
             EngineLoop.Run(1f);
