@@ -296,7 +296,11 @@ namespace Tests
             Assert.Equal(coins - 20, Count("coins"));
             var gate = tiles.Single(t => t.GetComponent<SpriteRenderer>().sprite == Launch.Part<Sprite>(t, "Door"));
             Assert.Equal(house.ViewObjectWorldPosition + new Vector3(-0.5f, 0, -2.5f), (Vector3)gate.Tile.Node.position);
-            Assert.Equal(0.05f, fences.GetCoinBonus(house.ID), 3);
+            EngineLoop.Run(60f);
+            coins = Count("coins");
+            Launch.Tap(house);
+            EngineLoop.Run(1f);
+            Assert.Equal(coins + 21, Count("coins"));
             Player.Current.Save(true);
             Assert.Equal("{\"fence\":[{\"eId\":" + EntityDatabase.instance["fence_wood"].id + ",\"houseID\":" + house.ID + "}]}", PlayerData.Get<JsonObject>("fence").ToJson());
             var tile = tiles.First(t => t.Tile.Direction == Pathfinding.Direction.UP && t != gate).transform;
