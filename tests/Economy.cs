@@ -248,15 +248,6 @@ namespace Tests
             Assert.Equal(tools + 1, Launch.Count("hammer") + Launch.Count("nail"));
         }
 
-        /// <summary>The player opens the shop from the HUD on a tab and finds the card of a building.</summary>
-        static ShopItem Card(int tab, string entity)
-        {
-            Launch.Click(UIMainInterface.MainInterface, "shopButton");
-            var shop = Window<ShopWindow>();
-            Launch.Click(Launch.Part<GroupLayoutPool>(shop, "tabs").GetComponentsInChildren<TabItem>()[tab], "button");
-            return shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == entity);
-        }
-
         /// <summary>The player drags a shop card out onto the map.</summary>
         static void Buy(ShopItem card)
         {
@@ -269,18 +260,18 @@ namespace Tests
         {
             Launch.Play();
             Launch.BreakTutorials();
-            var fountain = Card(2, "fountain");
+            var fountain = Launch.ShopCard("fountain", 2);
             Assert.Contains("FailNeedParent".Localize(), Launch.Part<Text>(fountain, "descriptionText").text);
             Buy(fountain);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
             Assert.True(Window<ShopWindow>().IsOpened);
-            Buy(Card(0, "house"));
+            Buy(Launch.ShopCard("house", 0));
             Assert.Equal(2, Player.Current.Entities.GetEntities(EntityDatabase.instance["house"]).Count);
-            fountain = Card(2, "fountain");
+            fountain = Launch.ShopCard("fountain", 2);
             Assert.False(Launch.Part<Text>(fountain, "descriptionText").enabled);
             Buy(fountain);
             Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
-            fountain = Card(2, "fountain");
+            fountain = Launch.ShopCard("fountain", 2);
             Assert.Equal("FailLimitReached".Localize(), Launch.Part<Text>(fountain, "saledText").text);
             Buy(fountain);
             Assert.Single(Player.Current.Entities.GetEntities(EntityDatabase.instance["fountain"]));
@@ -299,7 +290,7 @@ namespace Tests
             Warehouse.DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("town_hall"));
             Warehouse.Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
             Assert.Equal(0, Player.Current.Population.Limit);
-            var house = Card(0, "house");
+            var house = Launch.ShopCard("house", 0);
             Assert.True(Launch.Part<GameObject>(house, "attentionImage").activeSelf);
             Buy(house);
             EngineLoop.Run(1f);

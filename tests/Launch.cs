@@ -190,14 +190,17 @@ namespace Tests
             return window.GetComponentsInChildren<SowItemPrefab>().Single(c => c.ItemId == item);
         }
 
-        /// <summary>The player opens the shop, picks the tab and drags the building's card onto the map at the place.</summary>
-        public static void Buy(string name, int tab, Vector3 place)
+        /// <summary>The player opens the shop from the HUD on a tab and finds the card of a building.</summary>
+        public static ShopItem ShopCard(string name, int tab)
         {
-            Launch.Click(UIMainInterface.MainInterface, "shopButton");
-            var shop = Launch.Window<ShopWindow>();
-            Launch.Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
-            Drag(shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == name), place);
+            Click(UIMainInterface.MainInterface, "shopButton");
+            var shop = Window<ShopWindow>();
+            Click(shop.GetComponentsInChildren<TabItem>()[tab], "button");
+            return shop.items.GetComponentsInChildren<ShopItem>().First(c => c.entity != null && c.entity.name == name);
         }
+
+        /// <summary>The player opens the shop, picks the tab and drags the building's card onto the map at the place.</summary>
+        public static void Buy(string name, int tab, Vector3 place) { Drag(ShopCard(name, tab), place); }
 
         /// <summary>The player taps bare ground at a point of the map, once no walker stands in the way.</summary>
         public static void TapGround(Vector3 world)

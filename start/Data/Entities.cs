@@ -50,7 +50,7 @@ namespace Start
             Recipe(bakery, Items.GetByName("bread"), 1, 30, new Item(Items.GetByName("wheat"), 2));
             var bakeryJobs = Settings<ComponentJobQueue, ComponentJobQueueSettings>(bakery);
             bakeryJobs.AllowUpgrades = true;
-            bakeryJobs.CollectorImage = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            bakeryJobs.CollectorImage = Windows.Sprites(1)[0];
             bakeryJobs.UpgradeSettings = new[] { 0f, 0f, -0.2f, 0f };
             bakeryJobs.Upgrades.Add(new ComponentJobQueueSettings.UpgradeLevel { Prices = new[] { new ComponentJobQueueSettings.UpgradeLevel.Price { Items = new[] { new Item(coins, 50) } } } });
             var field = Building("field", EntityCategory.Farm, 2, coins, 10, 0);

@@ -55,7 +55,7 @@ namespace Start
             Step<TutorialActionPlayAnim>(town, s => { s.UsageMode = TutorialActionPlayAnim.Mode.Trigger; s.AnimationName = "hello"; });
             Step<TutorialActionWaitForAnim>(town);
             Step<TutorialActionBlockAnim>(town, s => s.IsEnabled = false);
-            Step<TutorialActionShowBubble>(town, s => { s.Icon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.one / 2); s.Time = 3f; });
+            Step<TutorialActionShowBubble>(town, s => { s.Icon = Windows.Sprites(1)[0]; s.Time = 3f; });
             Step<TutorialActionSFX>(town, s => s.Sound = "congrats");
             Dialog(town, "tut_mayor_hello");
             Step<TutorialActionBlockAnim>(town, s => s.IsEnabled = true);
