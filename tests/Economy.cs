@@ -151,6 +151,7 @@ namespace Tests
             Assert.False(Items.AddItem(Get("wheat").id, Items.MaxCapacity, null, StatisticTag.NONE));
             var window = Window<UIExtendStorageInterface>();
             Assert.True(window.IsOpened);
+            Assert.Equal("Increase space to " + Items.NextSize, Launch.Part<Text>(window, "text").text);
             Assert.Equal(new[] { "1/1", "1/1" }, window.GetComponentsInChildren<BuyItemPrefab>().Select(c => Launch.Part<Text>(c, "countText").text));
             Launch.Click(window, "extendButton");
             Assert.Equal(size + 20, Items.Size);
@@ -261,7 +262,7 @@ namespace Tests
             Launch.Play();
             Launch.BreakTutorials();
             var fountain = Launch.ShopCard("fountain", 2);
-            Assert.Contains("FailNeedParent".Localize(), Launch.Part<Text>(fountain, "descriptionText").text);
+            Assert.Contains("Build the buildings it needs first", Launch.Part<Text>(fountain, "descriptionText").text);
             Buy(fountain);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
             Assert.True(Window<ShopWindow>().IsOpened);
@@ -296,7 +297,8 @@ namespace Tests
             EngineLoop.Run(1f);
             var message = Window<NeedPeopleMessages>();
             Assert.True(message.IsOpened);
-            Assert.Equal("maxPeopleLocale".Localize(), Launch.Part<Text>(message, "titleText").text);
+            Assert.Equal("No room for more residents", Launch.Part<Text>(message, "titleText").text);
+            Assert.Equal("Build an administration building to house more residents", Launch.Part<Text>(message, "desText").text);
             Assert.Empty(Player.Current.Entities.GetEntities<EntityBuilder>());
         }
     }
