@@ -49,8 +49,10 @@ namespace Start
             Prefabs.Make<AreaManager>("AreaManager", setup: a => { a.CustomController = a.gameObject.AddComponent<AreaInfoByOrder>(); data.SetupAreas(a); });
             foreach (var t in new[] { typeof(GamePricing), typeof(ClickerManager), typeof(ToolsDropper), typeof(FestivalManager), typeof(AchievementManager), typeof(SoundManager), typeof(SpecialOffers), typeof(ProfileLoader), typeof(CitizenSpawner), typeof(CarSpawner), typeof(GirlSpawner), typeof(TouristSpawner), typeof(CustomerSpawner) })
                 data.SetupEconomy(data.SetupQuests(data.Setup(Prefabs.Make(t, t.Name, null, false)))).gameObject.SetActive(true);
-            foreach (var t in new[] { typeof(BundleManager), typeof(BankBundles), typeof(IAPFBWrapper), typeof(GoogleAdsMimenia), typeof(TapjoyMimenia), typeof(Statistics), typeof(WebGLGateway), typeof(LanguageFontSwapperSettings) })
+            foreach (var t in new[] { typeof(BundleManager), typeof(BankBundles), typeof(IAPFBWrapper), typeof(GoogleAdsMimenia), typeof(TapjoyMimenia), typeof(Statistics), typeof(WebGLGateway) })
                 Prefabs.Make(t, t.Name, null, true);
+            var russian = new LanguageFontSwapperSettings.SwapTarget { Source = Windows.Font, Target = new Font(), fontResize = 0.8f };
+            Prefabs.Make<LanguageFontSwapperSettings>("LanguageFontSwapperSettings", setup: s => Windows.Set(s, "swappers", new[] { new LanguageFontSwapperSettings.SwapInfo { Code = LanguageCode.RU, Swaps = new[] { russian } } }));
             GameData.SetupServices(data);
             GameData.SetupMine(GUIManager.Instance);
             GameData.SetupWarehouse(GUIManager.Instance, HUD.instance.GetComponentInParent<Canvas>().GetComponentInChildren<UIMainInterface>(true));

@@ -23,10 +23,20 @@ namespace Tests
             try
             {
                 Launch.Click(UIMainInterface.MainInterface, "settingsButton");
-                Launch.Click(Launch.Window<UISettingsInterface>(), "rusButton");
+                var settings = Launch.Window<UISettingsInterface>();
+                var title = Launch.Part<Text[]>(settings.GetComponent<LanguageFontSwapper>(), "possibleTargets")[0];
+                var font = title.font;
+                var size = title.fontSize;
+                Launch.Click(settings, "rusButton");
+                Assert.NotSame(font, title.font);
+                Assert.True(title.fontSize < size);
                 Assert.False(roulette.IsOpened);
                 Launch.Tap(Mimenia.SDK.Player.Current.Entities.GetEntity("casino"));
                 Assert.Equal("Крутить", label.text);
+                Launch.Click(UIMainInterface.MainInterface, "settingsButton");
+                Launch.Click(settings, "engButton");
+                Assert.Same(font, title.font);
+                Assert.Equal(size, title.fontSize);
             }
             finally { Language.SwitchLanguage(LanguageCode.EN); }
         }
