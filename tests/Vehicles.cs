@@ -264,18 +264,17 @@ namespace Tests
             Launch.Play();
             var garbage = (EntityGarbage)Player.Current.Entities.GetEntity("stones");
             var items = Player.Current.Items;
-            var shovel = ItemDatabase.instance.GetByName("shovel");
-            Sweep(garbage);
-            Assert.True(GUIManager.Instance.GetWindow<UINeedResourcesInterface>().IsOpened);
-            Assert.Equal(2, garbage.Lives);
-            Launch.Click(GUIManager.Instance.GetWindow<UINeedResourcesInterface>(), "closeButton");
-            items.AddItem(shovel.id, 3, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            Sweep(garbage);
-            Assert.Equal(1, garbage.Lives);
-            Assert.Equal(2, items.ItemCount(shovel.id));
-            Sweep(garbage);
+            var buy = GUIManager.Instance.GetWindow<UINeedResourcesInterface>();
+            for (int lives = 1; lives >= 0; lives--)
+            {
+                var gems = Launch.Count("gems");
+                Sweep(garbage);
+                Assert.Equal("5", Launch.Part<UnityEngine.UI.Text>(buy, "priceText").text);
+                Launch.Click(buy, "okButton");
+                Assert.Equal(gems - 5, Launch.Count("gems"));
+                Assert.Equal(lives, garbage.Lives);
+            }
             EngineLoop.Run(1f);
-            Assert.Equal(1, items.ItemCount(shovel.id));
             Assert.DoesNotContain(garbage, Player.Current.Entities.GetEntities(typeof(EntityGarbage)));
             var chest = (EntityHeartChest)Player.Current.Entities.GetEntities(typeof(EntityHeartChest))[0];
             items.AddItem(ItemDatabase.instance.heart.id, 5, null, StatisticTag.DROP, ProcessMethod.NoCheck);
@@ -296,6 +295,18 @@ namespace Tests
             Launch.Tap(platform);
             EngineLoop.Run(4f);
             Assert.False(System.Array.Exists(platform.Presents, p => p.gameObject.activeSelf));
+            int had, left;
+            do
+            {
+                garbage = (EntityGarbage)Player.Current.Entities.GetEntity("stones");
+                had = Launch.Count("gems");
+                left = garbage.Lives;
+                Sweep(garbage);
+                Launch.Click(buy, "okButton");
+                EngineLoop.Run(1f);
+            } while (Launch.Count("gems") < had);
+            Assert.True(GUIManager.Instance.GetWindow<UIBank>().IsOpened);
+            Assert.Equal(left, garbage.Lives);
         }
 
         /// <summary>Taps the garbage, which opens its window with the tool, and drags the tool from the window onto the garbage.</summary>

@@ -40,6 +40,7 @@ namespace Start
             Prefabs.Make<UnitPathMono>("Path", CowYard.prefab.transform).Path = Places(new Vector3(-11, 0, 9), new Vector3(-9, 0, 7));
             Category(db, EntityCategory.Garbage, typeof(EntityGarbage));
             Shovel = Item(Items, "shovel", ItemCategory.Tool);
+            Shovel.SourceBasicPrice = 1000;
             Stones = Entity(db, "stones", EntityCategory.Garbage, typeof(MapObject), typeof(BoxCollider));
             ((ComponentMapObject)db.Components.RequestComponent(typeof(ComponentMapObject))).Windows.Add(new ComponentMapObject.WindowLink { Category = EntityCategory.Garbage, Window = typeof(UIGarbageInterface) });
             Settings<ComponentMapObject, ComponentMapObjectSettings>(Stones).Size = new Vector3(2, 1, 2);
