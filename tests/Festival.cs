@@ -134,7 +134,15 @@ namespace Tests
             var reward = FestivalManager.Instance.RewardCount;
             Assert.True(reward > 0);
             var glade = Glade();
-            EngineLoop.Run(glade.GetData<ComponentJobQueueData>().GetCurrentJob().Timer + 1);
+            Tap(glade);
+            var timer = Window<UIProgressInterface>();
+            Assert.True(timer.IsOpened);
+            Assert.False(Window<UIProgressFestival>().IsOpened);
+            var gems = Count("gems") - int.Parse(Launch.Part<Text>(timer, "priceText").text);
+            Launch.Click(timer, "speedUpButton");
+            EngineLoop.Run(1f);
+            Assert.Equal(gems, Count("gems"));
+            Assert.Null(glade.GetData<ComponentJobQueueData>().GetCurrentJob());
             Launch.Click(Window<UILevelUpInterface>(), "takeRewardButton");
             EngineLoop.Run(1f);
             coins = Count("coins");

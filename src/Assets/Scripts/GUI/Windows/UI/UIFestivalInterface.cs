@@ -21,6 +21,7 @@ public class UIFestivalInterface : UINeedQuestItem {
     }
 
     public override bool Open(EntityBase _entity) {
+        if (Mimenia.SDK.Player.Current.level >= FestivalManager.Instance.Level) return false;
         if (!Mimenia.SDK.Player.Current.Quests.FestivalIsRepaired) {
             if (!Mimenia.SDK.Player.Current.Quests.CheckTaskList(0)) {
                 SoaringText.instance.Init(Language.Get("festival_sorry"));
