@@ -3,6 +3,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 
+[EntityFriendKeepBehaviour]
 [RequireComponent(typeof(ComponentMapObject), typeof(ComponentJobQueue))]
 public class EntityAnimal : EntityBase
 {
