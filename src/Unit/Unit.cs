@@ -516,5 +516,6 @@ public class Unit : MonoBehaviour
     protected virtual void OnDisable()
     {
         IsMoving = false;
+        moveCoroutine = null;
     }
 }
