@@ -88,6 +88,7 @@ namespace Start
             }).gameObject;
             var reward = player.GetComponent<FriendReward>();
             reward.Prefab = Prefabs.Make<ClickerObject>("Friend Gift", root);
+            Set(reward.Prefab, "cldr", reward.Prefab.gameObject.AddComponent<BoxCollider>());
             var giftBox = Prefabs.Make<ClickerObject>("Gift Box", root);
             Set(giftBox, "cldr", giftBox.gameObject.AddComponent<BoxCollider>());
             Set(reward, "giftPrefab", giftBox);
