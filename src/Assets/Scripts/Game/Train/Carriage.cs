@@ -113,7 +113,7 @@ public class Carriage : MonoBehaviour, IEventSystemHandler, IClickable, IFriendH
         if (friendHelps) {
             ClearReq();
             foreach (var task in TargetRequest.BaseQuest.tasks) {
-                Player.Current.Items.AddItem(task.itemID, task.itemCount, train.gameObject, StatisticTag.FRIEND_REWARD);
+                Player.Current.Items.AddItem(task.itemID, task.itemCount, train.gameObject, StatisticTag.FRIEND_REWARD, ProcessMethod.NoCheck);
             }
 
             OnApplyGift.Execute(this);
