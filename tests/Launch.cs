@@ -122,6 +122,19 @@ namespace Tests
             Tap(entity.ViewObjectWorldPosition);
         }
 
+        /// <summary>The player drags the map to a thing lying on it (a gift box) and taps it where it shows (its middle, or a corner of its top when a building stands before the middle), once nothing walking stands in front of it.</summary>
+        public static void Tap(Transform thing)
+        {
+            Scroll(thing.position);
+            var camera = GameCamera.instance.camera;
+            var box = thing.GetComponentInChildren<Collider>().bounds;
+            var corners = new[] { -0.9f, 0.9f }.SelectMany(x => new[] { -0.9f, 0.9f }.Select(z => box.center + Vector3.Scale(box.extents, new Vector3(x, 0.9f, z))));
+            RaycastHit hit;
+            var spot = new[] { box.center }.Concat(corners).Where(p => Physics.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(p)), out hit, 1000f, LayersManager.clickable) && hit.transform.IsChildOf(thing)).DefaultIfEmpty(box.center).First();
+            WaitClear(spot, thing);
+            Tap(spot);
+        }
+
         public static void Tap(Vector3 world)
         {
             var camera = GameCamera.instance;

@@ -51,11 +51,19 @@ namespace Tests
             FB.Canvas.Approved = null;
         }
 
-        /// <summary>Boots, loads the profile, closes the first tutorial's window and logs in to Facebook as "100" with the friends given (id, name).</summary>
+        /// <summary>Boots, loads the profile, reaches the level of the HUD's friends button, closes the windows and logs in to Facebook as "100" with the friends given (id, name).</summary>
         static void BootLoggedIn(params string[] friends)
         {
             Launch.Boot();
             EngineLoop.Run(5f);
+            Launch.ReachLevel(Player.FBLevel);
+            var levelUp = Launch.Window<UILevelUpInterface>();
+            for (int i = 0; i < 20 && !Launch.Window<UISuperOfferInterface>().IsOpened; i++) // the level bar fills, the level-up window waits till the others are closed, then the level's offer shows
+            {
+                if (levelUp.IsOpened) Launch.Click(levelUp, "closeButton");
+                else GUIManager.Instance.CloseAllWindows(true);
+                EngineLoop.Run(1f);
+            }
             FB.Graph["/me"] = "{\"id\":\"100\",\"name\":\"Ann\",\"gender\":\"female\"}";
             FB.Graph["/me/friends"] = "{\"data\":[" + string.Join(",", Enumerable.Range(0, friends.Length / 2).Select(i => "{\"id\":\"" + friends[2 * i] + "\",\"name\":\"" + friends[2 * i + 1] + "\",\"installed\":true}")) + "]}";
             AccessToken.CurrentAccessToken = new AccessToken("100", "token-100");
@@ -71,11 +79,21 @@ namespace Tests
             Player.Current.StartCoroutine(ServerDataTransfer.SaveDataOnServer(id, new Dictionary<string, string>(ServerDataTransfer.lastLoadedData), new MessageArgs { { StoreParamName.USER, id } }));
         }
 
+        /// <summary>The player opens the friends window by the HUD's friends button and taps a friend's visit button.</summary>
         static void Visit(string id)
         {
-            UIFriendsInterface.Show();
-            Pointer.Click(Launch.Part<Button>(GUIManager.Instance.GetWindow<UIFriendsInterface>().GetFriend(id), "inviteButton").gameObject);
+            Pointer.Click(UnityEngine.Object.FindObjectOfType<FriendsButton>().gameObject);
+            Launch.Click(Launch.Window<UIFriendsInterface>().GetFriend(id), "inviteButton");
             EngineLoop.Run(2f);
+        }
+
+        /// <summary>The visiting player goes home by the HUD's shop button, and closes the shop the unfinished lessons open there.</summary>
+        static void Home()
+        {
+            Launch.Click(UIMainInterface.MainInterface, "shopButton");
+            EngineLoop.Run(1f);
+            Launch.BreakTutorials();
+            Launch.Click(Launch.Window<ShopWindow>(), "closeButton");
         }
 
         [Fact]
@@ -138,13 +156,9 @@ namespace Tests
             BootLoggedIn("200", "Bob", "300", "Dan");
             UploadTown("300");
             SocialManager.FacebookLogin();
-            EngineLoop.RunFrames(5);
-            UIFriendsInterface.Show();
-            var window = GUIManager.Instance.GetWindow<UIFriendsInterface>();
-
-            Pointer.Click(Launch.Part<Button>(window.GetFriend("200"), "inviteButton").gameObject);
-            EngineLoop.Run(2f);
-            Pointer.Click(Launch.Part<Button>(window, "closeButton").gameObject);
+            EngineLoop.Run(5f);
+            Visit("200");
+            Launch.Click(Launch.Window<UIFriendsInterface>(), "closeButton");
             EngineLoop.Run(1f);
             var dialog = GUIManager.Instance.GetWindow<UIDialog>();
             Assert.True(dialog.IsOpened);
@@ -161,11 +175,18 @@ namespace Tests
             Pointer.Click(Launch.Part<Button>(like, "likeButton").gameObject);
             EngineLoop.RunFrames(3);
             Assert.Equal("100", (string)ProfileServer.Users["300"]["likes"]);
+            EngineLoop.Run(1f);
+            var yards = Player.Active.Entities.GetEntities<EntityYard>();
+            Assert.Equal(2, yards.Count);
+            Assert.All(yards, y => Assert.True(y.Units.Count > 0 && y.Units.All(a => a.ViewObject != null)));
+            Assert.NotEmpty(Player.Active.Entities.GetEntities<EntityCitizen>());
+            Assert.All(Player.Active.Entities.GetEntities<EntityCitizen>(), c => Assert.NotNull(c.ViewObject));
 
-            Players.ReturnHome();
-            EngineLoop.RunFrames(3);
+            Home();
             Assert.Same(Player.Current, Player.Active);
             Assert.False(like.IsOpened);
+            EngineLoop.Run(3f);
+            Assert.All(Player.Current.Entities.GetEntities<EntityCitizen>(), c => Assert.NotNull(c.ViewObject));
         }
 
         [Fact]
@@ -272,77 +293,65 @@ namespace Tests
             SocialManager.FacebookLogin();
             EngineLoop.RunFrames(5);
             var coins = (int)Player.Current.Items.Coins.Count;
-            var box = FriendReward.Instance.GetGift("300");
-            Assert.NotNull(box);
-            box.GetComponent<ClickerObject>().OnTap();
-            EngineLoop.RunFrames(3);
+            Launch.Tap(FriendReward.Instance.GetGift("300").transform);
             Assert.Equal(coins + 20, (int)Player.Current.Items.Coins.Count);
             Assert.False(((System.Text.Json.Nodes.JsonObject)ProfileServer.Users["100"]["req"]).ContainsKey("post_300"));
 
             Visit("300");
             Assert.True(FriendReward.Instance.CanCollectReward("300"));
-            var visitGift = ClickerObject.Existing.Single(c => c.ClickableForOtherPlayer);
-            visitGift.OnTap();
+            Launch.Tap(ClickerObject.Existing.Single(c => c.ClickableForOtherPlayer).transform);
             EngineLoop.Run(3f);
             Assert.Equal(coins + 40, (int)Player.Current.Items.Coins.Count);
             Assert.False(FriendReward.Instance.CanCollectReward("300"));
             Assert.Contains("FeedShare 300", FB.Sent);
-            Players.ReturnHome();
-            EngineLoop.Run(1f);
+            Home();
+            Launch.Tap(FriendReward.Instance.GetGift("James").transform);
+            Assert.Equal(coins + 60, (int)Player.Current.Items.Coins.Count);
+            Visit("300");
+            Assert.DoesNotContain(ClickerObject.Existing, c => c.ClickableForOtherPlayer);
+            Home();
 
             var post = Player.Current.Entities.GetEntity<EntityPost>();
             Assert.True(FireBaseSettings.Instance.PostIsBuilt);
-            post.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(3);
             var window = GUIManager.Instance.GetWindow<UIPostInterface>();
-            Assert.True(window.IsOpened);
+            Launch.TapUntil(post, () => window.IsOpened);
             Assert.Equal("3", Launch.Part<Text>(window, "lettersCount").text);
             var friends = window.GetComponentsInChildren<UIFriend>().ToDictionary(f => Launch.Part<Text>(f, "name").text);
-            Pointer.Click(Launch.Part<Button>(friends["Dan"], "sendButton").gameObject);
+            Launch.Click(friends["Dan"], "sendButton");
             EngineLoop.RunFrames(5);
             Assert.Equal("2", Launch.Part<Text>(window, "lettersCount").text);
             Assert.True(Launch.Part<GameObject>(friends["Dan"], "leterSentIcon").activeSelf);
             Assert.Equal("100", (string)ProfileServer.Users["300"]["req"]["post_100"]["sender"]);
-            window.Close();
-            post.GetViewComponent<MapObject>().OnTap();
-            EngineLoop.RunFrames(3);
+            Launch.Click(window, "closeButton");
+            Launch.TapUntil(post, () => window.IsOpened);
             Assert.Equal("2", Launch.Part<Text>(window, "lettersCount").text);
-            window.Close();
-            while (Player.Current.level < Player.FBLevel) Player.Current.Items.AddItem(ItemDatabase.instance.expId, PlayerExperience.maxExp, null, StatisticTag.NONE);
-            EngineLoop.RunFrames(3);
-            GUIManager.Instance.CloseAllWindows(true);
-            Visit("300");
-            Players.ReturnHome();
-            EngineLoop.RunFrames(3);
-            var bot = FriendReward.Instance.GetGift("James");
-            coins = (int)Player.Current.Items.Coins.Count;
-            bot.GetComponent<ClickerObject>().OnTap();
-            EngineLoop.RunFrames(3);
-            Assert.Equal(coins + 20, (int)Player.Current.Items.Coins.Count);
         }
 
         [Fact]
         public void J53_FriendHelpWithAWagon()
         {
             BootLoggedIn("300", "Dan");
+            Launch.BreakTutorials();
             SocialManager.FacebookLogin();
             EngineLoop.RunFrames(5);
             var items = Player.Current.Items;
             var railway = Player.Current.Entities.GetEntity<EntityRailway>();
             var train = railway.Trains.Single();
-            railway.TryRepair();
-            train.Unlock();
+            Launch.TapUntil(railway, () => Launch.Window<UIDefaultNeedItem>().IsOpened);
+            Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
+            Pointer.Click(train.ViewObject.BubbleNode.GetComponentInChildren<BubbleButton>().gameObject);
+            Launch.Click(Launch.Window<UIBuyTrain>(), "okButton");
             EngineLoop.Run(3f);
-            train.TakeRewards();
-            EngineLoop.Run(8f);
             var carriage = train.Train.Carriages[0];
+            Launch.Tap(carriage.transform);
+            EngineLoop.Run(8f);
             var id = carriage.GetID();
             var wanted = train.Requests[0].Item;
             items.AddItem(items.Letters.id, 1, null, StatisticTag.NONE, ProcessMethod.NoCheck);
-            ((IClickable)carriage).OnTap();
+            Launch.Tap(carriage.transform);
             var need = GUIManager.Instance.GetWindow<UINeedResourcesInterface>();
             Assert.True(need.IsOpened && need.helpButton.gameObject.activeSelf);
-            Pointer.Click(need.helpButton.gameObject);
+            Launch.Click(need, "helpButton");
             EngineLoop.RunFrames(3);
             Assert.False(need.IsOpened);
             Assert.Equal(0, (int)items.Letters.Count);
@@ -354,21 +363,23 @@ namespace Tests
             items.AddItem(wanted.id, wanted.Count, null, StatisticTag.NONE, ProcessMethod.NoCheck);
             Visit("300");
             var coins = (int)items.Coins.Count;
-            ((IClickable)Player.Active.Entities.GetEntity<EntityTrain>().Train.Carriages[0]).OnTap();
+            Launch.Tap(Player.Active.Entities.GetEntity<EntityTrain>().Train.Carriages[0].transform);
             EngineLoop.RunFrames(3);
             Assert.Equal("2", (string)ProfileServer.Users["300"]["req"][id]["state"]);
             Assert.Equal("100", (string)ProfileServer.Users["300"]["req"][id]["sender"]);
             Assert.Equal(coins + 10, (int)items.Coins.Count);
 
             ProfileServer.Users["100"]["req"][id] = new System.Text.Json.Nodes.JsonObject { ["entity"] = id, ["sender"] = "300", ["date"] = Clocks.UnixTime, ["state"] = "2" };
-            Players.ReturnHome();
-            EngineLoop.RunFrames(5);
+            Home();
+            EngineLoop.Run(2f); // the train comes in
             train = Player.Current.Entities.GetEntity<EntityTrain>();
             Assert.True(train.Train.Carriages[0].friendsDone.activeSelf);
+            items.AddItem(wanted.id, items.MaxCapacity - items.StorageItemsCount(), null, StatisticTag.NONE, ProcessMethod.NoCheck); // the barn is full
             var have = items.ItemCount(wanted.id);
-            ((IClickable)train.Train.Carriages[0]).OnTap();
+            Launch.Tap(train.Train.Carriages[0].transform);
             Assert.True(train.Requests[0].IsComplete);
             Assert.Equal(have, items.ItemCount(wanted.id));
+            Assert.False(need.IsOpened);
             Assert.False(((System.Text.Json.Nodes.JsonObject)ProfileServer.Users["100"]["req"]).ContainsKey(id));
         }
     }
