@@ -33,7 +33,7 @@ namespace Tests
             if (!ReferenceEquals(Player.Current, null)) DropListeners();
         }
 
-        /// <summary>Drops from the game's statics what the last game's destroyed scene objects left there, as a new process would not have it: every static event's or delegate's handlers whose target is (or whose closure holds) a destroyed object, the handlers each new bonus dropper adds that read its static Instance (so the last game's ones would drop again), and the save sections (PlayerData) bound to one.
+        /// <summary>Drops from the game's statics what the last game's destroyed scene objects left there, as a new process would not have it: every static event's or delegate's handlers whose target is (or whose closure holds) a destroyed object or an entity of a destroyed controller (one whose teardown stopped at an exception), the handlers each new bonus dropper adds that read its static Instance (so the last game's ones would drop again), and the save sections (PlayerData) bound to one.
         /// Only after a game has run in this process: a static constructor run by this reading finds the last game's player, as the game's own code would.</summary>
         static void DropListeners()
         {
@@ -55,7 +55,7 @@ namespace Tests
         /// <summary>Whether a handler's target, or what a save section or a closure holds, is a destroyed scene object.</summary>
         static bool Dead(object held, int depth = 0)
         {
-            if (held is Object) return (Object)held == null;
+            if (held is Object) return (Object)held == null || held is EntityBase && ((EntityBase)held).Controller == null;
             if (held is System.Delegate) return ((System.Delegate)held).GetInvocationList().Any(h => Dead(h.Target, depth + 1));
             return held != null && depth < 5 && (depth == 0 || held.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
                 && held.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => Dead(f.GetValue(held), depth + 1));
@@ -161,6 +161,18 @@ namespace Tests
                 Tap(entity);
             }
             Xunit.Assert.True(shown());
+        }
+
+        /// <summary>The player opens the port's land: taps the captain waiting there, pays in the area's unlock window his tap opens, and taps him again once the unlock's time is out; the camera shows his joy a moment.</summary>
+        public static void OpenPort()
+        {
+            var captain = Player.Current.Entities.GetEntity<EntityCaptain>();
+            var offer = Window<UIExtendBigAreaInterface>();
+            TapUntil(captain, () => offer.IsOpened);
+            Click(offer, "okButton");
+            EngineLoop.Run(31f);
+            Tap(captain);
+            EngineLoop.Run(2f);
         }
 
         /// <summary>The player drags a window's item to a point of the screen: the drag begins a few pixels from where it was pressed.</summary>

@@ -189,13 +189,15 @@ namespace Tests
             var ship = Begin(Quest("quest_first_ship"));
             var port = Player.Current.Entities.GetEntity<EntityPort>();
             Player.Current.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 1000, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            port.TryRepair();
+            Launch.OpenPort();
+            Launch.Tap(port);
+            Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
             EngineLoop.Run(3f);
-            port.Ship.OnTap();
+            Launch.Tap(port);
             EngineLoop.Run(3f);
             Assert.False(ship.Active.IsComplete());
             foreach (var r in port.Requests) Player.Current.Items.AddItem(r.Item.id, r.Item.Count, null, StatisticTag.DROP, ProcessMethod.NoCheck);
-            foreach (var box in DeskShipController.Instance.BoatBox) ((IClickable)box).OnTap();
+            foreach (var box in DeskShipController.Instance.BoatBox) Launch.Tap(box.transform.position);
             EngineLoop.Run(1f);
             Claim(Quest("quest_first_ship"));
 
@@ -395,6 +397,7 @@ namespace Tests
             Launch.Click(Launch.Window<UILevelUpInterface>(), "takeRewardButton");
             EngineLoop.Run(1f);
 
+            Launch.OpenPort();
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Assert.True(Tutorial("zoo").IsWeak);
             Launch.Scroll(pier.ViewObjectPosition);

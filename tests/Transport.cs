@@ -28,7 +28,8 @@ namespace Tests
             var railway = Player.Current.Entities.GetEntity<EntityRailway>();
             var train = railway.Trains.Single();
             Give(items.basicCurrency, 500);
-            railway.TryRepair();
+            Launch.Tap(railway);
+            Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
             Assert.True(railway.IsRepaired);
             Pointer.Click(train.ViewObject.BubbleNode.GetComponentInChildren<BubbleButton>().gameObject);
             var buy = Launch.Window<UIBuyTrain>();
@@ -80,8 +81,14 @@ namespace Tests
             Launch.BreakTutorials();
             var items = ItemDatabase.instance;
             var port = Player.Current.Entities.GetEntity<EntityPort>();
+            var bubble = Player.Current.Entities.GetEntity<EntityCaptain>().ViewObject.BubbleNode;
+            Assert.Same(Bubbles.GetSprite(Icons.area), Launch.Part<SpriteRenderer>(bubble.GetComponentInChildren<IconBubble>(), "icon").sprite);
             Give(items.basicCurrency, 500);
-            port.TryRepair();
+            Launch.OpenPort();
+            Assert.True(AreaManager.FindArea(port.ViewObjectPosition).Unlocked);
+            Assert.Null(bubble.GetComponentInChildren<IconBubble>());
+            Launch.Tap(port);
+            Launch.Click(Launch.Window<UIDefaultNeedItem>(), "okButton");
             Assert.True(port.IsRepaired);
             EngineLoop.Run(3f);
             Assert.True(port.Ship.available);
@@ -114,9 +121,10 @@ namespace Tests
         public void J33_TouristsByHydroplane()
         {
             Launch.Play();
+            Launch.OpenPort();
             var pier = Player.Current.Entities.GetEntity<EntityPortPlane>();
             Give(ItemDatabase.instance.exp, 100);
-            EngineLoop.Run(1f);
+            EngineLoop.Run(2f);
             Launch.Click(Launch.Window<UILevelUpInterface>(), "takeRewardButton");
             EngineLoop.Run(1f);
             Assert.False(pier.Unlocked);

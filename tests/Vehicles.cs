@@ -152,7 +152,7 @@ namespace Tests
             EngineLoop.Run(1f);
             Assert.NotEqual(from, car.transform.position);
             EngineLoop.Run(4f);
-            var walkers = Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => !(c is EntityGirl || c is EntityCat));
+            var walkers = Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => !(c is EntityGirl || c is EntityCat || c is EntityCaptain));
             Assert.Equal(2, walkers.Count);
             Assert.Single(walkers, w => w is EntityGranny);
             var played = new System.Collections.Generic.HashSet<int>();

@@ -145,18 +145,26 @@ namespace Start
             return def;
         }
 
-        /// <summary>The map's territories under AreaManager: the home area, open from the start, and a locked area to the east; the unlock order's price, reward and time;
-        /// what animates a locked area: its roaming animal, the mower and the fence while it unlocks.</summary>
+        /// <summary>The map's territories under AreaManager: the home area, open from the start, a locked area to the east and the locked port area on the west shore (index 14, with no mower or animal), which holds the entities placed on it;
+        /// the unlock order's price, reward and time; what animates a locked area: its roaming animal, the mower and the fence while it unlocks.</summary>
         public void SetupAreas(AreaManager manager)
         {
-            var home = Area(manager, 0, 0, 48, true);
+            var home = Area(manager, 0, 6, 42, true);
             var east = Area(manager, 1, 48, 16, false);
+            var port = Area(manager, 14, 0, 6, false);
+            Set(port, "hideMower", true);
+            port.OwnedEntities = EntityDefaults.FindAll(d => new Bounds(port.transform.position, port.Size).Contains(d.Position)).ConvertAll(d => d.ID).ToArray();
             east.Neighbours.Add(home);
-            home.Neighbours.Add(east);
-            Set(manager, "maxID", 1);
-            Set(manager, "allAreas", new List<Area> { home, east });
-            Set(manager, "areas", new List<Area> { home, east });
-            Set(manager, "areasOrdered", new[] { home, east });
+            port.Neighbours.Add(home);
+            home.Neighbours.AddRange(new[] { east, port });
+            Set(manager, "maxID", 14);
+            Set(manager, "allAreas", new List<Area> { home, east, port });
+            Set(manager, "areas", new List<Area> { home, east, port });
+            var ordered = new Area[15];
+            ordered[0] = home;
+            ordered[1] = east;
+            ordered[14] = port;
+            Set(manager, "areasOrdered", ordered);
             ((AreaInfoByOrder)manager.CustomController).OrderedInfo = new[] { new AreaInfoByOrder.UnlockInfo { Level = 1, UnlockTime = 30, Price = new List<Item> { new Item(Items.basicCurrency, 100) }, Rewards = new List<Item> { new Item(Items.bankCurrency, 5) } } };
 
             Set(manager.CustomController, "mower", Walker("mower", typeof(EntityMower)));

@@ -209,7 +209,7 @@ namespace Start
             return c;
         }
 
-        /// <summary>The scene's quest roots: the quest givers' character prefabs and the tutorial roots (a first-day tutorial that starts once on profile load).</summary>
+        /// <summary>The scene's quest roots: the quest givers' character prefabs and the tutorial roots (a first-day tutorial that starts once on profile load: it stops the port's captain and sets him waiting by his locked area, then welcomes the player).</summary>
         public void AddQuestRoots()
         {
             var giver = new GameObject("Default");
@@ -243,7 +243,14 @@ namespace Start
             wait.Count = 10;
             var prize = go.AddComponent<TutorialActionGiveItem>();
             prize.Items = new[] { new Item(Items.bankCurrency, 3) };
-            tutorial.Stages.AddRange(new TutorialStage[] { welcome, gift, exp, wait, prize });
+            var captain = go.AddComponent<TutorialActionSetTarget>();
+            captain.Type = TutorialActionSetTarget.SortType.ByEntity;
+            captain.Data = new[] { (ushort)Entities.GetByName("captain").id };
+            var stop = go.AddComponent<TutorialActionChangeState>();
+            stop.NewState = EntityState.IDLE;
+            var waiting = go.AddComponent<TutorialActionChangeState>();
+            waiting.NewState = EntityState.BROKEN;
+            tutorial.Stages.AddRange(new TutorialStage[] { captain, stop, waiting, go.AddComponent<TutorialActionClearTarget>(), welcome, gift, exp, wait, prize });
             go.SetActive(true);
             AddLessons(autoStart);
             AddTutorials(autoStart);

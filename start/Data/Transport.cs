@@ -1,4 +1,4 @@
-// The data of transport: the railway with its train and wagons, the port with its ship and boxes, the hydroplane pier; the speed-up windows' scene parts.
+// The data of transport: the railway with its train and wagons, the port with its ship, boxes and captain, the hydroplane pier (both on the port's locked land); the speed-up windows' scene parts.
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
@@ -64,7 +64,10 @@ namespace Start
                     b.transform.localPosition = new Vector3(-2.5f, 0, 1.5f * (i - 1));
                 })).ToArray();
             });
-            Place(Port, new Vector3(-14, 0, 14)).SerializedInfo = "{\"Level\":1,\"requestGenerator\":3,\"BoxCount\":3}";
+            Place(Port, new Vector3(-29, 0, 14)).SerializedInfo = "{\"Level\":1,\"requestGenerator\":3,\"BoxCount\":3}";
+            var captain = Mob("captain", typeof(EntityCaptain));
+            Settings<ComponentFilter, ComponentFilterSettings>(captain).GetValue<FilterDatabaseLocalData>().entries[0] = Tasks.entries[3];
+            Place(captain, new Vector3(-29, 0, 18));
             Hydroplane = Entity(db, "hydroplane", EntityCategory.Administration, typeof(MapObject));
             Hydroplane.IndividualBehaviour = typeof(EntityPortPlane);
             Hydroplane.shopPacks = new EntityBuildData[0];
@@ -82,7 +85,7 @@ namespace Start
             });
             Set(plane, "path", Route("path", Hydroplane.prefab.transform, 4, new Vector3(4, 0, 0)));
             Set(plane, "reversePath", null);
-            Place(Hydroplane, new Vector3(-14, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
+            Place(Hydroplane, new Vector3(-27, 0, -4)).SerializedInfo = "{\"Level\":1,\"rewardType\":" + Items.bankCurrency.id + ",\"departCooldown\":15,\"arrivalCooldown\":60}";
         }
 
         /// <summary>The speed-up windows' scene parts: the mob they show and the reward list's item template; the train's price list; the hydroplane's speed-up price.</summary>
