@@ -267,12 +267,8 @@ namespace Tests
         [Fact]
         public void J60_LocalPushReminders()
         {
-            Launch.Boot();
-            EngineLoop.Run(3f);
-            EntityBuilder.CreateDraggable(EntityDatabase.instance["house"], true);
-            EngineLoop.RunFrames(2);
-            GameCamera.instance.onEmptySpaceClick();
-            EngineLoop.RunFrames(2);
+            Launch.Play();
+            Launch.Buy("bakery", 1, new Vector3(4.5f, 0, 10.5f));
             EngineLoop.Pause(true);
             var reminder = LocalNotifications.Scheduled.Single();
             Assert.Equal("build", reminder.Id);
@@ -314,6 +310,7 @@ namespace Tests
             var post = Player.Current.Entities.GetEntity<EntityPost>();
             Assert.True(FireBaseSettings.Instance.PostIsBuilt);
             var window = GUIManager.Instance.GetWindow<UIPostInterface>();
+            Launch.Scroll(post.ViewObjectWorldPosition);
             Launch.TapUntil(post, () => window.IsOpened);
             Assert.Equal("3", Launch.Part<Text>(window, "lettersCount").text);
             var friends = window.GetComponentsInChildren<UIFriend>().ToDictionary(f => Launch.Part<Text>(f, "name").text);
