@@ -234,7 +234,7 @@ namespace Tests
             Tap(world);
         }
 
-        /// <summary>Waits (ten seconds at most) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
+        /// <summary>Waits (about 1.3 s of game time at most: 20 times 2 frames) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
         public static void WaitClear(Vector3 world, Transform target = null)
         {
             var camera = GameCamera.instance.camera;

@@ -187,6 +187,8 @@ namespace Tests
             Assert.False(like.IsOpened);
             EngineLoop.Run(3f);
             Assert.All(Player.Current.Entities.GetEntities<EntityCitizen>(), c => Assert.NotNull(c.ViewObject));
+            Assert.Single(Player.Current.Entities.GetEntities<EntityGirl>());
+            Assert.Single(Player.Current.Entities.GetEntities<EntityCat>());
         }
 
         [Fact]

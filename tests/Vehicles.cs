@@ -101,6 +101,9 @@ namespace Tests
             Launch.Tap(Player.Current.Entities.GetEntity("casino"));
             roulette = Launch.Window<UIRoulette>();
             Assert.True(roulette.IsOpened);
+            EngineLoop.Run(1f);
+            Assert.True(Item.IsIdentical(prize, roulette.GetCurrentItem()));
+            Assert.Equal("x" + prize.Count, Launch.Part<UnityEngine.UI.Text>(roulette, "rewardCount").text);
             var before = Player.Current.Items.ItemCount(prize.id);
             Launch.Click(roulette, "rollButton");
             Assert.Equal(0, Launch.Count("chips"));

@@ -188,7 +188,7 @@ namespace Start
             manager.OnAfterDeserialize();
         }
 
-        /// <summary>The roulette's wheel: eight sectors on a turning body, the arrow's tip above it, a ring of lights; a spin costs one chip.</summary>
+        /// <summary>The roulette's wheel: eight sectors on a turning body, the arrow's tip to the right of it (angle 0, where GetSectorAngle turns the held prize), a ring of lights; a spin costs one chip.</summary>
         void Roulette(UIRoulette roulette)
         {
             var wheel = Prefabs.Make<Rigidbody2D>("Wheel", roulette.transform);
@@ -200,7 +200,7 @@ namespace Start
                 sectors[i].transform.localPosition = Quaternion.Euler(0f, 0f, -45f * i) * Vector3.up * 100f;
             }
             var detector = Prefabs.Make<RectTransform>("Arrow", roulette.transform);
-            detector.localPosition = Vector3.up * 130f;
+            detector.localPosition = Vector3.right * 130f;
             var light = Prefabs.Make<Image>("Light", wheel.transform);
             light.rectTransform.anchoredPosition = Vector2.up * 110f;
             Set(roulette, "sectors", sectors);

@@ -37,6 +37,9 @@ public class GirlSpawner : MonoBehaviour {
 
 	private IEnumerator Spawn() {
 		yield return new WaitForSeconds(1f);
+		if (Player.Current.Entities.GetEntity<EntityGirl>() != null) {
+			yield break;
+		}
 
 		int pointsTotal = Path.Instance.Points.Count + TheRoad.Instance.Points.Count;
 		Vector3 point;
