@@ -13,6 +13,7 @@ public class UIDefaultNeedItem : UINeedBuyItem
     public Text text;
 
     private IList<Item> _items = new List<Item>();
+    private UnityEngine.Events.UnityAction _okAction;
     public void Set(IList<Item> items, Payment.EventHandler onPayAccepted, Payment.EventHandler onPayDeclined, string titleTag, string textTag, StatisticTag pStatisticTag, GameObject pObj)
     {
         Open();
@@ -23,11 +24,13 @@ public class UIDefaultNeedItem : UINeedBuyItem
         title.text = Language.Get(titleTag);
         text.text = Language.Get(textTag);
 
-        okButton.onClick.AddListener(() =>
+        if (_okAction != null) okButton.onClick.RemoveListener(_okAction);
+        _okAction = () =>
         {
             Close();
             Payment.Pay(_items, myTag, onPayAccepted, onPayDeclined, myObj);
-        });
+        };
+        okButton.onClick.AddListener(_okAction);
 
         closeButton.onClick.AddListener(() =>
         {
