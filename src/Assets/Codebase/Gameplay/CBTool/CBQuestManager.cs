@@ -523,7 +523,7 @@ public partial class CBQuestManager : PlayerStored
     public OtherQuestInfo GenerateOterQuestInfo(bool rewards = false)
     {
         List<int> productList = new List<int>(QuestItemList());
-        byte length = productList.Count < 3 ? (byte)UnityEngine.Random.Range(1, productList.Count + 1) : (byte)3;
+        byte length = productList.Count < 3 ? (byte)UnityEngine.Random.Range(Mathf.Min(1, productList.Count), productList.Count + 1) : (byte)3;
 
         OtherQuestTask[] tasks = new OtherQuestTask[length];
         OtherQuestInfo questInfo = new OtherQuestInfo(tasks);
