@@ -558,7 +558,7 @@ public partial class CBQuestManager
             if (property != null)
             {
                 var arr = new List<QuestData>(property.Count);
-                for (int i = property.Count - 1; i >= 0; i--)
+                for (int i = 0; i < property.Count; i++)
                 {
                     QuestData quest = QuestDatabase.Instance[property[i].Cast(0)];
                     if (quest == null)
