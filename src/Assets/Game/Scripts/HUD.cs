@@ -54,6 +54,12 @@ public class HUD : MonoBehaviour
             SetupResourceParticles(_id, Vector3.zero, _count, Mimenia.SDK.Player.Current.Items.ItemCount(_id));
     }
 
+    void OnDestroy()
+    {
+        Mimenia.SDK.Player.Current.Items.ItemUpdatedEventEnd -= OnItemUpdated;
+        Destroy();
+    }
+
     void Destroy()
     {
         instance = null;
@@ -86,6 +92,7 @@ public class HUD : MonoBehaviour
             return null;
         PeopleIndicator targetIndicator = peopleIndicator;
         targetIndicator.AnimationStart();
+        targetCounts[targetIndicator] += 1;
         AttractedParticles particle = SpawnResourceParticle(position, ShopWindow.GetPriceSprite(SpritesEnum.People));
         AttractedParticles.EventHandler handler = () =>
         {
@@ -108,6 +115,8 @@ public class HUD : MonoBehaviour
     {
         PeopleIndicator targetIndicator = peopleIndicator;
         targetIndicator.AnimationStart();
+        targetCounts[targetIndicator] += 1;
+        particleCount++;
         AttractedParticles particle = SpawnResourceParticle(position, ShopWindow.GetPriceSprite(SpritesEnum.MaxPeople));
         AttractedParticles.EventHandler handler = () =>
         {
@@ -134,6 +143,8 @@ public class HUD : MonoBehaviour
     {
         ResourceIndicator targetIndicator = peopleIndicator;
         targetIndicator.AnimationStart();
+        targetCounts[targetIndicator] += 1;
+        particleCount++;
         AttractedParticles particle = SpawnResourceParticle(position, ShopWindow.GetPriceSprite(SpritesEnum.People));
         int delay = particle.Set(targetIndicator.target, default(Vector3), addedAmount,
             () => 
