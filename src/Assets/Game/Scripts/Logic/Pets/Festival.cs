@@ -114,12 +114,9 @@ public class Festival : MonoBehaviour
     private static int swipeCount = 0;
     public static void UpdateSwipe()
     {
-        if (festivalEntity != null)
+        if (festivalEntity == null || festivalEntity.GetCurrentJob() == null)
         {
-            if (festivalEntity.GetCurrentJob() == null)
-            {
-                return;
-            }
+            return;
         }
 
         swipeCount++;
