@@ -56,7 +56,7 @@ public class CitizenSpawner : MonoBehaviour {
                                    existing = new List<EntityBase>(MaxMobsFinal(_player) + 1);
                                    DoSpawn(_player);
                                };
-        Player.OnLevelUp     += DoSpawn;
+        Player.OnLevelUp     += delegate (Player _player) { if(isEnabled) DoSpawn(_player); };
         Player.OnBeforeLoad  += delegate (Player _player, bool _b) { CleanupMobs(); };
     }
 
