@@ -45,7 +45,7 @@ public class TutorialActionMovePath : Mimenia.SDK.Tutorial.TutorialAction
             }
         }
 
-        if(!WaitForComplete)
+        if(!WaitForComplete || waitList.Count == 0)
             Complete();
     }
 
