@@ -4,6 +4,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,6 +25,7 @@ public class UINewStorage : WindowBase
 
     private StorageCategories currentCategory;
     private Coroutine animRoutine;
+    private int itemOffset;
 
     public static int _numberBox = -1;
 
@@ -108,6 +110,7 @@ public class UINewStorage : WindowBase
             }
         }
 
+        itemOffset = allEntities.Distinct().Count();
         StartCoroutine(LoadItemCoroutine(allItems));
         #endregion
     }
@@ -128,7 +131,7 @@ public class UINewStorage : WindowBase
             int count = (int)item.Count;
             if (count > 0)
             {
-                (items.getElement(i) as StorageItem).Init(item);
+                (items.getElement(itemOffset + i) as StorageItem).Init(item);
             }
             i++;
             yield return new WaitForSeconds(AnimationTime / (itemsArray.Count * 10f));
