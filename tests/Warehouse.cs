@@ -60,6 +60,12 @@ namespace Tests
         public void J11_StoreAndSellGoodsAndBuildings()
         {
             Start();
+            Launch.Buy("house", 0, new Vector3(4, 0, 10));
+            EngineLoop.Run(11f);
+            Launch.Tap(Player.Current.Entities.GetEntities<EntityBuilder>().Single());
+            EngineLoop.Run(6f);
+            DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("house"));
+            Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
             DropOn<InStorageHousesButton>(Player.Current.Entities.GetEntity("house"));
             Ok(GUIManager.Instance.GetComponentsInChildren<UIMoveBuildingsInStorage>(true).First(w => !(w is UISaleBuilding)));
             Assert.Null(Player.Current.Entities.GetEntity("house"));
@@ -68,17 +74,19 @@ namespace Tests
             var storage = Launch.Window<UINewStorage>();
             Assert.True(storage.IsOpened);
             Assert.Contains("5", Counts(storage));
-            Assert.Equal(Player.Current.Items.totalCount() + 1, (int)Launch.Part<UIValueSlider>(storage, "progressBar").Value);
+            Assert.Equal(Player.Current.Items.totalCount() + 2, (int)Launch.Part<UIValueSlider>(storage, "progressBar").Value);
             Pointer.Click(Launch.Part<GroupLayoutPool>(storage, "tabs").GetComponentsInChildren<TabItem>().Last().GetComponentInChildren<Button>().gameObject);
             EngineLoop.Run(0.5f);
-            Assert.Equal(new[] { "1" }, Counts(storage));
+            Assert.Equal(new[] { "2" }, Counts(storage));
             var coins = Count("coins");
             Pointer.Click(Cards(storage)[0].gameObject);
             var sale = Launch.Window<UISaleItem>();
             Assert.True(sale.IsOpened);
+            Launch.Click(sale, "upButton");
+            Assert.Equal("150", Launch.Part<Text>(sale, "priceText").text);
             Launch.Click(sale, "saleButton");
             Assert.Empty(Player.Current.Entities.GetEntitiesInStorage(EntityCategory.House));
-            Assert.Equal(coins + 75, Count("coins"));
+            Assert.Equal(coins + 150, Count("coins"));
             EngineLoop.Run(1f);
             Assert.True(storage.IsOpened);
             Pointer.Click(Cards(storage).First(c => Launch.Part<Text>(c, "countText").text == "5").gameObject);
@@ -88,7 +96,7 @@ namespace Tests
             Launch.Click(sale, "saleButton");
             EngineLoop.RunFrames(2);
             Assert.Equal(2, Count("wheat"));
-            Assert.Equal(coins + 75 + 3 * ItemDatabase.instance.GetByName("wheat").BasicPrice, Count("coins"));
+            Assert.Equal(coins + 150 + 3 * ItemDatabase.instance.GetByName("wheat").BasicPrice, Count("coins"));
             Assert.True(storage.IsOpened);
             Pointer.Click(Launch.Part<Button>(storage, "extendButton").gameObject);
             Assert.True(GUIManager.Instance.GetWindow<UIExtendStorageInterface>().IsOpened);

@@ -106,7 +106,7 @@ public class UISaleItem : WindowBase
             {
                 entityCount++;
                 itemForLoadText.text = string.Format("{0}/{1}", entityCount, maxCount);
-                priceText.text = GetEntityPriceCoin().ToString();
+                priceText.text = (entityCount * GetEntityPriceCoin()).ToString();
             }
         }
     }
@@ -129,7 +129,7 @@ public class UISaleItem : WindowBase
             {
                 entityCount--;
                 itemForLoadText.text = string.Format("{0}/{1}", entityCount, maxCount);
-                priceText.text = GetEntityPriceCoin().ToString();
+                priceText.text = (entityCount * GetEntityPriceCoin()).ToString();
             }
         }
     }
