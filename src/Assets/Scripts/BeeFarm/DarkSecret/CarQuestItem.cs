@@ -60,7 +60,10 @@ public class CarQuestItem : GUIItem
 		if (number != -1)
 		{
 			_number = number;
-			QuestInfo.Number = _number;
+			if (QuestInfo != null)
+			{
+				QuestInfo.Number = _number;
+			}
 		}
 		if (IsDeleted())
 		{
