@@ -24,6 +24,7 @@ namespace Mimenia.SDK.Fences
         private static readonly bool[] directionsShift = new bool[4];
 
         private HouseFence SelectedFence;
+        private bool deleteHandlerAdded;
         public List<HouseFence> InitFences;
         private Vector3 prevPosition;
         private Vector3 currentPosition;
@@ -72,12 +73,16 @@ namespace Mimenia.SDK.Fences
             var houseFence = GetHouseFenceByTile(target);
             if (houseFence != null)
             {
-                DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
-                    {
-                        var ui = WindowBase.Open<UIConfirmAction>();
-                        ui.Init(() => DeleteFence(), null, DeleteTag);
-                        DeleteButton.gameObject.SetActive(false);
-                    };
+                if (!deleteHandlerAdded)
+                {
+                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
+                        {
+                            var ui = WindowBase.Open<UIConfirmAction>();
+                            ui.Init(() => DeleteFence(), null, DeleteTag);
+                            DeleteButton.gameObject.SetActive(false);
+                        };
+                    deleteHandlerAdded = true;
+                }
                 var minX = float.MaxValue;
                 var minZ = float.MaxValue;
                 var maxX = float.MinValue;
@@ -110,7 +115,7 @@ namespace Mimenia.SDK.Fences
         public int GetFenceCount()
         {
             int cnt = 0;
-            var EnityDataDataEntities = Player.Current.Entities.GetEntities(EntityCategory.Decoration);
+            var EnityDataDataEntities = Player.Current.Entities.GetEntities(EntityCategory.House);
             foreach (var e in EnityDataDataEntities)
             {
                 if (FenceExists(e.ID))
@@ -215,7 +220,7 @@ namespace Mimenia.SDK.Fences
                         var fence = fences[i];
                         try
                         {
-                            allBuilded = BuildFence(ref fence);
+                            allBuilded &= BuildFence(ref fence);
                         }
                         catch (System.NullReferenceException)
                         {
@@ -756,7 +761,7 @@ namespace Mimenia.SDK.Fences
             }
             if (cross)
             {
-                StartCoroutine(OpenGate(houseId, nextNode));
+                StartCoroutine(OpenGate(houseId, curNode));
             }
 
             cross = false;
