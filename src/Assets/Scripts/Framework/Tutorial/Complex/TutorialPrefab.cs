@@ -186,7 +186,6 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
             currentStage = Stages[stageIndex];
             if (currentStage.IsComplete)
             {
-                stageIndex++;
                 TryContinue();
             } else {
                 currentStage.StageBegin();
