@@ -74,6 +74,10 @@ public class FriendsIcon : GUIItem
 	void OnDestroy()
 	{
 		SocialManager.SocialData.OnGlobalFriendUpdated -= OnFriendUpdated;
+		if (myFriend != null)
+		{
+			myFriend.OnServerResponse -= CheckResponse;
+		}
 	}
 	
 	private static FriendReward rewards
