@@ -304,6 +304,7 @@ public class ShopItem : GUIItem, IPointerClickHandler, IPointerUpHandler, IDragH
     void Init(ShopItemInfo _info)
     {
         entity = _info.Data;
+        ItemId = -1;
         takeMoney = true;
         if (GetInStorageCount(entity) > 0)
         {
@@ -379,7 +380,9 @@ public class ShopItem : GUIItem, IPointerClickHandler, IPointerUpHandler, IDragH
         infoButton.gameObject.SetActive(false);
         nameText.enabled = false;
         _active = UIStorage.IsLoadItems;
+        HideBuildingsPrefabs();
         image.sprite = ItemDatabase.instance[id].icon;
+        image.enabled = true;
         ItemId = id;
     }
 
