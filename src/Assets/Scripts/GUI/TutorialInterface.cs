@@ -248,7 +248,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
 
     void SetPosition(TutorialPosition _position)
     {
-        if (position == _position) return;
+        if (position == _position && layoutTargetingUI == IsTargetingUI) return;
         bool up = _position == TutorialPosition.TopLeft || _position == TutorialPosition.TopRight || _position == TutorialPosition.Top;
         bool left = _position == TutorialPosition.TopLeft || _position == TutorialPosition.BottomLeft || _position == TutorialPosition.Top || _position == TutorialPosition.Bottom;
 
@@ -263,7 +263,10 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
         mainPanel.anchoredPosition = new Vector2(0, (up ? mainPanel.pivot.y - 1 : IsTargetingUI ? mainPanel.pivot.y : 1 - mainPanel.pivot.y) * mainPanel.rect.height);
 
         position = _position;
+        layoutTargetingUI = IsTargetingUI;
     }
+
+    bool layoutTargetingUI;
 
     [SerializeField]
     bool IsTargetingUI = true;
