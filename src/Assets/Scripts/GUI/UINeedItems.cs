@@ -178,7 +178,7 @@ public class UINeedResourcesInterface : UINeedItem
                 helpButton.interactable = true;
                 helpButton.onClick.AddListener(HelpButtonClick);
 
-                _reqItems = pQuest.SerializedTasks;
+                _reqItems = pQuest != null ? pQuest.SerializedTasks : null;
             }
         }
 
