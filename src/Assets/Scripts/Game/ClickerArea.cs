@@ -104,7 +104,7 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
     private IEnumerator activeRoutine()
     {
         yield return new WaitForSeconds(Random.Range(0.5f, 2f));
-        while (true)
+        while (info.Count > 0)
         {
             foreach (var _info in info)
             {
