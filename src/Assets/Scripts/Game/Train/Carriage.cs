@@ -83,6 +83,7 @@ public class Carriage : MonoBehaviour, IEventSystemHandler, IClickable, IFriendH
         }
 
         RefreshBubbleView();
+        Mimenia.SDK.Items.PlayerItems.ItemsUpdatedEventGlobal += ItemUpdate;
     }
 
     public void Clear() {
