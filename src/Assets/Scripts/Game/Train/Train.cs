@@ -109,6 +109,8 @@ public class Train : Vehicle, IEventSystemHandler, IEntityView, IClickable {
         else {
             while (Carriages.Count > requestCount)
             {
+                var removedReactors = Carriages.Last().GetComponentsInChildren<IVehicleMoveReactor>(true);
+                Reactors = Reactors.Where(r => !removedReactors.Contains(r)).ToArray();
                 Object.Destroy(Carriages.Last().gameObject);
                 Carriages.Remove(Carriages.Last());
             }
