@@ -27,6 +27,11 @@ public abstract class Tweener : MonoBehaviour
     #endregion
 
 
+    protected virtual void OnDisable()
+    {
+        done = true;
+    }
+
     public virtual void ResetToBeginning()
     {
         direction = false;
