@@ -113,6 +113,13 @@ namespace UnityEngine
 
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var from = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    pixels[(destY + y) * width + destX + x] = from.pixels[((int)source.y + y) * from.width + (int)source.x + x];
+        }
         public void Apply(bool updateMipmaps = true) { }
         public bool Resize(int width, int height)
         {
@@ -180,7 +187,24 @@ namespace UnityEngine
         public void RecalculateBounds() { bounds = Physics.Enclose(vertices); }
     }
 
-    public static class Graphics { }
+    public enum RenderTextureFormat { Default }
+    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+
+    public class RenderTexture : Texture
+    {
+        internal Color[] pixels;
+        public static RenderTexture active { get; set; }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        {
+            return new RenderTexture { width = width, height = height, pixels = new Color[width * height] };
+        }
+        public static void ReleaseTemporary(RenderTexture temp) { temp.pixels = null; }
+    }
+
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest) { dest.pixels = ((Texture2D)source).GetPixels(); }
+    }
 
     public struct SortingLayer
     {

@@ -380,9 +380,15 @@ public static partial class Extensions
 
 	public static Texture2D GetReadableCopy(this Texture2D _texture)
 	{
+		RenderTexture _buffer = RenderTexture.GetTemporary(_texture.width, _texture.height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Linear);
+		RenderTexture _previous = RenderTexture.active;
+		Graphics.Blit(_texture, _buffer);
+		RenderTexture.active = _buffer;
 		Texture2D _copy = new Texture2D(_texture.width, _texture.height);
-		_copy.SetPixels(_texture.GetPixels());
+		_copy.ReadPixels(new Rect(0, 0, _texture.width, _texture.height), 0, 0);
 		_copy.Apply();
+		RenderTexture.active = _previous;
+		RenderTexture.ReleaseTemporary(_buffer);
 		return _copy;
 	}
 
