@@ -95,10 +95,10 @@ public static class SpriteTools
 				_UVCoords.yMax = Mathf.Max(_UVCoords.yMax, _uv.y);
 			}
 
-			_UVCoords.xMin += _pixelOffset.x;
-			_UVCoords.yMin += _pixelOffset.y;
-			_UVCoords.xMax -= _pixelOffset.x;
-			_UVCoords.yMax -= _pixelOffset.y;
+			_UVCoords.xMin += _pixelOffset.x / _spriteIndex.texture.width;
+			_UVCoords.yMin += _pixelOffset.y / _spriteIndex.texture.height;
+			_UVCoords.xMax -= _pixelOffset.x / _spriteIndex.texture.width;
+			_UVCoords.yMax -= _pixelOffset.y / _spriteIndex.texture.height;
 		}
 		
 		return _UVCoords;
