@@ -211,6 +211,7 @@ public class AreaManager : AreaInfoController
 
     void Select(int areaIndex)
     {
+        Deselect();
         selectedArea = this[areaIndex];
         selectedArea.ToggleHighlight(true);
     }
