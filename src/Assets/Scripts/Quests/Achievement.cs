@@ -136,7 +136,7 @@ namespace Mimenia.SDK.Quests
         {
             if (SubmitTimes != null && SubmitTimes.Count > 0)
             {
-                List<long> submitKeys = SubmitTimes.Keys.ToList();
+                List<long> submitKeys = SubmitTimes.Keys.OrderBy(k => k).ToList();
                 long targetTime = Clocks.time - achievementTime;
                 long minTime = targetTime;
                 for (int i = 0; i < submitKeys.Count; i++)
