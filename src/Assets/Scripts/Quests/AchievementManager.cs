@@ -28,6 +28,7 @@ namespace Mimenia.SDK.Quests
         public List<Achievement> Achivements { get { if (achivements == null) { achivements = new List<Achievement>(); } return achivements; } set { achivements = value; } }
 
         private bool buildingIsComplete = true;
+        private readonly List<Action> unsubscribers = new List<Action>();
 
         protected void Awake()
         {
@@ -117,8 +118,10 @@ namespace Mimenia.SDK.Quests
                             achievementData.SubmitProgress(count);
                         if (done) { Notification(); }
                     };
-                    Player.Current.Items.ItemsUpdatedEvent -= handler;
-                    Player.Current.Items.ItemsUpdatedEvent += handler;
+                    var collectItems = Player.Current.Items;
+                    collectItems.ItemsUpdatedEvent -= handler;
+                    collectItems.ItemsUpdatedEvent += handler;
+                    unsubscribers.Add(() => collectItems.ItemsUpdatedEvent -= handler);
                     break;
                 case AchievementType.Fulfill:
                     Action<QuestType> completeQuestType = null;
@@ -132,6 +135,7 @@ namespace Mimenia.SDK.Quests
                     };
                     QuestManagerBasic.OnCompleteQuestType -= completeQuestType;
                     QuestManagerBasic.OnCompleteQuestType += completeQuestType;
+                    unsubscribers.Add(() => QuestManagerBasic.OnCompleteQuestType -= completeQuestType);
                     break;
                 case AchievementType.Destroy:
                     Func<EntityCollectable, bool, bool> destroy = null;
@@ -146,6 +150,7 @@ namespace Mimenia.SDK.Quests
                     };
                     EntityCollectable.OnCollect -= destroy;
                     EntityCollectable.OnCollect += destroy;
+                    unsubscribers.Add(() => EntityCollectable.OnCollect -= destroy);
                     break;
                 case AchievementType.Population:
                     Action<Population> stats = null;
@@ -156,6 +161,7 @@ namespace Mimenia.SDK.Quests
                     };
                     Population.OnValuesGlobalChanged -= stats;
                     Population.OnValuesGlobalChanged += stats;
+                    unsubscribers.Add(() => Population.OnValuesGlobalChanged -= stats);
                     break;
                 case AchievementType.Build:
                     Action<EntityBase, bool> build = null;
@@ -170,6 +176,7 @@ namespace Mimenia.SDK.Quests
                     };
                     EntityBuilder.OnGlobalBuilt -= build;
                     EntityBuilder.OnGlobalBuilt += build;
+                    unsubscribers.Add(() => EntityBuilder.OnGlobalBuilt -= build);
                     break;
                 case AchievementType.SpendOn:
                     Action<EntityBuilder, bool> spend = null;
@@ -184,6 +191,7 @@ namespace Mimenia.SDK.Quests
                     };
                     EntityBuilder.OnGlobalConfirm -= spend;
                     EntityBuilder.OnGlobalConfirm += spend;
+                    unsubscribers.Add(() => EntityBuilder.OnGlobalConfirm -= spend);
                     break;
                 case AchievementType.Produce:
                     Action<ComponentJobQueueData, EntityDrop> produce = delegate (ComponentJobQueueData jobData, EntityDrop entityDrop)
@@ -196,6 +204,7 @@ namespace Mimenia.SDK.Quests
                     };
                     ComponentJobQueueData.OnGlobalDropClaimed -= produce;
                     ComponentJobQueueData.OnGlobalDropClaimed += produce;
+                    unsubscribers.Add(() => ComponentJobQueueData.OnGlobalDropClaimed -= produce);
                     break;
                 case AchievementType.DayCount:
                     Action<Player, bool> dayCount = delegate (Player player, bool notification)
@@ -212,6 +221,7 @@ namespace Mimenia.SDK.Quests
                     };
                     Player.OnAfterLoaded -= dayCount;
                     Player.OnAfterLoaded += dayCount;
+                    unsubscribers.Add(() => Player.OnAfterLoaded -= dayCount);
                     break;
                 case AchievementType.Friend:
                     Action<List<SocialManager.SocialData>> friend = delegate (List<SocialManager.SocialData> socialData)
@@ -228,6 +238,7 @@ namespace Mimenia.SDK.Quests
                     };
                     SocialManager.OnFriendsLoaded -= friend;
                     SocialManager.OnFriendsLoaded += friend;
+                    unsubscribers.Add(() => SocialManager.OnFriendsLoaded -= friend);
                     break;
                 case AchievementType.StartJob:
                     Action<EntityProducer> startJob = delegate (EntityProducer entityProducer)
@@ -243,6 +254,7 @@ namespace Mimenia.SDK.Quests
                     };
                     EntityProducer.OnStart -= startJob;
                     EntityProducer.OnStart += startJob;
+                    unsubscribers.Add(() => EntityProducer.OnStart -= startJob);
                     break;
                 case AchievementType.ExpandArea:
                     Action<Area> expandArea = delegate (Area area)
@@ -254,6 +266,7 @@ namespace Mimenia.SDK.Quests
                     };
                     Area.OnTimerEnd -= expandArea;
                     Area.OnTimerEnd += expandArea;
+                    unsubscribers.Add(() => Area.OnTimerEnd -= expandArea);
                     break;
                 case AchievementType.HelpTrain:
                     Action<Carriage> helpTrain = delegate (Carriage w)
@@ -269,6 +282,7 @@ namespace Mimenia.SDK.Quests
                     };
                     Carriage.OnApplyGift -= helpTrain;
                     Carriage.OnApplyGift += helpTrain;
+                    unsubscribers.Add(() => Carriage.OnApplyGift -= helpTrain);
                     break;
                 case AchievementType.Casino:
                     Action casino = delegate ()
@@ -280,17 +294,21 @@ namespace Mimenia.SDK.Quests
                     };
                     UIRoulette.OnRolled -= casino;
                     UIRoulette.OnRolled += casino;
+                    unsubscribers.Add(() => UIRoulette.OnRolled -= casino);
                     break;
                 case AchievementType.Spend:
                     PlayerItemsHandler spendHandler = new PlayerItemsHandler((int a, int b, StatisticTag c) =>
                     {
+                        if (b >= 0) { return; }
                         bool done = achievementData.achievementTime > 0 ? 
                              achievementData.SubmitProgressInTime() : 
                              achievementData.SubmitProgress();
                         if (done) { Notification(); }
                     });
-                    Player.Current.Items.ItemsUpdatedEvent -= spendHandler;
-                    Player.Current.Items.ItemsUpdatedEvent += spendHandler;
+                    var spendItems = Player.Current.Items;
+                    spendItems.ItemsUpdatedEvent -= spendHandler;
+                    spendItems.ItemsUpdatedEvent += spendHandler;
+                    unsubscribers.Add(() => spendItems.ItemsUpdatedEvent -= spendHandler);
                     break;
                 case AchievementType.Road:
                     Action<int> onRoadBuilt = delegate (int tileCount)
@@ -302,6 +320,7 @@ namespace Mimenia.SDK.Quests
                     };
                     EntityRoadBuilder.OnBuyed -= onRoadBuilt;
                     EntityRoadBuilder.OnBuyed += onRoadBuilt;
+                    unsubscribers.Add(() => EntityRoadBuilder.OnBuyed -= onRoadBuilt);
                     break;
                 default:
                     break;
@@ -389,6 +408,8 @@ namespace Mimenia.SDK.Quests
             Mimenia.SDK.Entities.EntityBase.OnEntityVisibility -= OnEntityViewEnabled;
             EntityBuilder.OnGlobalPlaced -= EntityBuilder_OnGlobalPlaced;
             Player.OnLevelUp -= Notification;
+            foreach (Action unsubscribe in unsubscribers) { unsubscribe(); }
+            unsubscribers.Clear();
             if (AchievementBuildingView != null)
             {
                 EntityBuilder entityBuilder = AchievementBuildingView.Entity as EntityBuilder;
