@@ -66,19 +66,21 @@ namespace Mimenia.SDK.Road
                 {
                     DeleteButton.gameObject.SetActive(true);
                     DeleteButton.transform.position = new Vector3(CurrentPoint.PointToWorld.x, 2f, CurrentPoint.PointToWorld.y);
-                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
-                    {
-                        var window = WindowBase.Open<UIConfirmAction>();
-                        window.Init(() =>
-                        {
-                            StartCoroutine(Delete());
-                        },() =>
-                        {
-                            DeleteButton.gameObject.SetActive(false);
-                        }, DeleteRoadTag);
-                    };
+                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick -= OnDeleteButtonClick;
+                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += OnDeleteButtonClick;
                 }
             }
+        }
+        private void OnDeleteButtonClick()
+        {
+            var window = WindowBase.Open<UIConfirmAction>();
+            window.Init(() =>
+            {
+                StartCoroutine(Delete());
+            },() =>
+            {
+                DeleteButton.gameObject.SetActive(false);
+            }, DeleteRoadTag);
         }
         public void MapClickEdit(Vector2 worldPoint)
         {
@@ -238,12 +240,9 @@ namespace Mimenia.SDK.Road
             CurrentPoint = null;
             foreach (RoadPoint temp in Points.Values)
             {
-                foreach (RoadPoint pp in InitPoints)
+                if (!InitPoints.Any(pp => pp.Point == temp.Point))
                 {
-                    if (pp.Point != temp.Point)
-                    {
-                        DeleteTags(temp);
-                    }
+                    DeleteTags(temp);
                 }
             }
             Init(InitPoints);
@@ -471,11 +470,14 @@ namespace Mimenia.SDK.Road
                 }
                 node.Tag = 0;
             }
-            foreach (RoadPoint pathPoint in Path.Instance.Points.Values)
+            if (Path.Instance != null)
             {
-                if (roadPoint.NodesContainPoint(pathPoint))
+                foreach (RoadPoint pathPoint in Path.Instance.Points.Values)
                 {
-                    pathPoint.GetPointNodes().First().Tag = 3;
+                    if (roadPoint.NodesContainPoint(pathPoint))
+                    {
+                        pathPoint.GetPointNodes().First().Tag = 3;
+                    }
                 }
             }
         }
@@ -532,7 +534,10 @@ namespace Mimenia.SDK.Road
                     }
                 }
             }
-            Path.Instance.ReBuild(true);
+            if (Path.Instance != null)
+            {
+                Path.Instance.ReBuild(true);
+            }
             EditModeOff();
             ReBuild(true);
         }
