@@ -61,7 +61,10 @@ public class TutorialConditionEvent : TutorialCondition
 				foreach (var item in Owner.Targets)
 				{
 					var data = item.GetData(TargetType);
-					InvokeTargets.Add(data);
+					if (data != null)
+					{
+						InvokeTargets.Add(data);
+					}
 				}
 			}
 			//Тут как раз подгружаются сохранения, типо Player, ItemDatabase и прочее.
