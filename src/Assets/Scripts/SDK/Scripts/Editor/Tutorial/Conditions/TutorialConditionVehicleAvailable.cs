@@ -25,8 +25,9 @@ public class TutorialConditionVehicleAvailable : TutorialCondition
 		{
 			//Если он не существует - подпишемся к появлению машины нужного типа.
 			Vehicle.OnVehicleEnabled += CheckVehicle;
+			return;
 		}
-		//Iff он уже существует и доступен, или доступен тип Vehicle, то сработаем сразу.
+		//Iff он уже существует и доступен, то сработаем сразу.
 		Complete();
 	}
 
