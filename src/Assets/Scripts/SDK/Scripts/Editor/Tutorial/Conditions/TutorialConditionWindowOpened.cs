@@ -22,6 +22,10 @@ public class TutorialConditionWindowOpened : TutorialCondition
 				GUIManager.OnWindowOpened += Check;
 			}
 		}
+		else
+		{
+			GUIManager.OnWindowOpened += Check;
+		}
 	}
 
 	protected override void End()
