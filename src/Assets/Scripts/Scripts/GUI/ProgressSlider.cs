@@ -29,7 +29,7 @@ namespace Mimenia.SDK.GUI
             float step = 1f / (10 * capacity);
             if (value > max)
             {
-                while (value >= max)
+                while (value > max)
                 {
                     value -= step;
                     yield return new WaitForSeconds(0.01f);
