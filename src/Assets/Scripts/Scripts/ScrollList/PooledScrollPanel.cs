@@ -106,7 +106,8 @@ public class PooledScrollPanel : MonoBehaviour
         for (int i = elements.Count - 1; i >= 0; i--)
             if (elements[i].Data == _data)
             {
-                Push(i);
+                for (int k = elements.Count - 1; k >= i; k--)
+                    Push(k);
 
                 for (int j = showElements.Count - 1; j >= 0; j--)
                     if (showElements[j] > i)
