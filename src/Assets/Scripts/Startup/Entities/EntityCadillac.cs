@@ -10,6 +10,7 @@ public class EntityCadillac : EntityCitizen
 {
 	private ComponentMapObjectData map;
 	private bool IsReversed;
+	private readonly HashSet<EntityBase> failedTargets = new HashSet<EntityBase>();
 
 	private EntityCitizen driver;
 	public EntityCitizen Driver
@@ -43,6 +44,7 @@ public class EntityCadillac : EntityCitizen
 		{
 			var targets = Player.Entities.GetEntities(TargetMatch);
 			targets.Remove(target != null ? target : targetPrevious);
+			targets.RemoveAll(e => failedTargets.Contains(e));
 			Target = targets.GetRandom();
 		}
 		else
@@ -73,12 +75,15 @@ public class EntityCadillac : EntityCitizen
 
 			if(!success)
 			{
+				failedTargets.Add(Target);
 				StartMoving();
 				return;
 			}
+			failedTargets.Clear();
 		}
 		else
 		{
+			failedTargets.Clear();
 			OnStop(unit);
 		}
 	}
