@@ -86,6 +86,7 @@ public class EntityRailway : EntityRepairable
         if (base.TryRepair(_forced))
         {
             IsFirst = true;
+            return true;
         }
         return false;
     }
