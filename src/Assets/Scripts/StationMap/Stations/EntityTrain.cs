@@ -419,7 +419,7 @@ public class EntityTrain : EntityBase, ISender
                 {
                     foreach (Item reward in req.Rewards)
                     {
-                        if (!Player.Items.CanAddItems(new Item[] { reward }, ProcessMethod.Cancel))
+                        if (Player.Items.CanAddItems(new Item[] { reward }, ProcessMethod.Cancel))
                         {
                             Player.Items.AddItems(new Item[] { reward }, ViewGameObject, StatisticTag.RECIPE, ProcessMethod.Reject,  DisplayType.DoNotShow);
                         }
