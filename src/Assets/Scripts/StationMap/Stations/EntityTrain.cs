@@ -436,7 +436,8 @@ public class EntityTrain : EntityBase, ISender
         if (IsAvailable)
             return;
 
-        Train.SetDefaultPosition();
+        if (Train != null)
+            Train.SetDefaultPosition();
         SpeedUp();
     }
 

@@ -34,6 +34,12 @@ public class EntityTrain_ForceSummon : TutorialAction
             return;
         }
 
+        if (target.Train == null)
+        {
+            Debug.LogError("Selected train has no train instance");
+            return;
+        }
+
         target.Train.onReturn += Train_onReturn;
     }
 
@@ -46,7 +52,8 @@ public class EntityTrain_ForceSummon : TutorialAction
     {
         if (target != null)
         {
-            target.Train.onReturn -= Train_onReturn;
+            if (target.Train != null)
+                target.Train.onReturn -= Train_onReturn;
             target = null;
         }
     }
