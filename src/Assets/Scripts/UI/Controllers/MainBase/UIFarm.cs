@@ -27,6 +27,7 @@ public class UIFarm : UIProduceInterface
     private void SetList(List<ItemCraftData> _reciept)
     {
         recieptList.Clear();
+        currentPageNumber = 0;
         nextPageButton.transform.parent.gameObject.SetActive(true);
         int currentIndex = 0;
         List<ItemCraftData> part = new List<ItemCraftData>();
@@ -72,7 +73,7 @@ public class UIFarm : UIProduceInterface
         getRecieptItems.Clear();
         SetAxis(recieptList[currentPageNumber].Count > 2);
         StopCoroutine("InitRecieptPage");
-        StartCoroutine(InitRecieptPage(recieptList[currentPageNumber]));
+        StartCoroutine("InitRecieptPage", recieptList[currentPageNumber]);
     }
 
     private List<ItemCraftData> CheckLevelReciept(List<ItemCraftData> _reciept) {
