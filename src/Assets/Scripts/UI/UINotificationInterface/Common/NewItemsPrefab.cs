@@ -23,6 +23,8 @@ public class NewItemsPrefab : MonoBehaviour
         this.newImage.SetActive(true);
         this.countText.enabled = false;
 
+        HideBuildingsPrefabs();
+        itemImage.enabled = true;
         itemImage.sprite = ItemDatabase.instance[id].icon; ;
         itemImage.GetComponent<RectTransform>().sizeDelta = itemIconSize;
     }
@@ -34,6 +36,8 @@ public class NewItemsPrefab : MonoBehaviour
 
         if (EntityDatabase.instance[id].icon != null)
         {
+            HideBuildingsPrefabs();
+            itemImage.enabled = true;
             itemImage.sprite = EntityDatabase.instance[id].icon;
             itemImage.GetComponent<RectTransform>().sizeDelta = entityIconSize;
         }
@@ -50,6 +54,8 @@ public class NewItemsPrefab : MonoBehaviour
 
         if (EntityDatabase.instance[id].icon != null)
         {
+            HideBuildingsPrefabs();
+            itemImage.enabled = true;
             itemImage.sprite = EntityDatabase.instance[id].icon;
             itemImage.GetComponent<RectTransform>().sizeDelta = entityIconSize;
         }
