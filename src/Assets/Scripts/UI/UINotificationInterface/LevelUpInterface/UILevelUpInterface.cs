@@ -160,6 +160,7 @@ public class UILevelUpInterface : WindowBase
         PlayerExperience.TakeReward();
         ShareWithFriend();
         newItemPanel.Clear();
+        rewardItems.Clear();
     }
 
 }
