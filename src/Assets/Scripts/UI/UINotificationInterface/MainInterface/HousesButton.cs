@@ -36,11 +36,7 @@ public class HousesButton : MonoBehaviour, IEventSystemHandler, IPointerEnterHan
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        Vector2 mousePos = new Vector2();
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(myCanvas.transform as RectTransform, Input.mousePosition, myCanvas.worldCamera, out mousePos);
-        mousePos = (Vector2)(myCanvas).transform.TransformPoint(mousePos);
-
-        if (Vector3.Angle(transform.position, (Vector3)mousePos) < 10)
+        if (RectTransformUtility.RectangleContainsScreenPoint(transform as RectTransform, Input.mousePosition, myCanvas.worldCamera))
         {
             return;
         }
