@@ -131,9 +131,8 @@ public class TownUnit : Unit
 	public override void MoveAround(UnitPath _pathData, UnitPathPosition _firstPoint = null)
 	{
 		IsMoving = true;
+        if (_pathData == null || _pathData.IsEmtpy()) { if (_firstPoint != null) Move(_firstPoint.GetRandomPoint()); return; }
 		navAgent.MoveToPoint(_firstPoint != null ? _firstPoint.GetRandomPoint() : _pathData.GetFirst().GetRandomPoint());
-
-        if (_pathData == null || _pathData.IsEmtpy()) { Move(_firstPoint.GetRandomPoint()); return; }
 		base.MoveAround(_pathData, _firstPoint);
 	}
 
