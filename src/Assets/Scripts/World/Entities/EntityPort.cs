@@ -179,6 +179,7 @@ public class EntityPort : EntityRepairable, ISender
             {
                 this.Mob.SetTemporary(true);
             }
+            return true;
         }
         return false;
 	}
