@@ -67,6 +67,7 @@ public class UILikeInterface : WindowBase
 
 	private void Init()
 	{
+		currentFriend = null;
 		foreach (var item in SocialManager.friends)
 		{
 			if (item.FaceBookID == Player.Active.UserId)
