@@ -130,7 +130,7 @@ public class TaskPanel : MonoBehaviour
         int slot = _jobData.GetQueueSlots()+1;
         int price = _jobData.SlotPrice(slot);
 
-        TaskItem jobSlot = (TaskItem)SlotItemsList.getElement(slot);
+        TaskItem jobSlot = (TaskItem)SlotItemsList.getElement(slot - 2);
 
         jobSlot.Init(BuySlot, price);
     }
