@@ -87,6 +87,9 @@ public class PathAnimator : BatchAnimatorBase
 				var item = points.First(null);
 				points.Remove(item);
 				current.Add(item);
+				var seedStep = new Step();
+				seedStep.Points.Add(item);
+				Steps.Add(seedStep);
 				continue;
 			}
 			var step = new Step();
