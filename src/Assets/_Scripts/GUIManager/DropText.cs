@@ -28,6 +28,7 @@ namespace Mimenia.SDK.GUI
                 return Instantiate<DropText>(dropTextPrefab);
             }
 
+            pooled.dropText.gameObject.SetActive(true);
             return pooled;
         }
 
