@@ -43,7 +43,7 @@ public class UIEventManager {
         var handlers = _delegate.GetInvocationList();
 
         for (int i = 0; i < handlers.Length; i++) {
-            if (handlers[i].Target.Equals("null")) {
+            if (handlers[i].Target != null && handlers[i].Target.Equals(null)) {
                 _delegate = System.Delegate.Remove(_delegate, handlers[i]);
             }
         }
