@@ -115,7 +115,7 @@ public class AnimalBubble : Bubble {
 
     private void ComponentJobQueueDataOnOnGlobalProduceBegin(ComponentJobQueueData componentJobQueueData, EntityJob entityJob)
     {
-        if (_job.Equals(componentJobQueueData))
+        if (_job != null && _job.Equals(componentJobQueueData))
         {
             if (AnimationTransform.localScale.x > 0.5f)
             {
@@ -126,7 +126,7 @@ public class AnimalBubble : Bubble {
     }
 
     private void ComponentJobQueueDataOnOnGlobalDropsClaimed(ComponentJobQueueData componentJobQueueData) {
-        if (_job.Equals(componentJobQueueData)) {
+        if (_job != null && _job.Equals(componentJobQueueData)) {
             if (AnimationTransform.localScale.x > 0.5f)
             {
                 MyAnimation.Play("Hide");
