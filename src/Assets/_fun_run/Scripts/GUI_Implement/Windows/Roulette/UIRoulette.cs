@@ -218,6 +218,7 @@ public class UIRoulette : WindowWithMob
         {
             currentPrizes = null;
             this.ChoosePrizes(ref currentPrizes, true);
+            _rData = null;
         }
 
         currentReward = _rData == null ? null : new Item(_rData);
