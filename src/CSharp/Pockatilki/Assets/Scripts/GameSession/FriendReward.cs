@@ -235,7 +235,7 @@ public class FriendReward : PlayerStored
                 StatisticTag.FRIEND_REWARD,
                 Mimenia.SDK.Items.ProcessMethod.NoCheck,
                 Mimenia.SDK.Items.DisplayType.Drop);
-            gifts.Clear();
+            gifts.Remove(requestResult.Sender);
             Mimenia.SDK.Networking.UsersMediator.ClearRequest(Mimenia.SDK.Networking.UsersMediator.GetPostTag(requestResult.Sender));
             OnGiftTaken.Execute(requestResult, lGift.gameObject);
         };
