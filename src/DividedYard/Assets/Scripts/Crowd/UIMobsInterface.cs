@@ -350,8 +350,8 @@ public class UIMobsInterface : WindowBase
         bubbleText.text = Language.Get("mob_rewards");
 
         StopAllCoroutines();
-        StartCoroutine(InitTask(entity.Quest.tasks, canSell));
-        StartCoroutine(InitReward(entity.Quest.rewards));
+        StartCoroutine(InitTask(entity.Quest != null ? entity.Quest.tasks : new List<QuestTask>(), canSell));
+        StartCoroutine(InitReward(entity.Quest != null ? entity.Quest.rewards : new List<QuestReward>()));
         entity.MoveStop();
         
         showItemButton.gameObject.SetActive(!isReady);
