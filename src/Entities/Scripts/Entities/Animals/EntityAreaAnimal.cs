@@ -128,10 +128,11 @@ public class EntityAreaAnimal : EntityBase
         if (Area == null) return;
 
         ApplyOnStop();
-        GridNode rNode = Area.Nodes.FindAll(x => x.Walkable).GetRandom();
-        while (rNode == curNode)
+        var walkableNodes = Area.Nodes.FindAll(x => x.Walkable);
+        GridNode rNode = walkableNodes.GetRandom();
+        while (rNode == curNode && walkableNodes.Count > 1)
         {
-            rNode = Area.Nodes.FindAll(x => x.Walkable).GetRandom();
+            rNode = walkableNodes.GetRandom();
         }
 
         Vector3 position = (Vector3)rNode.position;
@@ -176,7 +177,9 @@ public class EntityAreaAnimal : EntityBase
     {
         base.OnViewDisable();
 
-        unit.OnStop -= OnStop;
+        Area.OnGlobalUnlocked -= Check;
+        Player.OnActiveChanged -= Player_OnActiveChanged;
+        DisapplyOnStop();
     }
 
     #endregion
