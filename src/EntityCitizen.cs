@@ -170,10 +170,11 @@ public class EntityCitizen : EntityBase, TutorialActionMoveReactor
         
         TakeReward();
 
+        var completedQuest = Quest;
         CompleteQuest(true);
 
-        OnGlobalSold.Execute(this, Quest);
-        OnSold.Execute(this, Quest);
+        OnGlobalSold.Execute(this, completedQuest);
+        OnSold.Execute(this, completedQuest);
         return true;
     }
 
@@ -196,10 +197,11 @@ public class EntityCitizen : EntityBase, TutorialActionMoveReactor
 
         Controller.Player.CitizenQuests.forceReject(Quest);
         
+        var rejectedQuest = Quest;
         CompleteQuest(false);
 
-        OnGlobalRejected.Execute(this, Quest);
-        OnRejected.Execute(this, Quest);
+        OnGlobalRejected.Execute(this, rejectedQuest);
+        OnRejected.Execute(this, rejectedQuest);
         return true;
     }
 
@@ -426,7 +428,7 @@ public class EntityCitizen : EntityBase, TutorialActionMoveReactor
             }
 
             if (!result)
-                StartMoving();
+                unit.MoveAround(ViewObjectPosition, Vector2.one * 2);
         }
         else
         {
