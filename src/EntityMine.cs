@@ -183,6 +183,7 @@ public class EntityMine : EntityRepairable
 					{
 						ItemObject.Create(item, ViewObjectPosition + Extensions.RandomXZ(Vector3.one, -4f, 4f));
 					}
+					Ores.Remove(ore);
 				}
 			}
 		}
@@ -258,7 +259,7 @@ public class EntityMine : EntityRepairable
 			var tile = line[i];
 			if (tile.Block.OreChanceMultiplier <= 0f || !tile.IsDestructable)
 			{
-				currentOreChance = (1f - currentOreChance) * (1f - Settings.OreChance);
+				currentOreChance = 1f - (1f - currentOreChance) * (1f - Settings.OreChance);
 				continue;
 			}
 
@@ -437,7 +438,7 @@ public class EntityMine : EntityRepairable
 			if (tile.Block.Transparent || !tile.IsDestructable)
 			{
 				tile.Ore = null;
-				currentOreChance = (1f - currentOreChance) * (1f - Settings.OreChance);
+				currentOreChance = 1f - (1f - currentOreChance) * (1f - Settings.OreChance);
 			}
 		}
 
@@ -533,7 +534,10 @@ public class EntityMine : EntityRepairable
 
 		foreach (var tile in _tiles)
 		{
-			SetVisible(tile.X ,tile.YLocal);
+			if (tile != null)
+			{
+				SetVisible(tile.X ,tile.YLocal);
+			}
 		}
 
 		if (OnTilesModified != null)

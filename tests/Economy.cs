@@ -55,6 +55,7 @@ namespace Tests
         static void Move(EntityBase entity, Vector3 to)
         {
             var camera = GameCamera.instance;
+            Launch.WaitClear(entity.ViewObject.transform.position, entity.ViewObject.transform);
             Pointer.Press(camera.gameObject, camera.camera.WorldToScreenPoint(entity.ViewObject.transform.position));
             EngineLoop.Run(1.5f);
             Pointer.Move(camera.camera.WorldToScreenPoint(to));

@@ -234,12 +234,12 @@ namespace Tests
             Tap(world);
         }
 
-        /// <summary>Waits (about 1.3 s of game time at most: 20 times 2 frames) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
+        /// <summary>Waits (about 3.3 s of game time at most: 50 times 2 frames) until a tap at a point would touch the given object first, or bare ground when none is given: a walker in the way passes.</summary>
         public static void WaitClear(Vector3 world, Transform target = null)
         {
             var camera = GameCamera.instance.camera;
             RaycastHit hit;
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < 50; i++)
             {
                 if (Physics.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(world)), out hit, 1000f, LayersManager.clickable) ? target != null && hit.transform.IsChildOf(target) : target == null) return;
                 EngineLoop.RunFrames(2);

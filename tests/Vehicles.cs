@@ -52,7 +52,7 @@ namespace Tests
             Assert.NotNull(clicker);
             var exp = Launch.Count("exp");
             var mushrooms = Launch.Count("mushroom");
-            Launch.Tap(clicker.transform.position);
+            Launch.Tap(clicker.transform);
             Assert.True(Launch.Count("exp") > exp);
             Assert.Equal(mushrooms + 1, Launch.Count("mushroom"));
             Assert.Equal(1, Player.Current.Clickers.GetClicks(ClickerManager.Instance.temps[0]));
@@ -61,7 +61,7 @@ namespace Tests
             var bushes = Player.Current.Entities.GetEntities<EntityClicker>();
             Assert.True(bushes.Count == 2 && bushes.TrueForAll(b => b.IsActive));
             var berries = Launch.Count("berries");
-            foreach (var bush in bushes) Launch.Tap(bush);
+            foreach (var bush in bushes) Launch.Tap(bush.ViewObject.transform);
             Assert.Equal(berries + 2, Launch.Count("berries"));
             var group = ClickerManager.Instance.FindGroup(bushes[0].EntityData);
             Assert.Equal(2, Player.Current.Clickers.GetClicks(group));

@@ -550,6 +550,8 @@ public class UIMine : WindowBase {
 		var globalOffset = Target.Global2Local( 0 );
 		
 		foreach ( var tile in _tiles ) {
+			if ( tile == null )
+				continue;
 			var globalY = tile.Y + globalOffset;
 			var uiTile = GetTile( tile.X, globalY );
 			if ( uiTile != null )
