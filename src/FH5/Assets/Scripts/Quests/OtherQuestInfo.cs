@@ -190,6 +190,19 @@ public class OtherQuestInfo
     public OtherQuestInfo Clone()
     {
         OtherQuestInfo info = MemberwiseClone() as OtherQuestInfo;
+        if (tasks != null)
+        {
+            info.tasks = new OtherQuestTask[tasks.Length];
+            for (int i = 0; i < tasks.Length; i++)
+            {
+                if (tasks[i] == null)
+                    continue;
+                info.tasks[i] = new OtherQuestTask(info);
+                info.tasks[i].Deserialize((JsonObject) tasks[i].Serialize());
+            }
+        }
+        if (rewards != null)
+            info.rewards = new List<Item[]>(rewards);
         return info;
     }
 }
