@@ -44,6 +44,7 @@ namespace Mimenia.SDK.Plugins
 
         void Start()
         {
+            Deserialize();
             MobileAds.Initialize(BundleManager.GoogleAdsID);
             SubscribeEvents();
             StartCoroutine(RequestRewardBasedVideo());
@@ -193,7 +194,7 @@ namespace Mimenia.SDK.Plugins
 
         private void HandleRewardBasedVideoLeftApplication(object sender, EventArgs args)
         {
-            HandleShowResult(false);
+
         }
         #endregion
 
