@@ -238,7 +238,7 @@ public class DropSettings : ISerializationCallbackReceiver
                 {
                     float sum = _setDefaults.ChanceSum + _set.ChanceSum;
                     chance = CalculateChance(_setDefaults, _setDefaults, _item) * _setDefaults.ChanceSum / sum;
-                    chance += CalculateChance(_set.UseDefaults ? _setDefaults : _set, customChance, _item) * customChance.ChanceSum / sum;
+                    chance += CalculateChance(_set.UseDefaults ? _setDefaults : _set, customChance, _item) * _set.ChanceSum / sum;
                 }
                 break;
         }
