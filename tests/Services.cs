@@ -84,7 +84,7 @@ namespace Tests
         {
             Pointer.Click(UnityEngine.Object.FindObjectOfType<FriendsButton>().gameObject);
             Launch.Click(Launch.Window<UIFriendsInterface>().GetFriend(id), "inviteButton");
-            EngineLoop.Run(2f);
+            EngineLoop.Run(3f);
         }
 
         /// <summary>The visiting player goes home by the HUD's shop button, and closes the shop the unfinished lessons open there.</summary>

@@ -133,7 +133,9 @@ namespace Tests
             Assert.False(pier.Airplane.available);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
             Assert.True(pier.Unlocked);
-            EngineLoop.Run(3f);
+            EngineLoop.Run(2.5f);
+            Assert.False(pier.Airplane.available);
+            EngineLoop.Run(0.5f);
             Assert.True(pier.Airplane.available);
             Assert.True(pier.DepartureTime > Clocks.time);
             var window = GUIManager.Instance.GetWindow<UITouristsTimerWindow>();
@@ -143,7 +145,7 @@ namespace Tests
             Assert.False(window.IsOpened);
             EngineLoop.Run(3f);
             Pointer.Click(UITutorialInterface.NextButton.gameObject);
-            EngineLoop.Run(3f);
+            EngineLoop.Run(4f);
             var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
             Assert.NotNull(tourist.Quest);
             Launch.Scroll(tourist.ViewObjectPosition);

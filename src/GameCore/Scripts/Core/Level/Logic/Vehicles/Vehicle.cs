@@ -133,7 +133,7 @@ public class Vehicle : MonoBehaviour
     public int TimeInWay(Transform[] path, int mult = 2)
     {
         float dist = 0;
-        for (int i = 1; i < path.Length - 1; i++)
+        for (int i = 1; i < path.Length; i++)
         {
             if (path[i] != null && path[i - 1] != null)
                 dist += Vector3.Distance(path[i].position, path[i - 1].position);
@@ -160,7 +160,7 @@ public class Vehicle : MonoBehaviour
         float dist = Vector3.Distance(transform.position, closestPoint.position);
         if (IsPathReversed)
         {
-            for (int i = closestPointIndex; i < reversePath.nodes.Length - 1; i++)
+            for (int i = closestPointIndex; i < path.nodes.Length - 1; i++)
             {
                 dist += Vector3.Distance(path.nodes[i].position, path.nodes[i - 1].position);
             }
@@ -290,7 +290,7 @@ public class Vehicle : MonoBehaviour
 
         float length = 0;
 
-        for (int i = 1; i < path.Length - 1; i++)
+        for (int i = 1; i < path.Length; i++)
         {
             length += Vector3.Distance(path[i].position, path[i - 1].position);
         }
