@@ -28,7 +28,8 @@ namespace Mimenia.SDK.Tools {
 		public static void DestroyChildsOfGameObject<T>(GameObject go) where T : MonoBehaviour{
 			T[] list = go.GetComponentsInChildren<T>(true);
 			for (int i = 0; i < list.Length; i++) {
-				Object.Destroy (list [i].gameObject);
+				if (list [i].gameObject != go)
+					Object.Destroy (list [i].gameObject);
 			}
 		}
 	}
