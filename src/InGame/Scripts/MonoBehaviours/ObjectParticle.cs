@@ -60,7 +60,7 @@ public class ObjectParticle : MonoBehaviour
 		}
 
 		for (int i = Spr.Length - 1; i >= 0; i--) {
-			Spr [i].color = new Color (1, 1, 1, 4 - 4 * Time / Life);
+			Spr [i].color = new Color (1, 1, 1, Life > 0 ? 4 - 4 * Time / Life : 1);
 		}
 		if (Life > 0) {
 			if (Time > Life) {
