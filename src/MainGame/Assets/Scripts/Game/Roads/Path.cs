@@ -20,6 +20,7 @@ namespace Mimenia.SDK.Road
         public BubbleGroup DeleteButton;
 
         private List<RoadPoint> RoadCrossPoints = new List<RoadPoint>();
+        private bool deleteHandlerAdded;
 
         private void Awake()
 		{
@@ -149,6 +150,7 @@ namespace Mimenia.SDK.Road
                     TheRoad.Instance.DeleteButton.gameObject.SetActive(false);
                     DeleteButton.gameObject.SetActive(true);
                     DeleteButton.transform.position = new Vector3(CurrentPoint.PointToWorld.x, 2f, CurrentPoint.PointToWorld.y);
+                    if (!deleteHandlerAdded && (deleteHandlerAdded = true))
                     DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
                     {
                         var w = WindowBase.Open<UIConfirmAction>();
@@ -408,6 +410,7 @@ namespace Mimenia.SDK.Road
             foreach (var point in UnconfirmedPoints)
             {
                 p++;
+                if (TheRoad.Instance)
                 foreach (var road in TheRoad.Instance.Points.Values)
                 {
                     if (road.NodesContainPoint(point))
@@ -450,19 +453,18 @@ namespace Mimenia.SDK.Road
             var roadNull = TheRoad.Instance == null || TheRoad.Instance.Points == null;
             if (roadNull)
                 return false;
-            foreach (var road in TheRoad.Instance.Points.Values)
             {
                 string p = PointAddress(pathPoint.Point + new Vector2(CellWidth, 0));
-                if (Points.ContainsKey(p) && !road.NodesContainPoint(Points[p]))
+                if (Points.ContainsKey(p) && !TheRoad.Instance.Points.Values.Any(road => road.NodesContainPoint(Points[p])))
                     return true;
                 p = PointAddress(pathPoint.Point + new Vector2(-CellWidth, 0));
-                if (Points.ContainsKey(p) && !road.NodesContainPoint(Points[p]))
+                if (Points.ContainsKey(p) && !TheRoad.Instance.Points.Values.Any(road => road.NodesContainPoint(Points[p])))
                     return true;
                 p = PointAddress(pathPoint.Point + new Vector2(0, -CellHeight));
-                if (Points.ContainsKey(p) && !road.NodesContainPoint(Points[p]))
+                if (Points.ContainsKey(p) && !TheRoad.Instance.Points.Values.Any(road => road.NodesContainPoint(Points[p])))
                     return true;
                 p = PointAddress(pathPoint.Point + new Vector2(0, CellHeight));
-                if (Points.ContainsKey(p) && !road.NodesContainPoint(Points[p]))
+                if (Points.ContainsKey(p) && !TheRoad.Instance.Points.Values.Any(road => road.NodesContainPoint(Points[p])))
                     return true;
             }
             return false;
