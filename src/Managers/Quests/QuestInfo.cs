@@ -349,7 +349,10 @@ namespace Mimenia.SDK.Quests
 
 		public QuestInfo Clone()
 		{
-			return (this.MemberwiseClone() as QuestInfo);
+			var clone = this.MemberwiseClone() as QuestInfo;
+			clone.tasks = this.tasks.ConvertAll(t => new QuestTask() { type = t.type, itemID = t.itemID, itemCount = t.itemCount, progress = t.progress });
+			clone.rewards = this.rewards.ConvertAll(r => new QuestReward() { type = r.type, visibility = r.visibility, itemID = r.itemID, itemCount = r.itemCount });
+			return clone;
 		}
 	}
 
