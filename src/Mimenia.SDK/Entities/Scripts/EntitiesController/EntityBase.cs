@@ -496,7 +496,11 @@ namespace Mimenia.SDK.Entities
 			//-------------------
 
 			// Получаем компонент EntityView или добавляем если не существует
-			EntityView view = mViewObject.GetComponent<EntityView>() ?? mViewObject.AddComponent<EntityView>();
+			EntityView view = mViewObject.GetComponent<EntityView>();
+			if (view == null)
+			{
+				view = mViewObject.AddComponent<EntityView>();
+			}
 
 			// Устанавливает позицию
 			view.transform.localPosition = ViewObjectPosition;
@@ -589,6 +593,10 @@ namespace Mimenia.SDK.Entities
 				{
 					// Создаём представление родителя
 					EntityView view = parent.ViewObjectCreateBase(parent.EntityData);
+					if (view == null)
+					{
+						return;
+					}
 					// Родившийся ребёнок будет внутри родителя
 					ViewObject.Transform.SetParent(view.ChildNode, false);
 					// Создаём детей
@@ -626,7 +634,7 @@ namespace Mimenia.SDK.Entities
 			if (ViewObject == null)
 				return;
 
-			ViewObjectPosition = ViewObject.Transform.position;
+			ViewObjectPosition = ViewObject.Transform.localPosition;
 
 			OnThisEntityVisibility.Execute(ViewObject, false);
 			OnEntityVisibility.Execute(ViewObject, false);
