@@ -636,13 +636,14 @@ namespace Mimenia.SDK.Items
 		/// <param name="ncount"></param>
 		public void SetItemCount(int pId, int ncount, StatisticTag pStatisticTag)
 		{
-			OnItemsUpdate(pId, ncount, null, pStatisticTag);
-			Item item = GetItem(pId);
+			Item item = GetItemForced(pId);
+			int delta = ncount - item.Count;
 
 			if (item != null)
 			{
 				item.Count = ncount;
 			}
+			OnItemsUpdate(pId, delta, null, pStatisticTag);
 		}
 		#endregion
 
