@@ -50,7 +50,7 @@ namespace Pathfinding
             {
                 Vector3 targetPoint;
                 if (i == 0) 
-                    targetPoint = path[i + 1] - path[i];
+                    targetPoint = path.GetClamped(i + 1) - path[i];
                 else 
                     targetPoint = path[i] - path[i-1];
 
