@@ -72,7 +72,7 @@ public class PlayerData : PlayerStored {
             if (!_refresh)
                 return JSONHelper.Get(playerData.currentData, _key, default(T));
             var serializator = CustomSerializers.ContainsKey(_key) ? CustomSerializers[_key] : null;
-            return serializator != null ? serializator.Serialize(_player).Cast<T>() : JSONHelper.Get(playerData.currentData, _key, default(T));
+            return serializator != null && serializator.Serialize != null ? serializator.Serialize(_player).Cast<T>() : JSONHelper.Get(playerData.currentData, _key, default(T));
         }
         return default(T);
     }
