@@ -107,7 +107,8 @@ public class EntityYard : EntityBase
 	private void DidFed(ComponentJobQueueData _componentJobQueueData, EntityJob _entityJob)
 	{
 		var anim = GetData<ComponentAnimatorData>();
-		anim.SwitchToState("act1");
+		if(anim != null)
+			anim.SwitchToState("act1");
 		
 		OnFed.Execute((EntityAnimal)_componentJobQueueData.Entity);
 	}
