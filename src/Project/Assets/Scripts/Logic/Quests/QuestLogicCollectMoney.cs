@@ -80,7 +80,7 @@ public class QuestLogicCollectMoney : QuestLogic<ObjectiveMoney>
 	public override QuestActions.Objective GetObjectivesInfo()
 	{
 		return new QuestActions.Objective(this,
-			Language.Get("QuestMoneyCollect", ItemType.name.CapitalLocalize(), Obj.Required.ToString()),
+			Language.Get("QuestMoneyCollect", ItemType.name.CapitalLocalize(), (Obj != null ? Obj.Required : 500).ToString()),
 			Language.Get(ItemType.name + "_info"),
 			ItemType.icon,
 			Obj != null ? Obj.Progress : 0,
