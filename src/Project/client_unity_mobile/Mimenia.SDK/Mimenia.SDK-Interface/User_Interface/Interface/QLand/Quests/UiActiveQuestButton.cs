@@ -232,11 +232,12 @@ public class UiActiveQuestButton : GUIItem
     {
         ShowDone();
 
+        bool isHidden = IsHiddenQuest();
         QuestActionsOrder = null;
         isClickable = false;
         gameObject.SetActive(true);
 
-        if(IsHiddenQuest() || !HideAnim())
+        if(isHidden || !HideAnim())
             DisableObject();
     }
 
