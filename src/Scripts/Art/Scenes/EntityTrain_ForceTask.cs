@@ -51,7 +51,7 @@ public class EntityTrain_ForceTask : TutorialAction
                 }
 
                 requestIndex = i;
-                if (train.Requests[i].IsComplete)
+                if (train.Requests[i] != null && train.Requests[i].IsComplete)
                 {
                     continue;
                 }
