@@ -47,7 +47,11 @@ public class _EntityCutscenePanda : EntityBase
     {
         var viewGo = Instantiate(_entity.prefab);
 
-        unit = viewGo.GetComponent<Unit>() ?? viewGo.gameObject.AddComponent<Unit>();
+        unit = viewGo.GetComponent<Unit>();
+        if (unit == null)
+        {
+            unit = viewGo.gameObject.AddComponent<Unit>();
+        }
         unit.InitManual();
         return unit.gameObject;
     }
