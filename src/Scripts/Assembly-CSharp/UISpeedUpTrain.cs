@@ -21,7 +21,7 @@ public class UISpeedUpTrain : UIBaseSpeedUp
             int price = 0;
             for (int i = 0; i < entityRailway.Trains.Length; i++)
             {
-                if (entityRailway.Trains[i].IsBought)
+                if (entityRailway.Trains[i] == fartherTrain)
                     price += GamePricing.SpeedUpPrice(entityRailway.Trains[i].NextArriveTime);
             }
 
@@ -41,6 +41,7 @@ public class UISpeedUpTrain : UIBaseSpeedUp
         if (entityRailway == null)
             return false;
 
+        fartherTrain = null;
         foreach (EntityTrain train in entityRailway.Trains)
         {
             if (train.Train.available || train.NextArriveTime == 0)
