@@ -66,6 +66,10 @@ public class UITouristsTimerWindow : BannerRouterWindow
                 }
                 yield return new WaitForSeconds(1);
             }
+            else
+            {
+                yield return new WaitForSeconds(1);
+            }
         }
     }
 
