@@ -556,7 +556,7 @@ namespace Mimenia.SDK.Entities {
 			foreach (EntityBase entity in _list) {
 				ComponentJobQueueData jobQueue = entity.GetData<ComponentJobQueueData>();
 				if (jobQueue != null && jobQueue.GotJob() == _mustHaveJob) {
-					if (jobQueue.GetCurrentJob().ID == productId) {
+					if (!_mustHaveJob || jobQueue.GetCurrentJob().ID == productId) {
 						return entity;
 					} else {
 						if (!pickCandidates.ContainsKey(jobQueue.GetCurrentJob().ID))
