@@ -308,6 +308,10 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent, ISender
                 {
                     HouseFenceBuilder.Instance.AddFence(Entity, mapObject.data.Entity.ID);
                 }
+                else
+                {
+                    return;
+                }
             }
             Destroy();
             OnGlobalConfirm.Execute(this, true);
