@@ -285,7 +285,7 @@ public class FarmBarnAnimator : MonoBehaviour
                         continue;
                     }
 
-                    Vector3 a = trans.localPosition - someone.gameObject.transform.position;
+                    Vector3 a = trans.localPosition - someone.gameObject.transform.localPosition;
                     distance = a.magnitude;
 
                     if (distance < size)
