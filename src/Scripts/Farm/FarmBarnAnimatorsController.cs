@@ -41,6 +41,22 @@ public class FarmBarnAnimatorsController : MonoBehaviour
         View.Entity.OnThisEntityVisibility += EntityOnOnThisEntityVisibility;
     }
 
+    private void OnDestroy()
+    {
+        if (JobData != null)
+        {
+            JobData.OnDropClaimed -= OnDropUpdate;
+            JobData.OnProduceUpdate -= OnProduceUpdate;
+            JobData.OnProduceFinish -= OnProduceFinish;
+            JobData.OnProduceBegin -= OnProduceBegin;
+        }
+
+        if (View != null && View.Entity != null)
+        {
+            View.Entity.OnThisEntityVisibility -= EntityOnOnThisEntityVisibility;
+        }
+    }
+
     private void EntityOnOnThisEntityVisibility(EntityView entityView, bool create)
     {
         if (create)
@@ -68,6 +84,10 @@ public class FarmBarnAnimatorsController : MonoBehaviour
             return;
         }
 
+        JobData.OnDropClaimed -= OnDropUpdate;
+        JobData.OnProduceUpdate -= OnProduceUpdate;
+        JobData.OnProduceFinish -= OnProduceFinish;
+        JobData.OnProduceBegin -= OnProduceBegin;
         JobData.OnDropClaimed += OnDropUpdate;
         JobData.OnProduceUpdate += OnProduceUpdate;
         JobData.OnProduceFinish += OnProduceFinish;
