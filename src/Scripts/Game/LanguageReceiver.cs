@@ -23,7 +23,7 @@ public abstract class LanguageReciever : MonoBehaviour, __ILanguageReciever
 
     public static void OnChangedLanguage(LanguageCode _code)
     {
-        foreach (var rec in Existing)
+        foreach (var rec in Existing.ToArray())
         {
             rec.ChangedLanguage(_code);
         }
