@@ -125,7 +125,7 @@ public class GamePricing : MonoBehaviour
 
     public static int SpeedUpPrice(long _endTime, QuestType _quest)
     {
-        var price = SpeedUpPrice(_endTime);
+        var price = FindValue(instance.TimeToGems, _endTime - Mimenia.SDK.Tools.Clocks.time);
         var formula = instance.QuestFormula[(byte)_quest];
         price = formula == null || !formula.IsDefined()
                     ? price
@@ -141,7 +141,7 @@ public class GamePricing : MonoBehaviour
 
     public static int SpeedUpPrice(long _endTime, EntityCategory _category)
     {
-        var price = SpeedUpPrice(_endTime);
+        var price = FindValue(instance.TimeToGems, _endTime - Mimenia.SDK.Tools.Clocks.time);
         var formula = instance.CategoryFormula[(byte)_category];
         price = formula == null || !formula.IsDefined()
                     ? price
@@ -214,6 +214,6 @@ public class GamePricing : MonoBehaviour
         }
 
         var formula = instance.CategoryMassDiscount[(byte)_category];
-        return (float)(formula ?? instance.MassDiscountDefault).Evaluate(new Expression.Arg("NUM", (double)_jobs.Length));
+        return (float)(formula != null && formula.IsDefined() ? formula : instance.MassDiscountDefault).Evaluate(new Expression.Arg("NUM", (double)_jobs.Length));
     }
 }
