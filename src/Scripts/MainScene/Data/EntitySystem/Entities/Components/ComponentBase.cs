@@ -429,7 +429,9 @@ namespace Mimenia.SDK.Entities
 
         public iComponentSettings DuplicateSettings([NotNull]iComponentSettings _settings, [NotNull]DatabaseEntry _entry)
         {
-            return MakeSettings(_entry, _entry.Owner, _entry.GetCategoryKey());
+            TSettings result = Instantiate((TSettings)_settings);
+            InitSettings(result, _entry, _entry.Owner, _entry.id.ToString(), _entry.GetCategoryKey());
+            return result;
         }
 
         public void RemoveSettings(iComponentSettings _settings)
