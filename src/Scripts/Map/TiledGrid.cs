@@ -363,7 +363,7 @@ public class TiledGrid : MonoBehaviour
                                     break;
                             }
                             var neighbour = GetSafe(x - 1, y)[i];
-                            if (neighbour.Pattern == currentType.Pattern)
+                            if (x > 0 && neighbour.Pattern == currentType.Pattern)
                             {
                                 neighbour.Pattern = PatternType.Empty;
                                 currentType.XScale += neighbour.XScale;
@@ -406,7 +406,7 @@ public class TiledGrid : MonoBehaviour
                                     break;
                             }
                             var neighbour = GetSafe(x, y - 1)[i];
-                            if (neighbour.Pattern == currentType.Pattern && neighbour.XScale == currentType.XScale)
+                            if (y > 0 && neighbour.Pattern == currentType.Pattern && neighbour.XScale == currentType.XScale)
                             {
                                 neighbour.Pattern = PatternType.Empty;
                                 currentType.YScale += neighbour.YScale;
@@ -463,7 +463,14 @@ public class TiledGrid : MonoBehaviour
         {
             return;
         }
-        Destroy(_object);
+        if (Application.isPlaying)
+        {
+            Destroy(_object);
+        }
+        else
+        {
+            DestroyImmediate(_object);
+        }
     }
 
     protected virtual void SwitchMeshes(Mesh _meshNew, Mesh _meshPrevious)
