@@ -162,7 +162,7 @@ namespace Mimenia.SDK.Items {
 
 			var array = _clone ? new Item[_items.Length] : _items;
 
-			if (_items.Length == 0 || _boost <= 0)
+			if (_items.Length == 0 || (_boost <= 0 && !_clone))
 				return array;
 
 			for (var i = 0; i < _items.Length; i++)
@@ -253,9 +253,9 @@ namespace Mimenia.SDK.Items {
 			if (obj == null && Data == null)
 				return true;
 
-			var item = obj as Item;
+			var item = obj as ItemFloat?;
 
-			return item != null && Data == item.Data;
+			return item != null && Data == item.Value.Data;
 		}
 
 		public static bool operator ==(ItemFloat f1, ItemFloat f2) {
