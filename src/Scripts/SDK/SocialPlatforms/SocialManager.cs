@@ -154,12 +154,12 @@ namespace Mimenia.SDK.SocialPlatforms {
             }
             OnDestroy();
             friends.Clear();
-            JsonArray flist = _data.Get<JsonArray>("friends");
+            JsonArray flist = _data?.Get<JsonArray>("friends");
             if (flist != null) {
                 Load(flist, true);
             }
 
-            JsonObject pl = _data.Get<JsonObject>("pl");
+            JsonObject pl = _data?.Get<JsonObject>("pl");
             if (pl != null) {
                 player = new SocialData();
                 player.Parse(pl);
@@ -476,6 +476,7 @@ namespace Mimenia.SDK.SocialPlatforms {
             }
 
             if (!File.Exists(socialData.photo)) {
+                socialData.photoLoadingRoutine = null;
                 yield break;
             }
             var image = File.ReadAllBytes(socialData.photo);
