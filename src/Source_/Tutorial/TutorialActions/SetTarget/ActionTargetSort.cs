@@ -37,8 +37,7 @@ public partial class TutorialActionSetTarget : Mimenia.SDK.Tutorial.TutorialActi
 			case OrderType.Random:
 			{
 				List<GameObject> list = new List<GameObject>( _list );
-				if( clearList )
-					_list.Clear();
+				_list.Clear();
 
 				while( list.Count > 0 )
 				{
@@ -51,8 +50,7 @@ public partial class TutorialActionSetTarget : Mimenia.SDK.Tutorial.TutorialActi
 			case OrderType.Reversed:
 			{
 				List<GameObject> list = new List<GameObject>( _list );
-				if( clearList )
-					_list.Clear();
+				_list.Clear();
 
 				for( int i = list.Count - 1; i >= 0; i-- )
 					_list.Add( list[ i ] );
@@ -97,8 +95,7 @@ public partial class TutorialActionSetTarget : Mimenia.SDK.Tutorial.TutorialActi
 			case OrderType.Random:
 			{
 				List<Mimenia.SDK.Entities.EntityBase> list = new List<Mimenia.SDK.Entities.EntityBase>( _list );
-				if( clearList )
-					_list.Clear();
+				_list.Clear();
 
 				while( list.Count > 0 )
 				{
@@ -111,8 +108,7 @@ public partial class TutorialActionSetTarget : Mimenia.SDK.Tutorial.TutorialActi
 			case OrderType.Reversed:
 			{
 				List<Mimenia.SDK.Entities.EntityBase> list = new List<Mimenia.SDK.Entities.EntityBase>( _list );
-				if( clearList )
-					_list.Clear();
+				_list.Clear();
 
 				for( int i = list.Count - 1; i >= 0; i-- )
 					_list.Add( list[ i ] );
