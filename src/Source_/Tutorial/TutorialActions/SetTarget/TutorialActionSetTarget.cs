@@ -104,7 +104,18 @@ public partial class TutorialActionSetTarget : Mimenia.SDK.Tutorial.TutorialActi
 	{
 		foreach( TutorialActionSetTarget instance in Listeners.Values )
 		{
-			GetTargets( instance.Owner.Targets, instance.Type, instance.Order, instance.Data );
+			List<EntityBase> found = new List<EntityBase>();
+			GetTargets( found, instance.Type, instance.Data );
+
+			List<EntityBase> targets = instance.Owner.Targets;
+			if( instance.ClearList )
+				targets.Clear();
+			foreach( EntityBase e in found )
+			{
+				if( !targets.Contains( e ) )
+					targets.Add( e );
+			}
+			SortTargets( targets, instance.Order );
 		}
 	}
 
