@@ -56,7 +56,7 @@ public class EntityFarmField : EntityProducer {
 
     public override bool StartJob(ItemCraftData _recipe)
     {
-        base.StartJob(_recipe);
+        if (!base.StartJob(_recipe)) return false;
         AudioController.Play("sow");
         return true;
     }
