@@ -68,6 +68,10 @@ public class TutorialConditionCitizenQuestDone : TutorialCondition
 
     protected override void End()
     {
+        if (citizens == null)
+        {
+            return;
+        }
         foreach (EntityCitizen citizen in citizens)
         {
             citizen.OnSold -= citizen_OnSold;
