@@ -21,6 +21,11 @@ public class Boat : Vehicle
 
     protected void OnLoad(Mimenia.SDK.Player player, bool first)
     {
+        if (this == null)
+        {
+            Mimenia.SDK.Player.OnLoaded -= OnLoad;
+            return;
+        }
         this.StopCoroutine("StartPathRoutine");
         transform.position = path[path.nodes.Length - 1];
         transform.rotation = Quaternion.LookRotation(path[path.nodes.Length - 1] - path[path.nodes.Length - 2]);
@@ -45,7 +50,7 @@ public class Boat : Vehicle
         ToggleTilt(false);
         particleSystem.Stop();
         bool sameAsStart = path.nodes[path.nodes.Length - 1].transform.position == transform.position;
-        if (!sameAsStart && cooldown < 0f)
+        if (!sameAsStart && cooldown > 0f)
         {
             this.StopCoroutine("PathDoneRoutine");
             this.StartCoroutine("PathDoneRoutine");
@@ -58,9 +63,11 @@ public class Boat : Vehicle
 
     private IEnumerator PathDoneRoutine()
     {
-        while (cooldown > 0f)
+        float remaining = cooldown;
+        while (remaining > 0f)
         {
             yield return new WaitForSeconds(1f);
+            remaining -= 1f;
         }
         base.PathDone();
     }
