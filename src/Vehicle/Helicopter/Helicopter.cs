@@ -118,11 +118,11 @@ public class Helicopter : Vehicle
 
     protected override void OnMove(Transform _trans, Vector3 _positionPrevious, Vector3 _positionCurrent, Quaternion _nodeRotation)
     {
-        _trans.rotation = Quaternion.LerpUnclamped(_trans.rotation, _nodeRotation, (speed < speedUpSpeed ? 3.0f : 10f) * Time.deltaTime);
         if (IsPathReversed)
         {
-            _trans.Rotate(0, 180, 0);
+            _nodeRotation *= Quaternion.Euler(0, 180, 0);
         }
+        _trans.rotation = Quaternion.LerpUnclamped(_trans.rotation, _nodeRotation, (speed < speedUpSpeed ? 3.0f : 10f) * Time.deltaTime);
     }
 
     protected override void PathDone(Transform _trans, Vector3 _positionPrevious, Vector3 _positionCurrent, Quaternion _nodeRotation)
