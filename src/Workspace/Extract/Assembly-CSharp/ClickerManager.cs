@@ -873,6 +873,10 @@ public class ClickerManager : MonoBehaviour, ISerializationCallbackReceiver
 			_groupLinks_values.Add(groups.IndexOf(elem.Value)); 
 		}
 
+		if (group2Areas == null)
+		{
+			return;
+		}
 		_tempsLinksSaved = new List<TempLinkElem>(group2Areas.Count);
 		foreach (var elem in group2Areas)
 		{
