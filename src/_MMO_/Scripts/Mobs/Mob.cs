@@ -29,15 +29,22 @@ public class Mob : TownUnit
 
     void OrderFeedingSetup()
     {
-        UIEventManager.onMobMenuDragStart += (byte id) =>
+        UIEventManager.onMobMenuDragStart += OnMobMenuDragStart;
+    }
+
+    void OnMobMenuDragStart(byte id)
+    {
+        if (!this)
         {
-            if (id != index) return;
-            GameCamera.StartDragOverObserving(this, gameObject, () =>
-            {
-                if (UIEventManager.onUnitOrderComplete != null) UIEventManager.onUnitOrderComplete(index);
-                UIEventManager.onMobMenuDragEnd();
-            });
-        };
+            UIEventManager.onMobMenuDragStart -= OnMobMenuDragStart;
+            return;
+        }
+        if (id != index) return;
+        GameCamera.StartDragOverObserving(this, gameObject, () =>
+        {
+            if (UIEventManager.onUnitOrderComplete != null) UIEventManager.onUnitOrderComplete(index);
+            UIEventManager.onMobMenuDragEnd();
+        });
 
 
     }
