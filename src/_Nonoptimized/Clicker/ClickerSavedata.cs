@@ -113,7 +113,7 @@ public class ClickerSavedata : PlayerStored
         {
             ClickInfo clickInfo = clicksList[i];
             bool changed = false;
-            while (time >= clickInfo.NextDecrease)
+            while (clickInfo.Clicks > 0 && time >= clickInfo.NextDecrease)
             {
                 changed = true;
                 clickInfo.FreeClick();
