@@ -49,6 +49,7 @@ public class BatchReplacer : BatchAnimatorBase
 			switch (step.Kind)
 			{
 			case StepKind.Enable :
+				step.TargetA.gameObject.SetActive(true);
 				DoScaling(step.TargetA, .3f, 
 					Vector2.one * .2f, 
 					new Vector2 (1.1f, .8f), 
