@@ -549,7 +549,8 @@ public class EntityCitizen : EntityBase, TutorialActionMoveReactor
 
         var instance = pool.SpawnInstance(Vector3.zero, Quaternion.identity);
         
-        unit = instance.GetComponent<TownUnit>() ?? instance.gameObject.AddComponent<TownUnit>();
+        unit = instance.GetComponent<TownUnit>();
+        if (unit == null) unit = instance.gameObject.AddComponent<TownUnit>();
         unit.InitManual();
         ApplyOnStop();
 

@@ -84,7 +84,8 @@ public class Unit : MonoBehaviour
         }
         appearanceNode = transform;
         appearancePrefab = transform;
-        appearance = GetComponent<UnitAppearance>() ?? gameObject.AddComponent<UnitAppearance>();
+        appearance = GetComponent<UnitAppearance>();
+        if (appearance == null) appearance = gameObject.AddComponent<UnitAppearance>();
     }
     Coroutine moveCoroutine;
 	protected EntityView View { get { return _view ?? (_view = GetComponent<EntityView>()); } }

@@ -78,7 +78,8 @@ public class VCFreeArea : VCReactor
 
     void Reset()
     {
-        Collider = GetComponentInChildren<BoxCollider>() ?? gameObject.AddComponent<BoxCollider>();
+        Collider = GetComponentInChildren<BoxCollider>();
+        if (Collider == null) Collider = gameObject.AddComponent<BoxCollider>();
         Collider.isTrigger = true;
     }
 }

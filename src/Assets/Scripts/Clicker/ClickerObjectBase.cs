@@ -72,7 +72,8 @@ public class ClickerObjectBase : MonoBehaviour
     }
     protected virtual void Reset()
     {
-        cldr = GetComponentInChildren<BoxCollider>() ?? gameObject.AddComponent<BoxCollider>();
+        cldr = GetComponentInChildren<BoxCollider>();
+        if (cldr == null) cldr = gameObject.AddComponent<BoxCollider>();
         cldr.isTrigger = true;
     }
 }

@@ -18,7 +18,8 @@ public class ClickerObjectIcon : ClickerObject
             gameObject.AddComponent<Billboard>();
         }
 
-        image = GetComponentInChildren<SpriteRenderer>() ?? gameObject.AddComponent<SpriteRenderer>();
+        image = GetComponentInChildren<SpriteRenderer>();
+        if (image == null) image = gameObject.AddComponent<SpriteRenderer>();
     }
     protected override void OnCollected()
     {

@@ -457,7 +457,8 @@ namespace Mimenia.SDK {
             if (!IsCurrent() && !SerializersSub.Contains(_type)) return null;
             string _folderName = _type.GetStaticFieldValue<string>("NameFull");
             Transform _folder = GetFolder(_folderName);
-            var _item = _folder.gameObject.GetComponent(_type) ?? _folder.gameObject.AddComponent(_type);
+            var _item = _folder.gameObject.GetComponent(_type);
+            if (_item == null) _item = _folder.gameObject.AddComponent(_type);
             var _component = _item as PlayerStored;
             if (_component == null) return null;
             _component.Player = this;

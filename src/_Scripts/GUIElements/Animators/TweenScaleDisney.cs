@@ -18,7 +18,9 @@ public class TweenScaleDisney : MonoBehaviour
 
     public static TweenScaleDisney Begin(GameObject go, float duration, Vector3 baseScale, Vector3[] keys)
     {
-        TweenScaleDisney tween = go.GetComponent<TweenScaleDisney>() ?? go.AddComponent<TweenScaleDisney>();
+        TweenScaleDisney tween = go.GetComponent<TweenScaleDisney>();
+        if (tween == null)
+            tween = go.AddComponent<TweenScaleDisney>();
         tween.duration = Mathf.Max(duration, 0.01f);
         tween.baseScale = baseScale;
         tween.keys = keys.Length > 0 ? keys : new[] { baseScale };

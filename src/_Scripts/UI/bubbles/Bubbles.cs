@@ -248,7 +248,8 @@ public class Bubbles : MonoBehaviour
 	public static Bubble BPrefab(GameObject _prefab)
 	{
 		GameObject _bubbleObject = Instantiate(_prefab);
-		return _bubbleObject.GetComponent<Bubble>() ?? _bubbleObject.AddComponent<Bubble>();
+		var _bubble = _bubbleObject.GetComponent<Bubble>();
+		return _bubble != null ? _bubble : _bubbleObject.AddComponent<Bubble>();
 	}
 
 	#endregion

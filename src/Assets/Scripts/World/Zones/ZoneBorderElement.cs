@@ -14,7 +14,8 @@ public abstract class ZoneBorderElement : MonoBehaviour
 	protected virtual void Reset()
 	{
 		Trans = transform;
-		Renderer = GetComponentInChildren<SpriteRenderer>() ?? gameObject.AddComponent<SpriteRenderer>();
+		Renderer = GetComponentInChildren<SpriteRenderer>();
+		if (Renderer == null) Renderer = gameObject.AddComponent<SpriteRenderer>();
 	}
 
 	protected T Choose<T>(params T[] _values)

@@ -16,7 +16,8 @@ public class NavAgent : MonoBehaviour {
 	public bool WaitForGateCheck;
 
 	private void Awake() {
-		seek = gameObject.GetComponent<Seeker>() ?? gameObject.AddComponent<Seeker>();
+		seek = gameObject.GetComponent<Seeker>();
+		if (seek == null) seek = gameObject.AddComponent<Seeker>();
 		MonoModifier module = gameObject.GetComponent<MonoModifier>();
 		if (module != null) {
 			seek.RegisterModifier(module);
