@@ -349,11 +349,11 @@ public class Bubbles : MonoBehaviour
 		if (_bubbles == null)
 			return null;
 
-		_root.localPosition = _position;
-
 		var _node = GetBubbleNode(_root, _position);
 		if (_node == null)
 			return null;
+
+		_node.localPosition = _position;
 
 		var _oldhierarchy = _node.GetComponentInChildren<BubbleGroup>();
 		if (_oldhierarchy != null && _oldhierarchy.isActiveAndEnabled)
@@ -363,7 +363,7 @@ public class Bubbles : MonoBehaviour
 
 		var _newHierarchy = new GameObject("__unnamed").transform;
 
-		BubbleSetParent(_newHierarchy, _root);
+		BubbleSetParent(_newHierarchy, _node);
 		_newHierarchy.SetAsFirstSibling();
 
 		var _group = _newHierarchy.gameObject.AddComponent<BubbleGroup>();
@@ -439,7 +439,7 @@ public class Bubbles : MonoBehaviour
 
 		var _newHierarchy = new GameObject("__unnamed").transform;
 
-		BubbleSetParent(_newHierarchy, _root);
+		BubbleSetParent(_newHierarchy, _node);
 		_newHierarchy.SetAsFirstSibling();
 
 		var _group = _newHierarchy.gameObject.AddComponent<BubbleGroup>();
