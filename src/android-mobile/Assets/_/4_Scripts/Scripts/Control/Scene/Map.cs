@@ -164,6 +164,14 @@ public partial class Map : MonoBehaviour
     void OnDestroy()
     {
         instance = null;
+
+        Mimenia.SDK.GUI.GUIManager.OnWindowClosed -= TimeoutDeselect;
+        Mimenia.SDK.GUI.GUIManager.OnWindowOpened -= CancelDeselect;
+        if (GameCamera.instance != null)
+            GameCamera.instance.onDragEnd -= onDragEnd;
+        GameCamera.OnClick -= OnMapClick;
+
+        Player.OnBeforeLoad -= Reset;
     }
 
     #endregion
@@ -183,11 +191,7 @@ public partial class Map : MonoBehaviour
             gameCamera.onTryObjectDrag += OnTryObjectDrag;
             gameCamera.onDragCellProgress += OnObjectDragProgress;
             gameCamera.onDragEnd += OnObjectDragEnd;
-            GameCamera.OnClick += (Transform _target) =>
-            {
-                if ((GameCamera.GetRestrictions() & GameCamera.Restrictions.Clicks) != 0) return;
-                DeselectCurrentMapObject(_target, true);
-            };
+            GameCamera.OnClick += OnMapClick;
         }
 
         currentMapObject = mapObject;
@@ -197,6 +201,12 @@ public partial class Map : MonoBehaviour
     public void DeselectCurrentMapObject(Transform _target)
     {
         DeselectCurrentMapObject(_target, false);
+    }
+
+    private void OnMapClick(Transform _target)
+    {
+        if ((GameCamera.GetRestrictions() & GameCamera.Restrictions.Clicks) != 0) return;
+        DeselectCurrentMapObject(_target, true);
     }
 
     public virtual void DeselectCurrentMapObject(Transform _target, bool _forced)
@@ -222,6 +232,7 @@ public partial class Map : MonoBehaviour
         gameCamera.onDragCellProgress -= OnObjectDragProgress;
         gameCamera.onDragEnd -= OnObjectDragEnd;
         GameCamera.OnClick -= DeselectCurrentMapObject;
+        GameCamera.OnClick -= OnMapClick;
         currentMapObject = null;
     }
 
@@ -481,7 +492,7 @@ public partial class Map : MonoBehaviour
             BeforeDragConfirm(ref isAllowed);
 
         if (!isAllowed && !_forced)
-            return true;
+            return false;
 
         DragFinalize();
 
@@ -771,6 +782,7 @@ public partial class Map : MonoBehaviour
                         node.Penalty = mapObject ? (uint)mapObject.Penalty : 0;
                     }
                 }
+                mapObject.Nodes = nodesInside;
             }
             return;
         }
