@@ -308,6 +308,8 @@ public class TaskData : DatabaseEntry
             int right = _cache.List.Count - 1;
             do
             {
+                if (left >= right)
+                    return _cache.List[Math.Min(left, right)];
                 int middle = (left + right) / 2;
                 var item = _cache.List[middle];
                 if (randVal >= item.WeightLeft && randVal < item.WeightRight)
@@ -330,6 +332,8 @@ public class TaskData : DatabaseEntry
 
 
     private static Dictionary<Expression, float[]> weightCaches = new Dictionary<Expression, float[]>();
+    private static Dictionary<Expression, WeightedItemBase[]> weightCacheGroups = new Dictionary<Expression, WeightedItemBase[]>();
+    private static int weightCacheLevel = -1;
 
     public WeightedList RequestList = new WeightedList() { CheckItemLevels = true };
     public WeightedList RewardList = new WeightedList() { CheckItemLevels = false };
@@ -454,11 +458,19 @@ public class TaskData : DatabaseEntry
 
     public static float CalculateWeight(Expression _weightFormula, ItemData _item, WeightedItemBase _group)
     {
+        if (weightCacheLevel != Player.Current.level)
+        {
+            weightCaches.Clear();
+            weightCacheGroups.Clear();
+            weightCacheLevel = Player.Current.level;
+        }
         float[] cache;
+        WeightedItemBase[] groups;
         if (weightCaches.TryGetValue(_weightFormula, out cache))
         {
+            groups = weightCacheGroups[_weightFormula];
             var w = cache[_item.id];
-            if (w >= 0)
+            if (w >= 0 && groups[_item.id] == _group)
                 return w;
         }
         else
@@ -466,7 +478,9 @@ public class TaskData : DatabaseEntry
             cache = new float[ItemDatabase.instance.maxID + 1];
             for (int i = cache.Length - 1; i >= 0; --i)
                 cache[i] = -1;
+            groups = new WeightedItemBase[cache.Length];
             weightCaches.Add(_weightFormula, cache);
+            weightCacheGroups.Add(_weightFormula, groups);
         }
         var result = (float)_weightFormula.Evaluate(_weightFormula.SavedArguments, _group.Arguments, new Expression.Arg[]
         {
@@ -478,6 +492,7 @@ public class TaskData : DatabaseEntry
         });
 
         cache[_item.id] = result;
+        groups[_item.id] = _group;
         return result;
     }
 
@@ -509,6 +524,8 @@ public class TaskData : DatabaseEntry
     public List<QuestInfo> GenerateMulti(ItemData _targetItem = null, params Expression.Arg[] _customArguments)
     {
         var general = Generate(_targetItem, -1, true, _customArguments);
+        if (general == null)
+            return new List<QuestInfo>();
         var result = new List<QuestInfo>(general.tasks.Count);
         int justCounterFuckIt = 0;
         for (int taskIndex = 0; taskIndex < general.tasks.Count; ++taskIndex)
@@ -765,7 +782,7 @@ public class TaskData : DatabaseEntry
                 var newSize = tasksCurrentSize + item.SourceList.Size;
                 if (newSize > tasksMaximumSize)
                     continue;
-                rewards.Add(new TempItem(item));
+                rewards.Add(new TempItem(item, taskCategory));
                 tasksCurrentSize = newSize;
             }
 
