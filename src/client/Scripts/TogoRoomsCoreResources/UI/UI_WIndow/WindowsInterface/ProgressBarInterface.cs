@@ -303,6 +303,8 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
             float radius = 1;
             var mid = Vector3.zero;
 
+            _jobs = _jobs.Where(j => j != null).ToArray();
+
             foreach (var job in _jobs)
                 mid += job.Entity.ViewObjectWorldPosition;
 
@@ -366,7 +368,7 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
                _jobs[0].Entity.ViewGameObject,
                StatisticTag.START_CONSTRUCT))
         {
-            var jobsCopy = _jobs.ToArray();
+            var jobsCopy = _jobs.Where(j => j != null).ToArray();
 
             foreach (var j in jobsCopy)
             {
