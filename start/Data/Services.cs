@@ -57,7 +57,8 @@ namespace Start
 
             var friends = GUIManager.Instance.GetWindow<UIFriendsInterface>();
             var icon = ((Transform)Windows.Get(Windows.Get(friends, "friendsList"), "prefab")).gameObject;
-            var friendIcon = icon.GetComponent<FriendsIcon>() ?? icon.AddComponent<FriendsIcon>();
+            var friendIcon = icon.GetComponent<FriendsIcon>();
+            if (friendIcon == null) friendIcon = icon.AddComponent<FriendsIcon>();
             Prefabs.Fill(friendIcon, icon.transform);
             foreach (var child in icon.GetComponentsInChildren<Transform>(true)) if (child != icon.transform) child.gameObject.SetActive(true);
             ((EntityModeSwitcher)Windows.Get(friendIcon, "modeSwitcher")).ModeObjects = Enumerable.Range(0, 4).Select(i => new EntityModeSwitcher.ObjectArray()).ToArray();
