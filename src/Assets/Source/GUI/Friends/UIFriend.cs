@@ -48,7 +48,7 @@ public class UIFriend : GUIItem
 	{
 		if (SocialManager.facebookLoggedIn == false && !myFriend.isBot)
 		{
-			SoaringText.instance.Init((string)"no_internet".Localize());
+			SoaringText.instance.Init("no_internet".Localize());
 			return;
 		}
 		

@@ -132,7 +132,7 @@ public class UILikeInterface : WindowBase
 		{
 			if (!UsersMediator.PlayerCreated)
 			{
-				SoaringText.instance.Init((string)"no_internet".Localize());
+				SoaringText.instance.Init("no_internet".Localize());
 				return;
 			}
 
