@@ -66,7 +66,7 @@ public class AnimalBubble : Bubble {
                         ComponentJobQueueData.OnGlobalDropsClaimed += ComponentJobQueueDataOnOnGlobalDropsClaimed;
                         image.sprite = _job.Settings.CollectorImage;
                         MyAnimation.Play("Show");
-                        nextPlayGlobal = Clocks.time + 10;
+                        nextPlayGlobal = Clocks.time + minSkipGlobal;
                         noPlay = false;
                         yield return delay;
 
@@ -78,7 +78,7 @@ public class AnimalBubble : Bubble {
                         var components = reciepe.Components;
                         image.sprite = components.Count == 0 ? reciepe.Item.Data.icon : components[0].Data.icon;
                         MyAnimation.Play("Show");
-                        nextPlayGlobal = Clocks.time + 10;
+                        nextPlayGlobal = Clocks.time + minSkipGlobal;
                         ComponentJobQueueData.OnGlobalProduceBegin += ComponentJobQueueDataOnOnGlobalProduceBegin;
                         noPlay = false;
                         yield return delay;

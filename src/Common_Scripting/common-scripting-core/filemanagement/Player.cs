@@ -140,12 +140,12 @@ namespace Mimenia.SDK {
             get
             {
                 DateTime _res;
-                if (DateTime.Now.Hour < 5)
-                    _res = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 5, 0, 0);
+                if (DateTime.Now.Hour < DateChangeHour)
+                    _res = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateChangeHour, 0, 0);
                 else
                 {
                     DateTime _tomorrow = DateTime.Now.AddDays(1d);
-                    _res = new DateTime(_tomorrow.Year, _tomorrow.Month, _tomorrow.Day, 5, 0, 0);
+                    _res = new DateTime(_tomorrow.Year, _tomorrow.Month, _tomorrow.Day, DateChangeHour, 0, 0);
                 }
                 return _res;
             }
@@ -153,7 +153,7 @@ namespace Mimenia.SDK {
 
         public bool IsDateChangedNow
         {
-            get { return IsTimeReachedNow(5); }
+            get { return IsTimeReachedNow(DateChangeHour); }
         }
 
         public bool IsTimeReachedNow(int hour)
@@ -759,7 +759,7 @@ namespace Mimenia.SDK {
                 float _offsetDays;
                 try
                 {
-                    TimeSpan _offset = LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, 5, 0, 0) + new TimeSpan(LastSave.Hour >= 5 ? 0 : 1, 0, 0, 0);
+                    TimeSpan _offset = LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, DateChangeHour, 0, 0) + new TimeSpan(LastSave.Hour >= DateChangeHour ? 0 : 1, 0, 0, 0);
                     _offsetDays = (float)_offset.TotalDays;
                 }
                 catch (Exception e)

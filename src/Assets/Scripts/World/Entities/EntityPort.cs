@@ -123,7 +123,7 @@ public class EntityPort : EntityRepairable, ISender
 
 	public Area GetClosestArea(List<Area> _group, bool _unlocked)
 	{
-		Area area = AreaManager.instance.Areas.Find((Area x) => x.Index == 14) ?? _group[0];
+		Area area = AreaManager.instance.Areas.Find((Area x) => x.Index == startAreaIndex) ?? _group[0];
 		foreach (Area i in _group)
 		{
 			if (i.Unlocked == _unlocked && Vector3.Distance(i.Transform.position, ViewObjectTransform.position) < Vector3.Distance(area.Transform.position, ViewObjectTransform.position))
