@@ -29,14 +29,12 @@ public class LoadItemPrefab : BuyItemPrefab
 		{
 			countText.color = ItemPrefab.GoodColor;
 			countText.text = myItem.Count + "/" + myItem.Count;
-			bool loadedItem = myQuest.State == OtherQuestState.done;
-			LoadedItem = loadedItem;
+			LoadedItem = myQuest.State == OtherQuestState.done;
 			return;
 		}
 		int num = (int)myItem.Count;
 		int num2 = Player.Current.Items.ItemCount(myItem.id);
-		bool flag = num <= num2;
-		if (flag)
+		if (num <= num2)
 		{
 			myQuest.Quest.SetTaskLoad(myQuest);
 			CheckEnough();
