@@ -1069,19 +1069,19 @@ public partial class Map : MonoBehaviour
     public static bool NodeIsAvailable(MapObject mo, GraphNode node)
     {
         Area area = AreaManager.GetArea(node.area);
-        uint maskgg = 0;
+        uint groupMask = 0;
 
         var builder = mo.data.Entity as EntityBuilder;
         if (builder != null)
         {
-            maskgg = builder.Entity.GetSettings<ComponentMapObjectSettings>().AreaGroupMask;
+            groupMask = builder.Entity.GetSettings<ComponentMapObjectSettings>().AreaGroupMask;
         }
         else
         {
-            maskgg = mo.GroupMask;
+            groupMask = mo.GroupMask;
         }
 
-        if (area == null || !area.Unlocked || area.Mode != Area.AreaMode.Normal || (area.GroupMask & maskgg) == 0)
+        if (area == null || !area.Unlocked || area.Mode != Area.AreaMode.Normal || (area.GroupMask & groupMask) == 0)
         {
             return false;
         }
