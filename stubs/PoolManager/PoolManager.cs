@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace PathologicalGames { internal static class __Namespace { } }
-namespace PoolSystem { internal static class __Namespace { } }
 
 public static class PoolManager
 {

@@ -1,7 +1,7 @@
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
-using PoolSystem;
+using PathologicalGames;
 using UnityEngine;
 
 

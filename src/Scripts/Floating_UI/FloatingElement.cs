@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using PoolSystem;
+using PathologicalGames;
 using UnityEngine;
 
 public class FloatingElement : SpawnableUI

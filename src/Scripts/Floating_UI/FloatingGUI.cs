@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using PoolSystem;
+using PathologicalGames;
 using UnityEngine;
 
 public sealed class FloatingGUI : MonoBehaviour
