@@ -188,7 +188,7 @@ namespace UnityEngine
     }
 
     public enum RenderTextureFormat { Default }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureReadWrite { Linear }
 
     public class RenderTexture : Texture
     {

@@ -638,11 +638,7 @@ namespace Mimenia.SDK.Items
 		{
 			Item item = GetItemForced(pId);
 			int delta = ncount - item.Count;
-
-			if (item != null)
-			{
-				item.Count = ncount;
-			}
+			item.Count = ncount;
 			OnItemsUpdate(pId, delta, null, pStatisticTag);
 		}
 		#endregion

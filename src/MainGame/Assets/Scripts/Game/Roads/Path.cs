@@ -150,17 +150,20 @@ namespace Mimenia.SDK.Road
                     TheRoad.Instance.DeleteButton.gameObject.SetActive(false);
                     DeleteButton.gameObject.SetActive(true);
                     DeleteButton.transform.position = new Vector3(CurrentPoint.PointToWorld.x, 2f, CurrentPoint.PointToWorld.y);
-                    if (!deleteHandlerAdded && (deleteHandlerAdded = true))
-                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
+                    if (!deleteHandlerAdded)
                     {
-                        var w = WindowBase.Open<UIConfirmAction>();
-                        w.Init(new UnityAction(() =>
+                        DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
                         {
-                            StartCoroutine(Delete());
-                            DeleteButton.gameObject.SetActive(false);
-                        }),
-                            new UnityAction(() => { DeleteButton.gameObject.SetActive(false); }), DeleteRoadTag);
-                    };
+                            var w = WindowBase.Open<UIConfirmAction>();
+                            w.Init(new UnityAction(() =>
+                            {
+                                StartCoroutine(Delete());
+                                DeleteButton.gameObject.SetActive(false);
+                            }),
+                                new UnityAction(() => { DeleteButton.gameObject.SetActive(false); }), DeleteRoadTag);
+                        };
+                        deleteHandlerAdded = true;
+                    }
                 }
             }
         }
