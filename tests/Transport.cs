@@ -170,6 +170,13 @@ namespace Tests
             EngineLoop.Run(3f);
             Assert.True(pier.Airplane.available);
             Assert.Equal(0, pier.ArriveTime);
+            EngineLoop.Run(8f);
+            var orders = Player.Current.CitizenQuests;
+            var unserved = Player.Current.Entities.GetEntities<EntityTourist>().Select(t => t.Quest).Single(q => q != null);
+            EngineLoop.Run(pier.DepartureTime - Clocks.time + 8);
+            Assert.DoesNotContain(unserved, orders.ActiveQuests);
+            foreach (var task in unserved.tasks)
+                Assert.Equal(orders.ActiveQuests.SelectMany(q => q.tasks).Where(t => t.itemID == task.itemID).Sum(t => t.itemCount), orders.GetItemRequested(task.itemID));
         }
     }
 }

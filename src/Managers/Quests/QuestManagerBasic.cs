@@ -313,9 +313,9 @@ namespace Mimenia.SDK.Quests
 
 		public virtual void forceReject(QuestInfo quest)
 		{
+			ActiveQuests.Remove(quest);
 			onQuestReject.Execute(quest);
 			QuestConnections.SetDone(quest);
-			ActiveQuests.Remove(quest);
 		}
 
 		public PremadeQuest getPremadeById(int _complexID)
@@ -371,8 +371,8 @@ namespace Mimenia.SDK.Quests
 				{
 					avQuest.state = QuestState.Active;
 					avQuest.complex = QuestComplexity.Premade;
-					this.onQuestNew.Execute(avQuest);
 					ActiveQuests.Add(avQuest);
+					this.onQuestNew.Execute(avQuest);
 					return avQuest;
 				}
 			}
@@ -492,7 +492,6 @@ namespace Mimenia.SDK.Quests
 				info    = new QuestInfo();
 			}
 			info.Deserialize(_questData);
-			info.state = QuestState.Active;
 
 			if (info.state != QuestState.Complete)
 				AddQuest(info);
