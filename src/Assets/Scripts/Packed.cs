@@ -63,14 +63,14 @@ public struct PackedLayoutPosition_UINT
     /// <summary>
     /// pack = Set(pack, value)
     /// </summary>
-    public UInt16 Set(UInt32 _pack, UInt32 _value)
+    public UInt32 Set(UInt32 _pack, UInt32 _value)
     {
         if (_value > maxValue)
             throw new ArgumentOutOfRangeException("_value", "Maximum value is " + maxValue);
-        return (UInt16)((_pack & ~maskSelect) | (_value << bitOffset));
+        return (_pack & ~maskSelect) | (_value << bitOffset);
     }
 
-    public UInt16 Set(UInt32 _pack, bool _value)
+    public UInt32 Set(UInt32 _pack, bool _value)
     {
         return Set(_pack, (UInt32)(_value ? 1 : 0));
     }
