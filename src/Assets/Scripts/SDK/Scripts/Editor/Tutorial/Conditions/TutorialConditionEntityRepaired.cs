@@ -19,5 +19,21 @@ public class TutorialConditionEntityRepaired : TutorialCondition
 		int val = Player.Current.Entities.GetEntities(Entity).FindAll(x=>x is EntityRepairable && (x as EntityRepairable).IsRepaired).Count;
 		if (val >= Count)
 			Complete();
+		else
+			EntityRepairable.OnEntityRepaired += OnRepaired;
+	}
+
+	protected override void End()
+	{
+		EntityRepairable.OnEntityRepaired -= OnRepaired;
+	}
+
+	private void OnRepaired(EntityBase _entity)
+	{
+		if (_entity.EntityData == Entity)
+		{
+			End();
+			Begin();
+		}
 	}
 }
