@@ -150,8 +150,8 @@ namespace Mimenia.SDK.Tutorial {
 		}
 
 		public void Destroy() {
-			OnStopEvent = null;
 			Stop();
+			OnStopEvent = null;
 			UnityEngine.Object.Destroy(gameObject);
 		}
 
