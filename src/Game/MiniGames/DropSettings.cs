@@ -300,6 +300,7 @@ public class DropSettings : ISerializationCallbackReceiver
 
     public void OnAfterDeserialize()
     {
+        _elems = null;
         DropChanceDefault.Init(DropChanceDefault.Chance);
         for (int i = DropChance.Count - 1; i >= 0; i--)
         {

@@ -200,6 +200,7 @@ public class ToolsDropper : MonoBehaviour
             {
                 new DropSetting.ItemDropSetting() {Item = drop}
             };
+            settings.OnAfterDeserialize();
         }
     }
 
