@@ -22,8 +22,8 @@ public class TutorialConditionEvent : TutorialCondition
 	List<object> InvokeTargets = new List<object>();
 
 	private EventInfo ev;
-	private Delegate del;
-	private byte invokeCount;
+	private List<Delegate> dels = new List<Delegate>();
+	private List<object> invoked = new List<object>();
 
 	public override int GetCost()
 	{
@@ -32,7 +32,7 @@ public class TutorialConditionEvent : TutorialCondition
 
 	protected override void Begin()
 	{
-		invokeCount = 0;
+		invoked.Clear();
 		ev = TargetType.Type.GetEvent(EventName, BindingFlags.Public | (Type == EventType.Static ? BindingFlags.Static : BindingFlags.Instance));
 		if(ev == null)
 		{
@@ -41,7 +41,6 @@ public class TutorialConditionEvent : TutorialCondition
 		}
 		else
 		{
-			del = Delegates.Make(ev, Invoked);
 			if (Type == EventType.Static)
 			{
 				InvokeTargets.Add(null);
@@ -87,9 +86,11 @@ public class TutorialConditionEvent : TutorialCondition
 			}
 			else
 			{
+				dels.Clear();
 				foreach (var item in InvokeTargets)
 				{
-					ev.AddEventHandler(item, del);
+					dels.Add(Delegates.Make(ev, () => Invoked(item)));
+					ev.AddEventHandler(item, dels[dels.Count - 1]);
 				}
 			}
 		}
@@ -99,17 +100,18 @@ public class TutorialConditionEvent : TutorialCondition
 	{
 		for (int i = InvokeTargets.Count - 1; i >= 0; i--)
 		{
-			ev.RemoveEventHandler(InvokeTargets[i], del);
+			ev.RemoveEventHandler(InvokeTargets[i], dels[i]);
 		}
 	}
 
-	protected void Invoked()
+	protected void Invoked(object _target)
 	{
+		invoked.Add(_target);
 		if (Type != EventType.AllTargets)
 		{
 			Complete();
 		}
-		else if (++invokeCount >= InvokeTargets.Count)
+		else if (InvokeTargets.All(invoked.Contains))
 		{
 			Complete();
 		}
